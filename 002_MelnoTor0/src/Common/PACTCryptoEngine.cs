@@ -1,0 +1,79 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace MelnoTor._0.Common
+{
+    public class PACTCryptoEngine
+    {
+        private static string _SecurityKey = string.Empty;
+        public static string SecurityKey
+        {
+            get { return _SecurityKey; }
+            set { _SecurityKey = value; }
+        }
+        public static string Encrypt(string toEncrypt, bool useHashing)
+        {
+            byte[] keyArray;
+            byte[] toEncryptArray = UTF8Encoding.UTF8.GetBytes(toEncrypt);
+
+            if (_SecurityKey == null)
+                _SecurityKey = string.Empty;
+
+            if (useHashing != true)
+            {
+                keyArray = UTF8Encoding.UTF8.GetBytes(_SecurityKey);
+            }
+            else
+            {
+                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
+                keyArray = hashmd5.ComputeHash(UTF8Encoding.UTF8.GetBytes(_SecurityKey));
+                hashmd5.Clear();
+            }
+
+            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
+            tdes.Key = keyArray;
+            tdes.Mode = CipherMode.ECB;
+            tdes.Padding = PaddingMode.PKCS7;
+
+            ICryptoTransform cTransform = tdes.CreateEncryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            tdes.Clear();
+
+            return Convert.ToBase64String(resultArray, 0, resultArray.Length);
+        }
+
+        public static string Decrypt(string cipherString, bool useHashing)
+        {
+
+            byte[] keyArray;
+            byte[] toEncryptArray = Convert.FromBase64String(cipherString);
+
+            if (_SecurityKey == null)
+                _SecurityKey = string.Empty;
+
+            if (useHashing != true)
+            {
+                keyArray = UTF8Encoding.UTF8.GetBytes(_SecurityKey);
+
+            }
+            else
+            {
+                MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
+                keyArray = hashmd5.ComputeHash(UTF8Encoding.UTF8.GetBytes(_SecurityKey));
+                hashmd5.Clear();
+            }
+
+            TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
+            tdes.Key = keyArray;
+            tdes.Mode = CipherMode.ECB;
+            tdes.Padding = PaddingMode.PKCS7;
+
+            ICryptoTransform cTransform = tdes.CreateDecryptor();
+            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            tdes.Clear();
+
+            return UTF8Encoding.UTF8.GetString(resultArray);
+        }
+    }
+}

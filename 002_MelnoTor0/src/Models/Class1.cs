@@ -1,0 +1,9 @@
+using System.Web;
+
+namespace MelnoTor._0.Models
+{
+    public class Class1
+    {
+        
+    }
+}
