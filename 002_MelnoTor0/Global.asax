@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="MelnoTor._0.WebApiApplication" Language="C#" %>
