@@ -26,6 +26,12 @@ namespace MelnoTor._0.Common
             return ConnectionCache[CompanyIndex];
         }
 
+        // There is one company database whether the caller works offline or not.
+        public static string GetConnection(int CompanyIndex, bool IsOffline)
+        {
+            return GetConnection(CompanyIndex);
+        }
+
         private static System.Threading.ReaderWriterLock m_ProcedureCacheLock = new System.Threading.ReaderWriterLock();
         private static Hashtable m_ProcedureCache = new Hashtable();
         private static Dictionary<int, string> ConnectionCache = new Dictionary<int, string>();
@@ -310,6 +316,27 @@ namespace MelnoTor._0.Common
                     }
                 }
             }
+        }
+
+        public static DataSet ExecuteQuery(string Query, string strConnection)
+        {
+            DataSet result = new DataSet();
+
+            try
+            {
+                using (SqlConnection oConnection = new SqlConnection(strConnection))
+                {
+                    SqlCommand oCommand = new SqlCommand(Query, oConnection);
+                    oCommand.CommandTimeout = 0;
+                    new SqlDataAdapter(oCommand).Fill(result);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new DbUtilException(ex.Message, ex);
+            }
+
+            return result;
         }
 
         public class DbUtilException : Exception

@@ -12,6 +12,8 @@ using System.Configuration;
 using System.Data;
 using PACT.COMMON;
 using PACT.DBHandler;
+using Adapter = MelnoTor._0.Common.ConnectionLog;
+using SQLDBResult = MelnoTor._0.Common.SQLDBResult;
 
 namespace MelnoTor._0.Models
 {

@@ -1,0 +1,20 @@
+#!/bin/bash
+# Builds the program, starts the SQL Server stand-in (with PostgreSQL) and serves the program on
+# 127.0.0.1 through the IIS stand-in. PIDs land in $RUN_DIR; stop.sh stops everything.
+set -e
+cd "$(dirname "$0")"
+export RUN_DIR=${RUN_DIR:-/tmp/melnotor-run} MONO_IOMAP=all
+PORT=${PORT:-58080}
+mkdir -p "$RUN_DIR"
+bash stubs/SqlServerStandIn/start-db.sh "$RUN_DIR/pg"
+dotnet build -nologo -v q 002_MelnoTor0/MelnoTor.0.csproj
+dotnet build -nologo -v q stubs/AspNetHost/AspNetHost.csproj
+cd 002_MelnoTor0
+mkdir -p Uploads PDFPrint Logs
+nohup mono ../stubs/AspNetHost/bin/AspNetHost.exe --root . --port "$PORT" > "$RUN_DIR/web.log" 2>&1 &
+echo $! > "$RUN_DIR/web.pid"
+for i in $(seq 1 60); do
+    grep -q '^Serving' "$RUN_DIR/web.log" && break
+    sleep 1
+done
+grep '^Serving' "$RUN_DIR/web.log" || { cat "$RUN_DIR/web.log"; exit 1; }

@@ -1,0 +1,7 @@
+#!/bin/bash
+# Stops what start.sh started.
+cd "$(dirname "$0")"
+RUN_DIR=${RUN_DIR:-/tmp/melnotor-run}
+[ -f "$RUN_DIR/web.pid" ] && kill "$(cat "$RUN_DIR/web.pid")" 2>/dev/null && rm -f "$RUN_DIR/web.pid"
+bash stubs/SqlServerStandIn/stop-db.sh "$RUN_DIR/pg"
+exit 0
