@@ -272,7 +272,7 @@ select @AllowSession AllowSession,@Instances Instances,@InstancesExists Instance
             ArrayList parameters = JsonConvert.DeserializeObject<ArrayList>(param);
             PACT.DBHandler.DBHandler DBHandler = new PACT.DBHandler.DBHandler();
             DataSet ds = DBHandler.GetAccessRights(Convert.ToInt32(parameters[0]), Convert.ToInt32(parameters[6]), parameters[1].ToString(), parameters[2].ToString(), "", parameters[4].ToString(), parameters[5].ToString(), out dbError);
-            return GetResponse(new d<DataSet, string, int>(ds, "", 0));
+            return GetResponse(new Tuple<DataSet, string, int>(ds, "", 0));
         }
 
         [System.Web.Http.HttpGet]

@@ -14,7 +14,6 @@ using PACT.DBHandler;
 using PACT.MODEL;
 using MelnoTor._0.Auth;
 using Newtonsoft.Json;
-using PACT.NOTIFICATIONS;
 using System.Configuration;
 
 namespace MelnoTor._0.Controllers

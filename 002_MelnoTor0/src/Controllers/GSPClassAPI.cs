@@ -6,14 +6,12 @@ using System.Net;
 using System.Text;
 using PACT.COMMON;
 using PACT.VIEWMODEL;
-using PACT.HOME;
 using System.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using Newtonsoft.Json;
 using System.Web;
-using PACT.SERVICES.EINVOICE;
 #endregion
 namespace MelnoTor._0.Controllers
 {

@@ -1,7 +1,6 @@
 using PACT.COMMON;
 using PACT.DBHandler;
 using PACT.MODEL;
-using PACTServices.Common.REST;
 
 using System;
 using System.Collections;

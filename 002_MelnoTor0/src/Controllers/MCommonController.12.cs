@@ -13,7 +13,6 @@ using System.Data.OleDb;
 using System.Web.UI.WebControls;
 using PACT.COMMON;
 using PACT.VIEWMODEL;
-using PACT.NETCORE.WEBAPP.Workflowappmodel;
 using PACT.MODEL;
 using MelnoTor._0.Controllers;
 

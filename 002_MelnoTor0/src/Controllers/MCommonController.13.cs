@@ -30,7 +30,7 @@ namespace MelnoTor._0.Controllers
     /// Web API controller holding shared helpers; the method below builds the link payload from a
     /// document screen.
     /// </summary>
-    public class MCommonController : ApiController
+    public partial class MCommonController : ApiController
     {
           /// <summary>
           /// Returns four lists in fixed order: [0] header row, [1] custom tab row, [2] grid rows,

@@ -11,7 +11,7 @@ namespace MelnoTor._0.Controllers
     using System.Net;
     using System.Net.Http;
     using System.Web.Http;
-    public class MCommonController : ApiController
+    public partial class MCommonController : ApiController
     {
         public List<List<Dictionary<string, string>>> GetDocumentCheckedData(AddEditDocumentViewModel model, bool IsOffline)
         {

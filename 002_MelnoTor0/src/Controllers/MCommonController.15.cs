@@ -11,8 +11,6 @@ using PACT.DBHandler;
 using PACT.VIEWMODEL;
 using PACT.VIEWMODEL.Base;
 using PACT.VIEWMODEL.Reports;
-using MelnoTor._0.Service.Migration;
-using MelnoTor._0.Service.Navigation.Menu;
 using Newtonsoft.Json;
 
 namespace MelnoTor._0.Controllers

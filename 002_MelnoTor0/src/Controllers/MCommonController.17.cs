@@ -1,5 +1,4 @@
 using PACT.COMMON;
-using PACT.COMMON.REVENUREPORTS;
 using PACT.DBHandler;
 using PACT.VIEWMODEL;
 using System;

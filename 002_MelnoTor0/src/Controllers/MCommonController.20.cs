@@ -11,7 +11,6 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using PACT.COMMON;
-using PACT.COMMON.REVENUREPORTS;
 using PACT.DBHandler;
 using PACT.MODEL;
 using Newtonsoft.Json;

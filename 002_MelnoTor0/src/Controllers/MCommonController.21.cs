@@ -15,7 +15,6 @@ using PACT.VIEWMODEL;
 using System.Configuration;
 using System.Net;
 using PACT.VIEWMODEL.Common;
-using System.Web.Http.Cors;
 
 namespace MelnoTor._0.Controllers
 {

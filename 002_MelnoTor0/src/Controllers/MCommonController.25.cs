@@ -12,7 +12,6 @@ using PACT.COMMON;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Newtonsoft.Json;
 using PACT.VIEWMODEL;
 using PACT.VIEWMODEL.Reports;

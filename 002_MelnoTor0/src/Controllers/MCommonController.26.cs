@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace MelnoTor._0.Controllers
 {
-    public class MCommonController : ApiController
+    public partial class MCommonController : ApiController
     {
 
         [HttpGet]

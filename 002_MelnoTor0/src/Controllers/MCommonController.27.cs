@@ -13,7 +13,7 @@ using PACT.VIEWMODEL;
 using System.Collections.ObjectModel;
 namespace MelnoTor._0.Controllers
 {
-    public class MCommonController : ApiController
+    public partial class MCommonController : ApiController
     {
         #region Activities
         [HttpGet]

@@ -20,8 +20,6 @@ using PACT.VIEWMODEL.ControllerViewModels.Finance;
 using PACT.VIEWMODEL.Financial;
 using PACT.VIEWMODEL.GlobalMasters;
 using System.Web.Http.Controllers;
-using PACT.Services;
-using System.Web.Http.Cors;
 using System.Xml.Serialization;
 namespace MelnoTor._0.Controllers
 {

@@ -17,14 +17,13 @@ using PACT.VIEWMODEL.Inventory;
 using PACT.VIEWMODEL.Inventory.Material;
 using PACT.VIEWMODEL.Reports;
 using Newtonsoft.Json;
-using PACT.MODEL.Common;
 
 namespace MelnoTor._0.Controllers
 {
     /// <summary>
     /// Common Controller for Rest Service Application
     /// </summary>
-    public class MCommonController : ApiController
+    public partial class MCommonController : ApiController
     {
         #region GetLeavesVacationExists
 

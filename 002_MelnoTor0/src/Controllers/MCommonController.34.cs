@@ -261,10 +261,6 @@ namespace MelnoTor._0.Controllers
                  return Request.CreateResponse(System.Net.HttpStatusCode.OK, "No UOM Found");
              }
          }
-         public class clsGetInvBarCodeProductDetails
-         {
-             public string Invarray { get; set; }
-         }
          [HttpPost]
          public HttpResponseMessage GetAllInvBarCodeProductDetails([FromBody] clsGetInvBarCodeProductDetails Referencearray)
          {

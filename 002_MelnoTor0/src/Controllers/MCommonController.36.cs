@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Configuration;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 using System.Text;
 using System.Xml;
 using System.Net.Mail;

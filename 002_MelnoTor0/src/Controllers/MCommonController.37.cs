@@ -12,6 +12,7 @@ using System.Globalization;
 
 using MelnoTor._0.Common;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 
 namespace MelnoTor._0.Controllers
 {
@@ -577,7 +578,7 @@ namespace MelnoTor._0.Controllers
                                             if (nProductID > 0 && objMst.lstColumn[i].SysColumnName == "SellingRate")
                                                 sTemp = "";
                                             else
-                                                sbMst.Append(objMst.lstColumn[i].SysColumnName + "=" + FormatSqlNumber(objMst.lstColumn[i].ActualValue) + ",");
+                                                sbMst.Append(objMst.lstColumn[i].SysColumnName + "=" + FormatSqlValue(objMst.lstColumn[i].ActualValue) + ",");
                                         }
                                     }
                                     if (nModuleID == 7)
@@ -1267,7 +1268,7 @@ namespace MelnoTor._0.Controllers
             return (value ?? "").Replace("'", "''");
         }
 
-        private static string FormatSqlNumber(string value)
+        private static string FormatSqlValue(string value)
         {
             decimal number;
             if (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))

@@ -3,6 +3,7 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using MelnoTor._0.Common;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -657,7 +658,7 @@ namespace MelnoTor._0.Controllers
                                     }
                                     foreach (XmlNode xmlBodyRow in ByXml)
                                     {
-                                        foreach (DocDef DC in DD.lstColumn)
+                                        foreach (DocDefinitionList DC in DD.lstColumn)
                                         {
                                             if (DC.ActualValue == "")
                                             {
@@ -1366,7 +1367,7 @@ namespace MelnoTor._0.Controllers
                                         {
                                             if (DD[0, "dcAlpha" + k] != null)
                                             {
-                                                DocumentXML.Append("dcAlpha" + k + "" + "='" + GetValidXml(DD[0, "dcAlpha" + k].ActualValue) + "', ");
+                                                DocumentXML.Append("dcAlpha" + k + "" + "='" + GetValidXml(DD[0, "dcAlpha" + k].ActualValue).Replace("'", "''") + "', ");
                                             }
                                         }
                                         DocumentXML.Append("\" ></Alpha>");

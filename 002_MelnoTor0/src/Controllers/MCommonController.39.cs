@@ -1,5 +1,6 @@
 using MelnoTor._0.Common;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1034,7 +1035,7 @@ namespace MelnoTor._0.Controllers
                                         {
                                             if (objdoc[0, "dcAlpha" + k] != null)
                                             {
-                                                strAccountsXML.Append("dcAlpha" + k + "='" + GetValidXml(objdoc[0, "dcAlpha" + k].ActualValue) + "', ");
+                                                strAccountsXML.Append("dcAlpha" + k + "='" + GetValidXml(objdoc[0, "dcAlpha" + k].ActualValue).Replace("'", "''") + "', ");
                                             }
                                         }
                                         strAccountsXML.Append("\" ></Alpha>");

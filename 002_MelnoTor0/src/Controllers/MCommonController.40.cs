@@ -1,5 +1,6 @@
 using MelnoTor._0.Common;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 using System.Web.Http;
 using System;
 using System.Collections;

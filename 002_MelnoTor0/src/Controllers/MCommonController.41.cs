@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using MelnoTor._0.Models;
+using General = MelnoTor._0.Models.General;
 using System.Configuration;
 using MelnoTor._0.Common;
 using System.Collections;

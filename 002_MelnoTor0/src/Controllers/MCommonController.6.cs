@@ -12,8 +12,6 @@ namespace MelnoTor._0.Controllers
     using System.Web;
     using Newtonsoft.Json;
     using System.Web.Http;
-    using MelnoTor._0.Helper;
-    using Helpers;
 
     public partial class MCommonController : ApiController
     {

@@ -6,8 +6,6 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json;
-using MelnoTor._0.Classes;
-using System.Web.Http.Cors;
 using System.Data.SqlClient;
 using System.Web.SessionState;
 using PACT.VIEWMODEL;

@@ -14,7 +14,6 @@ using PACT.MODEL;
 using PACT.VIEWMODEL;
 using PACT.VIEWMODEL.Reports;
 using System.Configuration;
-using PACT.Service;
 using PACT.COMMON.PRINT;
 using PACT.DBHandler;
 using System.Collections.Concurrent;

@@ -12,7 +12,6 @@ using PACT.COMMON;
 using PACT.DBHandler;
 using PACT.MODEL;
 using PACT.VIEWMODEL;
-using PACT.NOTIFICATIONS;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Web.Security;

@@ -13,10 +13,7 @@ using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
-using PACT.SERVICE;
-using static MelnoTor._0.Utils.GenericFunctions;
 using System.Net.Http.Formatting;
-using static MelnoTor._0.Utils.GenericDictionaries;
 
 namespace MelnoTor._0.Controllers
 {

@@ -15,16 +15,12 @@ using System.Web.Http;
 using System.Web.Security;
 using Newtonsoft.Json;
 using MelnoTor._0.Auth;
-using MelnoTor._0.Const;
 using MelnoTor._0.Models;
 using PACT.COMMON;
 using PACT.COMMON.PRINT;
 using PACT.DBHandler;
 using PACT.MODEL;
-using PACT.NOTIFICATIONS;
-using PACT.PERMISSIONS;
 using PACT.VIEWMODEL.Base;
-using PSP_MS.DbHandle;
 using static System.Boolean;
 using static System.String;
 using Task = System.Threading.Tasks.Task;
@@ -32,7 +28,7 @@ using Task = System.Threading.Tasks.Task;
 namespace MelnoTor._0.Controllers
 {
     [JwtAuthentication]
-    public class ReportController : BaseController
+    public partial class ReportController : BaseController
     {
         #region INV
         [HttpGet]

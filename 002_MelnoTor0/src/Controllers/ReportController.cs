@@ -11,9 +11,7 @@ using System.Web.Http;
 using PACT.COMMON;
 using PACT.DBHandler;
 using PACT.MODEL;
-using PACT.Service;
 using MelnoTor._0.Auth;
-using MelnoTor._0.Helpers;
 using MelnoTor._0.Models;
 
 namespace MelnoTor._0.Controllers

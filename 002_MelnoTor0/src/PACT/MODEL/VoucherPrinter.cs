@@ -1,0 +1,10 @@
+namespace PACT.MODEL
+{
+    /// <summary>
+    /// The desktop voucher printer; the web code only declares a variable of this type
+    /// (ReportController.4 VoucherExport_PDF) and exports through VoucherExport_PDF.
+    /// </summary>
+    public class VoucherPrinter
+    {
+    }
+}
