@@ -155,11 +155,11 @@ namespace MelnoTor._0.Controllers
             DBHandler DBH = new DBHandler();
 
             if (CostCenterID == 2)
-            { Msg = DBH.MoveAccount(SessionManager.CompanyIndex, parameters, out ret); }
+            { Msg = DBH.MoveAccount(SessionManager.CompanyIndex, parameters, ref ret); }
             if (CostCenterID == 3)
-            { Msg = DBH.MoveProduct(SessionManager.CompanyIndex, parameters, out ret); }
+            { Msg = DBH.MoveProduct(SessionManager.CompanyIndex, parameters, ref ret); }
             if (CostCenterID == 50051)
-            { Msg = DBH.MoveCostCenter(SessionManager.CompanyIndex, parameters, out ret); }
+            { Msg = DBH.MoveCostCenter(SessionManager.CompanyIndex, parameters, ref ret); }
 
             Logger.InfoLog("Move Costcenter:: Success: DBH.CostCenterID " + CostCenterID);
 

@@ -49,7 +49,7 @@ namespace MelnoTor._0.Controllers
                 prmArr.Add(LanguageID);
 
             DBHandler handler = new DBHandler();
-                DataSet ds= handler.GetCostCenterNodeID(SessionManager.CompanyIndex,prmArr,ref Nodeid);
+                DataSet ds= handler.GetCostCenterNodeID(SessionManager.CompanyIndex,prmArr,out Nodeid);
                 Logger.InfoLog("Contracts::Exiting GetCostCenterNodeID");
                 return GetDataSetResponse(ds, null);
             }

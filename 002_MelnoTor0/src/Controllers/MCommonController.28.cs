@@ -15,10 +15,6 @@ using System.Text.RegularExpressions;
 using PACT.DBHandler;
 using System.Security.Cryptography;
 using PACT.VIEWMODEL.Base;
-using PACT.VIEWMODEL.ControllerViewModels;
-using PACT.VIEWMODEL.ControllerViewModels.Finance;
-using PACT.VIEWMODEL.Financial;
-using PACT.VIEWMODEL.GlobalMasters;
 using System.Web.Http.Controllers;
 using System.Xml.Serialization;
 namespace MelnoTor._0.Controllers

@@ -9,12 +9,8 @@ using PACT.COMMON;
 using PACT.DBHandler;
 using PACT.MODEL;
 using PACT.VIEWMODEL;
-using PACT.VIEWMODEL.Administration;
 using PACT.VIEWMODEL.Base;
 using PACT.VIEWMODEL.Common;
-using PACT.VIEWMODEL.HR;
-using PACT.VIEWMODEL.Inventory;
-using PACT.VIEWMODEL.Inventory.Material;
 using PACT.VIEWMODEL.Reports;
 using Newtonsoft.Json;
 

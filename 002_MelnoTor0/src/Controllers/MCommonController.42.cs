@@ -1,6 +1,5 @@
 using PACT.DBHandler;
 using PACT.MODEL;
-using PACT.VIEWMODEL.ViewModel;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web;

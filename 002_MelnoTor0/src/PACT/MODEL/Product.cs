@@ -36,6 +36,7 @@ namespace PACT.MODEL
         public string StaticFieldsQuery { get; set; }
         public string QuickStaticFieldsQuery { get; set; }
         public string GUID { get; set; }
+        public string AttachmetsXML { get; set; }
         public string Address1 { get; set; }
         public string Address2 { get; set; }
         public string Address3 { get; set; }
@@ -90,6 +91,7 @@ namespace PACT.MODEL
             param.Add(false);
             param.Add(SessionManager.CompanyGUID);
             param.Add(string.IsNullOrEmpty(GUID) ? Guid.NewGuid().ToString() : GUID);
+            param.Add(AttachmetsXML ?? "");
             param.Add(SessionManager.UserName);
             param.Add(0);
             param.Add(SessionManager.RoleID);
