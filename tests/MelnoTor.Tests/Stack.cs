@@ -2,6 +2,10 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace MelnoTor.Tests
 {
@@ -14,12 +18,12 @@ namespace MelnoTor.Tests
         public const string BaseUrl = "http://127.0.0.1:58080/";
         public const string Company = "Data Source=127.0.0.1,51433;Initial Catalog=PACT2C1;User ID=pact;Password=pact";
 
-        public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl) };
+        public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
 
         /// <summary>Runs PostgreSQL text (test data: the procedures a test calls) in the company database.</summary>
-        public static void Sql(string text)
+        public static void Sql(string text, string catalog = "PACT2C1")
         {
-            using (SqlConnection connection = new SqlConnection(Company))
+            using (SqlConnection connection = new SqlConnection(Company.Replace("PACT2C1", catalog)))
             {
                 connection.Open();
                 new SqlCommand(text, connection).ExecuteNonQuery();
@@ -34,6 +38,48 @@ namespace MelnoTor.Tests
                 new SqlDataAdapter(text, connection).Fill(table);
             }
             return table;
+        }
+
+        /// <summary>A sign-in token as PactRequestTokenController hands it out: "UserName,CompanyIndex,RoleID".</summary>
+        public static string Token(string user = "admin", int company = 1, int role = 1)
+        {
+            return MelnoTor._0.Auth.JwtAuthManager.GenerateJWTToken(user + "," + company + "," + role, 5);
+        }
+
+        public static HttpResponseMessage Send(HttpMethod method, string path, object body = null, string token = "")
+        {
+            HttpRequestMessage request = new HttpRequestMessage(method, path);
+            if (token != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token == "" ? Token() : token);
+            if (body != null)
+                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return Http.SendAsync(request).Result;
+        }
+
+        /// <summary>GET with a good token (or the one given; null sends none).</summary>
+        public static HttpResponseMessage Get(string path, string token = "")
+        {
+            return Send(HttpMethod.Get, path, null, token);
+        }
+
+        /// <summary>POST of a JSON body (an object is serialised, a string is sent as it is).</summary>
+        public static HttpResponseMessage Post(string path, object body, string token = "")
+        {
+            return Send(HttpMethod.Post, path, body, token);
+        }
+
+        public static JToken Json(HttpResponseMessage response)
+        {
+            string text = response.Content.ReadAsStringAsync().Result;
+            if (!response.IsSuccessStatusCode)
+                throw new Exception((int)response.StatusCode + " " + text);
+            return JToken.Parse(text);
+        }
+
+        /// <summary>The rows of table n of a DataSetJson answer (BaseController.GetDataSetResponse).</summary>
+        public static JArray Rows(HttpResponseMessage response, int table = 0)
+        {
+            return (JArray)Json(response)["Tables"][table];
         }
     }
 }
