@@ -30,6 +30,17 @@ namespace MelnoTor.Tests
             }
         }
 
+        /// <summary>
+        /// Creates a stored procedure in the company database (test data): its IN parameters in the order the caller
+        /// sends them, then the result sets that `body` opens (rs1..rs4) and the return value ("RETURN_VALUE").
+        /// </summary>
+        public static void Proc(string name, string parameters, string body, string catalog = "PACT2C1")
+        {
+            Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(" + (parameters == "" ? "" : parameters + ", ")
+                + "OUT rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor, OUT \"RETURN_VALUE\" int) LANGUAGE plpgsql AS $$ BEGIN "
+                + body + " END $$", catalog);
+        }
+
         public static DataTable Query(string text)
         {
             DataTable table = new DataTable();
