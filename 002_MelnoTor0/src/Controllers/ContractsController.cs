@@ -32,10 +32,10 @@ namespace MelnoTor._0.Controllers
         }
         [HttpGet]
 
-        public HttpResponseMessage GetCostCenterNodeID(int UserID,int RoleID,int LanguageID, string CompanyGUID, string CostCenterName, string CostCenterID, out long Nodeid)
+        public HttpResponseMessage GetCostCenterNodeID(int UserID,int RoleID,int LanguageID, string CompanyGUID, string CostCenterName, string CostCenterID)
         {
             Logger.InfoLog("Contracts::Entering GetCostCenterNodeID");
-            Nodeid = 0;
+            long Nodeid = 0;
             try
             {              
                 ArrayList prmArr = new ArrayList();
