@@ -21,10 +21,10 @@ namespace MelnoTor.Tests
 DELETE FROM ren_contract WHERE contractid BETWEEN 9500 AND 9599;
 CREATE TABLE IF NOT EXISTS ren_units(unitid bigint, name text, postincome int);
 DELETE FROM ren_units WHERE unitid BETWEEN 9300 AND 9399;
-INSERT INTO ren_units VALUES (9301, 'RT Unit 1', 1), (9302, 'RT Unit 2', 0);
+INSERT INTO ren_units(unitid, name, postincome) VALUES (9301, 'RT Unit 1', 1), (9302, 'RT Unit 2', 0);
 CREATE TABLE IF NOT EXISTS com_cc50010(nodeid bigint, name text);
 DELETE FROM com_cc50010 WHERE nodeid BETWEEN 9300 AND 9399;
-INSERT INTO com_cc50010 VALUES (9391, 'RT Unit 1');
+INSERT INTO com_cc50010(nodeid, name) VALUES (9391, 'RT Unit 1');
 CREATE TABLE IF NOT EXISTS ""REN_Tenant""(tenantid bigint, accountid bigint);
 DELETE FROM ""REN_Tenant"" WHERE tenantid = 9401;
 INSERT INTO ""REN_Tenant"" VALUES (9401, 2941);
@@ -33,26 +33,26 @@ DELETE FROM ren_quotation WHERE quotationid = 12901;
 INSERT INTO ren_quotation VALUES (12901, 'RTQ', 4);
 CREATE TABLE IF NOT EXISTS acc_docdetails(voucherno text, amount float);
 DELETE FROM acc_docdetails WHERE voucherno = 'RT-RCT-1';
-INSERT INTO acc_docdetails VALUES ('RT-RCT-1', 1200.5), ('RT-RCT-1', 300);
+INSERT INTO acc_docdetails(voucherno, amount) VALUES ('RT-RCT-1', 1200.5), ('RT-RCT-1', 300);
 CREATE TABLE IF NOT EXISTS adm_features(featureid int, name text, isenabled int);
 DELETE FROM adm_features WHERE featureid = 95;
 INSERT INTO adm_features(featureid, name) VALUES (95, 'Contract');
 CREATE TABLE IF NOT EXISTS acc_accounts(accountid bigint, accountname text);
 DELETE FROM acc_accounts WHERE accountid = 2941;
-INSERT INTO acc_accounts VALUES (2941, 'RT Tenant account');");
+INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant account');");
         }
 
         [Fact]
         public void Units()
         {
-            Echo.Get(Api("GetUnitDetails?UserID=1&RoleID=2&LanguageID=3&UnitID=9301"), "spREN_GetUnitDetails", "9301|1|3|2");
-            Echo.Save(Api("SaveUnits?" + Session), "spREN_SaveUnits", "9301|9201|0|False|U1|Unit 1||1||||||||g|" + Sent,
+            CrmEcho.Get(Api("GetUnitDetails?UserID=1&RoleID=2&LanguageID=3&UnitID=9301"), "spREN_GetUnitDetails", "9301|1|3|2");
+            CrmEcho.Save(Api("SaveUnits?" + Session), "spREN_SaveUnits", "9301|9201|0|False|U1|Unit 1||1||||||||g|" + Sent,
                 new { UnitID = 9301, PropertyID = 9201, Code = "U1", Name = "Unit 1", StatusID = 1, GUID = "g" });
-            Echo.Save(Api("QuickUpdateUnit?" + Session), "spREN_QuickUpdateUnit", "9301|2|Rent=5|" + Sent,
+            CrmEcho.Save(Api("QuickUpdateUnit?" + Session), "spREN_QuickUpdateUnit", "9301|2|Rent=5|" + Sent,
                 new { UnitID = 9301, StatusID = 2, StaticFieldsQuery = "Rent=5" });
-            Echo.Save(Api("SaveUnitRate?" + Session), "spCOM_SetAddressQuick", "9301|4|<Map/>|ren|1|3",
+            CrmEcho.Save(Api("SaveUnitRate?" + Session), "spCOM_SetAddressQuick", "9301|4|<Map/>|ren|1|3",
                 new { AccountID = 9301, WID = 4, CCMapXML = "<Map/>" });
-            Echo.Save(Api("DeleteUnit?UserID=1&RoleID=2&LanguageID=3&id=9301"), "spREN_DeleteUnit", "9301|1|2|3");
+            CrmEcho.Save(Api("DeleteUnit?UserID=1&RoleID=2&LanguageID=3&id=9301"), "spREN_DeleteUnit", "9301|1|2|3");
             var rows = Stack.Rows(Stack.Get(Api("GetUnitNodeIDs?UserID=1&LanguageID=3&Units=9301,9302")));
             Assert.Equal(9391, (long)rows.Single()["nodeid"]);
         }
@@ -60,27 +60,27 @@ INSERT INTO acc_accounts VALUES (2941, 'RT Tenant account');");
         [Fact]
         public void PropertiesParticularsAndLandlordLocation()
         {
-            Echo.Get(Api("GetProperty?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201&ContractType=1"), "spREN_GetProperty", "9201|1|1|3");
-            Echo.Get(Api("GetEditProperty?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201"), "spREN_GetEditProperty", "9201|1|2|3");
-            Echo.Save(Api("SaveProperty?" + Session), "spREN_SaveProperty", "9201|0|False|P1|Tower||1||||||||g|" + Sent,
+            CrmEcho.Get(Api("GetProperty?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201&ContractType=1"), "spREN_GetProperty", "9201|1|1|3");
+            CrmEcho.Get(Api("GetEditProperty?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201"), "spREN_GetEditProperty", "9201|1|2|3");
+            CrmEcho.Save(Api("SaveProperty?" + Session), "spREN_SaveProperty", "9201|0|False|P1|Tower||1||||||||g|" + Sent,
                 new { PropertyID = 9201, Code = "P1", Name = "Tower", StatusID = 1, GUID = "g" });
-            Echo.Save(Api("DeleteProperty?UserID=1&PropertyID=9201"), "spREN_DeleteProperty", "9201|1");
-            Echo.Get(Api("GetParticularsScreenDetails?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201&CCID=95"), "spREN_GetParticularsScreenDetails", "95|9201|1|3");
-            Echo.Get(Api("GetParticularsDetails?UserID=1&LanguageID=3&UnitID=9301&PropertyID=9201&ContractStartDate=2026-01-01&ContractEndDate=2026-12-31"
+            CrmEcho.Save(Api("DeleteProperty?UserID=1&PropertyID=9201"), "spREN_DeleteProperty", "9201|1");
+            CrmEcho.Get(Api("GetParticularsScreenDetails?UserID=1&RoleID=2&LanguageID=3&PropertyID=9201&CCID=95"), "spREN_GetParticularsScreenDetails", "95|9201|1|3");
+            CrmEcho.Get(Api("GetParticularsDetails?UserID=1&LanguageID=3&UnitID=9301&PropertyID=9201&ContractStartDate=2026-01-01&ContractEndDate=2026-12-31"
                 + "&ContractType=1&contractID=9501&RenewRefID=0"), "spREN_GetParticularsDetails", "9301|9201|01/Jan/2026|1|31/Dec/2026|9501||0|1|3");
-            Echo.Get(Api("GetLandLordLocation?UserID=1&RoleID=2&LanguageID=3&LocationID=7&LandLordID=9601"), "spREN_GetLandLordLocation", "7|9601|1|3");
+            CrmEcho.Get(Api("GetLandLordLocation?UserID=1&RoleID=2&LanguageID=3&LocationID=7&LandLordID=9601"), "spREN_GetLandLordLocation", "7|9601|1|3");
         }
 
         [Fact]
         public void Tenants()
         {
-            Echo.Proc("spREN_GetTenantDetails", "9401|1|3|2");
+            CrmEcho.Proc("spREN_GetTenantDetails", "9401|1|3|2");
             var answer = Stack.Json(Stack.Get(Api("GetTenantDetails?UserID=1&RoleID=2&LangID=3&TenantID=9401")));
             Assert.Equal("9401|1|3|2", (string)answer["Tables"][0][0]["Got"]);
             Assert.Equal(9401, (long)answer["obj"]["TenantID"]);
-            Echo.Save(Api("SaveTenant?" + Session), "spREN_SaveTenant", "9401|0|False|T1|Ann||1||||||||g|" + Sent,
+            CrmEcho.Save(Api("SaveTenant?" + Session), "spREN_SaveTenant", "9401|0|False|T1|Ann||1||||||||g|" + Sent,
                 new { TenantID = 9401, Code = "T1", Name = "Ann", StatusID = 1, GUID = "g" });
-            Echo.Save(Api("DeleteTenant?UserID=1&RoleID=2&LanguageID=3&TenantID=9401"), "spREN_DeleteTenant", "9401|1|2|3");
+            CrmEcho.Save(Api("DeleteTenant?UserID=1&RoleID=2&LanguageID=3&TenantID=9401"), "spREN_DeleteTenant", "9401|1|2|3");
             Assert.Equal(2941, (long)Stack.Json(Stack.Get(Api("GetTenantAccount?UserID=1&LanguageID=3&TenantID=9401")))["RetValue"]);
         }
 
@@ -139,20 +139,20 @@ INSERT INTO acc_accounts VALUES (2941, 'RT Tenant account');");
         public void ContractActionsAndDetails()
         {
             string param = Uri.EscapeDataString(JsonConvert.SerializeObject(new object[] { 30, 10, 1, 2, 3, 4, 9501, "95", "2026-06-30", "Vacated", 5 }));
-            Echo.Save(Api("VacanctContract?" + Session + "&param=" + param), "spREN_VacanctContract", "30|10|1|2|3|4|9501|95|06/30/2026 00:00:00|Vacated|5|" + Sent, new { });
-            Echo.Save(Api("ApproveContractDocs?" + Session + "&CCID=95&IsApprove=true&RejRemarks=ok&ContractID=9501"), "spREN_ApproveContractDocs", "9501|95|True|ok|" + Sent);
-            Echo.Get(Api("GetRenewDetails?UserID=1&LanguageID=3&contractID=9501"), "spREN_GetRenewDetails", "9501|1|3");
-            Echo.Get(Api("GetContractBalance?UserID=1&RoleID=2&LanguageID=3&ContractID=9501&CCID=95"), "spREN_GetContractBalance", "9501|95|3");
-            Echo.Get(Api("GetHistory?UserID=1&LanguageID=3&ccid=95&ContractID=9501"), "spDOC_GetDocStatusHistory", "95|9501|False|1|3");
-            Echo.GetList("api/Rental", "GetContractsSchedules", "spREN_GetContractsSchedules", "9501|95");
-            Echo.GetList("api/Rental", "GetContractsUnitsinCase", "spREN_GetContractsUnitsinCase", "9401|1");
-            Echo.Get(Api("GetSubContracts?UserID=1&LanguageID=3&ContractID=9501"), "spREN_GetSubContracts", "9501|1|3");
-            Echo.Get(Api("GetPostingDetails?UserID=1&LanguageID=3&ConID=9501&CostCenterID=95&CallType=2&VatNode=4&invccid=40001&PropertyID=9201&UnitID=9301"
+            CrmEcho.Save(Api("VacanctContract?" + Session + "&param=" + param), "spREN_VacanctContract", "30|10|1|2|3|4|9501|95|06/30/2026 00:00:00|Vacated|5|" + Sent, new { });
+            CrmEcho.Save(Api("ApproveContractDocs?" + Session + "&CCID=95&IsApprove=true&RejRemarks=ok&ContractID=9501"), "spREN_ApproveContractDocs", "9501|95|True|ok|" + Sent);
+            CrmEcho.Get(Api("GetRenewDetails?UserID=1&LanguageID=3&contractID=9501"), "spREN_GetRenewDetails", "9501|1|3");
+            CrmEcho.Get(Api("GetContractBalance?UserID=1&RoleID=2&LanguageID=3&ContractID=9501&CCID=95"), "spREN_GetContractBalance", "9501|95|3");
+            CrmEcho.Get(Api("GetHistory?UserID=1&LanguageID=3&ccid=95&ContractID=9501"), "spDOC_GetDocStatusHistory", "95|9501|False|1|3");
+            CrmEcho.GetList("api/Rental", "GetContractsSchedules", "spREN_GetContractsSchedules", "9501|95");
+            CrmEcho.GetList("api/Rental", "GetContractsUnitsinCase", "spREN_GetContractsUnitsinCase", "9401|1");
+            CrmEcho.Get(Api("GetSubContracts?UserID=1&LanguageID=3&ContractID=9501"), "spREN_GetSubContracts", "9501|1|3");
+            CrmEcho.Get(Api("GetPostingDetails?UserID=1&LanguageID=3&ConID=9501&CostCenterID=95&CallType=2&VatNode=4&invccid=40001&PropertyID=9201&UnitID=9301"
                 + "&TenantID=9401&RentRecID=6&DepositLinkDimension=50010"), "spREN_GetPostingDetails", "95|9201|9301|9401|6|9501|2|4|50010|40001|1|3");
             var income = Stack.Rows(Stack.Get(Api("getPOstIntCome?UserID=1&LanguageID=3&units=9301,9302")));
             Assert.Equal("9301:1,9302:0", string.Join(",", income.OrderBy(r => (long)r["unitid"]).Select(r => r["unitid"] + ":" + r["postincome"])));
-            Echo.Save(Api("UnPostInvoice?UserID=1&UserName=ren&RoleID=2&LanguageID=3&ccid=40001&DocID=88&SchedID=6"), "spREN_UnPostInvoice", "40001|88|6|G1|ren|1|2|3");
-            Echo.Save(Api("SaveCompletionDate?UserID=1&LanguageID=3&xml=%3CU%2F%3E&complDate=2026-07-15&TCCNID=9501"), "spREN_SaveCompletionDate", "<U/>|15/Jul/2026|9501|1|3");
+            CrmEcho.Save(Api("UnPostInvoice?UserID=1&UserName=ren&RoleID=2&LanguageID=3&ccid=40001&DocID=88&SchedID=6"), "spREN_UnPostInvoice", "40001|88|6|G1|ren|1|2|3");
+            CrmEcho.Save(Api("SaveCompletionDate?UserID=1&LanguageID=3&xml=%3CU%2F%3E&complDate=2026-07-15&TCCNID=9501"), "spREN_SaveCompletionDate", "<U/>|15/Jul/2026|9501|1|3");
             Assert.Equal("Contract", (string)Stack.Json(Stack.Get(Api("GetCCName?UserID=1&LanguageID=3&CCID=95")))["Message"]);
         }
 
@@ -174,32 +174,32 @@ INSERT INTO acc_accounts VALUES (2941, 'RT Tenant account');");
         [Fact]
         public void Quotations()
         {
-            Echo.Get(Api("GetQuotationDetails?UserID=1&RoleID=2&LanguageID=3&ContractID=12901"), "spREN_GetQuotationDetails", "12901|2|1|3");
-            Echo.Save(Api("SaveQuotation?" + Session + "&validtill=&LinkedQuotationID=5"), "spREN_SaveQuotation",
+            CrmEcho.Get(Api("GetQuotationDetails?UserID=1&RoleID=2&LanguageID=3&ContractID=12901"), "spREN_GetQuotationDetails", "12901|2|1|3");
+            CrmEcho.Save(Api("SaveQuotation?" + Session + "&validtill=&LinkedQuotationID=5"), "spREN_SaveQuotation",
                 "12901|129|01/05/2026 00:00:00|01/10/2026 00:00:00|07/09/2026 00:00:00|9201|9301|9401|0|False|Q1|||1||||||||g|02/01/2026 00:00:00|5|" + Sent,
                 new { ContractID = 12901, CostCenterID = 129, ContractDate = "2026-01-05", StartDate = "2026-01-10", EndDate = "2026-07-09", PropertyID = 9201, UnitID = 9301, TenantID = 9401, Code = "Q1", StatusID = 1, GUID = "g", ExtndTill = "2026-02-01" });
-            Echo.Save(Api("DeleteQuotation?UserID=1&RoleID=2&LanguageID=3&ccid=129&id=12901"), "spREN_DeleteQuotation", "129|12901|1|2|3");
+            CrmEcho.Save(Api("DeleteQuotation?UserID=1&RoleID=2&LanguageID=3&ccid=129&id=12901"), "spREN_DeleteQuotation", "129|12901|1|2|3");
             Assert.Equal(12901, (long)Stack.Rows(Stack.Get(Api("GetQuotationID?UserID=1&LanguageID=3&Prefix=RTQ&number=4")))[0]["quotationid"]);
         }
 
         [Fact]
         public void Reservations()
         {
-            Echo.Save(Api("CancelReservation?" + Session + "&Contractid=9501&CancellationDate=2026-05-01&PaymentOption=Refund"), "spREN_CancelReservation",
+            CrmEcho.Save(Api("CancelReservation?" + Session + "&Contractid=9501&CancellationDate=2026-05-01&PaymentOption=Refund"), "spREN_CancelReservation",
                 "9501|05/01/2026 00:00:00|Refund|" + Sent, new { });
-            Echo.Save(Api("CloseReservation?" + Session + "&Contractid=9501&VacancyDate=2026-05-02"), "spREN_CloseReservation", "9501|05/02/2026 00:00:00|" + Sent, new { });
-            Echo.Save(Api("CancelClosedReservation?" + Session + "&ContractID=9501"), "spREN_CancelClosedReservation", "9501|G1|ren|1|3");
+            CrmEcho.Save(Api("CloseReservation?" + Session + "&Contractid=9501&VacancyDate=2026-05-02"), "spREN_CloseReservation", "9501|05/02/2026 00:00:00|" + Sent, new { });
+            CrmEcho.Save(Api("CancelClosedReservation?" + Session + "&ContractID=9501"), "spREN_CancelClosedReservation", "9501|G1|ren|1|3");
         }
 
         [Fact]
         public void PaymentsAccountsAndProfiles()
         {
-            Echo.Get(Api("GetPaymentScreenDef?UserID=1&LanguageID=3"), "spREN_GetPaymentScreenDef", "1|3");
-            Echo.Get(Api("GetPayTermsofProperty?UserID=1&LanguageID=3&where=a.NodeID%3D9201&cols=a.Name&join=x"), "spREN_GetPayTermsofProperty", "a.NodeID=9201|a.Name|x|1|3");
-            Echo.Get(Api("IsBillWiseAccount?UserID=1&LanguageID=3&AccountID=2941"), "spDOC_IsAccountBillWise", "2941|1|3");
+            CrmEcho.Get(Api("GetPaymentScreenDef?UserID=1&LanguageID=3"), "spREN_GetPaymentScreenDef", "1|3");
+            CrmEcho.Get(Api("GetPayTermsofProperty?UserID=1&LanguageID=3&where=a.NodeID%3D9201&cols=a.Name&join=x"), "spREN_GetPayTermsofProperty", "a.NodeID=9201|a.Name|x|1|3");
+            CrmEcho.Get(Api("IsBillWiseAccount?UserID=1&LanguageID=3&AccountID=2941"), "spDOC_IsAccountBillWise", "2941|1|3");
             Assert.Equal(1500.5, (double)Stack.Json(Stack.Get(Api("GetAmtByVoucherNo?UserID=1&LanguageID=3&VNO=RT-RCT-1"))));
             Assert.Equal("RT Tenant account", (string)Stack.Rows(Stack.Get(Api("GetAccountName?UserID=1&LanguageID=3&ACCOUNTID=2941")))[0]["accountname"]);
-            Echo.GetList("api/Rental", "getProfileBasedon", "spDOC_getProfileBasedon", "95|9201|1");
+            CrmEcho.GetList("api/Rental", "getProfileBasedon", "spDOC_getProfileBasedon", "95|9201");
         }
     }
 }
