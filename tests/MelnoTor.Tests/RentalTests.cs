@@ -118,7 +118,8 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant accoun
             var saved = Contract(new { CostCenterID = 95, ContractDate = "2025-12-20", StartDate = "2026-01-01", EndDate = "2026-12-31", TenantID = 9401, Code = "RT-1" });
             Assert.Equal("", (string)saved["Message"]);
             Assert.Equal(9501, (long)saved["RetValue"]);
-            Assert.Equal("RT-1|9401|Active by ren|2026-12-31", string.Join("|", Load()["SNO"], Load()["TenantID"], Load()["Status"], ((DateTime)Load()["EndDate"]).ToString("yyyy-MM-dd")));
+            var row = Load();
+            Assert.Equal("RT-1|9401|Active by ren|2026-12-31", string.Join("|", row["SNO"], row["TenantID"], row["Status"], ((DateTime)row["EndDate"]).ToString("yyyy-MM-dd")));
 
             string terminate = Api("TerminateContract?" + Session + "&param=") + Uri.EscapeDataString(JsonConvert.SerializeObject(new object[] { 77, 10, 0, 0, 0, 0, 9501, "95", "2026-06-30", "Moving out" }));
             Assert.Equal(77, (long)Stack.Json(Stack.Post(terminate, new { }))["RetValue"]);
