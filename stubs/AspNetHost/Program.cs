@@ -89,6 +89,17 @@ namespace AspNetHost
         }
     }
 
+    // ASP.NET's default request validation leaves headers alone (the front end sends rich text in headers);
+    // Mono's default checks them too, so the host puts ASP.NET's behaviour back.
+    public sealed class HeaderTolerantValidator : System.Web.Util.RequestValidator
+    {
+        protected override bool IsValidRequestString(HttpContext context, string value, System.Web.Util.RequestValidationSource source, string key, out int failureIndex)
+        {
+            failureIndex = 0;
+            return source == System.Web.Util.RequestValidationSource.Headers || base.IsValidRequestString(context, value, source, key, out failureIndex);
+        }
+    }
+
     // Lives in the application's AppDomain: owns the HttpListener and hands each request to ASP.NET.
     public sealed class Host : MarshalByRefObject, IRegisteredObject
     {
@@ -106,6 +117,7 @@ namespace AspNetHost
             ThreadPool.GetMinThreads(out workers, out io);
             ThreadPool.SetMinThreads(Math.Max(workers, 64), io); // handlers often block; don't queue behind them
             HostingEnvironment.RegisterObject(this);
+            System.Web.Util.RequestValidator.Current = new HeaderTolerantValidator();
             AppDomain.CurrentDomain.DomainUnload += (s, e) => Stop();
             new Thread(() => Listen(l)) { IsBackground = true, Name = "AspNetHost listener" }.Start();
         }
