@@ -80,5 +80,112 @@ namespace MelnoTor.Tests
             Assert.Equal(new[] { "Name", "Name", "Extra" }, names);
             Assert.Equal(new[] { "Name" }, Stack.Rows(Stack.Get("api/Common/GetScreenInfo?" + U + "&CostCenterID=50002")).Select(r => (string)r["CostCenterColName"]));
         }
+        [Fact]
+        public void CodesAutoSequenceSelectionBoxesAndNextPrevious()
+        {
+            Table(new[] {
+                new object[] { "Common/GetCodeData?CostCenter=50002&ParentID=1&DataXML=x&IsName=false&IsGroupCode=true", "spADM_GetCodeData", 6, "50002|1|x|-|False|1" },
+                new object[] { "Common/GetSelectionBoxData?UserID=4&ccid=50002&COlName=ccnid2", "spCOM_GetCostCenterSelectionBoxData", 4, "50002|ccnid2|4|1" },
+                new object[] { "Common/GetCostCenterSelectionBoxData?param=" + Q(50002, "Name", 4, 1), "spCOM_GetCostCenterSelectionBoxData", 4, "50002|Name|4|1" },
+                new object[] { "Common/GetNextPreviousRecords?param=" + Q(50002, 8, 1), "spCOM_GetNextPreviousRecords", 3, "50002|8|1" },
+            });
+            Stack.Sql("DROP PROCEDURE IF EXISTS \"spCOM_GetAutoSequence\"; CREATE PROCEDURE \"spCOM_GetAutoSequence\"(p1 text, p2 text, p3 text, p4 text, INOUT \"CodeGenerated\" text, "
+                + "OUT \"RETURN_VALUE\" int) LANGUAGE plpgsql AS $$ BEGIN \"CodeGenerated\" := 'Z-' || p1 || '-' || p2 || '-' || p3; \"RETURN_VALUE\" := 1; END $$");
+            Assert.Equal("Z-50002-s1-4", (string)Stack.Json(Stack.Get("api/Common/GetAutoSequence?" + U + "&CostCenter=50002&Code=&ScreenID=s1")));
+            Proc("spCOM_GetCostCenterSelectionBoxData", 4, "OPEN rs1 FOR SELECT 'No access' AS \"ErrorMessage\"; \"RETURN_VALUE\" := 1;");
+            Assert.Empty(Stack.Json(Stack.Get("api/Common/GetSelectionBoxData?UserID=4&ccid=50002&COlName=x")));
+        }
+
+        [Fact]
+        public void AttachmentsLandInTheUploadsFolder()
+        {
+            Proc("spADM_GetGlobalPreferences", 2, "OPEN rs1 FOR SELECT 'x' AS \"DBText\", '1' AS \"Value\" WHERE false; \"RETURN_VALUE\" := 1;");
+            string uploads = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/Uploads"));
+            string q = "?UserID=4&UserName=ann&RoleID=2&LangID=1";
+            string name = (string)Stack.Json(Stack.Post("api/Common/UploadAttachments" + q, new { guid = "data:application/pdf;base64," + Convert.ToBase64String(new byte[] { 37, 80, 68, 70 }), ChkType = "pdf" }));
+            Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(Path.Combine(uploads, name)));
+            string png = (string)Stack.Json(Stack.Post("api/Common/UploadAttachments" + q, new { guid = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==", ChkType = "png" }));
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(uploads, png)).Take(4));
+            Echo("spCOM_SetCostCenterNodeFiles", 7);
+            Assert.Equal("50002|8|1|" + name + "|ann|2|1", A(Stack.Get("api/Common/SetCostCenterNodeFiles?CompanyGUID=1&UserName=ann&RoleID=2&LanguageID=1&guid=" + name + "&param=" + Q(50002, 8))));
+        }
+
+        [Fact]
+        public void UploadOutsideTheUploadsFolderIsRefused()
+        {
+            string escaped = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/up_out"));
+            var r = Stack.Post("api/Common/UploadAttachments?UserID=4&UserName=ann&RoleID=2&LangID=1", new { guid = Convert.ToBase64String(new byte[] { 1, 2 }), ChkType = "/../../up_out/pdf" });
+            Assert.False(r.IsSuccessStatusCode);
+            Assert.False(Directory.Exists(escaped));
+        }
+
+        [Fact]
+        public void QuickAddressBulkEditApprovalsAndDimensionLock()
+        {
+            Echo("spCOM_SetAddressQuick", 2, "ErrorMessage");
+            Assert.Equal("65|Main St#7", A(Stack.Post("api/Common/SetAddressQuick", new { al = "[65,\"Main St\"]" })));
+            Table(new[] {
+                new object[] { "Common/BulkEditDetals?" + U + "&UserName=ann&CallType=1&ID=3&CostCenterID=50002", "spADM_BulkEditDetals", 11, "1|3|50002|||||ann|4|2|1" },
+                new object[] { "Common/BulkEditDetals_7?" + U + "&UserName=ann&CallType=2&ID=3&CostCenterID=50002&ProfileName=p&FieldXML=f&FilterXML=&Options=o", "spADM_BulkEditDetals", 11, "2|3|50002|p|f||o|ann|4|2|1" },
+                new object[] { "Common/BulkApprovals?" + U + "&UserName=ann&CostCenterID=40001&isInv=true&Remarks=r&DocInfo=d&Status=369&AppRejDate=2026-03-04", "spDOC_BulkApprovals", 10, "40001|True|r|d|369|03/04/2026 00:00:00|ann|4|2|1" },
+                new object[] { "Common/SetDimensionWiseLockData?" + U + "&UserName=ann&Mode=1&XML=" + Uri.EscapeDataString("\"<X/>\""), "spADM_SetDimensionWiseLockData", 6, "1|<X/>|ann|4|2|1" },
+            });
+            Assert.Equal(7, (int)Stack.Json(Stack.Get("api/Common/BulkEditDetals_7?" + U + "&UserName=ann&CallType=2&ID=3&CostCenterID=50002&ProfileName=&FieldXML=&FilterXML=&Options="))["obj"]);
+        }
+
+        [Fact]
+        public void WorkflowBudgetDenominationsAndProductPrices()
+        {
+            Table(new[] {
+                new object[] { "Common/GetWorkFlowScreenDetails?param=" + Q(40001, 1), "spCOM_GetWorkFlowScreenDetails", 2, "40001|1" },
+                new object[] { "Common/GetBudgetScreenDetails?param=" + Q(3, 1), "spCOM_GetBudgetScreenDetails", 2, "3|1" },
+                new object[] { "Common/GetDenominationDetails?param=" + Q(2, 4, 1), "spCOM_GetDenominationDetails", 3, "2|4|1" },
+                new object[] { "Common/GetDataSet_SP?spName=spCOM_GetBudgetScreenDetails&param=" + Q(5, 6), "spCOM_GetBudgetScreenDetails", 2, "5|6" },
+            });
+            Echo("spCOM_SaveBudgetScreenDetails", 2, "ErrorMessage");
+            Assert.Equal("3|<B/>#7", A(Stack.Post("api/Common/SaveBudgetScreenDetails", new { p1 = "[3,\"<B/>\"]" })));
+            Echo("spCOM_GetProductPrices", 2);
+            Assert.Equal("11|2026", A(Stack.Post("api/Common/GetProductPrices", new { p1 = "[11,2026]" })));
+        }
+
+        [Fact]
+        public void QueriesGetDataSetGetDataTableAndExecute()
+        {
+            Stack.Sql("CREATE TABLE IF NOT EXISTS inv_bindetails(binid int, quantity numeric, vouchertype numeric, boe int, isqtyignored int); DELETE FROM inv_bindetails WHERE boe = 9071;"
+                + "INSERT INTO inv_bindetails VALUES (1, 5, 1, 9071, 0), (1, 2, -1, 9071, 0), (2, 4, 1, 9071, 1);"
+                + "CREATE OR REPLACE FUNCTION isnull(numeric, numeric) RETURNS numeric LANGUAGE sql AS 'SELECT coalesce($1, $2)'");
+            Assert.Equal(4m, (decimal)Stack.Rows(Stack.Get("api/Common/GetDataSet?UserID=4&LangID=1&strQuery=" + Q2("select sum(quantity) as q from inv_bindetails where boe = 9071 and cast(binid as text) like '~2~'")))[0]["q"]);
+            string p1 = Q("", "", 9071, 7, "", "", "False", 50010, "True", "False");
+            var t = Stack.Json(Stack.Get("api/Common/GetDataTable?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1));
+            Assert.Equal(3m, (decimal)t[0]["quantity"]);
+            Assert.Equal(3m, (decimal)Stack.Rows(Stack.Get("api/Common/GetDataSet?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1))[0]["quantity"]);
+            Assert.Equal("-1", (string)Stack.Json(Stack.Post("api/Common/ExecuteQuery_ReturnString?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1, "")));
+        }
+
+        [Fact]
+        public void ProductDetailsShelfLifeAverageRateLinkedReferenceAndTaskStatus()
+        {
+            foreach (var sp in new[] { "spDOC_GetProductTypeDetails:26", "spDOC_GetpDOCProductDetails:12", "spDOC_GetReconcileAvgRate:6", "spCOM_GetReferenceData:8" })
+            {
+                int n = int.Parse(sp.Split(':')[1]);
+                Proc(sp.Split(':')[0], n, "OPEN rs1 FOR SELECT array_to_string(ARRAY[" + string.Join(",", Enumerable.Range(1, n).Select(i => "p" + i)) + "]::text[],'|','-') AS \"Args\"; OPEN rs2 FOR SELECT 1 AS b; \"RETURN_VALUE\" := 1;");
+            }
+            Assert.StartsWith("7||3|<XML></XML>|50002|02/Mar/2026|0|1|True|0|4|2|1|False|True|",
+                A(Stack.Get("api/Common/GetProductTypeDetails?" + U + "&CostCenterID=50002&ProductID=7&date=2026-03-02&UOMID=3&costCenterid=50002&ccwhere=&CalcAvg=true&PWLastPRate=true&LastPCost=false&LastPRate=false&QOH=true&BalQOH=false&HOLDQTY=false&CommittedQTY=false&RESERVEQTY=false")));
+            Assert.StartsWith("7,8|1|cc|0|", A(Stack.Get("api/Common/GetProductDetails?" + U + "&ProductIDs=7,8&cc=cc")));
+            Assert.Equal("7,8|02/Mar/2026|0|False|4|1", A(Stack.Get("api/Common/GetReconcileAvgRate?" + U + "&Products=7,8&date=2026-03-02")));
+            Assert.StartsWith("12|50002|8|", A(Stack.Get("api/Common/GetLinkReferenceData?LanguageID=1&CostCenterColId=12&ccid=50002&NodeId=8")));
+            Stack.Sql("CREATE TABLE IF NOT EXISTS inv_product(productid int); ALTER TABLE inv_product ADD COLUMN IF NOT EXISTS shelflife int; DELETE FROM inv_product WHERE productid = 9071; INSERT INTO inv_product(productid, shelflife) VALUES (9071, 30)");
+            Assert.Equal("30", (string)Stack.Json(Stack.Get("api/Common/GetProductShelfLife?" + U + "&ProductID=9071"))["RetValue"]);
+            Proc("spPRJ_SettaskStatus", 9, "OPEN rs1 FOR SELECT p2 || ' ' || p3 || ' by ' || p6 AS \"ErrorMessage\"; \"RETURN_VALUE\" := 44;");
+            var task = Stack.Json(Stack.Post("api/Common/SettaskStatus?" + U + "&Costcenterid=95&UserName=ann&NodeID=8&Mode=Done&ProgressXml=x&dt=2026-03-02&NID=0", ""));
+            Assert.Equal("8 Done by ann", (string)task["MessageText"]);
+            Assert.Equal("44", (string)task["RetValue"]);
+        }
+
+        static string Q2(string text)
+        {
+            return Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(text));
+        }
     }
 }
