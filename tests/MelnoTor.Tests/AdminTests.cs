@@ -17,10 +17,10 @@ namespace MelnoTor.Tests
         }
 
         /// <summary>A procedure of n text parameters p1..pn that default to NULL (a value the caller leaves null is not sent, as with SQL Server).</summary>
-        internal static void Proc(string name, int n, string body)
+        internal static void Proc(string name, int n, string body, string catalog = "PACT2C1")
         {
             Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor, OUT \"RETURN_VALUE\" int"
-                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$", catalog);
         }
 
         /// <summary>The first row's Args/ErrorMessage of a DataSetJson, a table or a DataSet answer; Message#RetValue of a ResponseJson.</summary>

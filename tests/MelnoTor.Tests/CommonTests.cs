@@ -72,13 +72,15 @@ namespace MelnoTor.Tests
         }
 
         [Fact]
-        public void ScreenInfoOf170TakesTheUsedColumnsOf39()
+        public void ScreenInfoOf170AddsTheUsedColumnsOf39AndOf4ComesFromTheMainDatabase()
         {
-            Proc("spCOM_GetCostCenterScreenDetails", 4, "OPEN rs1 FOR SELECT * FROM (VALUES (p1, 'Name', true), ('39', 'Extra', true), ('39', 'LinkCostCenterDetail', true), ('39', 'Unused', false)) "
+            Proc("spCOM_GetCostCenterScreenDetails", 5, "OPEN rs1 FOR SELECT * FROM (VALUES (p1, 'Name', true), ('39', 'Extra', true), ('39', 'LinkCostCenterDetail', true), ('39', 'Unused', false)) "
                 + "AS t(\"CostCenterID\", \"CostCenterColName\", \"IsColumnInUse\") WHERE p1 = '39' OR t.\"CostCenterID\" = p1; \"RETURN_VALUE\" := 1;");
             var names = Stack.Rows(Stack.Get("api/Common/GetScreenInfo?" + U + "&CostCenterID=170")).Select(r => (string)r["CostCenterColName"]);
             Assert.Equal(new[] { "Name", "Name", "Extra" }, names);
             Assert.Equal(new[] { "Name" }, Stack.Rows(Stack.Get("api/Common/GetScreenInfo?" + U + "&CostCenterID=50002")).Select(r => (string)r["CostCenterColName"]));
+            Proc("spCOM_GetCostCenterScreenDetails", 5, "OPEN rs1 FOR SELECT 'Main ' || p1 AS \"CostCenterColName\"; \"RETURN_VALUE\" := 1;", "PACT2C");
+            Assert.Equal("Main 4", (string)Stack.Rows(Stack.Get("api/Common/GetScreenInfo?" + U + "&CostCenterID=4"))[0]["CostCenterColName"]);
         }
         [Fact]
         public void CodesAutoSequenceSelectionBoxesAndNextPrevious()
