@@ -17,10 +17,10 @@ namespace MelnoTor.Tests
         }
 
         /// <summary>A procedure of n text parameters p1..pn that default to NULL (a value the caller leaves null is not sent, as with SQL Server).</summary>
-        internal static void Proc(string name, int n, string body, string catalog = "PACT2C1")
+        internal static void Proc(string name, int n, string body, string catalog = "PACT2C1", string ins = null)
         {
             Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor, OUT \"RETURN_VALUE\" int"
-                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$", catalog);
+                + (ins ?? string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL"))) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$", catalog);
         }
 
         /// <summary>The first row's Args/ErrorMessage of a DataSetJson, a table or a DataSet answer; Message#RetValue of a ResponseJson.</summary>
@@ -32,6 +32,9 @@ namespace MelnoTor.Tests
             if (o != null) j = o["Tables"] != null ? o["Tables"][0] : o["Table"];
             return (string)(j[0]["Args"] ?? j[0]["ErrorMessage"]);
         }
+
+        // The parameter names SignInTests gives spADM_GetClientUserDetails (the program keeps a procedure's parameter names once read).
+        const string UserParams = ", uname text DEFAULT NULL, lang text DEFAULT NULL, ver text DEFAULT NULL";
 
         internal static string Q(params object[] values)
         {
@@ -56,8 +59,8 @@ namespace MelnoTor.Tests
             Assert.Equal("pw2", (string)dec["DecryptString"]);
 
             string stored = PACT.COMMON.Util.EncryptString("old", "ann");
-            Proc("spADM_GetClientUserDetails", 3,
-                "OPEN rs1 FOR SELECT p1 AS \"UserName\", '" + stored + "' AS \"Password\", p3 AS \"LocationID\"; \"RETURN_VALUE\" := 1;");
+            Proc("spADM_GetClientUserDetails", 0,
+                "OPEN rs1 FOR SELECT uname AS \"UserName\", '" + stored + "' AS \"Password\"; \"RETURN_VALUE\" := 1;", ins: UserParams);
             var body = new { CompanyIndex = 1, UserName = "ann", LangID = 1, al = "[\"v9\",\"old\"]" };
             Assert.Equal("#1", A(Stack.Post("api/Admin/CheckOldPassword", body)));
             Assert.Equal("Invalid Password#0", A(Stack.Post("api/Admin/CheckOldPassword", new { CompanyIndex = 1, UserName = "ann", LangID = 1, al = "[\"v9\",\"bad\"]" })));
@@ -94,8 +97,8 @@ namespace MelnoTor.Tests
                 new object[] { "Admin/GetDimensionMappingByFilter?param=" + Q(50002, "x"), "spADM_GetDimensionMappingByFilter", 2, "50002|x" },
                 new object[] { "Admin/GetDashBoardRoles?param=" + Q(3, 1), "spADM_GetDashBoardRoles", 2, "3|1" },
             });
-            Proc("spADM_GetClientUserDetails", 3, "OPEN rs1 FOR SELECT 1 AS a; OPEN rs2 FOR SELECT 2 AS a; "
-                + "OPEN rs3 FOR SELECT 3 AS a; OPEN rs4 FOR SELECT p1 || '|' || p2 AS \"Args\"; \"RETURN_VALUE\" := 1;");
+            Proc("spADM_GetClientUserDetails", 0, "OPEN rs1 FOR SELECT 1 AS a; OPEN rs2 FOR SELECT 2 AS a; "
+                + "OPEN rs3 FOR SELECT 3 AS a; OPEN rs4 FOR SELECT uname || '|' || lang AS \"Args\"; \"RETURN_VALUE\" := 1;", ins: UserParams);
             Assert.StartsWith("ann|", A(Stack.Get("api/Admin/GetDimLocations?UserName=ann")));
         }
 

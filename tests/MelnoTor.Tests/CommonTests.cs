@@ -61,7 +61,7 @@ namespace MelnoTor.Tests
             Table(new[] {
                 new object[] { "Common/GetDocumentViewScreenDetails?" + U + "&DocumentTypeID=5&Costcenterid=40001", "spCOM_GetDocumentViewScreenDetails", 4, "5|40001|4|1" },
                 new object[] { "Common/GetColumnDefination?UserID=4&LangID=1&CostCenterID=50002", "spCOM_GetCostCenterColumnDefination", 2, "50002|1" },
-                new object[] { "Common/GetReferenceData?param=" + Q(1, 50002, 8, "d", 0, "<XML></XML>", "", 1), "spCOM_GetReferenceData", 8, "1|50002|8|d|0|<XML></XML>||1" },
+                new object[] { "Common/GetReferenceData?param=" + Q(1, 50002, 8, "d", 0, "<XML></XML>", "", 1), "spCOM_GetReferenceData", 18, "1|50002|8|d|0|<XML></XML>||1|-|-|-|-|-|-|-|-|-|-" },
                 new object[] { "Common/GetCostCenterGridViewList?" + U + "&CostCenterID=50002", "spCOM_GetCostCenterGridViewList", 4, "50002|4|2|1" },
                 new object[] { "Common/GetCostCenterListViewDataByIDs?param=" + Q(50002, "8,9"), "spCOM_GetCostCenterListViewDataByIDs", 2, "50002|8,9" },
                 new object[] { "Common/GetCostCenterQuickViewSummary?" + U + "&CostCenterID=50002&NodeID=8&ShowInCCID=2&DocDate=d&CCXML=x&AccountID=9&QuickViewID=3", "spCOM_GetCostCenterQuickViewSummary", 10, "50002|8|2|d|x|9|3|4|2|1" },
@@ -124,8 +124,8 @@ namespace MelnoTor.Tests
         [Fact]
         public void QuickAddressBulkEditApprovalsAndDimensionLock()
         {
-            Echo("spCOM_SetAddressQuick", 2, "ErrorMessage");
-            Assert.Equal("65|Main St#7", A(Stack.Post("api/Common/SetAddressQuick", new { al = "[65,\"Main St\"]" })));
+            Echo("spCOM_SetAddressQuick", 6, "ErrorMessage");
+            Assert.Equal("65|Main St|-|-|-|-#7", A(Stack.Post("api/Common/SetAddressQuick", new { al = "[65,\"Main St\"]" })));
             Table(new[] {
                 new object[] { "Common/BulkEditDetals?" + U + "&UserName=ann&CallType=1&ID=3&CostCenterID=50002", "spADM_BulkEditDetals", 11, "1|3|50002|||||ann|4|2|1" },
                 new object[] { "Common/BulkEditDetals_7?" + U + "&UserName=ann&CallType=2&ID=3&CostCenterID=50002&ProfileName=p&FieldXML=f&FilterXML=&Options=o", "spADM_BulkEditDetals", 11, "2|3|50002|p|f||o|ann|4|2|1" },
@@ -167,7 +167,7 @@ namespace MelnoTor.Tests
         [Fact]
         public void ProductDetailsShelfLifeAverageRateLinkedReferenceAndTaskStatus()
         {
-            foreach (var sp in new[] { "spDOC_GetProductTypeDetails:26", "spDOC_GetpDOCProductDetails:12", "spDOC_GetReconcileAvgRate:6", "spCOM_GetReferenceData:8" })
+            foreach (var sp in new[] { "spDOC_GetProductTypeDetails:26", "spDOC_GetpDOCProductDetails:12", "spDOC_GetReconcileAvgRate:6", "spCOM_GetReferenceData:18" })
             {
                 int n = int.Parse(sp.Split(':')[1]);
                 Proc(sp.Split(':')[0], n, "OPEN rs1 FOR SELECT array_to_string(ARRAY[" + string.Join(",", Enumerable.Range(1, n).Select(i => "p" + i)) + "]::text[],'|','-') AS \"Args\"; OPEN rs2 FOR SELECT 1 AS b; \"RETURN_VALUE\" := 1;");
