@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using MelnoTor._0.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -41,6 +40,7 @@ namespace MelnoTor.Tests
             return Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(values));
         }
 
+        /// <summary>Rows of (path, procedure, parameter count, answer): the procedure echoes what the action sent (a message answer ends "#7").</summary>
         internal static void Table(object[][] rows)
         {
             foreach (object[] row in rows)
