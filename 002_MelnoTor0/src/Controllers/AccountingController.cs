@@ -190,7 +190,7 @@ namespace MelnoTor._0.Controllers
 
             Logger.InfoLog("Account:: Success: DBH.CheckDuplicateName " + parms);
 
-            return GetResponse(Result, ret);
+            return GetResponse(Result, AccountID);
         }
 
         [HttpGet]
@@ -514,7 +514,7 @@ namespace MelnoTor._0.Controllers
 
             Logger.InfoLog("Account:: Success: DBH.TransferAccount " + UserID1);
 
-            return GetResponse(Msg, ret);
+            return GetResponse(Msg, UserID1);
         }
         #endregion
     }
