@@ -95,9 +95,11 @@ namespace MelnoTor.Tests
         {
             Echo.Proc("spCOM_MoveAccount", 4, "ErrorMessage", 2);
             Echo.Proc("spCOM_MoveProduct", 4, "ErrorMessage", 3);
-            Echo.Proc("spCOM_MoveCostCenter", 4, "ErrorMessage", 50051);
-            foreach (int cc in new[] { 2, 3, 50051 })
+            foreach (int cc in new[] { 2, 3 })
                 Assert.Equal("11,12|30|2|1#" + cc, Echo.Msg(Stack.Get(A + "MoveCommon?Accountid=11,12&TargetAccountID=30&CostCenterID=" + cc + "&RoleID=2&LangID=1")));
+            // A dimension's move takes its cost center first, as CommonController's moves send it.
+            Echo.Proc("spCOM_MoveCostCenter", 5, "ErrorMessage", 8);
+            Assert.Equal("50051|11,12|30|2|1#8", Echo.Msg(Stack.Get(A + "MoveCommon?Accountid=11,12&TargetAccountID=30&CostCenterID=50051&RoleID=2&LangID=1")));
             Echo.Proc("spACC_ChangeAccount", 4, "ErrorMessage", 4);
             Assert.Equal("11|6|5|1#4", Echo.Msg(Stack.Get(A + "ChangeAccount?AccountID=11&AccountType=6&UserID=5&LangID=1")));
             Echo.Proc("spACC_TransferAccount", 5, "ErrorMessage", 5);

@@ -159,7 +159,7 @@ namespace MelnoTor._0.Controllers
             if (CostCenterID == 3)
             { Msg = DBH.MoveProduct(SessionManager.CompanyIndex, parameters, ref ret); }
             if (CostCenterID == 50051)
-            { Msg = DBH.MoveCostCenter(SessionManager.CompanyIndex, parameters, ref ret); }
+            { parameters.Insert(0, CostCenterID); Msg = DBH.MoveCostCenter(SessionManager.CompanyIndex, parameters, ref ret); }
 
             Logger.InfoLog("Move Costcenter:: Success: DBH.CostCenterID " + CostCenterID);
 

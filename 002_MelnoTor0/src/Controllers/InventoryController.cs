@@ -173,8 +173,8 @@ namespace MelnoTor._0.Controllers
             Logger.InfoLog("Copy Product:: Inside GetAssetManagementDetails");
             ArrayList pParameters = new ArrayList();
             pParameters.Add(AssetID);
-            pParameters.Add(SessionManager.UserID);
-            pParameters.Add(SessionManager.LanguageID);
+            pParameters.Add(UserID);
+            pParameters.Add(LanguageID);
             DBHandler _DBHandler = new DBHandler();
             DataSet dsRslt = null;
             dsRslt = _DBHandler.GetAssetManagementDetails(SessionManager.CompanyIndex, pParameters);
