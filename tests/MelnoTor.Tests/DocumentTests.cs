@@ -1,0 +1,207 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MelnoTor.Tests
+{
+    /// <summary>
+    /// DocumentController (api/Document): the jobs of the documents module through the running program, each against the
+    /// procedure it calls, created here as test data. Echo procedures answer the values they got, joined by '|', so a
+    /// check shows the positional list the action built.
+    /// </summary>
+    public class DocumentTests
+    {
+        /// <summary>
+        /// A procedure of n text parameters (DEFAULT NULL, as the database's own take defaults) that answers the values it got in
+        /// column col, joined by '|' (NULL as '~', trailing ones left off), and returns 4711.
+        /// </summary>
+        private static void Echo(string proc, int n, string col = "Args")
+        {
+            string[] p = Enumerable.Range(1, n).Select(i => "p" + i).ToArray();
+            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + proc + "\"; CREATE PROCEDURE \"" + proc + "\"(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, "
+                + string.Join(", ", p.Select(x => x + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN OPEN rs1 FOR SELECT regexp_replace("
+                + "array_to_string(ARRAY[" + string.Join(", ", p) + "], '|', '~'), '(\\|~)+$', '') AS \"" + col + "\"; \"RETURN_VALUE\" := 4711; END $$");
+        }
+
+        private static string P(params object[] values)
+        {
+            return Uri.EscapeDataString(JsonConvert.SerializeObject(values));
+        }
+
+        private static HttpResponseMessage Get(string path)
+        {
+            return Stack.Get("api/Document/" + path);
+        }
+
+        private static string Args(HttpResponseMessage response, int table = 0)
+        {
+            return (string)Stack.Rows(response, table)[0]["Args"];
+        }
+
+        /// <summary>Message and RetValue of a ResponseJson answer, as "message/ret".</summary>
+        private static string Answer(HttpResponseMessage response)
+        {
+            JToken json = Stack.Json(response);
+            return json["Message"] + "/" + json["RetValue"];
+        }
+
+        private static object Body(params object[] values)
+        {
+            return new { al = JsonConvert.SerializeObject(values) };
+        }
+
+        /// <summary>
+        /// GET jobs of the shape action?param=[json list] → one procedure: "Action[=procedure][:parameters]" (spDOC_ + action, 2).
+        /// </summary>
+        private static void ParamGets(params string[] jobs)
+        {
+            foreach (string job in jobs)
+            {
+                string[] parts = job.Split('=', ':');
+                string action = parts[0], proc = parts.Length > 1 && !job.StartsWith(action + ":") ? parts[1] : "spDOC_" + action;
+                Echo(proc, job.Contains(":") ? int.Parse(job.Substring(job.IndexOf(':') + 1)) : 2);
+                Assert.Equal(action + " D-1|7", action + " " + Args(Get(action + "?param=" + P("D-1", 7))));
+            }
+        }
+
+        [Fact]
+        public void DefinitionsAndScreens()
+        {
+            Echo("spDOC_GetDocumentDef", 4);
+            Assert.Equal("40011|3|2|1", Args(Get("GetScreenInfo?UserID=3&RoleID=2&LanguageID=1&FeatureID=40011")));
+            Echo("spDOC_GetDocumentDetailsByID", 5);
+            Assert.Equal("40011|9|1|3|1", Args(Get("GetScreenInfo_2?UserID=3&RoleID=2&LanguageID=1&FeatureID=40011&Doc=9&_IsEdit=1")));
+            Echo("spDOC_GetDocumentDefinition", 8); // 8 values, as the ESS tests define it
+            Assert.Equal("40011|5|6||kim|3|2|1", Args(Get("GetDocumentDefinition?UserID=3&RoleID=2&LanguageID=1&UserName=kim&CostCenterID=40011&LocID=5&DivID=6")));
+            Echo("spDOC_GetCurrentCodeNumber", 6);
+            Assert.Equal("40011|SI/|3|1", Args(Get("GetCurrentCodeNumber?UserID=3&LanguageID=1&CostCenterID=40011&Prefix=SI%2F")));
+            ParamGets("GetDocumentPrefix", "GetSerialNumberScreenDetails:8", "getProfileBasedon", "GetReferenceData=spCOM_GetReferenceData:18");
+        }
+
+        [Fact]
+        public void GetEditCopyPreviousNextDocuments()
+        {
+            Echo("spDOC_GetAccDocument", 10);
+            Echo("spDOC_GetInvDocument", 10);
+            Assert.Equal("40011|SI|12|1|0|x=1|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=SI&docnumber=12&IsPrevNext=1&DocID=0&LockWhere=x%3D1&IsInv=0")));
+            Assert.Equal("40011|||0|55|~|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=&docnumber=&IsPrevNext=&DocID=55&LockWhere=&IsInv=1")));
+            Assert.Equal("40011|12", Args(Get("GetEditDataCopy?IsInv=1&param=" + P(40011, 12))));
+            Echo("spDOC_GetAccDocumentByVersion", 10);
+            Assert.Equal("40011|3", Args(Get("GetEditDataByVersion?IsInv=0&param=" + P(40011, 3))));
+            Echo("spDOC_GetDocDetailsByVoucherNO", 3);
+            Assert.Equal("SI-12|40011|1", Args(Get("GetDocDetailsByVoucherNO?LangID=1&VNO=SI-12&CCID=40011")));
+            Echo("spDOC_GetDocDetailsByInvID", 2);
+            Assert.Equal("77|1", Args(Get("GetDocDetailsByInvID?LangID=1&InvDocDetailsID=77")));
+            Echo("spDOC_GetDocDetailsByAccID", 2);
+            Assert.Equal("78|1", Args(Get("GetDocDetailsByAccID?LangID=1&AccDocDetailsID=78")));
+            Echo("spDOC_GetListViewDataByIDs", 3);
+            Assert.Equal("5,6|3|1", Args(Stack.Post("api/Document/GetListViewDataByIDs?UserID=3&LangID=1", new { p1 = "5,6" })));
+            Echo("spDOC_GetCrossDimLinkDetails", 2);
+            Assert.Equal("D-1|7", Args(Get("GetCrossDimLinkDetails?CompanyIndex=1&param=" + P("D-1", 7))));
+            ParamGets("GetDocDetailsByDOcID=spDOC_GetDocDetailsByDocID", "GetDetailsByDocno", "GetDetailsByInvDetID=spDOC_GetDocDetailsBYInvDetID",
+                "GetAllDocuments", "GetDocVouchersList", "GetBulkDocumentInfo", "GetCCListViewDataID:5");
+        }
+
+        [Fact]
+        public void SaveAndPostDocuments()
+        {
+            foreach (string job in new[] { "SetTempAccDocument", "PostVoucherSave", "PostInventoryDocument", "SetBouncePosting", "BulkUpdateInvDocument", "SetChequeDiscDocuments", "SetDocumentRecurrence", "SetDocumentDraft" })
+            {
+                Echo("spDOC_" + job, 2, "ErrorMessage");
+                Assert.Equal(job + " <xml/>|3/4711", job + " " + Answer(Stack.Post("api/Document/" + job, Body("<xml/>", 3))));
+            }
+            Echo("spDOC_SetTempInvDoc", 2);
+            var saved = Stack.Post("api/Document/SetTempInvDocument", Body("<xml/>", 3));
+            Assert.Equal("<xml/>|3", Args(saved));
+            Assert.Equal(4711, (int)Stack.Json(saved)["obj"]);
+            Echo("spDOC_SetTempBulkInvDoc", 2);
+            Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/SetTempBulkInvDoc", Body("<xml/>", 3))));
+            Echo("spDOC_CheckInvPosting", 4);
+            Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/CheckInvPosting", new { p1 = JsonConvert.SerializeObject(new object[] { "<xml/>", 3 }) })));
+            ParamGets("SetPostedDocuments", "GetGSTPostingDetails");
+        }
+
+        [Fact]
+        public void DeleteAndSuspendDocuments()
+        {
+            foreach (string job in new[] { "DeleteDocument?IsInv=0&param=|spDOC_DeleteAccDocument", "DeleteDocument?IsInv=1&param=|spDOC_DeleteInvDocument",
+                "SuspentDocument?IsInv=0&param=|spDOC_SuspendAccDocument", "SuspentDocument?IsInv=1&param=|spDOC_SuspendInvDocument",
+                "DeleteSelectedRows?arr=|spDOC_DeleteSelectedRows", "DeleteDocumentRecurrence?param=|spDOC_DeleteDocumentRecurrence" })
+            {
+                string[] parts = job.Split('|');
+                Echo(parts[1], 9, "ErrorMessage");
+                Assert.Equal(parts[1] + " 40011|9/4711", parts[1] + " " + Answer(Get(parts[0] + P(40011, 9))));
+            }
+            Echo("spDOC_DeleteDocumentDraft", 1);
+            Assert.Equal("/4711", Answer(Get("DeleteDocumentDraft?param=" + P(8))));
+        }
+
+        [Fact]
+        public void DraftsRecurrenceAndLinks()
+        {
+            ParamGets("GetDocumentDrafts", "GetDocumentRecurrence", "GetLinkDetails:7", "GetLinkDefDetails", "GetLinkDocDetails:6", "GetCopyLinkDetails",
+                "GetProductLinkDetails", "GetCaseLinkDetails", "SetDocLinkStatus", "GetQtyAdjustmentDetails");
+        }
+
+        [Fact]
+        public void BillWiseChequesAndAccounts()
+        {
+            Echo("spDOC_IsAccountBillWise", 3);
+                        Assert.Equal("5|3|1", Args(Get("IsBillWiseAccount?UserID=3&LangID=1&AccountID=5")));
+            Echo("spDOC_GetBillwiseCCDetails", 5);
+            Assert.Equal("5|V-1|2|3|1", Args(Get("GetBillwiseCCDetails?UserID=3&LangID=1&AccountID=5&VoucherNo=V-1&ccid=2")));
+            Echo("spDOC_GetChequeReturnCCDetails", 5);
+            Assert.Equal("5|V-1|2|3|1", Args(Get("GetChequeReturnCCDetails?UserID=3&LangID=1&AccountID=5&VoucherNo=V-1&ccid=2")));
+            Echo("spDOC_GetDocDueDate", 10);
+            Assert.Equal("5|6|7|8|3|1", Args(Get("GetDocDueDate?UserID=3&LangID=1&NodeId=5&LocationID=6&DivisionID=7&DimensionID=8")));
+            Echo("spDOC_PostBillWiseDetails", 2, "ErrorMessage");
+            Assert.Equal("D-1|7/4711", Answer(Get("PostBillWiseDetails?param=" + P("D-1", 7))));
+            Echo("spDOC_GetPDRChequeDiscount", 2);
+            Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/GetPDRChequeDiscount", Body("<xml/>", 3))));
+            ParamGets("IsAccountBillWise:3", "GetBillWiseData", "GetBillWiseDetails:17", "GetBills", "GetLCBills", "GetChequeReturnHistory", "GetPDCDocuments",
+                "GetDashPDCDocuments", "GetArApDetails", "GetPaymentTermDetails", "GetAccBalance", "GetAccountByRef", "GetCurrencyExchange:4");
+        }
+
+        [Fact]
+        public void BatchesBinsAndProductsOnDocuments()
+        {
+            Echo("spDOC_GetDiscountfields", 2);
+            Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/GetDiscountfields", Body("<xml/>", 3))));
+            ParamGets("IsBatchExists", "GetBatchDetails:4", "GetTempBatches:13", "GetProductwiseBins", "GetBOEs", "GetProductQtyOnHand", "GetKitProductDetails",
+                "GetSubtituteProducts", "GetProductBundle", "GetBomDetails", "GetjobDetails", "GetProductByStockCode", "GetPSPProducts", "GetProductTypeDetails:31",
+                "GetpDOCProductDetails:12", "GetPriceofUnit:8", "GetPriceTax:19", "GetAssetDetByProduct", "GetReconcileAvgRate:6", "GetTestCases", "GetSchemes:3");
+        }
+
+        [Fact]
+        public void ChecksApprovalsWorkflowAndFiles()
+        {
+            ParamGets("CheckCreditLimit", "CheckNegativeStock", "CheckReorderLevel", "GetDocumentBudgetDefn", "GetDocsUsedBudget", "GetUnApprovedDocuments:5",
+                "SetDocStatus:10", "GetDocStatusHistory:5", "GetAssignedUsers", "GetDocumentHistory", "GetReviseHistory", "GetCostCenterNodeFiles", "GetAddressData");
+        }
+
+        [Fact]
+        public void PointOfSale()
+        {
+            ParamGets("POSLogin=spADM_POSLogin", "GetPOSDetails", "GetPosVoucherDetails", "GetPOSCash");
+        }
+
+        [Fact]
+        public void LookupsByDimensionValuesAndAnyProcedure()
+        {
+            Stack.Sql("DROP TABLE IF EXISTS inv_product; CREATE TABLE inv_product(productid int, productcode text, productname text);"
+                + "INSERT INTO inv_product VALUES (31, 'P-31', 'Pen'), (32, 'P-32', 'Ink');"
+                + "DROP TABLE IF EXISTS com_ccccdata; CREATE TABLE com_ccccdata(nodeid int, costcenterid int, ccnid2 int);"
+                + "INSERT INTO com_ccccdata VALUES (31, 3, 50002), (32, 3, 50003);");
+            Assert.Equal("Ink", (string)Stack.Rows(Get("GetCCValues?UserID=3&LangID=1&names=%27P-32%27&ccid=3&iscode=1&Where="))[0]["name"]);
+            Assert.Equal(50002, (int)Stack.Rows(Get("GetCCValues?UserID=3&LangID=1&names=ccnid2%3D50002&ccid=3&DimCol=ccnid2"))[0]["dim"]);
+            Echo("spDOC_GetCCValues", 3);
+            Assert.Equal("<x/>|3|1", Args(Get("GetCCValues?UserID=3&LangID=1&xml=%3Cx%2F%3E")));
+            Echo("spDOC_TestAnyProcedure", 2);
+            Assert.Equal("D-1|7", Args(Stack.Post("api/Document/GetData?spName=spDOC_TestAnyProcedure", JsonConvert.SerializeObject(JsonConvert.SerializeObject(new object[] { "D-1", 7 })))));
+        }
+    }
+}
