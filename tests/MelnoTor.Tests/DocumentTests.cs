@@ -192,16 +192,70 @@ namespace MelnoTor.Tests
         [Fact]
         public void LookupsByDimensionValuesAndAnyProcedure()
         {
-            Stack.Sql("DROP TABLE IF EXISTS inv_product; CREATE TABLE inv_product(productid int, productcode text, productname text);"
-                + "INSERT INTO inv_product VALUES (31, 'P-31', 'Pen'), (32, 'P-32', 'Ink');"
-                + "DROP TABLE IF EXISTS com_ccccdata; CREATE TABLE com_ccccdata(nodeid int, costcenterid int, ccnid2 int);"
-                + "INSERT INTO com_ccccdata VALUES (31, 3, 50002), (32, 3, 50003);");
-            Assert.Equal("Ink", (string)Stack.Rows(Get("GetCCValues?UserID=3&LangID=1&names=%27P-32%27&ccid=3&iscode=1&Where="))[0]["name"]);
-            Assert.Equal(50002, (int)Stack.Rows(Get("GetCCValues?UserID=3&LangID=1&names=ccnid2%3D50002&ccid=3&DimCol=ccnid2"))[0]["dim"]);
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS inv_product(productid bigint); CREATE TABLE IF NOT EXISTS acc_accounts(accountid bigint, accountname text);
+                CREATE TABLE IF NOT EXISTS com_ccccdata(nodeid bigint, costcenterid int);
+                ALTER TABLE inv_product ADD COLUMN IF NOT EXISTS productcode text, ADD COLUMN IF NOT EXISTS productname text;
+                ALTER TABLE acc_accounts ADD COLUMN IF NOT EXISTS accountcode text, ADD COLUMN IF NOT EXISTS isbillwise int;
+                ALTER TABLE com_ccccdata ADD COLUMN IF NOT EXISTS ccnid2 bigint;
+                DELETE FROM inv_product WHERE productid IN (9731, 9732); DELETE FROM acc_accounts WHERE accountid IN (9731, 9732);
+                DELETE FROM com_ccccdata WHERE nodeid IN (9731, 9732);
+                INSERT INTO inv_product(productid, productcode, productname) VALUES (9731, 'DP-31', 'Pen'), (9732, 'DP-32', 'Ink');
+                INSERT INTO acc_accounts(accountid, accountcode, accountname, isbillwise) VALUES (9731, 'DA-31', 'Cash', 0), (9732, 'DA-32', 'Debtor', 1);
+                INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9731, 3, 50002), (9732, 3, 50003);");
+            const string U = "GetCCValues?UserID=3&LangID=1&names=";
+            Assert.Equal("Ink", (string)Stack.Rows(Get(U + "%27DP-32%27&ccid=3&iscode=1&Where="))[0]["name"]);
+            Assert.Equal("DA-32", (string)Stack.Rows(Get(U + "%27Cash%27,%27Debtor%27&ccid=2&iscode=0&Where=%20and%20isbillwise%3D1")).Single()["code"]);
+            Assert.Equal(9731, (int)Stack.Rows(Get(U + "nodeid%3E9730%20and%20ccnid2%3D50002&ccid=3&DimCol=ccnid2")).Single()["id"]);
             Echo("spDOC_GetCCValues", 3);
             Assert.Equal("<x/>|3|1", Args(Get("GetCCValues?UserID=3&LangID=1&xml=%3Cx%2F%3E")));
             Echo("spDOC_TestAnyProcedure", 2);
             Assert.Equal("D-1|7", Args(Stack.Post("api/Document/GetData?spName=spDOC_TestAnyProcedure", JsonConvert.SerializeObject(JsonConvert.SerializeObject(new object[] { "D-1", 7 })))));
+        }
+
+        /// <summary>
+        /// The saves rest on the database's checks: the credit-limit and negative-stock checks answer the offending rows, and a
+        /// save the procedure refuses answers its ErrorMessage (accounting: ResponseJson; inventory: the rows, RetValue -999).
+        /// </summary>
+        [Fact]
+        public void SaveBlockedByCreditLimitOrNegativeStock()
+        {
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS ""DocT_Limits""(""AccountID"" int, ""CreditLimit"" numeric, ""Balance"" numeric);
+                CREATE TABLE IF NOT EXISTS ""DocT_Stock""(""ProductID"" int, ""Qty"" numeric); CREATE TABLE IF NOT EXISTS ""DocT_Saved""(""Ref"" text);
+                TRUNCATE ""DocT_Limits"", ""DocT_Stock"", ""DocT_Saved""; INSERT INTO ""DocT_Limits"" VALUES (9741, 1000, 900);
+                INSERT INTO ""DocT_Stock"" VALUES (9741, 5);");
+            string head = "(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, p1 text DEFAULT NULL, p2 text DEFAULT NULL) LANGUAGE plpgsql AS $$ BEGIN ";
+            string credit = @"SELECT ""AccountID"", ""CreditLimit"", ""Balance"" + p2::numeric AS ""NewBalance"" FROM ""DocT_Limits"" WHERE ""AccountID"" = p1::int AND ""Balance"" + p2::numeric > ""CreditLimit""";
+            string stock = @"SELECT ""ProductID"", ""Qty"" - p2::numeric AS ""Balance"" FROM ""DocT_Stock"" WHERE ""ProductID"" = p1::int AND ""Qty"" < p2::numeric";
+            Stack.Sql("DROP PROCEDURE IF EXISTS \"spDOC_CheckCreditLimit\"; CREATE PROCEDURE \"spDOC_CheckCreditLimit\"" + head + "OPEN rs1 FOR " + credit + "; END $$;"
+                + "DROP PROCEDURE IF EXISTS \"spDOC_CheckNegativeStock\"; CREATE PROCEDURE \"spDOC_CheckNegativeStock\"" + head + "OPEN rs1 FOR " + stock + "; END $$;"
+                + "DROP PROCEDURE IF EXISTS \"spDOC_SetTempAccDocument\"; CREATE PROCEDURE \"spDOC_SetTempAccDocument\"" + head + "IF EXISTS (" + credit
+                + @") THEN OPEN rs1 FOR SELECT 'Credit limit exceeded' AS ""ErrorMessage""; ""RETURN_VALUE"" := -999; ELSE INSERT INTO ""DocT_Saved"" VALUES ('acc');
+                    OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 501; END IF; END $$;"
+                + "DROP PROCEDURE IF EXISTS \"spDOC_SetTempInvDoc\"; CREATE PROCEDURE \"spDOC_SetTempInvDoc\"" + head + "IF EXISTS (" + stock
+                + @") THEN OPEN rs1 FOR SELECT 'Stock goes negative for ' || p1 AS ""ErrorMessage""; ""RETURN_VALUE"" := -999; ELSE INSERT INTO ""DocT_Saved"" VALUES ('inv');
+                    OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 502; END IF; END $$;");
+
+            Assert.Equal(1200, (int)Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 300))).Single()["NewBalance"]);
+            Assert.Empty(Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 100))));
+            Assert.Equal("Credit limit exceeded/-999", Answer(Stack.Post("api/Document/SetTempAccDocument", Body(9741, 300))));
+            Assert.Equal("Document saved/501", Answer(Stack.Post("api/Document/SetTempAccDocument", Body(9741, 100))));
+
+            Assert.Equal(-3, (int)Stack.Rows(Get("CheckNegativeStock?param=" + P(9741, 8))).Single()["Balance"]);
+            JToken refused = Stack.Json(Stack.Post("api/Document/SetTempInvDocument", Body(9741, 8)));
+            Assert.Equal("Stock goes negative for 9741", (string)refused["Tables"][0][0]["ErrorMessage"]);
+            Assert.Equal(-999, (int)refused["obj"]);
+            Assert.Equal(502, (int)Stack.Json(Stack.Post("api/Document/SetTempInvDocument", Body(9741, 5)))["obj"]);
+            Assert.Equal("acc,inv", string.Join(",", Stack.Query(@"SELECT ""Ref"" FROM ""DocT_Saved"" ORDER BY 1").Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
+        }
+
+        /// <summary>The controller's own error answers: a failure inside an action, the POS screen without data, no token.</summary>
+        [Fact]
+        public void ErrorMessagePath()
+        {
+            Assert.StartsWith("ErrorMessage:", (string)Stack.Json(Stack.Post("api/Document/PostVoucherSave", new { p1 = "no list" })));
+            Assert.StartsWith("ErrorMessage:", (string)Stack.Json(Get("GetLinkDetails?param=not-json")));
+            Assert.Equal("ErrorMessage:No DataTable.", (string)Stack.Json(Get("GetPosDetails?UserID=3&RoleID=2&LanguageID=1&UserName=kim&CostCenterID=40011")));
+            Assert.Equal(HttpStatusCode.Unauthorized, Stack.Send(HttpMethod.Get, "api/Document/GetLinkDetails?param=" + P(1), null, null).StatusCode);
         }
     }
 }
