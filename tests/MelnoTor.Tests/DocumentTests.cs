@@ -79,6 +79,7 @@ namespace MelnoTor.Tests
             Assert.Equal("40011|5|6||kim|3|2|1", Args(Get("GetDocumentDefinition?UserID=3&RoleID=2&LanguageID=1&UserName=kim&CostCenterID=40011&LocID=5&DivID=6")));
             Echo("spDOC_GetCurrentCodeNumber", 6);
             Assert.Equal("40011|SI/|3|1", Args(Get("GetCurrentCodeNumber?UserID=3&LanguageID=1&CostCenterID=40011&Prefix=SI%2F")));
+            Assert.Equal("AccountID|ProductID|NodeID", string.Join("|", new[] { 2, 3, 50002 }.Select(cc => (string)Stack.Json(Get("GetPrimaryKey?CCID=" + cc)))));
             ParamGets("GetDocumentPrefix", "GetSerialNumberScreenDetails:8", "getProfileBasedon", "GetReferenceData=spCOM_GetReferenceData:18");
         }
 
