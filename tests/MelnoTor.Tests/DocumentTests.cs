@@ -16,15 +16,30 @@ namespace MelnoTor.Tests
     public class DocumentTests
     {
         /// <summary>
-        /// A procedure of n text parameters (DEFAULT NULL, as the database's own take defaults) that answers the values it got in
-        /// column col, joined by '|' (NULL as '~', trailing ones left off), and returns 4711.
+        /// A procedure of n text parameters p1..pn that answers the values it got in column col, joined by '|', and returns 4711.
+        /// The program keeps a procedure's parameter names once it has called it, so a procedure other test files create too
+        /// keeps their layout (Stack.Proc's; the ESS tests', with defaults, for the two they share).
         /// </summary>
         private static void Echo(string proc, int n, string col = "Args")
         {
             string[] p = Enumerable.Range(1, n).Select(i => "p" + i).ToArray();
-            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + proc + "\"; CREATE PROCEDURE \"" + proc + "\"(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, "
-                + string.Join(", ", p.Select(x => x + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN OPEN rs1 FOR SELECT regexp_replace("
-                + "array_to_string(ARRAY[" + string.Join(", ", p) + "], '|', '~'), '(\\|~)+$', '') AS \"" + col + "\"; \"RETURN_VALUE\" := 4711; END $$");
+            string body = "OPEN rs1 FOR SELECT concat_ws('|', " + string.Join(", ", p) + ") AS \"" + col + "\"; \"RETURN_VALUE\" := 4711;";
+            if (proc != "spDOC_GetDocumentDefinition" && proc != "spCOM_GetReferenceData")
+                Stack.Proc(proc, string.Join(", ", p.Select(x => x + " text")), body);
+            else
+                Stack.Sql("DROP PROCEDURE IF EXISTS \"" + proc + "\"; CREATE PROCEDURE \"" + proc + "\"(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, "
+                    + string.Join(", ", p.Select(x => x + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+        }
+
+        /// <summary>n values of a param list: "D-1", 7, 3, 4, ...; J(n) is what Echo answers for them.</summary>
+        private static object[] V(int n)
+        {
+            return new object[] { "D-1", 7 }.Concat(Enumerable.Range(3, Math.Max(0, n - 2)).Cast<object>()).Take(n).ToArray();
+        }
+
+        private static string J(int n)
+        {
+            return string.Join("|", V(n));
         }
 
         private static string P(params object[] values)
@@ -63,8 +78,9 @@ namespace MelnoTor.Tests
             {
                 string[] parts = job.Split('=', ':');
                 string action = parts[0], proc = parts.Length > 1 && !job.StartsWith(action + ":") ? parts[1] : "spDOC_" + action;
-                Echo(proc, job.Contains(":") ? int.Parse(job.Substring(job.IndexOf(':') + 1)) : 2);
-                Assert.Equal(action + " D-1|7", action + " " + Args(Get(action + "?param=" + P("D-1", 7))));
+                int n = job.Contains(":") ? int.Parse(job.Substring(job.IndexOf(':') + 1)) : 2;
+                Echo(proc, n);
+                Assert.Equal(action + " " + J(n), action + " " + Args(Get(action + "?param=" + P(V(n)))));
             }
         }
 
@@ -75,9 +91,9 @@ namespace MelnoTor.Tests
             Assert.Equal("40011|3|2|1", Args(Get("GetScreenInfo?UserID=3&RoleID=2&LanguageID=1&FeatureID=40011")));
             Echo("spDOC_GetDocumentDetailsByID", 5);
             Assert.Equal("40011|9|1|3|1", Args(Get("GetScreenInfo_2?UserID=3&RoleID=2&LanguageID=1&FeatureID=40011&Doc=9&_IsEdit=1")));
-            Echo("spDOC_GetDocumentDefinition", 8); // 8 values, as the ESS tests define it
+            Echo("spDOC_GetDocumentDefinition", 8);
             Assert.Equal("40011|5|6||kim|3|2|1", Args(Get("GetDocumentDefinition?UserID=3&RoleID=2&LanguageID=1&UserName=kim&CostCenterID=40011&LocID=5&DivID=6")));
-            Echo("spDOC_GetCurrentCodeNumber", 6);
+            Echo("spDOC_GetCurrentCodeNumber", 4);
             Assert.Equal("40011|SI/|3|1", Args(Get("GetCurrentCodeNumber?UserID=3&LanguageID=1&CostCenterID=40011&Prefix=SI%2F")));
             Assert.Equal("AccountID|ProductID|NodeID", string.Join("|", new[] { 2, 3, 50002 }.Select(cc => (string)Stack.Json(Get("GetPrimaryKey?CCID=" + cc)))));
             ParamGets("GetDocumentPrefix", "GetSerialNumberScreenDetails:8", "getProfileBasedon", "GetReferenceData=spCOM_GetReferenceData:18");
@@ -89,10 +105,10 @@ namespace MelnoTor.Tests
             Echo("spDOC_GetAccDocument", 10);
             Echo("spDOC_GetInvDocument", 10);
             Assert.Equal("40011|SI|12|1|0|x=1|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=SI&docnumber=12&IsPrevNext=1&DocID=0&LockWhere=x%3D1&IsInv=0")));
-            Assert.Equal("40011|||0|55|~|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=&docnumber=&IsPrevNext=&DocID=55&LockWhere=&IsInv=1")));
-            Assert.Equal("40011|12", Args(Get("GetEditDataCopy?IsInv=1&param=" + P(40011, 12))));
+            Assert.Equal("40011|||0|55|x=2|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=&docnumber=&IsPrevNext=&DocID=55&LockWhere=x%3D2&IsInv=1")));
+            Assert.Equal(J(10), Args(Get("GetEditDataCopy?IsInv=1&param=" + P(V(10)))));
             Echo("spDOC_GetAccDocumentByVersion", 10);
-            Assert.Equal("40011|3", Args(Get("GetEditDataByVersion?IsInv=0&param=" + P(40011, 3))));
+            Assert.Equal(J(10), Args(Get("GetEditDataByVersion?IsInv=0&param=" + P(V(10)))));
             Echo("spDOC_GetDocDetailsByVoucherNO", 3);
             Assert.Equal("SI-12|40011|1", Args(Get("GetDocDetailsByVoucherNO?LangID=1&VNO=SI-12&CCID=40011")));
             Echo("spDOC_GetDocDetailsByInvID", 2);
@@ -121,7 +137,7 @@ namespace MelnoTor.Tests
             Assert.Equal(4711, (int)Stack.Json(saved)["obj"]);
             Echo("spDOC_SetTempBulkInvDoc", 2);
             Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/SetTempBulkInvDoc", Body("<xml/>", 3))));
-            Echo("spDOC_CheckInvPosting", 4);
+            Echo("spDOC_CheckInvPosting", 2);
             Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/CheckInvPosting", new { p1 = JsonConvert.SerializeObject(new object[] { "<xml/>", 3 }) })));
             ParamGets("SetPostedDocuments", "GetGSTPostingDetails");
         }
@@ -135,7 +151,7 @@ namespace MelnoTor.Tests
             {
                 string[] parts = job.Split('|');
                 Echo(parts[1], 9, "ErrorMessage");
-                Assert.Equal(parts[1] + " 40011|9/4711", parts[1] + " " + Answer(Get(parts[0] + P(40011, 9))));
+                Assert.Equal(parts[1] + " " + J(9) + "/4711", parts[1] + " " + Answer(Get(parts[0] + P(V(9)))));
             }
             Echo("spDOC_DeleteDocumentDraft", 1);
             Assert.Equal("/4711", Answer(Get("DeleteDocumentDraft?param=" + P(8))));
@@ -157,7 +173,7 @@ namespace MelnoTor.Tests
             Assert.Equal("5|V-1|2|3|1", Args(Get("GetBillwiseCCDetails?UserID=3&LangID=1&AccountID=5&VoucherNo=V-1&ccid=2")));
             Echo("spDOC_GetChequeReturnCCDetails", 5);
             Assert.Equal("5|V-1|2|3|1", Args(Get("GetChequeReturnCCDetails?UserID=3&LangID=1&AccountID=5&VoucherNo=V-1&ccid=2")));
-            Echo("spDOC_GetDocDueDate", 10);
+            Echo("spDOC_GetDocDueDate", 6);
             Assert.Equal("5|6|7|8|3|1", Args(Get("GetDocDueDate?UserID=3&LangID=1&NodeId=5&LocationID=6&DivisionID=7&DimensionID=8")));
             Echo("spDOC_PostBillWiseDetails", 2, "ErrorMessage");
             Assert.Equal("D-1|7/4711", Answer(Get("PostBillWiseDetails?param=" + P("D-1", 7))));
@@ -187,7 +203,9 @@ namespace MelnoTor.Tests
         [Fact]
         public void PointOfSale()
         {
-            ParamGets("POSLogin=spADM_POSLogin", "GetPOSDetails", "GetPosVoucherDetails", "GetPOSCash");
+            Stack.Proc("spADM_POSLogin", "IN pin text", "OPEN rs1 FOR SELECT pin AS \"Args\";"); // the sign-in tests' layout
+            Assert.Equal("4711", Args(Get("POSLogin?param=" + P("4711"))));
+            ParamGets("GetPOSDetails", "GetPosVoucherDetails", "GetPOSCash");
         }
 
         [Fact]
@@ -224,17 +242,15 @@ namespace MelnoTor.Tests
                 CREATE TABLE IF NOT EXISTS ""DocT_Stock""(""ProductID"" int, ""Qty"" numeric); CREATE TABLE IF NOT EXISTS ""DocT_Saved""(""Ref"" text);
                 TRUNCATE ""DocT_Limits"", ""DocT_Stock"", ""DocT_Saved""; INSERT INTO ""DocT_Limits"" VALUES (9741, 1000, 900);
                 INSERT INTO ""DocT_Stock"" VALUES (9741, 5);");
-            string head = "(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, p1 text DEFAULT NULL, p2 text DEFAULT NULL) LANGUAGE plpgsql AS $$ BEGIN ";
+            const string In = "p1 text, p2 text"; // the Echo layout of these procedures: p1 account/product, p2 amount/qty
             string credit = @"SELECT ""AccountID"", ""CreditLimit"", ""Balance"" + p2::numeric AS ""NewBalance"" FROM ""DocT_Limits"" WHERE ""AccountID"" = p1::int AND ""Balance"" + p2::numeric > ""CreditLimit""";
             string stock = @"SELECT ""ProductID"", ""Qty"" - p2::numeric AS ""Balance"" FROM ""DocT_Stock"" WHERE ""ProductID"" = p1::int AND ""Qty"" < p2::numeric";
-            Stack.Sql("DROP PROCEDURE IF EXISTS \"spDOC_CheckCreditLimit\"; CREATE PROCEDURE \"spDOC_CheckCreditLimit\"" + head + "OPEN rs1 FOR " + credit + "; END $$;"
-                + "DROP PROCEDURE IF EXISTS \"spDOC_CheckNegativeStock\"; CREATE PROCEDURE \"spDOC_CheckNegativeStock\"" + head + "OPEN rs1 FOR " + stock + "; END $$;"
-                + "DROP PROCEDURE IF EXISTS \"spDOC_SetTempAccDocument\"; CREATE PROCEDURE \"spDOC_SetTempAccDocument\"" + head + "IF EXISTS (" + credit
-                + @") THEN OPEN rs1 FOR SELECT 'Credit limit exceeded' AS ""ErrorMessage""; ""RETURN_VALUE"" := -999; ELSE INSERT INTO ""DocT_Saved"" VALUES ('acc');
-                    OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 501; END IF; END $$;"
-                + "DROP PROCEDURE IF EXISTS \"spDOC_SetTempInvDoc\"; CREATE PROCEDURE \"spDOC_SetTempInvDoc\"" + head + "IF EXISTS (" + stock
-                + @") THEN OPEN rs1 FOR SELECT 'Stock goes negative for ' || p1 AS ""ErrorMessage""; ""RETURN_VALUE"" := -999; ELSE INSERT INTO ""DocT_Saved"" VALUES ('inv');
-                    OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 502; END IF; END $$;");
+            Stack.Proc("spDOC_CheckCreditLimit", In, "OPEN rs1 FOR " + credit + ";");
+            Stack.Proc("spDOC_CheckNegativeStock", In, "OPEN rs1 FOR " + stock + ";");
+            Stack.Proc("spDOC_SetTempAccDocument", In, "IF EXISTS (" + credit + @") THEN OPEN rs1 FOR SELECT 'Credit limit exceeded' AS ""ErrorMessage""; ""RETURN_VALUE"" := -999;
+                ELSE INSERT INTO ""DocT_Saved"" VALUES ('acc'); OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 501; END IF;");
+            Stack.Proc("spDOC_SetTempInvDoc", In, "IF EXISTS (" + stock + @") THEN OPEN rs1 FOR SELECT 'Stock goes negative for ' || p1 AS ""ErrorMessage""; ""RETURN_VALUE"" := -999;
+                ELSE INSERT INTO ""DocT_Saved"" VALUES ('inv'); OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 502; END IF;");
 
             Assert.Equal(1200, (int)Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 300))).Single()["NewBalance"]);
             Assert.Empty(Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 100))));
