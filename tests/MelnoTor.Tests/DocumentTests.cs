@@ -15,20 +15,26 @@ namespace MelnoTor.Tests
     /// </summary>
     public class DocumentTests
     {
+        /// <summary>The procedures the mobile tests create too, with IN parameters a1..an and one result set.</summary>
+        private static readonly string[] Mobile = { "spDOC_GetCCListViewDataID", "spDOC_GetPriceTax", "spDOC_GetPriceofUnit", "spDOC_GetTempBatches",
+            "spDOC_GetSerialNumberScreenDetails", "spDOC_GetCurrentCodeNumber", "spDOC_GetBillWiseDetails", "spDOC_GetBillwiseCCDetails", "spDOC_GetCCValues", "spDOC_GetAccDocument" };
+
         /// <summary>
-        /// A procedure of n text parameters p1..pn that answers the values it got in column col, joined by '|', and returns 4711.
+        /// A procedure of n text parameters that answers the values it got in column col, joined by '|', and returns 4711.
         /// The program keeps a procedure's parameter names once it has called it, so a procedure other test files create too
-        /// keeps their layout (Stack.Proc's; the ESS tests', with defaults, for the two they share).
+        /// keeps their layout: Stack.Proc's (p1..pn), the mobile tests' (a1..an, rs1) or the ESS tests' (rs1 first, defaults).
         /// </summary>
         private static void Echo(string proc, int n, string col = "Args")
         {
-            string[] p = Enumerable.Range(1, n).Select(i => "p" + i).ToArray();
+            bool ess = proc == "spDOC_GetDocumentDefinition" || proc == "spCOM_GetReferenceData", mobile = Mobile.Contains(proc);
+            string[] p = Enumerable.Range(1, n).Select(i => (mobile ? "a" : "p") + i).ToArray();
             string body = "OPEN rs1 FOR SELECT concat_ws('|', " + string.Join(", ", p) + ") AS \"" + col + "\"; \"RETURN_VALUE\" := 4711;";
-            if (proc != "spDOC_GetDocumentDefinition" && proc != "spCOM_GetReferenceData")
+            if (!ess && !mobile)
                 Stack.Proc(proc, string.Join(", ", p.Select(x => x + " text")), body);
             else
-                Stack.Sql("DROP PROCEDURE IF EXISTS \"" + proc + "\"; CREATE PROCEDURE \"" + proc + "\"(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, "
-                    + string.Join(", ", p.Select(x => x + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+                Stack.Sql("DROP PROCEDURE IF EXISTS \"" + proc + "\"; CREATE PROCEDURE \"" + proc + "\"(" + (ess ? "OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, "
+                    + string.Join(", ", p.Select(x => x + " text DEFAULT NULL")) : string.Join(", ", p.Select(x => x + " text")) + ", OUT rs1 refcursor, OUT \"RETURN_VALUE\" int")
+                    + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
         }
 
         /// <summary>n values of a param list: "D-1", 7, 3, 4, ...; J(n) is what Echo answers for them.</summary>
@@ -179,7 +185,7 @@ namespace MelnoTor.Tests
             Assert.Equal("D-1|7/4711", Answer(Get("PostBillWiseDetails?param=" + P("D-1", 7))));
             Echo("spDOC_GetPDRChequeDiscount", 2);
             Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/GetPDRChequeDiscount", Body("<xml/>", 3))));
-            ParamGets("IsAccountBillWise:3", "GetBillWiseData", "GetBillWiseDetails:17", "GetBills", "GetLCBills", "GetChequeReturnHistory", "GetPDCDocuments",
+            ParamGets("IsAccountBillWise:3", "GetBillWiseData", "GetBillWiseDetails:15", "GetBills", "GetLCBills", "GetChequeReturnHistory", "GetPDCDocuments",
                 "GetDashPDCDocuments", "GetArApDetails", "GetPaymentTermDetails", "GetAccBalance", "GetAccountByRef", "GetCurrencyExchange:4");
         }
 
