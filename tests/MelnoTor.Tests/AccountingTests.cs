@@ -41,7 +41,7 @@ namespace MelnoTor.Tests
         public static string Msg(HttpResponseMessage r) { JToken j = Stack.Json(r); return j["Message"] + "#" + j["RetValue"]; }
     }
 
-    public class AccountingTests
+    public class AccountingTests : IClassFixture<Stack.FreshApp>
     {
         const string A = "api/Accounting/";
         const string Session = "UserID=5&RoleID=2&LangID=1";

@@ -7,7 +7,7 @@ using Xunit;
 namespace MelnoTor.Tests
 {
     /// <summary>AdminController's administration jobs through the running program.</summary>
-    public class AdminTests
+    public class AdminTests : IClassFixture<Stack.FreshApp>
     {
         /// <summary>A procedure of n text parameters answering them joined by '|' (null as '-') in column col, return value 7.</summary>
         internal static void Echo(string name, int n, string col = "Args")

@@ -8,7 +8,7 @@ using static MelnoTor.Tests.AdminTests;
 namespace MelnoTor.Tests
 {
     /// <summary>CommonController's masters and common screens through the running program.</summary>
-    public class CommonTests
+    public class CommonTests : IClassFixture<Stack.FreshApp>
     {
         const string U = "UserID=4&RoleID=2&LanguageID=1";
 

@@ -43,7 +43,7 @@ namespace MelnoTor.Tests
     }
 
     /// <summary>CRMController and CasesController: each job's procedure gets the request's values and its answer comes back.</summary>
-    public class CrmTests
+    public class CrmTests : IClassFixture<Stack.FreshApp>
     {
         private static string Api(string action) => "api/CRM/" + action;
 

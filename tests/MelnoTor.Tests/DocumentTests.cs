@@ -13,7 +13,7 @@ namespace MelnoTor.Tests
     /// procedure it calls, created here as test data. Echo procedures answer the values they got, joined by '|', so a
     /// check shows the positional list the action built.
     /// </summary>
-    public class DocumentTests
+    public class DocumentTests : IClassFixture<Stack.FreshApp>
     {
         /// <summary>The procedures the mobile tests create too, with IN parameters a1..an and one result set.</summary>
         private static readonly string[] Mobile = { "spDOC_GetCCListViewDataID", "spDOC_GetPriceTax", "spDOC_GetPriceofUnit", "spDOC_GetTempBatches",

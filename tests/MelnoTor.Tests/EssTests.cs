@@ -6,7 +6,7 @@ using Xunit;
 namespace MelnoTor.Tests
 {
     /// <summary>The jobs of ESSController (employee self-service, HR and payroll) through the running program.</summary>
-    public class EssTests
+    public class EssTests : IClassFixture<Stack.FreshApp>
     {
         private static string E(object value)
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MelnoTor.Tests
 {
-    public class InventoryTests
+    public class InventoryTests : IClassFixture<Stack.FreshApp>
     {
         const string I = "api/Inventory/";
         const string Session = "UserID=5&RoleID=2&LanguageID=1";

@@ -10,7 +10,7 @@ namespace MelnoTor.Tests
     /// <summary>
     /// The actions that use the outside libraries (ExpnParseEval, WpfRichText) and the two SQL value formatters of MCommonController.
     /// </summary>
-    public class LibraryTests
+    public class LibraryTests : IClassFixture<Stack.FreshApp>
     {
         static JToken Header(string action, string header, string value)
         {

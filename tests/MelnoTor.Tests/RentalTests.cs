@@ -7,7 +7,7 @@ using Xunit;
 namespace MelnoTor.Tests
 {
     /// <summary>RentalController and ContractsController: each job's procedure or SQL text gets the request's values and its answer comes back.</summary>
-    public class RentalTests
+    public class RentalTests : IClassFixture<Stack.FreshApp>
     {
         // the session values a save sends after its own: CompanyGUID, UserName, UserID, RoleID, LangID
         private const string Session = "UserID=1&RoleID=2&LangID=3&CompanyGUID=G1&UserName=ren";

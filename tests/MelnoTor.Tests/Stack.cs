@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -19,6 +21,38 @@ namespace MelnoTor.Tests
         public const string Company = "Data Source=127.0.0.1,51433;Initial Catalog=PACT2C1;User ID=pact;Password=pact";
 
         public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
+
+        /// <summary>
+        /// A class fixture that recycles the application before the class's tests, as a changed Web.config does under IIS:
+        /// each class starts with the program's static state empty (the procedures' parameter lists that ConnectionLog
+        /// keeps, the session values), so one class's test procedures don't meet another's cached shapes.
+        /// </summary>
+        public class FreshApp
+        {
+            public FreshApp()
+            {
+                string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0"));
+                File.SetLastWriteTimeUtc(Path.Combine(root, "Web.config"), DateTime.UtcNow);
+                DateTime until = DateTime.Now.AddSeconds(5);
+                while (DateTime.Now < until && Answers())
+                    System.Threading.Thread.Sleep(200);
+                until = DateTime.Now.AddSeconds(60);
+                while (DateTime.Now < until && !Answers())
+                    System.Threading.Thread.Sleep(200);
+            }
+
+            private static bool Answers()
+            {
+                try
+                {
+                    return Http.GetAsync("api/nothing/here").Result.StatusCode == HttpStatusCode.NotFound;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+        }
 
         /// <summary>Runs PostgreSQL text (test data: the procedures a test calls) in the company database.</summary>
         public static void Sql(string text, string catalog = "PACT2C1")
