@@ -1,5 +1,5 @@
 #!/bin/bash
-# Builds the program, starts the SQL Server stand-in (with PostgreSQL) and serves the program on
+# Builds the program, starts the SQL Server stand-in (with PostgreSQL) and the GST provider stand-in, and serves the program on
 # 127.0.0.1 through the IIS stand-in. PIDs land in $RUN_DIR; stop.sh stops everything.
 set -e
 cd "$(dirname "$0")"
@@ -9,6 +9,9 @@ mkdir -p "$RUN_DIR"
 bash stubs/SqlServerStandIn/start-db.sh "$RUN_DIR/pg"
 dotnet build -nologo -v q 002_MelnoTor0/MelnoTor.0.csproj
 dotnet build -nologo -v q stubs/AspNetHost/AspNetHost.csproj
+dotnet build -nologo -v q stubs/GspStandIn/GspStandIn.csproj
+nohup dotnet stubs/GspStandIn/bin/Debug/net10.0/GspStandIn.dll --log "$RUN_DIR/gsp.log" > "$RUN_DIR/gsp.out" 2>&1 &
+echo $! > "$RUN_DIR/gsp.pid"
 cd 002_MelnoTor0
 mkdir -p Uploads PDFPrint Logs
 nohup mono ../stubs/AspNetHost/bin/AspNetHost.exe --root . --port "$PORT" > "$RUN_DIR/web.log" 2>&1 &

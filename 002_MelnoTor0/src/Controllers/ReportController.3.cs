@@ -254,7 +254,7 @@ namespace MelnoTor._0.Controllers
             }
             else { msg = "Layout Not Found"; }
 
-            string[] a = sFileName.Split('\\');
+            string[] a = sFileName.Split('\\', '/');
             string file = "";
             if (a.Length > 1)
             {
@@ -347,6 +347,7 @@ namespace MelnoTor._0.Controllers
                         string sXpsFileName = VoucherUtil.GetFileNameWithTime(sFolderName, ".xps", sPath);
 
                         PrintMaster print = new PrintMaster(ReportID, drRecordID, 0, dr_select, true, sXpsFileName);
+                        msg = print.PrintVoucher(false);
 
 
                         if (print != null)
@@ -379,7 +380,7 @@ namespace MelnoTor._0.Controllers
             }
             else { msg = "Layout Not Found"; }
 
-            string[] a = sFileName.Split('\\');
+            string[] a = sFileName.Split('\\', '/');
             string file = "";
             if (a.Length > 1)
             {
@@ -468,7 +469,7 @@ namespace MelnoTor._0.Controllers
                 sFolderName = xls.ExportFileName;
             }
 
-            string[] a = sFileName.Split('\\');
+            string[] a = sFileName.Split('\\', '/');
             sFileName = a[a.Length - 2].ToString() + "/" + a[a.Length - 1].ToString();
             string file = String.Format(a[a.Length - 1].ToString());
 

@@ -1,8 +1,9 @@
 // Stands in for PdfSharp.Xps (XpsModel.XpsDocument.Open and XpsConverter.Convert) and the namespace
 // PdfSharp.Pdf, which no package registry here serves. The XPS files come from the desktop print path
-// (PrintMaster, ReportController.3), which does not run here. No XPS renderer is rebuilt: Open fails
-// on a missing file as the library does, and Convert writes a valid PDF with one blank page per fixed
-// page of the XPS package (Letter size, at least one page).
+// (PrintMaster, ReportController.3), whose printers here write a PDF into the .xps file. No XPS renderer
+// is rebuilt: Open fails on a missing file as the library does; Convert copies a file that already is a
+// PDF (starts with %PDF) and otherwise writes a valid PDF with one blank page per fixed page of the XPS
+// package (Letter size, at least one page).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +45,15 @@ namespace PdfSharp.Xps.XpsModel
             return Math.Max(1, pages.Count);
         }
 
+        internal bool IsPdf()
+        {
+            byte[] head = new byte[4];
+            using (FileStream stream = File.OpenRead(Path))
+            {
+                return stream.Read(head, 0, 4) == 4 && Encoding.ASCII.GetString(head) == "%PDF";
+            }
+        }
+
         public void Dispose()
         {
         }
@@ -59,6 +69,11 @@ namespace PdfSharp.Xps
             if (xpsDocument == null)
             {
                 throw new ArgumentNullException("xpsDocument");
+            }
+            if (xpsDocument.IsPdf())
+            {
+                File.Copy(xpsDocument.Path, pdfFilename, true);
+                return;
             }
             PdfSharp.Pdf.PdfFileWriter.WriteBlankPages(pdfFilename, xpsDocument.PageCount());
         }
