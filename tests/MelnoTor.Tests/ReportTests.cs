@@ -21,20 +21,34 @@ namespace MelnoTor.Tests
             return Directory.Exists(Path.Combine(dir, "002_MelnoTor0")) ? dir : Root(Path.GetDirectoryName(dir.TrimEnd('/', '\\')));
         }
 
+        static ReportTests()
+        {
+            // The exports set up the session (SetSessionManager): user details on the main and the company database, then the
+            // company's preferences. The program keeps a procedure's parameters from its first call, so these must not be
+            // called while missing; where no other test made them, they answer no user and no preference.
+            foreach (string catalog in new[] { "PACT2C", "PACT2C1" })
+                Stack.Sql("DO $do$ BEGIN IF NOT EXISTS (SELECT FROM pg_proc WHERE proname = 'spADM_GetClientUserDetails') THEN EXECUTE $p$CREATE PROCEDURE \"spADM_GetClientUserDetails\""
+                    + "(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, uname text DEFAULT NULL, lang text DEFAULT NULL, ver text DEFAULT NULL) LANGUAGE plpgsql AS $b$ BEGIN "
+                    + "OPEN rs1 FOR SELECT uname AS \"UserName\" WHERE false; END $b$$p$; END IF; END $do$", catalog);
+            Stack.Sql("DO $do$ BEGIN IF NOT EXISTS (SELECT FROM pg_proc WHERE proname = 'spADM_GetGlobalPreferences') THEN EXECUTE $p$CREATE PROCEDURE \"spADM_GetGlobalPreferences\""
+                + "(OUT rs1 refcursor, OUT \"RETURN_VALUE\" int, p1 text DEFAULT NULL, p2 text DEFAULT NULL) LANGUAGE plpgsql AS $b$ BEGIN "
+                + "OPEN rs1 FOR SELECT 'x' AS \"DBText\", '1' AS \"Value\" WHERE false; END $b$$p$; END IF; END $do$");
+        }
+
         /// <summary>
         /// A procedure of the text parameters p1..pn (DEFAULT NULL, so a null value may come; PostgreSQL wants the OUT
         /// arguments before them). The program keeps a procedure's parameter names once it called it: always p1..pn.
         /// </summary>
-        private static void Proc(string name, int n, string body)
+        private static void Proc(string name, int n, string body, string prefix = "p")
         {
             Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int"
-                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+                + string.Concat(Enumerable.Range(1, n).Select(i => ", " + prefix + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
         }
 
         /// <summary>A procedure answering its n parameters joined with '/' (column Args).</summary>
-        private static void Echo(string name, int n)
+        private static void Echo(string name, int n, string prefix)
         {
-            Proc(name, n, "OPEN rs1 FOR SELECT concat_ws('/', " + string.Join(", ", Enumerable.Range(1, n).Select(i => "p" + i)) + ") AS \"Args\";");
+            Proc(name, n, "OPEN rs1 FOR SELECT concat_ws('/', " + string.Join(", ", Enumerable.Range(1, n).Select(i => prefix + i)) + ") AS \"Args\";", prefix);
         }
 
         /// <summary>A request body as the web client posts it (RequestObj): al is the JSON list of the values.</summary>
@@ -55,9 +69,10 @@ namespace MelnoTor.Tests
             return File.ReadAllText(Directory.GetFiles(Attachments, file, SearchOption.AllDirectories).Single());
         }
 
-        // Each line: the GET jobs of one purpose as Action=procedure/number of parameters the procedure takes.
+        // Each line: the GET jobs of one purpose as Action=procedure/number of parameters the procedure takes (named p1..pn,
+        // a1..an where another test names them so).
         [Theory]
-        [InlineData("GetReportData=spRPT_GetReportData/6 GetRentalReports=spRPT_GetRentalReports/2 GetRentalReportsNew=spRPT_GetRentalReportsNew/2 GetStatisticRpt=spRPT_GetStatisticRpt/2 GetTowerwiseRentRpt=spRPT_GetTowerwiseRentRpt/3 GetRentUnitsRpt=spRPT_GetRentUnitsRpt/2 GetCashFlowRpt=spRPT_GetCashFlowRpt/2 GetTigerReconRpt=spRPT_GetTigerReconRpt/2")]
+        [InlineData("GetReportData=spRPT_GetReportData/a6 GetRentalReports=spRPT_GetRentalReports/2 GetRentalReportsNew=spRPT_GetRentalReportsNew/2 GetStatisticRpt=spRPT_GetStatisticRpt/2 GetTowerwiseRentRpt=spRPT_GetTowerwiseRentRpt/3 GetRentUnitsRpt=spRPT_GetRentUnitsRpt/2 GetCashFlowRpt=spRPT_GetCashFlowRpt/2 GetTigerReconRpt=spRPT_GetTigerReconRpt/2")]
         [InlineData("GetProductionReport=spRPT_GetProductionReport/2 GetAuditData=spRPT_GetAuditData/2 GetLOBFIFO=spRPT_LOBFIFO/2 RPT_PLTemplate=spRPT_PLTemplate/2 GetBudgetUtilized=spRPT_GetBudgetUtilized/2 GetStockOpeingClosing=spRPT_GetStockOpeingClosing/2 RPT_BatchAgeing=spRPT_BatchAgeing/2 GetDalranoUReport=spRPT_GetDalranoUReport/2")]
         [InlineData("GetComperativeWorkflow=spRPT_GetComperativeWorkflow/2 GetExtWorkflowUsers=spRPT_GetExtWorkflowUsers/2 GetQueryDefnScreenDetails=spRPT_GetQueryDefnScreenDetails/2 ListOfQuotations=spRPT_ListOfQuotations/2 GetBRSVouchers=spRPT_GetBRSVouchers/3 GetBRSLayout=spRPT_GetBRSLayout/2")]
         [InlineData("GetDashBoard=spRPT_GetDashBoard/4 Widgets=spRPT_Widgets/2 GetWidgetHRM=spRPT_GetWidgetHRM/2")]
@@ -67,8 +82,8 @@ namespace MelnoTor.Tests
             foreach (string job in jobs.Split(' '))
             {
                 string[] parts = job.Split('=', '/');
-                int n = int.Parse(parts[2]);
-                Echo(parts[1], n);
+                int n = int.Parse(parts[2].TrimStart('a'));
+                Echo(parts[1], n, parts[2].StartsWith("a") ? "a" : "p");
                 string[] values = Enumerable.Range(1, n).Select(i => parts[0] + i).ToArray();
                 JArray rows = Stack.Rows(Stack.Get("api/Report/" + parts[0] + "?isReportDB=1&param=" + Uri.EscapeDataString(JsonConvert.SerializeObject(values))));
                 Assert.Equal(string.Join("/", values), (string)rows[0]["Args"]);
