@@ -39,16 +39,16 @@ namespace MelnoTor.Tests
         /// A procedure of the text parameters p1..pn (DEFAULT NULL, so a null value may come; PostgreSQL wants the OUT
         /// arguments before them). The program keeps a procedure's parameter names once it called it: always p1..pn.
         /// </summary>
-        private static void Proc(string name, int n, string body, string prefix = "p")
+        private static void Proc(string name, int n, string body)
         {
             Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int"
-                + string.Concat(Enumerable.Range(1, n).Select(i => ", " + prefix + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
         }
 
         /// <summary>A procedure answering its n parameters joined with '/' (column Args).</summary>
-        private static void Echo(string name, int n, string prefix)
+        private static void Echo(string name, int n)
         {
-            Proc(name, n, "OPEN rs1 FOR SELECT concat_ws('/', " + string.Join(", ", Enumerable.Range(1, n).Select(i => prefix + i)) + ") AS \"Args\";", prefix);
+            Proc(name, n, "OPEN rs1 FOR SELECT concat_ws('/', " + string.Join(", ", Enumerable.Range(1, n).Select(i => "p" + i)) + ") AS \"Args\";");
         }
 
         /// <summary>A request body as the web client posts it (RequestObj): al is the JSON list of the values.</summary>
@@ -69,10 +69,9 @@ namespace MelnoTor.Tests
             return File.ReadAllText(Directory.GetFiles(Attachments, file, SearchOption.AllDirectories).Single());
         }
 
-        // Each line: the GET jobs of one purpose as Action=procedure/number of parameters the procedure takes (named p1..pn,
-        // a1..an where another test names them so).
+        // Each line: the GET jobs of one purpose as Action=procedure/number of parameters the procedure takes.
         [Theory]
-        [InlineData("GetReportData=spRPT_GetReportData/a6 GetRentalReports=spRPT_GetRentalReports/2 GetRentalReportsNew=spRPT_GetRentalReportsNew/2 GetStatisticRpt=spRPT_GetStatisticRpt/2 GetTowerwiseRentRpt=spRPT_GetTowerwiseRentRpt/3 GetRentUnitsRpt=spRPT_GetRentUnitsRpt/2 GetCashFlowRpt=spRPT_GetCashFlowRpt/2 GetTigerReconRpt=spRPT_GetTigerReconRpt/2")]
+        [InlineData("GetReportData=spRPT_GetReportData/6 GetRentalReports=spRPT_GetRentalReports/2 GetRentalReportsNew=spRPT_GetRentalReportsNew/2 GetStatisticRpt=spRPT_GetStatisticRpt/2 GetTowerwiseRentRpt=spRPT_GetTowerwiseRentRpt/3 GetRentUnitsRpt=spRPT_GetRentUnitsRpt/2 GetCashFlowRpt=spRPT_GetCashFlowRpt/2 GetTigerReconRpt=spRPT_GetTigerReconRpt/2")]
         [InlineData("GetProductionReport=spRPT_GetProductionReport/2 GetAuditData=spRPT_GetAuditData/2 GetLOBFIFO=spRPT_LOBFIFO/2 RPT_PLTemplate=spRPT_PLTemplate/2 GetBudgetUtilized=spRPT_GetBudgetUtilized/2 GetStockOpeingClosing=spRPT_GetStockOpeingClosing/2 RPT_BatchAgeing=spRPT_BatchAgeing/2 GetDalranoUReport=spRPT_GetDalranoUReport/2")]
         [InlineData("GetComperativeWorkflow=spRPT_GetComperativeWorkflow/2 GetExtWorkflowUsers=spRPT_GetExtWorkflowUsers/2 GetQueryDefnScreenDetails=spRPT_GetQueryDefnScreenDetails/2 ListOfQuotations=spRPT_ListOfQuotations/2 GetBRSVouchers=spRPT_GetBRSVouchers/3 GetBRSLayout=spRPT_GetBRSLayout/2")]
         [InlineData("GetDashBoard=spRPT_GetDashBoard/4 Widgets=spRPT_Widgets/2 GetWidgetHRM=spRPT_GetWidgetHRM/2")]
@@ -82,8 +81,8 @@ namespace MelnoTor.Tests
             foreach (string job in jobs.Split(' '))
             {
                 string[] parts = job.Split('=', '/');
-                int n = int.Parse(parts[2].TrimStart('a'));
-                Echo(parts[1], n, parts[2].StartsWith("a") ? "a" : "p");
+                int n = int.Parse(parts[2]);
+                Echo(parts[1], n);
                 string[] values = Enumerable.Range(1, n).Select(i => parts[0] + i).ToArray();
                 JArray rows = Stack.Rows(Stack.Get("api/Report/" + parts[0] + "?isReportDB=1&param=" + Uri.EscapeDataString(JsonConvert.SerializeObject(values))));
                 Assert.Equal(string.Join("/", values), (string)rows[0]["Args"]);
