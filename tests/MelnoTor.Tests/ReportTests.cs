@@ -116,7 +116,7 @@ namespace MelnoTor.Tests
 
         private static void ReportDefinition()
         {
-            Stack.Sql("CREATE TABLE IF NOT EXISTS adm_revenureports(reportid bigint); ALTER TABLE adm_revenureports ADD COLUMN IF NOT EXISTS reportname text;"
+            Stack.Sql("CREATE TABLE IF NOT EXISTS adm_revenureports(reportid int, reportname text);"
                 + "DELETE FROM adm_revenureports WHERE reportid = 9101; INSERT INTO adm_revenureports(reportid, reportname) VALUES (9101, 'Sales Register')");
         }
 
@@ -170,10 +170,10 @@ namespace MelnoTor.Tests
         public void ExportVptPrintsTheDocumentToPdfOrExportsItToExcel()
         {
             PrintData();
-            Stack.Sql(@"CREATE TABLE IF NOT EXISTS acc_docdetails(voucherno text);
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS acc_docdetails(voucherno text, amount float);
 ALTER TABLE acc_docdetails ADD COLUMN IF NOT EXISTS costcenterid bigint, ADD COLUMN IF NOT EXISTS docid bigint, ADD COLUMN IF NOT EXISTS docseqno int,
-    ADD COLUMN IF NOT EXISTS docdate float, ADD COLUMN IF NOT EXISTS debitaccount bigint, ADD COLUMN IF NOT EXISTS creditaccount bigint, ADD COLUMN IF NOT EXISTS amount float;
-CREATE TABLE IF NOT EXISTS acc_accounts(accountid bigint); ALTER TABLE acc_accounts ADD COLUMN IF NOT EXISTS accountname text;
+    ADD COLUMN IF NOT EXISTS docdate float, ADD COLUMN IF NOT EXISTS debitaccount bigint, ADD COLUMN IF NOT EXISTS creditaccount bigint;
+CREATE TABLE IF NOT EXISTS acc_accounts(accountid bigint, accountname text);
 DELETE FROM acc_docdetails WHERE costcenterid = 40977; DELETE FROM acc_accounts WHERE accountid IN (9311, 9312);
 INSERT INTO acc_docdetails(costcenterid, docid, docseqno, voucherno, docdate, debitaccount, creditaccount, amount) VALUES (40977, 88, 1, 'JV-88', 46367, 9311, 9312, 250.75);
 INSERT INTO acc_accounts(accountid, accountname) VALUES (9311, 'Cash Desk'), (9312, 'Rent Income');");
@@ -199,7 +199,7 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (9311, 'Cash Desk'), (93
 
         private static void AccountMaster()
         {
-            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_features(featureid bigint); ALTER TABLE adm_features ADD COLUMN IF NOT EXISTS name text, ADD COLUMN IF NOT EXISTS tablename text;
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_features(featureid int, name text, isenabled int); ALTER TABLE adm_features ADD COLUMN IF NOT EXISTS tablename text;
 CREATE TABLE IF NOT EXISTS ""ACC_Accounts""(""AccountID"" bigint); ALTER TABLE ""ACC_Accounts"" ADD COLUMN IF NOT EXISTS ""AccountName"" text, ADD COLUMN IF NOT EXISTS ""AccountCode"" text;
 DELETE FROM adm_features WHERE featureid = 2; DELETE FROM ""ACC_Accounts"" WHERE ""AccountID"" = 9301;
 INSERT INTO adm_features(featureid, name, tablename) VALUES (2, 'Accounts', 'ACC_Accounts');
