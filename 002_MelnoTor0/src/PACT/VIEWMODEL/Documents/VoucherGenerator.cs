@@ -45,6 +45,7 @@ namespace PACT.VIEWMODEL
             ovDate = new PactDatePickerData { DBColumnName = "ovDate", SysColumnName = "ovDate", Date = DateTime.Now.Date };
             guid = Guid.NewGuid().ToString();
             CCguid = "";
+            BouncedorPdcMessage = "";
         }
 
         public VoucherGenerator(int costCenterID, DataSet definition) : this()
