@@ -65,5 +65,39 @@ namespace MelnoTor.Tests
             Assert.Equal("Ravi", doc[0][0]["901"].ToString());
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
         }
+    
+        // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
+        static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
+        {
+            CompanyID = "1", UserID = "1", RoleID = "1", LangID = "1", LanguageID = "1", CostCenterID = "40990", TypeID = "1", Value = "5", ProductID = "5",
+            AccID = "3", NodeId = "5", CostCenterColId = "901", DocId = "0", DocID = "0", dt = "05/Jan/2026", cc = "", DefaultProfileID = "0", UOMID = "1",
+            DueDate = "05/Jan/2026", Qty = "1", QOH = "False", BalQty = "False", CommittedQty = "False", HOLDQTY = "False", RESERVEQTY = "False", AvgrateExists = "False",
+            DetailsID = "0", DocumentType = "14", PT = "1", Account = "3", BatchFilterDim = "0", DimensionNodeID = "0", DivisionID = "0", LocationID = "0",
+            VoucherType = "1", DivID = "0", LocID = "0", Srnos = "", Query = ""
+        }));
+
+        // Lookups of the document screen: each answers the row its procedure gives.
+        [Theory]
+        [InlineData("spDOC_GetCCListViewDataID", "GetCCListViewDataID?CCListViewDataXML={J}")]
+        [InlineData("spCOM_GetReferenceData", "GetLinkReferenceData?Referencearray={J}")]
+        [InlineData("spDOC_GetPriceTax", "GetPriceTax?Referencearray={J}")]
+        [InlineData("spDOC_GetPriceofUnit", "GetPriceofUnit?Referencearray={J}")]
+        [InlineData("spDOC_GetTempBatches", "GetProductwiseBatches?Referencearray={J}")]
+        [InlineData("spDOC_GetSerialNumberScreenDetails", "GetSerialNumberScreenDetails?Referencearray={J}")]
+        [InlineData("spDOC_GetDocDueDate", "GetDueDate?NodeId=5&dt=2026-01-05&IsPurchase=false&LocationID=0&DivisionID=0&CompanyIndex=1&UserID=1&LanguageID=1&RoleID=1")]
+        [InlineData("spDOC_GetCurrentCodeNumber", "GetDocPrefixDocumentNo?CompanyIndex=1&CostCenterID=40990&Prefix=M1-&UserID=1&LanguageID=1")]
+        [InlineData("spDOC_IsAccountBillWise", "IsBillWiseAccount?CompanyIndex=1&AccountID=3&UserID=1&LanguageID=1")]
+        [InlineData("spDOC_GetBillWiseDetails", "GetBillWiseDetails?CompanyIndex=1&CostCenterID=40990&IsInventory=false&DocID=0&AccountID=3&Accxml=-1&IsCredit=false&VoucherNo=-1&DocSeqNo=1&dr=&UserID=1&LanguageID=1&GetAmt=false&Flag=1")]
+        [InlineData("spDOC_GetBillwiseCCDetails", "GetBillwiseCCDetails?CompanyIndex=1&UserID=1&AccountID=3&VoucherNo=M1-12&ccid=40990")]
+        [InlineData("spDOC_GetCCValues", "GetCCValuesXML?CCValuesXML={J}")]
+        [InlineData("spCOM_GetProductUOM", "GetProductUOM?Referencearray={J}")]
+        [InlineData("spADM_GetHomePage", "GetHomePage?CompanyIndex=1")]
+        [InlineData("spADM_GetCCData", "GetCCData?CompanyIndex=1&CCID=50001&Where=-1&Join=-1&TypeWhere=-1")]
+        [InlineData("spCOM_GetCostCenterSelectionBoxData", "GetCostCenterSelectionBoxData?CompanyIndex=1&CostCenterID=50001&SysColName=dcCCNID1&UserID=1&RoleID=1&LangID=1")]
+        public void LookupAnswersItsProceduresRow(string proc, string path)
+        {
+            Proc(proc, "", "SELECT 'M1' || '" + proc + "' AS \"Name\", 5 AS \"NodeID\", 'C5' AS \"Code\", 2.5 AS \"Rate\"");
+            Assert.Contains("M1" + proc, Get(path.Replace("{J}", J)));
+        }
     }
 }
