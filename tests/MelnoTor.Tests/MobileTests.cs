@@ -9,17 +9,23 @@ namespace MelnoTor.Tests
     /// <summary>The mobile app's endpoints (MCommonController, no token needed) with the procedures they call as test data.</summary>
     public class MobileTests
     {
-        /// <summary>A procedure whose IN parameters (may be "") take the caller's first values; each SELECT of sets opens the next
+        /// <summary>A procedure with as many IN parameters (a1..an, text) as the caller sends; each SELECT of sets opens the next
         /// result set, any other text runs as a statement (e.g. "RETURN_VALUE" := 5).</summary>
-        static void Proc(string name, string inParams, params string[] sets)
+        static void Proc(string name, int n, params string[] sets) => Proc("PACT2C1", name, n, sets);
+
+        static void Proc(string catalog, string name, int n, params string[] sets)
         {
-            var selects = sets.Where(s => s.StartsWith("SELECT")).ToArray();
-            string outs = string.Concat(selects.Select((s, i) => "OUT rs" + (i + 1) + " refcursor, "));
-            int n = 0;
-            string body = string.Concat(sets.Select(s => s.StartsWith("SELECT") ? "OPEN rs" + (++n) + " FOR " + s + "; " : s + "; "));
-            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(" + inParams + (inParams == "" ? "" : ", ")
-                + outs + "OUT \"RETURN_VALUE\" int) LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+            // n < 0: the caller leaves some unsupplied (a null value): the IN parameters take defaults and follow the result sets
+            string ins = string.Concat(Enumerable.Range(1, Math.Abs(n)).Select(i => "a" + i + " text" + (n < 0 ? " DEFAULT NULL" : "") + ", "));
+            string outs = string.Concat(sets.Where(x => x.StartsWith("SELECT")).Select((x, i) => "OUT rs" + (i + 1) + " refcursor, "));
+            int k = 0;
+            string body = string.Concat(sets.Select(x => x.StartsWith("SELECT") ? "OPEN rs" + (++k) + " FOR " + x + "; " : x + "; "));
+            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(" + (n < 0 ? outs + "OUT \"RETURN_VALUE\" int, " + ins.TrimEnd(',', ' ') : ins + outs + "OUT \"RETURN_VALUE\" int")
+                + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$", catalog);
         }
+
+        /// <summary>The arguments the procedures that log into m1_calls got, last first.</summary>
+        static string[] Calls(string proc) => Stack.Query("SELECT args FROM m1_calls WHERE proc='" + proc + "' ORDER BY id DESC").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()).ToArray();
 
         static string Get(string path) => Stack.Get("api/MCommon/" + path, null).Content.ReadAsStringAsync().Result;
         static JToken GetJson(string path) => Stack.Json(Stack.Get("api/MCommon/" + path, null));
@@ -36,7 +42,7 @@ namespace MelnoTor.Tests
         // table 3 the type (accounting), 4 the prefixes, 7 the preferences, 8 the prefix parts.
         static void Definition()
         {
-            Proc("spDOC_GetDocumentDefinition", "",
+            Proc("spDOC_GetDocumentDefinition", 8,
                 @"SELECT * FROM (VALUES (11, 'VoucherNo', 'No', 'TEXT', '', 0, 1, 0, 1), (12, 'DocDate', 'Date', 'DATE', '', 0, 1, 0, 1), (901, 'dcAlpha1', 'Driver', 'TEXT', 'none', 0, 1, 0, 1), (902, 'Amount', 'Amount', 'NUMERIC', '', 0, 3, 0, 1))
                     AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""UserDefaultValue"", ""ColumnCostCenterID"", ""SectionID"", ""IsMandatory"", ""IsVisible"")",
                 "SELECT 1 AS \"T1\"", "SELECT 2 AS \"T2\"", "SELECT 0 AS \"IsInventory\", 14 AS \"DocumentType\"",
@@ -49,7 +55,7 @@ namespace MelnoTor.Tests
         public void DocumentDefinitionBuildsTheScreenModelAndReadsTheDocumentBack()
         {
             Definition();
-            Proc("spDOC_GetAccDocument", "",
+            Proc("spDOC_GetAccDocument", 10,
                 @"SELECT 77 AS ""DocID"", 'M1-12' AS ""VoucherNo"", 'M1-' AS ""DocPrefix"", '12' AS ""DocNumber"", DATE '2026-03-04' AS ""DocDate"",
                     'Ravi' AS ""dcAlpha1"", 250.5 AS ""Amount"", 1 AS ""StatusID""");
             string q = "&CostCenterID=40990&LocID=0&DivID=0&UserName=admin&" + User;
@@ -66,6 +72,39 @@ namespace MelnoTor.Tests
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
         }
     
+        // Start-up: GetSessionManger reads the ribbon of the role, SetSessionManager signs in (only with the
+        // right password) and reads the global preferences, GetUserDetails_StoreToSession (HttpContext session) reloads the signed-in user.
+        [Fact]
+        public void SessionStartUpSignsInReadsPreferencesAndRibbon()
+        {
+            foreach (string catalog in new[] { "PACT2C", "PACT2C1" })   // the sign-in reads the main database (company 0), then the company's
+            {
+                Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)", catalog);
+                Proc(catalog, "spADM_GetClientUserDetails", 2, "INSERT INTO m1_calls(proc, args) VALUES ('user', a1)",
+                    "SELECT a1 AS \"UserName\", 'pw' AS \"Password\", 'Active' AS \"Status\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"",
+                    "SELECT 1 AS \"CompanyIndex\"", "SELECT 1 AS \"T2\"", "SELECT 7 AS \"NodeID\", 'Loc7' AS \"Name\"");
+            }
+            Proc("spADM_GetGlobalPreferences", 2, @"SELECT * FROM (VALUES ('EnableLocationWise', 'True'), ('EnableDivisionWise', 'False')) AS t(""DBText"", ""Value"")");
+            Proc("spADM_GetAllListViewsDef", 2, "SELECT 1 AS \"ListViewID\"");
+            Proc("spADM_GetRibbonView", 6, "INSERT INTO m1_calls(proc, args) VALUES ('ribbon', a1 || ',' || a2 || ',' || a3)",
+                "SELECT 101 AS \"FeatureActionID\", 'Sales' AS \"Name\"", "SELECT 1 AS \"T1\"", "SELECT 40990 AS \"FeatureID\", 'Add' AS \"Name\"");
+            Proc("spDOC_GetDocDueDate", 6, "INSERT INTO m1_calls(proc, args) VALUES ('due', a2 || ',' || a3)", "SELECT DATE '2026-02-04' AS \"DueDate\"");
+
+            Assert.Equal(204, (int)Stack.Get("api/MCommon/GetSessionManger?UserID=9&RoleID=4&LanguageID=1&CompanyIndex=1", null).StatusCode);
+            Assert.Equal("9,4,1", Calls("ribbon")[0]);
+            Assert.Equal(204, (int)Stack.Post("api/MCommon/SetSessionManager?CompanyIndex=1&UserName=m1bad&pass=wrong", "", null).StatusCode);
+            Assert.Equal(204, (int)Stack.Get("api/MCommon/GetUserDetails_StoreToSession", null).StatusCode);
+            Assert.NotEqual("m1bad", Calls("user")[0]);
+            Assert.Equal(204, (int)Stack.Post("api/MCommon/SetSessionManager?CompanyIndex=1&UserName=m1user&pass=pw", "", null).StatusCode);
+            Assert.Equal(204, (int)Stack.Get("api/MCommon/GetUserDetails_StoreToSession", null).StatusCode);
+            Assert.Equal("m1user", Calls("user")[0]);
+            Assert.Equal(204, (int)Stack.Post("api/MCommon/FillSessionMangerPreferences", "", null).StatusCode);
+
+            // EnableLocationWise (a global preference) sends the location to the due-date procedure, the division stays 0
+            Assert.Contains("2026-02-04", Get("GetDueDate?NodeId=5&dt=2026-01-05&IsPurchase=false&LocationID=7&DivisionID=3&CompanyIndex=1&UserID=9&LanguageID=1&RoleID=4"));
+            Assert.Equal("7,0", Calls("due")[0]);
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {
@@ -78,25 +117,24 @@ namespace MelnoTor.Tests
 
         // Lookups of the document screen: each answers the row its procedure gives.
         [Theory]
-        [InlineData("spDOC_GetCCListViewDataID", "GetCCListViewDataID?CCListViewDataXML={J}")]
-        [InlineData("spCOM_GetReferenceData", "GetLinkReferenceData?Referencearray={J}")]
-        [InlineData("spDOC_GetPriceTax", "GetPriceTax?Referencearray={J}")]
-        [InlineData("spDOC_GetPriceofUnit", "GetPriceofUnit?Referencearray={J}")]
-        [InlineData("spDOC_GetTempBatches", "GetProductwiseBatches?Referencearray={J}")]
-        [InlineData("spDOC_GetSerialNumberScreenDetails", "GetSerialNumberScreenDetails?Referencearray={J}")]
-        [InlineData("spDOC_GetDocDueDate", "GetDueDate?NodeId=5&dt=2026-01-05&IsPurchase=false&LocationID=0&DivisionID=0&CompanyIndex=1&UserID=1&LanguageID=1&RoleID=1")]
-        [InlineData("spDOC_GetCurrentCodeNumber", "GetDocPrefixDocumentNo?CompanyIndex=1&CostCenterID=40990&Prefix=M1-&UserID=1&LanguageID=1")]
-        [InlineData("spDOC_IsAccountBillWise", "IsBillWiseAccount?CompanyIndex=1&AccountID=3&UserID=1&LanguageID=1")]
-        [InlineData("spDOC_GetBillWiseDetails", "GetBillWiseDetails?CompanyIndex=1&CostCenterID=40990&IsInventory=false&DocID=0&AccountID=3&Accxml=-1&IsCredit=false&VoucherNo=-1&DocSeqNo=1&dr=&UserID=1&LanguageID=1&GetAmt=false&Flag=1")]
-        [InlineData("spDOC_GetBillwiseCCDetails", "GetBillwiseCCDetails?CompanyIndex=1&UserID=1&AccountID=3&VoucherNo=M1-12&ccid=40990")]
-        [InlineData("spDOC_GetCCValues", "GetCCValuesXML?CCValuesXML={J}")]
-        [InlineData("spCOM_GetProductUOM", "GetProductUOM?Referencearray={J}")]
-        [InlineData("spADM_GetHomePage", "GetHomePage?CompanyIndex=1")]
-        [InlineData("spADM_GetCCData", "GetCCData?CompanyIndex=1&CCID=50001&Where=-1&Join=-1&TypeWhere=-1")]
-        [InlineData("spCOM_GetCostCenterSelectionBoxData", "GetCostCenterSelectionBoxData?CompanyIndex=1&CostCenterID=50001&SysColName=dcCCNID1&UserID=1&RoleID=1&LangID=1")]
-        public void LookupAnswersItsProceduresRow(string proc, string path)
+        [InlineData("spDOC_GetCCListViewDataID", 5, "GetCCListViewDataID?CCListViewDataXML={J}")]
+        [InlineData("spCOM_GetReferenceData", -18, "GetLinkReferenceData?Referencearray={J}")]
+        [InlineData("spDOC_GetPriceTax", 19, "GetPriceTax?Referencearray={J}")]
+        [InlineData("spDOC_GetPriceofUnit", 8, "GetPriceofUnit?Referencearray={J}")]
+        [InlineData("spDOC_GetTempBatches", 13, "GetProductwiseBatches?Referencearray={J}")]
+        [InlineData("spDOC_GetSerialNumberScreenDetails", 8, "GetSerialNumberScreenDetails?Referencearray={J}")]
+        [InlineData("spDOC_GetCurrentCodeNumber", 4, "GetDocPrefixDocumentNo?CompanyIndex=1&CostCenterID=40990&Prefix=M1-&UserID=1&LanguageID=1")]
+        [InlineData("spDOC_IsAccountBillWise", 3, "IsBillWiseAccount?CompanyIndex=1&AccountID=3&UserID=1&LanguageID=1")]
+        [InlineData("spDOC_GetBillWiseDetails", 15, "GetBillWiseDetails?CompanyIndex=1&CostCenterID=40990&IsInventory=false&DocID=0&AccountID=3&Accxml=-1&IsCredit=false&VoucherNo=-1&DocSeqNo=1&dr=&UserID=1&LanguageID=1&GetAmt=false&Flag=1")]
+        [InlineData("spDOC_GetBillwiseCCDetails", 5, "GetBillwiseCCDetails?CompanyIndex=1&UserID=1&AccountID=3&VoucherNo=M1-12&ccid=40990")]
+        [InlineData("spDOC_GetCCValues", 3, "GetCCValuesXML?CCValuesXML={J}")]
+        [InlineData("spCOM_GetProductUOM", 4, "GetProductUOM?Referencearray={J}")]
+        [InlineData("spADM_GetHomePage", 2, "GetHomePage?CompanyIndex=1")]
+        [InlineData("spADM_GetCCData", 6, "GetCCData?CompanyIndex=1&CCID=50001&Where=-1&Join=-1&TypeWhere=-1")]
+        [InlineData("spCOM_GetCostCenterSelectionBoxData", 4, "GetCostCenterSelectionBoxData?CompanyIndex=1&CostCenterID=50001&SysColName=dcCCNID1&UserID=1&RoleID=1&LangID=1")]
+        public void LookupAnswersItsProceduresRow(string proc, int n, string path)
         {
-            Proc(proc, "", "SELECT 'M1' || '" + proc + "' AS \"Name\", 5 AS \"NodeID\", 'C5' AS \"Code\", 2.5 AS \"Rate\"");
+            Proc(proc, n, "SELECT 'M1' || '" + proc + "' AS \"Name\", 5 AS \"NodeID\", 'C5' AS \"Code\", 2.5 AS \"Rate\"");
             Assert.Contains("M1" + proc, Get(path.Replace("{J}", J)));
         }
     }
