@@ -35,15 +35,17 @@ namespace MelnoTor.Tests
         static readonly string Userarray = JsonConvert.SerializeObject(new
         {
             CompanyID = "1", UserID = "1", UserName = "admin", RoleID = "1", LocatiomID = "0", DivisionID = "0", LangID = "1",
-            AccountingDate = "01/Jan/2026", AccountingFromMonth = "1", AccountingToMonth = "12", CompanyName = "M1", CompanyGUID = "g", CCID = "40990", Password = "x"
+            AccountingDate = "01/Jan/2026", AccountingFromMonth = "1", AccountingToMonth = "12", CompanyName = "M1", CompanyGUID = "g", CCID = "40990", Password = "x", Action = "Save"
         });
 
-        // spDOC_GetDocumentDefinition of document type 40990: a header text field (dcAlpha1 "Driver"), a line grid column,
+        // spDOC_GetDocumentDefinition of document type 40990: a header text field (dcAlpha1 "Driver"), an extra field
+        // (section 2: dcAlpha2 "Remarks"), the line grid's account and amount,
         // table 3 the type (accounting), 4 the prefixes, 7 the preferences, 8 the prefix parts.
         static void Definition()
         {
             Proc("spDOC_GetDocumentDefinition", 8,
-                @"SELECT * FROM (VALUES (11, 'VoucherNo', 'No', 'TEXT', '', 0, 1, 0, 1), (12, 'DocDate', 'Date', 'DATE', '', 0, 1, 0, 1), (901, 'dcAlpha1', 'Driver', 'TEXT', 'none', 0, 1, 0, 1), (902, 'Amount', 'Amount', 'NUMERIC', '', 0, 3, 0, 1))
+                @"SELECT * FROM (VALUES (11, 'VoucherNo', 'No', 'TEXT', '', 0, 1, 0, 1), (12, 'DocDate', 'Date', 'DATE', '', 0, 1, 0, 1), (901, 'dcAlpha1', 'Driver', 'TEXT', 'none', 0, 1, 0, 1),
+                    (904, 'dcAlpha2', 'Remarks', 'TEXT', '', 0, 2, 0, 1), (903, 'DebitAccount', 'Account', 'LISTBOX', '', 2, 3, 0, 1), (902, 'Amount', 'Amount', 'NUMERIC', '', 0, 3, 0, 1))
                     AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""UserDefaultValue"", ""ColumnCostCenterID"", ""SectionID"", ""IsMandatory"", ""IsVisible"")",
                 "SELECT 1 AS \"T1\"", "SELECT 2 AS \"T2\"", "SELECT 0 AS \"IsInventory\", 14 AS \"DocumentType\"",
                 "SELECT 'M1-' AS \"Prefix\", 7 AS \"NextNo\"", "SELECT 5 AS \"T5\"", "SELECT 6 AS \"T6\"",
@@ -72,6 +74,38 @@ namespace MelnoTor.Tests
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
         }
     
+        static JToken Save(string number, string remarks) => PostJson("SaveDocument", new
+        {
+            Userarray = Userarray, StaticfieldsJson = "{\"11\":\"" + number + "\",\"11txt\":\"M1-\",\"12\":\"04/Mar/2026\",\"901\":\"Ravi\"}",
+            HeaderfieldsJson = "{\"904\":\"" + remarks + "\"}", lineitems = "[{\"DebitAccount_Key\":\"3\",\"Amount\":\"250.5\"}]", Footeritems = "NoData",
+            DDocID = 0, DVoucherNo = "-1", ccguid = "", guid = "", BillWiseXml = "-1", ActivityJson = "-1"
+        })[0][0];
+
+        // SaveDocument fills the screen model from the app's fields and saves it (spDOC_SetTempAccDocument): the saved number,
+        // the procedure's refusal, or "Error While Saving" when it saves nothing and says nothing.
+        [Fact]
+        public void SaveDocumentAnswersTheSavedNumberOrTheRefusal()
+        {
+            Definition();
+            Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)");
+            Proc("spDOC_SetTempAccDocument", 23, "INSERT INTO m1_calls(proc, args) VALUES ('acc', a3 || a4 || ' ' || a5 || ' ' || a8)",
+                "SELECT 'M1-' || a4 AS \"VoucherNo\", 369 AS \"StatusID\", CASE WHEN a4 = '13' THEN 'Number 13 is locked' ELSE '' END AS \"ErrorMessage\"",
+                "\"RETURN_VALUE\" := CASE a4 WHEN '13' THEN -999 WHEN '14' THEN 0 ELSE 501 END");
+            JToken saved = Save("12", "Urgent");
+            Assert.Equal("501", saved["type"].ToString());
+            Assert.Equal("501", saved["SavedDocID"].ToString());
+            Assert.Equal("M1-12", saved["SavedVoucherNo"].ToString());
+            Assert.Equal("369", saved["SavedStatusID"].ToString());
+            string call = Calls("acc")[0];
+            Assert.StartsWith("M1-12 04/Mar/2026 <DocumentXML><Row>", call);
+            Assert.Contains("DebitAccount=\"3\" CreditAccount=\"0\" Amount=\"250.5\"", call);
+            Assert.Contains("dcAlpha1='Ravi', dcAlpha2='Urgent'", call);
+
+            Assert.Equal("Number 13 is locked", Save("13", "")["msg"].ToString());
+            Assert.Equal("-999", Save("13", "")["type"].ToString());
+            Assert.Equal("Error While Saving", Save("14", "")["msg"].ToString());
+        }
+
         // Start-up: GetSessionManger reads the ribbon of the role, SetSessionManager signs in (only with the
         // right password) and reads the global preferences, GetUserDetails_StoreToSession (HttpContext session) reloads the signed-in user.
         [Fact]
