@@ -32,15 +32,25 @@ namespace MelnoTor.Tests
         static JToken PostJson(string path, object body) => Stack.Json(Stack.Post("api/MCommon/" + path, body, null));
 
         const string User = "CompanyIndex=1&UserID=1&RoleID=1&LanguageID=1";
-        static readonly string Userarray = JsonConvert.SerializeObject(new
+        /// <summary>The signed-in user as the app sends it (Userarray), with the extra keys of an action ("DocNo", "12", ...).</summary>
+        static string UserJson(params string[] extra)
         {
-            CompanyID = "1", UserID = "1", UserName = "admin", RoleID = "1", LocatiomID = "0", DivisionID = "0", LangID = "1",
-            AccountingDate = "01/Jan/2026", AccountingFromMonth = "1", AccountingToMonth = "12", CompanyName = "M1", CompanyGUID = "g", CCID = "40990", Password = "x", Action = "Save"
-        });
+            var user = new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["CompanyID"] = "1", ["UserID"] = "1", ["UserName"] = "admin", ["RoleID"] = "1", ["LocatiomID"] = "0", ["DivisionID"] = "0", ["LangID"] = "1",
+                ["AccountingDate"] = "01/Jan/2026", ["AccountingFromMonth"] = "1", ["AccountingToMonth"] = "12", ["CompanyName"] = "M1", ["CompanyGUID"] = "g",
+                ["CCID"] = "40990", ["Password"] = "x", ["Action"] = "Save"
+            };
+            for (int i = 0; i < extra.Length; i += 2)
+                user[extra[i]] = extra[i + 1];
+            return JsonConvert.SerializeObject(user);
+        }
+
+        static readonly string Userarray = UserJson();
 
         // spDOC_GetDocumentDefinition of document type 40990: a header text field (dcAlpha1 "Driver"), an extra field
         // (section 2: dcAlpha2 "Remarks"), the line grid's account and amount,
-        // table 3 the type (accounting), 4 the prefixes, 7 the preferences, 8 the prefix parts.
+        // table 3 the type (accounting), 4 the prefixes, 5 the link definitions, 7 the preferences, 8 the prefix parts.
         static void Definition()
         {
             Proc("spDOC_GetDocumentDefinition", 8,
@@ -48,7 +58,7 @@ namespace MelnoTor.Tests
                     (904, 'dcAlpha2', 'Remarks', 'TEXT', '', 0, 2, 0, 1), (903, 'DebitAccount', 'Account', 'LISTBOX', '', 2, 3, 0, 1), (902, 'Amount', 'Amount', 'NUMERIC', '', 0, 3, 0, 1))
                     AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""UserDefaultValue"", ""ColumnCostCenterID"", ""SectionID"", ""IsMandatory"", ""IsVisible"")",
                 "SELECT 1 AS \"T1\"", "SELECT 2 AS \"T2\"", "SELECT 0 AS \"IsInventory\", 14 AS \"DocumentType\"",
-                "SELECT 'M1-' AS \"Prefix\", 7 AS \"NextNo\"", "SELECT 5 AS \"T5\"", "SELECT 6 AS \"T6\"",
+                "SELECT 'M1-' AS \"Prefix\", 7 AS \"NextNo\"", "SELECT 31 AS \"DocumentLinkDefID\", 'Sales Order' AS \"DocumentName\"", "SELECT 6 AS \"T6\"",
                 "SELECT 'ShowRemarks' AS \"PrefName\", 'True' AS \"PrefValue\"",
                 @"SELECT * FROM (VALUES (true, '', 0, '', 'M1-'), (false, '', 0, 'YY', '/')) AS t(""Isdefault"", ""sysColumnName"", ""CCID"", ""Length"", ""Delimiter"")");
         }
@@ -58,7 +68,7 @@ namespace MelnoTor.Tests
         {
             Definition();
             Proc("spDOC_GetAccDocument", 10,
-                @"SELECT 77 AS ""DocID"", 'M1-12' AS ""VoucherNo"", 'M1-' AS ""DocPrefix"", '12' AS ""DocNumber"", DATE '2026-03-04' AS ""DocDate"",
+                @"SELECT 65 + a3::int + CASE a4 WHEN 'Previous' THEN -1 WHEN 'Next' THEN 1 ELSE 0 END AS ""DocID"", 'M1-12' AS ""VoucherNo"", 'M1-' AS ""DocPrefix"", '12' AS ""DocNumber"", DATE '2026-03-04' AS ""DocDate"",
                     'Ravi' AS ""dcAlpha1"", 250.5 AS ""Amount"", 1 AS ""StatusID""");
             string q = "&CostCenterID=40990&LocID=0&DivID=0&UserName=admin&" + User;
             Assert.Equal("dcAlpha1", GetJson("GetCostCenterDefDetails?Flag=0" + q)[2]["SysColumnName"].ToString());
@@ -74,6 +84,30 @@ namespace MelnoTor.Tests
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
         }
     
+        // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
+        // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), and delete answering the procedure's message.
+        [Fact]
+        public void DocumentNavigationLinksAndDelete()
+        {
+            DocumentDefinitionBuildsTheScreenModelAndReadsTheDocumentBack();
+            JToken next = Stack.Json(Stack.Send(System.Net.Http.HttpMethod.Get, "api/MCommon/PreviousNextDocument",   // [HttpGet] with [FromBody]
+                new { PNArray = UserJson("DocNo", "12", "DocPrefix", "M1-", "DocAction", "Next") }, null));
+            Assert.Equal("78", next[0][0]["DDocID"].ToString());
+            JToken prev = GetJson("PreviousDocument?Userarray=" + Uri.EscapeDataString(Userarray) + "&DocPrefix=M1-&DocNo=12&DocAction=Prev");
+            Assert.Equal("76", prev[0][0]["DDocID"].ToString());
+
+            Proc("spDOC_GetLinkDetails", 7, "SELECT 88 AS \"DocID\", 'SO-' || a2 AS voucherno");
+            Proc("spCom_GetCostCenterSummary", -16, "SELECT 88 AS \"NodeID\", 'North' AS \"CCNAME1\", 'Ravi' AS \"CCNAME2\"");
+            JToken links = GetJson("GetLinkedDocuments?SelectedValue=31&DocDate=2026-03-04&DueDate=-1&CompanyIndex=1&CCID=40990&UserID=1&LanguageID=1&RoleID=1"
+                + "&UserName=admin&LocID=0&DivID=0&DrAcc=3&CrAcc=0&DimWhere=-1&SelectedDocID=0");
+            Assert.Equal("SO-31", links[0]["voucherno"].ToString());
+            Assert.Equal("North  -  Ravi", links[0]["VoucherDetails"].ToString());
+
+            Proc("spDOC_DeleteAccDocument", 9, "SELECT 'Document ' || a2 || a3 || ' deleted' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 1");
+            Assert.Equal("DeleteMessage:Document M1-12 deleted", GetJson("DeleteDocument?Userarray="
+                + Uri.EscapeDataString(UserJson("DocPrefix", "M1-", "DocNo", "12", "LockWhere", "-1", "IsInventory", "false"))).ToString());
+        }
+
         static JToken Save(string number, string remarks) => PostJson("SaveDocument", new
         {
             Userarray = Userarray, StaticfieldsJson = "{\"11\":\"" + number + "\",\"11txt\":\"M1-\",\"12\":\"04/Mar/2026\",\"901\":\"Ravi\"}",
