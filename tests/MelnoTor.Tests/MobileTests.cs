@@ -140,6 +140,40 @@ namespace MelnoTor.Tests
             Assert.Equal("Error While Saving", Save("14", "")["msg"].ToString());
         }
 
+        // The approvals list is the report named UnApprovedDoc (Web.config) of adm_revenureports: its columns and rows.
+        // Approve/Reject of a voucher loads its document into the screen model and sets its status (369/372) with the
+        // workflow of the type; a message asking to contact the administrator is type -1, no document is type 2.
+        [Fact]
+        public void ApprovalsListAndApproveOrRejectByWorkflow()
+        {
+            DocumentDefinitionBuildsTheScreenModelAndReadsTheDocumentBack();
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text);
+                CREATE TABLE IF NOT EXISTS adm_revenureports(reportid int, reportname text); DELETE FROM adm_revenureports WHERE reportid = 9401;
+                INSERT INTO adm_revenureports VALUES (9401, 'UnApproved Documents');
+                CREATE TABLE IF NOT EXISTS com_workflow(workflowid int, roleid int, userid int); CREATE TABLE IF NOT EXISTS com_workflowdef(workflowid int, costcenterid int);
+                DELETE FROM com_workflowdef WHERE costcenterid = 40990; INSERT INTO com_workflowdef VALUES (5, 40990);
+                DELETE FROM com_workflow WHERE workflowid = 5; INSERT INTO com_workflow VALUES (5, 4, 0);");
+            Proc("spADM_GetClientUserDetails", 2, "SELECT a1 AS \"UserName\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"");
+            Proc("spRPT_GetReport", 5, "SELECT 'Unapproved' AS \"ReportName\", '' AS \"ReportDefnXML\", '' AS \"DefaultPreferences\"");
+            Proc("spRPT_GetReportData", 6, @"SELECT * FROM (VALUES ('M1-12', 'Ravi'), ('M1-15', 'Anu')) AS t(""VoucherNo"", ""CreatedBy"")");
+            JToken list = GetJson("ApprovalsData?CompanyIndex=1&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0");
+            Assert.Equal("VoucherNo,CreatedBy", string.Join(",", list[0].Select(h => h["HeaderText"])));
+            Assert.Equal("M1-15", list[1][1]["VoucherNo"].ToString());
+            Assert.Equal("Anu", list[1][1]["CreatedBy"].ToString());
+
+            Proc("spDOC_GetDocumentDetailsByVoucherNo", 4, "SELECT 40990 AS \"CostCenterId\", 'M1-' AS \"DocPrefix\", '12' AS \"DocNumber\"");
+            Proc("spDOC_SetDocStatus", 10, "INSERT INTO m1_calls(proc, args) VALUES ('status', a2 || ',' || a3 || ',' || a4 || ',' || a6)",
+                "SELECT CASE a3 WHEN '369' THEN 'Document approved' ELSE 'Please contact administrator' END AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 1");
+            string q = "&strDocument=" + Uri.EscapeDataString("{\"VoucherNo\":\"M1-12\"}") + "&Comment=Looks%20fine&UserID=9&UserName=m1user&LangID=1&RoleID=4";
+            JToken approved = GetJson("SaveUnApprovedDocument?CompanyIndex=1&Status=Approve" + q);
+            Assert.Equal("1", approved["type"].ToString());
+            Assert.Equal("Document approved", approved["msg"].ToString());
+            Assert.Equal("77,369,Looks fine,5", Calls("status")[0]);
+            Assert.Equal("-1", GetJson("SaveUnApprovedDocument?CompanyIndex=1&Status=Reject" + q)["type"].ToString());
+            Assert.Equal("77,372,Looks fine,5", Calls("status")[0]);
+            Assert.Equal("2", GetJson("SaveUnApprovedDocument?CompanyIndex=1&Status=Approve&strDocument=%22%22&Comment=-1&UserID=9&UserName=m1user&LangID=1&RoleID=4")["type"].ToString());
+        }
+
         // Start-up: GetSessionManger reads the ribbon of the role, SetSessionManager signs in (only with the
         // right password) and reads the global preferences, GetUserDetails_StoreToSession (HttpContext session) reloads the signed-in user.
         [Fact]
