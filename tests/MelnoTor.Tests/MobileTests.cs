@@ -207,6 +207,52 @@ namespace MelnoTor.Tests
             Assert.Equal("7,0", Calls("due")[0]);
         }
 
+        /// <summary>A table of the company database with (at least) these columns ("name type, ..."): other tests may have made it with others.</summary>
+        static void Table(string name, string columns) => Stack.Sql("CREATE TABLE IF NOT EXISTS " + name + "(); " + string.Concat(columns.Split(',')
+            .Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
+
+        // Masters the document screen picks from: lookups, document types, currencies and rates, batch-wise products and their
+        // unit, batch stock, the account list (items under their groups) and product images, each from the company's tables.
+        [Fact]
+        public void MasterListsAnswerTheirRows()
+        {
+            Table("com_lookup", "nodeid int, name text, lookuptype int");
+            Table("adm_documenttypes", "costcenterid int, documentname text");
+            Table("com_currency", "currencyid int, name text");
+            Table("inv_product", "productid int, productname text, producttypeid int, uomid int");
+            Table("acc_accounts", "accountid int, accountcode text, accountname text, debitdays int, debitlimit float, statusid int, depth int, isgroup boolean, parentid int, accounttypeid int, isbillwise boolean, lft int");
+            Table("acc_accounttypes", "accounttypeid int, resourceid int");
+            Table("com_status", "statusid int, resourceid int");
+            Table("com_languageresources", "resourceid int, languageid int, resourcedata text");
+            Table("adm_globalpreferences", "name text, value text");
+            Table("com_files", "fileid int, actualfilename text, guid text, fileextension text, isdefaultimage boolean, featurepk int, featureid int");
+            Stack.Sql(@"DELETE FROM com_lookup WHERE lookuptype = 9401; INSERT INTO com_lookup(nodeid, name, lookuptype) VALUES (71, 'M1 Cash', 9401);
+                DELETE FROM adm_documenttypes WHERE costcenterid = 40990; INSERT INTO adm_documenttypes(costcenterid, documentname) VALUES (40990, 'M1 Receipt');
+                DELETE FROM com_currency WHERE currencyid = 9402; INSERT INTO com_currency(currencyid, name) VALUES (9402, 'M1 Dirham');
+                DELETE FROM inv_product WHERE productid IN (9405, 9406); INSERT INTO inv_product(productid, productname, producttypeid, uomid) VALUES (9405, 'Rice', 5, 93), (9406, 'Salt', 1, 0);
+                DELETE FROM acc_accounts WHERE accountid IN (9410, 9411); INSERT INTO acc_accounts(accountid, accountcode, accountname, statusid, depth, isgroup, parentid, accounttypeid, isbillwise, lft)
+                    VALUES (9410, 'M1ASSETS', 'Assets', 9431, 0, true, 0, 94, false, 9410), (9411, 'M1CASH', 'Cash in hand', 9431, 1, false, 9410, 94, true, 9411);
+                DELETE FROM acc_accounttypes WHERE accounttypeid = 94; INSERT INTO acc_accounttypes VALUES (94, 9490);
+                DELETE FROM com_status WHERE statusid = 9431; INSERT INTO com_status(statusid, resourceid) VALUES (9431, 9491);
+                DELETE FROM com_languageresources WHERE resourceid IN (9490, 9491); INSERT INTO com_languageresources(resourceid, languageid, resourcedata) VALUES (9490, 1, 'Cash'), (9491, 1, 'Active');
+                DELETE FROM adm_globalpreferences WHERE name = 'webfileurl'; INSERT INTO adm_globalpreferences(name, value) VALUES ('webfileurl', 'http://files/m1/');
+                DELETE FROM com_files WHERE featurepk = 9405; INSERT INTO com_files(fileid, actualfilename, guid, fileextension, isdefaultimage, featurepk, featureid) VALUES (94051, 'rice', 'g-rice', 'png', true, 9405, 3);");
+            Proc("spDOC_GetCurrencyExchange", 4, "SELECT 3.67 AS \"Rate\"");
+            Assert.Equal("M1 Cash", GetJson("GetLookupData?CompanyIndex=1&LookUpTypeID=9401&UserID=1")[0]["itemname"].ToString());
+            Assert.Contains(GetJson("GetCostCenterNames?CompanyIndex=1&UserName=admin"), r => r["costcentername"].ToString() == "M1 Receipt");
+            Assert.Contains(GetJson("GetCurrencies?CompanyIndex=1"), r => r["name"].ToString() == "M1 Dirham");
+            Assert.Equal("M1 Dirham  -   3.67", GetJson("GetCurrencyExchangeRate?CompanyIndex=1&CurrId=9402&dt=2026-03-04&NodeID=0&LanguageID=1").ToString());
+            Assert.Equal("True", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9405&UserID=1&LanguageID=1").ToString());
+            Assert.Equal("False", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9406&UserID=1&LanguageID=1").ToString());
+            Assert.Equal("93", GetJson("GetDefUOMForProduct?CompanyIndex=1&ProductID=9405&UserID=1&RoleID=1&LanguageID=1")[0]["uomid"].ToString());
+            Assert.Equal("42.5", GetJson("GetBatchWiseQOH?Referencearray=" + Uri.EscapeDataString("{\"Query\":\"SELECT 42.5\",\"CompanyID\":\"1\",\"UserID\":\"1\",\"LangID\":\"1\",\"RoleID\":\"1\"}")).ToString());
+
+            JToken cash = GetJson("GetAccountList?CompanyIndex=1&AccountTypeID=(94)").Single();
+            Assert.Equal("M1CASH Cash in hand M1ASSETS Cash True", cash["ItemCode"] + " " + cash["ItemName"] + " " + cash["GroupName"] + " " + cash["ItemType"] + " " + cash["IsBillwise"]);
+            JToken image = GetJson("GetProductImages?CompanyIndex=1&PrdID=9405&UserID=1&RoleID=1&LanguageID=1").Single();
+            Assert.Equal("g-rice .png http://files/m1/", image["GUID"] + " " + image["FileExtension"] + " " + image["FilePath"]);
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {
