@@ -253,6 +253,39 @@ namespace MelnoTor.Tests
             Assert.Equal("g-rice .png http://files/m1/", image["GUID"] + " " + image["FileExtension"] + " " + image["FilePath"]);
         }
 
+        // Cost centres (dimensions): a node with its images, additional rows and group; save and delete answer the procedure's
+        // message and return value; names and code,name of a node.
+        [Fact]
+        public void CostCentreDetailsSaveDeleteAndNames()
+        {
+            Proc("spCOM_GetCostCenterDetails", 7, "SELECT a2::int AS \"NodeID\", 'N-' || a2 AS \"Code\", 'North' AS \"Name\", 1 AS \"ParentID\"", "SELECT 1 AS \"T1\"",
+                "SELECT 501 AS \"FileID\", 'map.png' AS \"ActualFileName\"", "SELECT 'Phone' AS \"Field\", '555' AS \"Value\"", "SELECT 4 AS \"T4\"", "SELECT 5 AS \"T5\"",
+                "SELECT 6 AS \"T6\"", "SELECT 7 AS \"T7\"", "SELECT 'GRP' AS \"Code\", 'Regions' AS \"Name\"");
+            JToken node = GetJson("GetCostCenterDetails?CompanyIndex=1&CostCenterID=50002&NodeID=12&UserID=1&RoleID=1&LanguageID=1&CallType=1&SelectedNode=0");
+            Assert.Equal("N-12 North 1 GRP Regions", node[0][0]["Code"] + " " + node[0][0]["Name"] + " " + node[0][0]["IsGroup"] + " " + node[0][0]["GroupCode"] + " " + node[0][0]["GroupName"]);
+            Assert.Equal("map.png", node[1][0]["ActualFileName"].ToString());
+            Assert.Equal("555", node[2][0]["Value"].ToString());
+
+            Proc("spCOM_SetCostCenter", 37, "SELECT 'Saved ' || a4 || ' ' || a5 AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 9420");
+            JToken saved = GetJson("SaveCostCenter?CostCenterArray=" + Uri.EscapeDataString(JsonConvert.SerializeObject(new
+            {
+                NodeID = "0", SelectedNodeID = "1", Code = "E1", Name = "East", AliasName = "", StatusID = "1", CustomFieldsQuery = "", CustomFieldsCCQuery = "-1",
+                AttachmentsXML = "-1", NotesXML = "-1", CostCenterID = "50002", CompanyID = "1", UserID = "1", RoleID = "1", LangID = "1", UserName = "admin"
+            })))[0][0];
+            Assert.Equal("Saved E1 East 9420", saved["msg"] + " " + saved["type"]);
+            Proc("spCOM_DeleteCostCenter", 5, "SELECT 'Node ' || a2 || ' is in use' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := -999");
+            Assert.Equal("Node 12 is in use", GetJson("DeleteCostCenter?Userarray=" + Uri.EscapeDataString(
+                "{\"CompanyID\":\"1\",\"UserID\":\"1\",\"RoleID\":\"1\",\"LangID\":\"1\",\"CostCenterID\":\"50002\",\"ControlType\":\"0\",\"ID\":\"12\"}"))[0]["msg"].ToString());
+
+            Proc("spCOM_GetNames", 4, @"SELECT * FROM (VALUES (1, 'West'), (2, 'North')) AS t(""PK"", ""Name"")");
+            Assert.Equal("North", GetJson("GetNames?CCID=50002&DefaultValue=2&CompanyID=1&UserID=1").ToString());
+            Proc("spCOM_GetNodeNames", 4, "SELECT a2 AS \"PK\", 'Node ' || a2 AS \"Name\"");
+            Assert.Equal("Node 7", GetJson("GetNodeNames?CCID=50002&DefaultValue=7&CompanyID=1&UserID=1").ToString());
+            Table("com_lookup", "nodeid int, name text, lookuptype int");
+            Stack.Sql("DELETE FROM com_lookup WHERE nodeid = 9471; INSERT INTO com_lookup(nodeid, name, lookuptype) VALUES (9471, 'M1 Card', 9401)");
+            Assert.Equal("M1 Card,M1 Card", GetJson("GetCodeName?CostCenterID=44&DefaultValue=9471&CompanyID=1&UserID=1").ToString());
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {
