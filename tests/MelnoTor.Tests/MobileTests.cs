@@ -84,6 +84,43 @@ namespace MelnoTor.Tests
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
         }
     
+        // PostSaveDocument hands the app's document XML to spDOC_PostVoucherSave and answers its message and new node.
+        // SuspendDocument (web service, XML or JSON request) checks the key and the owner's password, finds the voucher's
+        // document and suspends it through the procedure of its kind.
+        [Fact]
+        public void PostSaveAndSuspendDocument()
+        {
+            Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)");
+            Proc("spDOC_PostVoucherSave", -18,   // the company GUID is the one the session holds (null before a save)
+                "INSERT INTO m1_calls(proc, args) VALUES ('post', a1 || ' ' || a5 || ' ' || a6 || ' ' || a13)",
+                "SELECT 'Posted' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 612");
+            JToken posted = PostJson("PostSaveDocument", new
+            {
+                Userarray = UserJson("DocDate", "04/Mar/2026", "RefNodeID", "44"), DocumentXml = "<XML><Row Qty=\"2\"/></XML>", ActivityJson = "", IsOfflineDoc = 0
+            })[0][0];
+            Assert.Equal("Posted 612", posted["msg"] + " " + posted["type"]);
+            Assert.Equal("40990 04/Mar/2026 <XML><Row Qty=\"2\"/></XML> 44", Calls("post")[0]);
+
+            foreach (string catalog in new[] { "PACT2C", "PACT2C1" })
+                Proc(catalog, "spADM_GetClientUserDetails", 2, "SELECT a1 AS \"UserName\", 'pw' AS \"Password\", 'Active' AS \"Status\", 9 AS \"UserID\"");
+            Table("adm_userrolemap", "userid int, username text");
+            Table("acc_docdetails", "costcenterid int, docid int, docprefix text, docnumber text, voucherno text");
+            Table("inv_docdetails", "costcenterid int, docid int, docprefix text, docnumber text, voucherno text");
+            Stack.Sql(@"DELETE FROM adm_userrolemap WHERE username = 'm1user'; INSERT INTO adm_userrolemap(userid, username) VALUES (9, 'm1user');
+                DELETE FROM acc_docdetails WHERE voucherno = 'M1-12'; INSERT INTO acc_docdetails(costcenterid, docid, docprefix, docnumber, voucherno) VALUES (40990, 77, 'M1-', '12', 'M1-12')");
+            Proc("spDOC_SuspendAccDocument", 9, "SELECT 'Suspended ' || a3 || a4 || ' by ' || a8 || ': ' || a5 AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 1");
+            Func<string, string, string, string> suspend = (key, password, voucher) => PostJson("SuspendDocument", new
+            {
+                DocRequest = "<SuspendDocument><CompanyIndex>1</CompanyIndex><Owner>m1user</Owner><Password>" + password + "</Password><VoucherNo>" + voucher
+                    + "</VoucherNo><Remarks>Damaged</Remarks><Key>" + key + "</Key></SuspendDocument>"
+            })[0]["msg"].ToString();
+            const string Key = "Development-only signing key, replace it on a real server.";
+            Assert.Equal("<SuspendDocument>Suspended M1-12 by m1user: Damaged</SuspendDocument>", suspend(Key, "pw", "M1-12"));
+            Assert.Equal("<SuspendDocument>Wrong VoucherNo</SuspendDocument>", suspend(Key, "pw", "M1-99"));
+            Assert.Equal("<SuspendDocument>Invalid Credentials</SuspendDocument>", suspend(Key, "bad", "M1-12"));
+            Assert.Equal("<SuspendDocument>Please check the Authentication key</SuspendDocument>", suspend("guess", "pw", "M1-12"));
+        }
+
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
         // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), and delete answering the procedure's message.
         [Fact]
