@@ -323,6 +323,28 @@ namespace MelnoTor.Tests
             Assert.Equal("M1 Card,M1 Card", GetJson("GetCodeName?CostCenterID=44&DefaultValue=9471&CompanyID=1&UserID=1").ToString());
         }
 
+        // Quick add of an account: the quick-add screen comes from the account definition (spCOM_GetCostCenterScreenDetails), the
+        // app's values go to spACC_SaveAccountQuick as code, name and the static fields' query; the answer is its message and id.
+        [Fact]
+        public void QuickAddAccountLoadsItsScreenAndSaves()
+        {
+            Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)");
+            Proc("spCOM_GetCostCenterScreenDetails", 4, @"SELECT * FROM (VALUES (101, 'AccountCode', 'Code', 'TEXT', 1, 1, 1, 'Cash'), (102, 'AccountName', 'Name', 'TEXT', 1, 2, 1, ''),
+                    (103, 'AliasName', 'Alias', 'TEXT', 0, 0, 1, '')) AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""ShowInQuickAdd"", ""QuickAddOrder"", ""IsVisible"", ""UserDefaultValue"")");
+            string user = UserJson("AccountID", "0", "AccounttypeID", "7", "GroupID", "1", "ControlType", "0", "FeatureActionID", "0", "GUID", "", "LocID", "0", "DivID", "0");
+            JToken screen = GetJson("LoadQuickAccountData?Userarray=" + Uri.EscapeDataString(user));
+            Assert.True(screen[0][0].Value<JObject>().ContainsKey("102"));
+
+            Proc("spACC_SaveAccountQuick", 14, "INSERT INTO m1_calls(proc, args) VALUES ('quickacc', a2 || '|' || a3 || '|' || a4 || '|' || a7)",
+                "SELECT 'Account ' || a2 || ' Saved' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 9450");
+            JToken saved = PostJson("QuickSaveAccount", new
+            {
+                Userarray = user, HeaderfieldsJson = "{\"101\":\"ACC9\",\"102\":\"Cash box\"}", StaticfieldsJson = "{}", AttachmentXml = "-1"
+            })[0][0];
+            Assert.Equal("Account ACC9 Saved 9450", saved["msg"] + " " + saved["type"]);
+            Assert.Equal("ACC9|Cash box|7|AccountCode='ACC9', AccountName='Cash box', ", Calls("quickacc")[0]);
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {

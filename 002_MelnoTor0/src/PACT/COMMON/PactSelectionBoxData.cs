@@ -9,6 +9,6 @@ namespace PACT.COMMON
     // The code field of a quick-add screen.
     public class PactCodeData : PactControlData
     {
-        public string Text { get; set; }
+        public string Text { get; set; } = "";
     }
 }
