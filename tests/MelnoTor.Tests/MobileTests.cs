@@ -177,7 +177,8 @@ namespace MelnoTor.Tests
             Assert.Equal("Error While Saving", Save("14", "")["msg"].ToString());
         }
 
-        // The approvals list is the report named UnApprovedDoc (Web.config) of adm_revenureports: its columns and rows.
+        // The approvals lists are reports of adm_revenureports (UnApprovedDoc / UnApprovedDocDetails of Web.config, the ESS one
+        // by name): their columns and rows, the detail only the voucher's.
         // Approve/Reject of a voucher loads its document into the screen model and sets its status (369/372) with the
         // workflow of the type; a message asking to contact the administrator is type -1, no document is type 2.
         [Fact]
@@ -185,8 +186,8 @@ namespace MelnoTor.Tests
         {
             DocumentDefinitionBuildsTheScreenModelAndReadsTheDocumentBack();
             Stack.Sql(@"CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text);
-                CREATE TABLE IF NOT EXISTS adm_revenureports(reportid int, reportname text); DELETE FROM adm_revenureports WHERE reportid = 9401;
-                INSERT INTO adm_revenureports VALUES (9401, 'UnApproved Documents');
+                CREATE TABLE IF NOT EXISTS adm_revenureports(reportid int, reportname text); DELETE FROM adm_revenureports WHERE reportid IN (9401, 9402, 9403);
+                INSERT INTO adm_revenureports VALUES (9401, 'UnApproved Documents'), (9402, 'UnApproved Document Details'), (9403, 'M1 Leave Approvals');
                 CREATE TABLE IF NOT EXISTS com_workflow(workflowid int, roleid int, userid int); CREATE TABLE IF NOT EXISTS com_workflowdef(workflowid int, costcenterid int);
                 DELETE FROM com_workflowdef WHERE costcenterid = 40990; INSERT INTO com_workflowdef VALUES (5, 40990);
                 DELETE FROM com_workflow WHERE workflowid = 5; INSERT INTO com_workflow VALUES (5, 4, 0);");
@@ -197,6 +198,10 @@ namespace MelnoTor.Tests
             Assert.Equal("VoucherNo,CreatedBy", string.Join(",", list[0].Select(h => h["HeaderText"])));
             Assert.Equal("M1-15", list[1][1]["VoucherNo"].ToString());
             Assert.Equal("Anu", list[1][1]["CreatedBy"].ToString());
+            JToken detail = GetJson("DetailApprovalData?CompanyIndex=1&VoucherNo=M1-15&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0");
+            Assert.Equal("Anu", detail.Last.Single()["CreatedBy"].ToString());
+            JToken ess = GetJson("ESSApprovalData?CompanyIndex=1&ReportName=M1%20Leave%20Approvals&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0&RoleID=4");
+            Assert.Equal("M1-12 Ravi", ess[1][0]["VoucherNo"] + " " + ess[1][0]["CreatedBy"]);
 
             Proc("spDOC_GetDocumentDetailsByVoucherNo", 4, "SELECT 40990 AS \"CostCenterId\", 'M1-' AS \"DocPrefix\", '12' AS \"DocNumber\"");
             Proc("spDOC_SetDocStatus", 10, "INSERT INTO m1_calls(proc, args) VALUES ('status', a2 || ',' || a3 || ',' || a4 || ',' || a6)",
