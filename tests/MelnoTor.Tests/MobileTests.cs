@@ -254,7 +254,7 @@ namespace MelnoTor.Tests
             .Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
 
         // Masters the document screen picks from: lookups, document types, currencies and rates, batch-wise products and their
-        // unit, batch stock, the account list (items under their groups) and product images, each from the company's tables.
+        // unit, favourites (the relevant one marked), batch stock, the account list (items under their groups) and product images, each from the company's tables.
         [Fact]
         public void MasterListsAnswerTheirRows()
         {
@@ -287,6 +287,8 @@ namespace MelnoTor.Tests
             Assert.Equal("True", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9405&UserID=1&LanguageID=1").ToString());
             Assert.Equal("False", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9406&UserID=1&LanguageID=1").ToString());
             Assert.Equal("93", GetJson("GetDefUOMForProduct?CompanyIndex=1&ProductID=9405&UserID=1&RoleID=1&LanguageID=1")[0]["uomid"].ToString());
+            Proc("spADM_GetFavorites", 5, @"SELECT * FROM (VALUES (1, 'Sales'), (2, 'Stock')) AS t(""ID"", ""FavName"")", "SELECT 2 AS \"FavID\"");
+            Assert.Equal("Sales:0 Stock:1", string.Join(" ", GetJson("GetFavorites?FavName=%22%22&FavID=0&CompanyIndex=1&UserID=1&RoleID=1&LanguageID=1").Select(f => f["FavName"] + ":" + f["FavDefID"])));
             Assert.Equal("42.5", GetJson("GetBatchWiseQOH?Referencearray=" + Uri.EscapeDataString("{\"Query\":\"SELECT 42.5\",\"CompanyID\":\"1\",\"UserID\":\"1\",\"LangID\":\"1\",\"RoleID\":\"1\"}")).ToString());
 
             JToken cash = GetJson("GetAccountList?CompanyIndex=1&AccountTypeID=(94)").Single();
@@ -339,6 +341,7 @@ namespace MelnoTor.Tests
             string user = UserJson("AccountID", "0", "AccounttypeID", "7", "GroupID", "1", "ControlType", "0", "FeatureActionID", "0", "GUID", "", "LocID", "0", "DivID", "0");
             JToken screen = GetJson("LoadQuickAccountData?Userarray=" + Uri.EscapeDataString(user));
             Assert.True(screen[0][0].Value<JObject>().ContainsKey("102"));
+            Assert.Equal("AccountName", GetJson("GetDocumentDefDetails?CompanyIndex=1&CostCenterID=40990&ParentID=0&UserID=1&RoleID=1&LanguageID=1&Flag=14")[1]["SysColumnName"].ToString());
 
             Proc("spACC_SaveAccountQuick", 14, "INSERT INTO m1_calls(proc, args) VALUES ('quickacc', a2 || '|' || a3 || '|' || a4 || '|' || a7)",
                 "SELECT 'Account ' || a2 || ' Saved' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 9450");
