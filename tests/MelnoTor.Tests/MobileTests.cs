@@ -353,6 +353,28 @@ namespace MelnoTor.Tests
             Assert.Equal("ACC9|Cash box|7|AccountCode='ACC9', AccountName='Cash box', ", Calls("quickacc")[0]);
         }
 
+        // A device's security code is the alias of node 1 of the dimension named by the MobileDeviceDimension preference (none
+        // while it keeps its default "Dimension - n" alias); SaveUser registers a user under a role found by name.
+        [Fact]
+        public void DeviceSecurityCodeAndUserRegistration()
+        {
+            Stack.Sql("CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)'");   // T-SQL's, as the database has it
+            Table("adm_globalpreferences", "name text, value text");
+            Table("com_cc50951", "nodeid int, isgroup int, aliasname text");
+            Table("adm_proles", "roleid int, name text");
+            Stack.Sql(@"DELETE FROM adm_globalpreferences WHERE name = 'MobileDeviceDimension'; INSERT INTO adm_globalpreferences(name, value) VALUES ('MobileDeviceDimension', '50951');
+                DELETE FROM com_cc50951; INSERT INTO com_cc50951(nodeid, isgroup, aliasname) VALUES (1, 0, 'SEC-77');
+                DELETE FROM adm_proles WHERE roleid = 94; INSERT INTO adm_proles(roleid, name) VALUES (94, 'M1 Sales');");
+            Assert.Equal("SEC-77", GetJson("GetDeviceSecurityCode?CompanyIndex=1")[0]["SecurityCode"].ToString());
+            Stack.Sql("UPDATE com_cc50951 SET aliasname = 'Dimension - 951'");
+            Assert.Equal("", GetJson("GetDeviceSecurityCode?CompanyIndex=1")[0]["SecurityCode"].ToString());
+
+            Proc("spADM_SetUser", 24, "\"RETURN_VALUE\" := CASE WHEN a2 = '94' AND a3 = 'm1new' THEN 61 ELSE 0 END");
+            JToken saved = PostJson("SaveUser", new { CID = 1, UNM = "m1 new", PWD = "p w", LOCID = 0, RNM = "M1 Sales", DESCP = "Van" });
+            Assert.Equal("User Saved Successfully 61", saved["Msg"] + " " + saved["Type"]);
+            Assert.Equal("-100", PostJson("SaveUser", new { CID = 1, UNM = "m1new", PWD = "pw", LOCID = 0, RNM = "Nobody", DESCP = "" })["Type"].ToString());
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {
