@@ -119,6 +119,8 @@ namespace MelnoTor.Tests
             Assert.Equal("<SuspendDocument>Wrong VoucherNo</SuspendDocument>", suspend(Key, "pw", "M1-99"));
             Assert.Equal("<SuspendDocument>Invalid Credentials</SuspendDocument>", suspend(Key, "bad", "M1-12"));
             Assert.Equal("<SuspendDocument>Please check the Authentication key</SuspendDocument>", suspend("guess", "pw", "M1-12"));
+            Assert.Equal("<SuspendDocument>Suspended M1-12 by m1user: Late</SuspendDocument>", GetJson("SuspendDocumentData?sRequest=" + Uri.EscapeDataString(JsonConvert.SerializeObject(
+                new { SuspendDocument = new { CompanyIndex = "1", Owner = "m1user", Password = "pw", VoucherNo = "M1-12", Remarks = "Late", Key = Key } })))[0]["msg"].ToString());
         }
 
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
