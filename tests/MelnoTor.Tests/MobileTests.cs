@@ -155,7 +155,7 @@ namespace MelnoTor.Tests
         })[0][0];
 
         // SaveDocument fills the screen model from the app's fields and saves it (spDOC_SetTempAccDocument): the saved number,
-        // the procedure's refusal, or "Error While Saving" when it saves nothing and says nothing.
+        // the procedure's refusal, or "Error While Saving" when it saves nothing and says nothing (SaveDocument1 alike, by GET).
         [Fact]
         public void SaveDocumentAnswersTheSavedNumberOrTheRefusal()
         {
@@ -177,6 +177,15 @@ namespace MelnoTor.Tests
             Assert.Equal("Number 13 is locked", Save("13", "")["msg"].ToString());
             Assert.Equal("-999", Save("13", "")["type"].ToString());
             Assert.Equal("Error While Saving", Save("14", "")["msg"].ToString());
+
+            // SaveDocument1: the same save with the fields in the query string
+            JToken saved1 = GetJson("SaveDocument1?Userarray=" + Uri.EscapeDataString(Userarray) + "&StaticfieldsJson="
+                + Uri.EscapeDataString("{\"11\":\"16\",\"11txt\":\"M1-\",\"12\":\"04/Mar/2026\",\"901\":\"Ravi\"}") + "&HeaderfieldsJson=" + Uri.EscapeDataString("{\"904\":\"Q\"}")
+                + "&lineitems=" + Uri.EscapeDataString("[{\"DebitAccount_Key\":\"3\",\"Amount\":\"99\"}]") + "&Footeritems=NoData&DDocID=0&DVoucherNo=-1&ccguid=-1&guid=-1"
+                + "&IsOfflineDoc=0&ActivityJson=-1&sBillWiseXml=-1")[0][0];
+            Assert.Equal("501", saved1["type"].ToString());
+            Assert.StartsWith("M1-16 04/Mar/2026", Calls("acc")[0]);
+            Assert.Contains("Amount=\"99\"", Calls("acc")[0]);
         }
 
         // The approvals lists are reports of adm_revenureports (UnApprovedDoc / UnApprovedDocDetails of Web.config, the ESS one
