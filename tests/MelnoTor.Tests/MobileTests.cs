@@ -124,7 +124,8 @@ namespace MelnoTor.Tests
         }
 
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
-        // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), and delete answering the procedure's message.
+        // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), a selective link's lines, and delete
+        // answering the procedure's message.
         [Fact]
         public void DocumentNavigationLinksAndDelete()
         {
@@ -141,6 +142,15 @@ namespace MelnoTor.Tests
                 + "&UserName=admin&LocID=0&DivID=0&DrAcc=3&CrAcc=0&DimWhere=-1&SelectedDocID=0");
             Assert.Equal("SO-31", links[0]["voucherno"].ToString());
             Assert.Equal("North  -  Ravi", links[0]["VoucherDetails"].ToString());
+
+            // selective link: the lines of the chosen document, with the names of their accounts
+            Proc("spDOC_GetLinkDocDetails", 6, "SELECT 88 AS \"DocID\", 3 AS \"DebitAccount_Key\", '' AS \"DebitAccount\", 120.0 AS \"Amount\"");
+            Proc("spCOM_GetCostCenterListViewDataByIDs", 5, "SELECT a3::int AS \"NodeID\", 'Cash' AS \"Name\"");
+            JToken line = PostJson("SelectiveLinkData", new
+            {
+                VNo = "88", DocLinkDefID = 31, CCID = 40990, GridData = "-1", CompanyIndex = 1, UserID = 1, LanguageID = 1, RoleID = 1, UserName = "admin", DimWhere = "{}"
+            }).Single();
+            Assert.Equal("88 3 Cash 120", line["VoucherNo"] + " " + line["DebitAccount_Key"] + " " + line["DebitAccount"] + " " + line["Amount"]);
 
             Proc("spDOC_DeleteAccDocument", 9, "SELECT 'Document ' || a2 || a3 || ' deleted' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 1");
             Assert.Equal("DeleteMessage:Document M1-12 deleted", GetJson("DeleteDocument?Userarray="
