@@ -10,7 +10,7 @@ bash stubs/SqlServerStandIn/start-db.sh "$RUN_DIR/pg"
 dotnet build -nologo -v q 002_MelnoTor0/MelnoTor.0.csproj
 dotnet build -nologo -v q stubs/AspNetHost/AspNetHost.csproj
 cd 002_MelnoTor0
-mkdir -p Uploads PDFPrint Logs
+mkdir -p Uploads PDFPrint Logs Attachments
 nohup mono ../stubs/AspNetHost/bin/AspNetHost.exe --root . --port "$PORT" > "$RUN_DIR/web.log" 2>&1 &
 echo $! > "$RUN_DIR/web.pid"
 for i in $(seq 1 60); do

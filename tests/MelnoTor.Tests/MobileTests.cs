@@ -123,6 +123,15 @@ namespace MelnoTor.Tests
                 new { SuspendDocument = new { CompanyIndex = "1", Owner = "m1user", Password = "pw", VoucherNo = "M1-12", Remarks = "Late", Key = Key } })))[0]["msg"].ToString());
         }
 
+        // An attachment the app uploads (base64) lands in the application's Attachments folder under a new name.
+        [Fact]
+        public void UploadedAttachmentIsStored()
+        {
+            string name = PostJson("DocUploadImage", new { Userarray = "1~1~admin~1~1", guid = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("m1 note")), ChkType = "txt" }).ToString();
+            Assert.EndsWith(".txt", name);
+            Assert.Equal("m1 note", System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/Attachments", name)));
+        }
+
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
         // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), a selective link's lines, and delete
         // answering the procedure's message.
