@@ -405,6 +405,28 @@ namespace MelnoTor.Tests
             Assert.Equal("-100", PostJson("SaveUser", new { CID = 1, UNM = "m1new", PWD = "pw", LOCID = 0, RNM = "Nobody", DESCP = "" })["Type"].ToString());
         }
 
+        // The list view query parts (PactMvcListView: no action calls it, so in-process) from the list view definitions of the
+        // session: columns, the join of a dimension column, grid column titles, and the search over the searchable columns.
+        [Fact]
+        public void ListViewBuildsColumnsJoinsAndSearch()
+        {
+            var def = new System.Data.DataTable();
+            foreach (string c in "CostCenterID ListViewTypeID ListViewID SearchOldValue SysColumnName DocumentsList CostCenterColID Description ColumnCostCenterID ColumnWidth ResourceData SearchColName".Split(' '))
+                def.Columns.Add(c);
+            def.Rows.Add("50002", "1", "7", "", "Code", "", "201", "", "0", "90", "Code", "");
+            def.Rows.Add("50002", "1", "7", "", "Name", "", "202", "", "0", null, "Name", "");
+            def.Rows.Add("50002", "1", "7", "", "CCNID1", "", "203", "", "50001", null, "Division", "");
+            PACT.COMMON.SessionManager.ListViewDef = def;
+            PACT.COMMON.SessionManager.UserID = 1;   // signed in
+            var list = new MelnoTor._0.Controllers.PactMvcListView();
+            list.PrepareList(50002, 1, "");
+            Assert.Equal(7, list.ListViewID);
+            Assert.Equal("a.Code,a.Name, CC2.Name as CC2Name ", list.strColumns);
+            Assert.Contains("LEFT JOIN COM_Division CC2", list.strJoin);
+            Assert.Equal("Code:90 Name:80 CC2Name:80", string.Join(" ", list.ListViewColumnsData.Select(c => c.field + ":" + c.width)));
+            Assert.Equal("(a.Code like '%{0}%'  or a.Name like '%{0}%'  or CC2.Name like '%{0}%'   escape '\\' )", list.SearchWhere);
+        }
+
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
         static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
         {
