@@ -284,14 +284,17 @@ namespace MelnoTor.Tests
             .Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
 
         // Masters the document screen picks from: lookups, document types, currencies and rates, batch-wise products and their
-        // unit, favourites (the relevant one marked), batch stock, the account list (items under their groups) and product images, each from the company's tables.
+        // unit, favourites (the relevant one marked), batch stock, the account list and product catalogue (items under their
+        // groups) and product images, each from the company's tables.
         [Fact]
         public void MasterListsAnswerTheirRows()
         {
             Table("com_lookup", "nodeid int, name text, lookuptype int");
             Table("adm_documenttypes", "costcenterid int, documentname text");
             Table("com_currency", "currencyid int, name text");
-            Table("inv_product", "productid int, productname text, producttypeid int, uomid int");
+            Table("inv_product", "productid int, productcode text, productname text, producttypeid int, uomid int, packing text, statusid int, depth int, isgroup boolean, parentid int, lft int");
+            Table("inv_productextended", "productid int, ptalpha1 text");
+            Table("inv_producttypes", "producttypeid int, resourceid int");
             Table("acc_accounts", "accountid int, accountcode text, accountname text, debitdays int, debitlimit float, statusid int, depth int, isgroup boolean, parentid int, accounttypeid int, isbillwise boolean, lft int");
             Table("acc_accounttypes", "accounttypeid int, resourceid int");
             Table("com_status", "statusid int, resourceid int");
@@ -301,12 +304,14 @@ namespace MelnoTor.Tests
             Stack.Sql(@"DELETE FROM com_lookup WHERE lookuptype = 9401; INSERT INTO com_lookup(nodeid, name, lookuptype) VALUES (71, 'M1 Cash', 9401);
                 DELETE FROM adm_documenttypes WHERE costcenterid = 40990; INSERT INTO adm_documenttypes(costcenterid, documentname) VALUES (40990, 'M1 Receipt');
                 DELETE FROM com_currency WHERE currencyid = 9402; INSERT INTO com_currency(currencyid, name) VALUES (9402, 'M1 Dirham');
-                DELETE FROM inv_product WHERE productid IN (9405, 9406); INSERT INTO inv_product(productid, productname, producttypeid, uomid) VALUES (9405, 'Rice', 5, 93), (9406, 'Salt', 1, 0);
+                DELETE FROM inv_product WHERE productid IN (9404, 9405, 9406); INSERT INTO inv_product(productid, productcode, productname, producttypeid, uomid, statusid, isgroup, parentid, lft)
+                    VALUES (9404, 'M1GRAINS', 'Grains', 5, 0, 1, true, 0, 9404), (9405, 'M1RICE', 'M1 Rice', 5, 93, 1, false, 9404, 9405), (9406, 'M1SALT', 'M1 Salt', 1, 0, 1, false, 9404, 9406);
+                DELETE FROM inv_producttypes WHERE producttypeid = 5; INSERT INTO inv_producttypes VALUES (5, 9492);
                 DELETE FROM acc_accounts WHERE accountid IN (9410, 9411); INSERT INTO acc_accounts(accountid, accountcode, accountname, statusid, depth, isgroup, parentid, accounttypeid, isbillwise, lft)
                     VALUES (9410, 'M1ASSETS', 'Assets', 9431, 0, true, 0, 94, false, 9410), (9411, 'M1CASH', 'Cash in hand', 9431, 1, false, 9410, 94, true, 9411);
                 DELETE FROM acc_accounttypes WHERE accounttypeid = 94; INSERT INTO acc_accounttypes VALUES (94, 9490);
                 DELETE FROM com_status WHERE statusid = 9431; INSERT INTO com_status(statusid, resourceid) VALUES (9431, 9491);
-                DELETE FROM com_languageresources WHERE resourceid IN (9490, 9491); INSERT INTO com_languageresources(resourceid, languageid, resourcedata) VALUES (9490, 1, 'Cash'), (9491, 1, 'Active');
+                DELETE FROM com_languageresources WHERE resourceid IN (9490, 9491, 9492); INSERT INTO com_languageresources(resourceid, languageid, resourcedata) VALUES (9490, 1, 'Cash'), (9491, 1, 'Active'), (9492, 1, 'Batch');
                 DELETE FROM adm_globalpreferences WHERE name = 'webfileurl'; INSERT INTO adm_globalpreferences(name, value) VALUES ('webfileurl', 'http://files/m1/');
                 DELETE FROM com_files WHERE featurepk = 9405; INSERT INTO com_files(fileid, actualfilename, guid, fileextension, isdefaultimage, featurepk, featureid) VALUES (94051, 'rice', 'g-rice', 'png', true, 9405, 3);");
             Proc("spDOC_GetCurrencyExchange", 4, "SELECT 3.67 AS \"Rate\"");
@@ -323,6 +328,9 @@ namespace MelnoTor.Tests
 
             JToken cash = GetJson("GetAccountList?CompanyIndex=1&AccountTypeID=(94)").Single();
             Assert.Equal("M1CASH Cash in hand M1ASSETS Cash True", cash["ItemCode"] + " " + cash["ItemName"] + " " + cash["GroupName"] + " " + cash["ItemType"] + " " + cash["IsBillwise"]);
+            JToken rice = GetJson("ProductCatalog?CompanyIndex=1&Title=Products&FeatureActionID=0&UserName=admin&pass=" + Uri.EscapeDataString(PACT.COMMON.Util.EncryptString("x", "admin"))
+                + "&AccMonth=1&SearchColName=M1%20Ri&Where=-1&UserID=1&RoleID=1&LanguageID=1").Single();
+            Assert.Equal("M1RICE M1 Rice M1GRAINS Batch", rice["ItemCode"] + " " + rice["ItemName"] + " " + rice["GroupName"] + " " + rice["ItemType"]);
             JToken image = GetJson("GetProductImages?CompanyIndex=1&PrdID=9405&UserID=1&RoleID=1&LanguageID=1").Single();
             Assert.Equal("g-rice .png http://files/m1/", image["GUID"] + " " + image["FileExtension"] + " " + image["FilePath"]);
         }
