@@ -370,11 +370,14 @@ namespace MelnoTor.Tests
 
         // Quick add of an account: the quick-add screen comes from the account definition (spCOM_GetCostCenterScreenDetails), the
         // app's values go to spACC_SaveAccountQuick as code, name and the static fields' query; the answer is its message and id.
+        // Products likewise through spINV_SetProductQuick.
         [Fact]
         public void QuickAddAccountLoadsItsScreenAndSaves()
         {
             Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)");
-            Proc("spCOM_GetCostCenterScreenDetails", 4, @"SELECT * FROM (VALUES (101, 'AccountCode', 'Code', 'TEXT', 1, 1, 1, 'Cash'), (102, 'AccountName', 'Name', 'TEXT', 1, 2, 1, ''),
+            Proc("spCOM_GetCostCenterScreenDetails", 4, @"SELECT ""CostCenterColID"", CASE a1 WHEN '3' THEN replace(""SysColumnName"", 'Account', 'Product') ELSE ""SysColumnName"" END AS ""SysColumnName"",
+                    ""UserColumnName"", ""ColumnDataType"", ""ShowInQuickAdd"", ""QuickAddOrder"", ""IsVisible"", ""UserDefaultValue""
+                FROM (VALUES (101, 'AccountCode', 'Code', 'TEXT', 1, 1, 1, 'Cash'), (102, 'AccountName', 'Name', 'TEXT', 1, 2, 1, ''),
                     (103, 'AliasName', 'Alias', 'TEXT', 0, 0, 1, '')) AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""ShowInQuickAdd"", ""QuickAddOrder"", ""IsVisible"", ""UserDefaultValue"")");
             string user = UserJson("AccountID", "0", "AccounttypeID", "7", "GroupID", "1", "ControlType", "0", "FeatureActionID", "0", "GUID", "", "LocID", "0", "DivID", "0");
             JToken screen = GetJson("LoadQuickAccountData?Userarray=" + Uri.EscapeDataString(user));
@@ -389,6 +392,13 @@ namespace MelnoTor.Tests
             })[0][0];
             Assert.Equal("Account ACC9 Saved 9450", saved["msg"] + " " + saved["type"]);
             Assert.Equal("ACC9|Cash box|7|AccountCode='ACC9', AccountName='Cash box', ", Calls("quickacc")[0]);
+
+            // a product the same way (spINV_SetProductQuick); no message and a new id is "Saved Successfully"
+            Proc("spINV_SetProductQuick", 8, "INSERT INTO m1_calls(proc, args) VALUES ('quickprd', a2)", "\"RETURN_VALUE\" := 9460");
+            JToken product = GetJson("QuickSaveProduct?Userarray=" + Uri.EscapeDataString(UserJson("ProductID", "0", "GroupID", "1", "ControlType", "0", "FeatureActionID", "0",
+                "GUID", "", "LocID", "0", "DivID", "0")) + "&QuickAddFieldsDataJson=" + Uri.EscapeDataString("{\"101\":\"P9\",\"102\":\"M1 Rice\"}") + "&AttachmentXml=-1")[0][0];
+            Assert.Equal("Saved Successfully 9460", product["msg"] + " " + product["type"]);
+            Assert.Equal("ProductCode='P9', ProductName='M1 Rice', ", Calls("quickprd")[0]);
         }
 
         // A device's security code is the alias of node 1 of the dimension named by the MobileDeviceDimension preference (none
