@@ -446,14 +446,16 @@ namespace MelnoTor.Tests
         }
 
         // The JSON argument the mobile app sends to the lookups (each action reads its own keys).
-        static readonly string J = Uri.EscapeDataString(JsonConvert.SerializeObject(new
+        static readonly string JRaw = JsonConvert.SerializeObject(new
         {
             CompanyID = "1", UserID = "1", RoleID = "1", LangID = "1", LanguageID = "1", CostCenterID = "40990", TypeID = "1", Value = "5", ProductID = "5",
             AccID = "3", NodeId = "5", CostCenterColId = "901", DocId = "0", DocID = "0", dt = "05/Jan/2026", cc = "", DefaultProfileID = "0", UOMID = "1",
             DueDate = "05/Jan/2026", Qty = "1", QOH = "False", BalQty = "False", CommittedQty = "False", HOLDQTY = "False", RESERVEQTY = "False", AvgrateExists = "False",
             DetailsID = "0", DocumentType = "14", PT = "1", Account = "3", BatchFilterDim = "0", DimensionNodeID = "0", DivisionID = "0", LocationID = "0",
-            VoucherType = "1", DivID = "0", LocID = "0", Srnos = "", Query = ""
-        }));
+            VoucherType = "1", DivID = "0", LocID = "0", Srnos = "", Query = "", StockCode = "", PW_LandingCost = "False", PW_LastRate = "False", LastLandingRate = "False",
+            LastPurchaseRate = "False", TotalReserve = "False", LPRStockNonStock = "False", LocQOH = "False", DivQOH = "False", IsTestCase = "False", Islink = "False"
+        });
+        static readonly string J = Uri.EscapeDataString(JRaw);
 
         // Lookups of the document screen: each answers the row its procedure gives.
         [Theory]
@@ -472,10 +474,11 @@ namespace MelnoTor.Tests
         [InlineData("spADM_GetHomePage", 2, "GetHomePage?CompanyIndex=1")]
         [InlineData("spADM_GetCCData", 6, "GetCCData?CompanyIndex=1&CCID=50001&Where=-1&Join=-1&TypeWhere=-1")]
         [InlineData("spCOM_GetCostCenterSelectionBoxData", 4, "GetCostCenterSelectionBoxData?CompanyIndex=1&CostCenterID=50001&SysColName=dcCCNID1&UserID=1&RoleID=1&LangID=1")]
+        [InlineData("spDOC_GetProductTypeDetails", 28, "POST GetProductTypeDetails")]
         public void LookupAnswersItsProceduresRow(string proc, int n, string path)
         {
             Proc(proc, n, "SELECT 'M1' || '" + proc + "' AS \"Name\", 5 AS \"NodeID\", 'C5' AS \"Code\", 2.5 AS \"Rate\"");
-            Assert.Contains("M1" + proc, Get(path.Replace("{J}", J)));
+            Assert.Contains("M1" + proc, path.StartsWith("POST ") ? PostJson(path.Substring(5), new { Rarray = JRaw }).ToString() : Get(path.Replace("{J}", J)));
         }
     }
 }
