@@ -82,6 +82,8 @@ namespace MelnoTor.Tests
             Assert.Equal("M1-12", doc[0][0]["VoucherNo"].ToString());
             Assert.Equal("Ravi", doc[0][0]["901"].ToString());
             Assert.Equal("04/Mar/2026", doc[0][0]["DocDate"].ToString());
+            Assert.Contains("\"dcAlpha1\":\"Ravi\"", Get("GetDocumentData?CompanyIndex=1&CostCenterID=40990&DocPrefix=M1-&DocNumber=12&LockWhere=-1&IsInv=false&UserID=1&RoleID=1"
+                + "&UserName=admin&LanguageID=1&Flag=0"));
         }
     
         // PostSaveDocument hands the app's document XML to spDOC_PostVoucherSave and answers its message and new node.
