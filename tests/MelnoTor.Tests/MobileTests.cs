@@ -135,8 +135,8 @@ namespace MelnoTor.Tests
         }
 
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link
-        // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), a selective link's lines, and delete
-        // answering the procedure's message.
+        // with their dimension names (spDOC_GetLinkDetails, spCom_GetCostCenterSummary), a selective link's lines, the lines a
+        // checked pending document copies in, and delete answering the procedure's message.
         [Fact]
         public void DocumentNavigationLinksAndDelete()
         {
@@ -162,6 +162,10 @@ namespace MelnoTor.Tests
                 VNo = "88", DocLinkDefID = 31, CCID = 40990, GridData = "-1", CompanyIndex = 1, UserID = 1, LanguageID = 1, RoleID = 1, UserName = "admin", DimWhere = "{}"
             }).Single();
             Assert.Equal("88 3 Cash 120", line["VoucherNo"] + " " + line["DebitAccount_Key"] + " " + line["DebitAccount"] + " " + line["Amount"]);
+            // checking a pending document copies its lines into the document's grid
+            JToken copied = GetJson("GetLinkDocumentCheckedData?drpValue=31&ChkName=SO-31&ChkValue=88&IsChecked=true&GridData=-1&CompanyIndex=1&CCID=40990&UserID=1"
+                + "&LanguageID=1&RoleID=1&UserName=admin&IsOffline=false")[2].Single();
+            Assert.Equal("88 3 120", copied["LinkedDocID"] + " " + copied["DebitAccount_Key"] + " " + copied["Amount"]);
 
             Proc("spDOC_DeleteAccDocument", 9, "SELECT 'Document ' || a2 || a3 || ' deleted' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 1");
             Assert.Equal("DeleteMessage:Document M1-12 deleted", GetJson("DeleteDocument?Userarray="
