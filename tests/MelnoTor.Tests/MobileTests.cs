@@ -290,7 +290,7 @@ namespace MelnoTor.Tests
             .Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
 
         // Masters the document screen picks from: lookups, document types, currencies and rates, batch-wise products and their
-        // unit, favourites (the relevant one marked), batch stock, the account list and product catalogue (items under their
+        // unit, favourites (the relevant one marked), batch stock and quick batch, the account list and product catalogue (items under their
         // groups) and product images, each from the company's tables.
         [Fact]
         public void MasterListsAnswerTheirRows()
@@ -331,6 +331,14 @@ namespace MelnoTor.Tests
             Proc("spADM_GetFavorites", 5, @"SELECT * FROM (VALUES (1, 'Sales'), (2, 'Stock')) AS t(""ID"", ""FavName"")", "SELECT 2 AS \"FavID\"");
             Assert.Equal("Sales:0 Stock:1", string.Join(" ", GetJson("GetFavorites?FavName=%22%22&FavID=0&CompanyIndex=1&UserID=1&RoleID=1&LanguageID=1").Select(f => f["FavName"] + ":" + f["FavDefID"])));
             Assert.Equal("42.5", GetJson("GetBatchWiseQOH?Referencearray=" + Uri.EscapeDataString("{\"Query\":\"SELECT 42.5\",\"CompanyID\":\"1\",\"UserID\":\"1\",\"LangID\":\"1\",\"RoleID\":\"1\"}")).ToString());
+
+            Proc("spINV_SetQuickBatch", 24, "SELECT 'Batch ' || a3 || ' of product ' || a9 || ' saved' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := 77");
+            Assert.Equal("Batch B-7 of product 9405 saved", GetJson("QuickAddBatch?Batcharray=" + Uri.EscapeDataString(JsonConvert.SerializeObject(new
+            {
+                CompanyID = "1", UserName = "admin", UserID = "1", RoleID = "1", LanguageID = "1", BatchID = "0", IsBatchSeqNoExists = "0", BatchNo = "B-7", FromDate = "01/Mar/2026",
+                ExpDate = "01/Mar/2027", BatMRate = "0", BatRRate = "0", BatSRate = "0", ProductID = "9405", RetestDate = "", SelectedNodeID = "0", StaticFieldsQuery = "-1",
+                CustomFieldsQuery = "-1", CustomCostCenterFieldsQuery = "-1", BatchCode = "B-7", CompanyGUID = "g"
+            }))).ToString());
 
             JToken cash = GetJson("GetAccountList?CompanyIndex=1&AccountTypeID=(94)").Single();
             Assert.Equal("M1CASH Cash in hand M1ASSETS Cash True", cash["ItemCode"] + " " + cash["ItemName"] + " " + cash["GroupName"] + " " + cash["ItemType"] + " " + cash["IsBillwise"]);
