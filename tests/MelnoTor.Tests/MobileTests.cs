@@ -75,6 +75,10 @@ namespace MelnoTor.Tests
             Assert.Equal("14", GetJson("GetCostCenterDefDetails?Flag=2" + q)[0]["DocumentType"].ToString());
             Assert.Equal("7", GetJson("FillDocumentPrefix?EmpCode=0" + q)[0]["NextNo"].ToString());
             Assert.Equal("M1-", GetJson("FillDynamicDocumentPrefix?EmpCode=0" + q)[0]["Delimiter"].ToString());
+            // barcode, PDT, signature and dot-matrix reading are on for the "company~document" pairs Web.config lists (none here)
+            foreach (string option in new[] { "ReadItemByBarCode", "ReadItemByPDT", "SignatureDoc", "DotMatrixPrint" })
+                Assert.Equal("No Record Found", GetJson(option + "?CompanyIndex=1&CostCenterID=40990").ToString());
+            Assert.Equal("1", GetJson("PDFPrintPath?CompanyIndex=1&CostCenterID=40990")["PDFPrintPath"].ToString());
 
             // the screen model built from the definition loads document M1-12 and hands its header field back
             JToken doc = GetJson("PreviousDocument?Userarray=" + Uri.EscapeDataString(Userarray) + "&DocPrefix=M1-&DocNo=12&DocAction=lostFocus");
