@@ -92,7 +92,7 @@ namespace MelnoTor.Tests
     
         // PostSaveDocument hands the app's document XML to spDOC_PostVoucherSave and answers its message and new node.
         // SuspendDocument (web service, XML or JSON request) checks the key and the owner's password, finds the voucher's
-        // document and suspends it through the procedure of its kind.
+        // document and suspends it through the procedure of its kind; the document web service checks the password alike.
         [Fact]
         public void PostSaveAndSuspendDocument()
         {
@@ -125,6 +125,11 @@ namespace MelnoTor.Tests
             Assert.Equal("<SuspendDocument>Wrong VoucherNo</SuspendDocument>", suspend(Key, "pw", "M1-99"));
             Assert.Equal("<SuspendDocument>Invalid Credentials</SuspendDocument>", suspend(Key, "bad", "M1-12"));
             Assert.Equal("<SuspendDocument>Please check the Authentication key</SuspendDocument>", suspend("guess", "pw", "M1-12"));
+            // the document web service (SetDocument by POST, SetDocumentData by GET) checks the owner's password alike
+            Assert.Equal("<SetDocument>Invalid Credentials</SetDocument>", PostJson("SetDocument", new { DocRequest = "<SetDocument><CompanyIndex>1</CompanyIndex>"
+                + "<Owner>m1user</Owner><Password>bad</Password><CostCenterID>40990</CostCenterID></SetDocument>" })[0]["msg"].ToString());
+            Assert.Equal("<SetDocument>Invalid Credentials</SetDocument>", GetJson("SetDocumentData?sRequest=" + Uri.EscapeDataString(
+                "{\"SetDocument\":{\"CompanyIndex\":\"1\",\"Owner\":\"m1user\",\"Password\":\"bad\",\"CostCenterID\":\"40990\"}}"))[0]["msg"].ToString());
             Assert.Equal("<SuspendDocument>Suspended M1-12 by m1user: Late</SuspendDocument>", GetJson("SuspendDocumentData?sRequest=" + Uri.EscapeDataString(JsonConvert.SerializeObject(
                 new { SuspendDocument = new { CompanyIndex = "1", Owner = "m1user", Password = "pw", VoucherNo = "M1-12", Remarks = "Late", Key = Key } })))[0]["msg"].ToString());
         }
