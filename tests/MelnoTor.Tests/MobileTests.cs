@@ -359,7 +359,7 @@ namespace MelnoTor.Tests
         }
 
         // Cost centres (dimensions): a node with its images, additional rows and group; save and delete answer the procedure's
-        // message and return value; names and code,name of a node.
+        // message and return value; the dimension's item list; names and code,name of a node.
         [Fact]
         public void CostCentreDetailsSaveDeleteAndNames()
         {
@@ -381,6 +381,13 @@ namespace MelnoTor.Tests
             Proc("spCOM_DeleteCostCenter", 5, "SELECT 'Node ' || a2 || ' is in use' AS \"ErrorMessage\"", "\"RETURN_VALUE\" := -999");
             Assert.Equal("Node 12 is in use", GetJson("DeleteCostCenter?Userarray=" + Uri.EscapeDataString(
                 "{\"CompanyID\":\"1\",\"UserID\":\"1\",\"RoleID\":\"1\",\"LangID\":\"1\",\"CostCenterID\":\"50002\",\"ControlType\":\"0\",\"ID\":\"12\"}"))[0]["msg"].ToString());
+
+            // the dimension list of a master: its items under their groups (spCOM_GetCostCenterGridViewList of the feature)
+            Proc("spCOM_GetCostCenterGridViewList", 4, @"SELECT * FROM (VALUES (1, 'REG', 'Regions', 0, true, 1, 1), (12, 'N-12', 'North', 1, false, 1, 1))
+                AS t(""NodeID"", ""Code"", ""Name"", ""ParentID"", ""IsGroup"", ""TypeID"", ""StatusID"")");
+            JToken north = GetJson("DimensionData?CompanyIndex=1&Title=Regions&FeatureActionID=50002&UserName=admin&pass=" + Uri.EscapeDataString(PACT.COMMON.Util.EncryptString("x", "admin"))
+                + "&AccMonth=1&SearchColName=-1&Where=-1&UserID=1&RoleID=1&LanguageID=1").Single();
+            Assert.Equal("12 N-12 North REG", north["ItemID"] + " " + north["ItemCode"] + " " + north["ItemName"] + " " + north["GroupName"]);
 
             Proc("spCOM_GetNames", 4, @"SELECT * FROM (VALUES (1, 'West'), (2, 'North')) AS t(""PK"", ""Name"")");
             Assert.Equal("North", GetJson("GetNames?CCID=50002&DefaultValue=2&CompanyID=1&UserID=1").ToString());
