@@ -13,7 +13,7 @@ dotnet build -nologo -v q stubs/GspStandIn/GspStandIn.csproj
 nohup dotnet stubs/GspStandIn/bin/Debug/net10.0/GspStandIn.dll --log "$RUN_DIR/gsp.log" > "$RUN_DIR/gsp.out" 2>&1 &
 echo $! > "$RUN_DIR/gsp.pid"
 cd 002_MelnoTor0
-mkdir -p Uploads PDFPrint Logs
+mkdir -p Uploads PDFPrint Logs Attachments
 nohup mono ../stubs/AspNetHost/bin/AspNetHost.exe --root . --port "$PORT" > "$RUN_DIR/web.log" 2>&1 &
 echo $! > "$RUN_DIR/web.pid"
 for i in $(seq 1 60); do
