@@ -7,6 +7,9 @@ export RUN_DIR=${RUN_DIR:-/tmp/melnotor-run} MONO_IOMAP=all
 PORT=${PORT:-58080}
 mkdir -p "$RUN_DIR"
 bash stubs/SqlServerStandIn/start-db.sh "$RUN_DIR/pg"
+dotnet build -nologo -v q -c Release stubs/PushStandIn/PushStandIn.csproj > "$RUN_DIR/push-build.log"
+nohup dotnet stubs/PushStandIn/bin/Release/net10.0/PushStandIn.dll --port 58091 > "$RUN_DIR/push.log" 2>&1 &
+echo $! > "$RUN_DIR/push.pid"
 dotnet build -nologo -v q 002_MelnoTor0/MelnoTor.0.csproj
 dotnet build -nologo -v q stubs/AspNetHost/AspNetHost.csproj
 cd 002_MelnoTor0

@@ -569,7 +569,7 @@ namespace MelnoTor._0.Controllers
                 Logger.DebugLog("SendNotifications", "to", "/topics/" + objNotification.DeviceID);
 
                 var client = new HttpClient();
-                string bAddress = "https://fcm.googleapis.com/fcm/";
+                string bAddress = System.Configuration.ConfigurationManager.AppSettings["PushServiceAddress"] ?? "https://fcm.googleapis.com/fcm/";
                 client.BaseAddress = new Uri(bAddress);
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
