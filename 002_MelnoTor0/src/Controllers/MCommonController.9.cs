@@ -382,6 +382,10 @@ namespace MelnoTor._0.Controllers
         [HttpGet]
         public HttpResponseMessage EmailorSmsTemplate(long CostCenterID, string TemplateVal, bool IsEmail, long DocID,int UserID, int RoleID, int LanguageID, int CompanyIndex)
         {
+            SessionManager.UserID = UserID;
+            SessionManager.RoleID = RoleID;
+            SessionManager.LanguageID = LanguageID;
+            SessionManager.CompanyIndex = CompanyIndex;
             Dictionary<string, object> values = new Dictionary<string, object>();
             if (!string.IsNullOrEmpty(TemplateVal))
             {
