@@ -75,5 +75,53 @@ namespace MelnoTor.Tests
             Assert.Equal(new[] { "1|40062|12|smtp.m2.test|boss@m2.test|hr@m2.test|PDF|0|Kind 1|Body", "1|40062|13|smtp.m2.test|a@m2.test|PDF|0|S|B" },
                 Stack.Query("SELECT args FROM m2_mail").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
         }
+
+        static JToken Post(string path, object body = null) => Stack.Json(Stack.Post("api/MCommon/" + path, body ?? ""));
+        static string Vals(JToken row) => string.Join("|", row.Values());
+
+        [Fact]
+        public void OnlineStoreCartCustomerAndOrders()
+        {
+            Stack.Sql("CREATE TABLE IF NOT EXISTS m2_cart(cartid serial, contact text, typeid text, xml text); DELETE FROM m2_cart;");
+            Echo("spADM_SetOnlineCart", 6, body: @"IF p1 = '0' THEN INSERT INTO m2_cart(contact, typeid, xml) VALUES (p2, p4, p5); OPEN rs1 FOR SELECT 'Added' AS ""ErrorMessage"";
+                ELSIF p1 = '2' THEN DELETE FROM m2_cart WHERE contact = p2 AND cartid = p3::int; OPEN rs1 FOR SELECT 'Removed' AS ""ErrorMessage"";
+                ELSE OPEN rs1 FOR SELECT cartid AS ""CartID"", xml AS ""DataXml"" FROM m2_cart WHERE contact = p2 AND typeid = p4 ORDER BY cartid; END IF;
+                ""RETURN_VALUE"" := (SELECT count(*) FROM m2_cart WHERE contact = p2);");
+            Func<string> cart = () => string.Join(",", ((JObject)Json("GetCart?CompanyIndex=1&ContactID=9801&TypeID=1"))["Table"].Select(r => r["DataXml"]));
+            Assert.Equal("Added|1", Vals(Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + E("<Row Item='Pen'/>"))[0]));
+            Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + E("<Row Item='Ink'/>"));
+            Assert.Equal("<Row Item='Pen'/>,<Row Item='Ink'/>", cart());
+            int first = (int)Stack.Query("SELECT min(cartid) FROM m2_cart").Rows[0][0];
+            Assert.Equal("Removed|1", Vals(Post("DeletefromCart?CompanyIndex=1&ContactID=9801&CartId=" + first)[0]));
+            Assert.Equal("<Row Item='Ink'/>", cart());
+
+            // the customer's address, contact and the customer: the app's ''-escaped attribute quotes reach the procedure as XML quotes
+            Echo("spCOM_SetCRMAddress", 6, col: "ErrorMessage");
+            Echo("spCOM_SetContact", 6, col: "ErrorMessage");
+            Echo("spCRM_SetCustomer", 3, col: "ErrorMessage");
+            Func<object, object> crm = o => { var j = JObject.FromObject(o); j.Merge(JObject.FromObject(new { CompanyID = "1", UserID = "3", RoleID = "2", LangID = "1" })); return new { CRMCustarray = j.ToString() }; };
+            Assert.Equal("83|9802|0|<Row StaticFields=\"City=''Pune'\" />|m2|1|77", Vals(Post("SaveAddress", crm(new { UserName = "m2", CustomerID = "9802", AddressID = "0", AddressXML = "<Row StaticFields=''City=''Pune'''' />" }))[0]));
+            Assert.Equal("83|9802|4|<Row ExtraTextFields=\"\" />|m2|1|77", Vals(Post("SaveContact", crm(new { UserName = "m2", CustomerID = "9802", ContactID = "4", ContactsXML = "<Row ExtraTextFields='''' />" }))[0]));
+            Assert.Equal("0|C-M2|M2 Stores|77", Vals(Post("SaveCRMCustomerData", crm(new { UserName = "m2", CustomerID = "0", CustomerCode = "C-M2", CustomerName = "M2 Stores", AliasName = "",
+                SelectedTypeId = "1", StatusID = "393", AccountID = "0", SelectedNodeID = "0", CustomFieldsQuery = "-1", CustomCostCenterFieldsQuery = "-1", ContactsXML = "-1", AddressXML = "-1", PrimaryContactQueryXML = "-1" }))[0][0]));
+
+            // contacts, addresses, the customer's sign-in and password change read the tables
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS com_contacts(contactid int, featureid int, featurepk int, addresstypeid int, firstname text, username text, password text);
+                CREATE TABLE IF NOT EXISTS com_address(addressid int, featureid int, featurepk int, city text); CREATE TABLE IF NOT EXISTS crm_customer(customerid int, customercode text, customername text, aliasname text, statusid int);
+                CREATE OR REPLACE VIEW ""COM_Contacts"" AS SELECT * FROM com_contacts; DELETE FROM com_contacts WHERE featurepk = 9802; DELETE FROM com_address WHERE featurepk = 9802; DELETE FROM crm_customer WHERE customerid = 9802;
+                INSERT INTO com_contacts VALUES (4, 83, 9802, 1, 'Asha', 'asha', 'pw1'); INSERT INTO com_address VALUES (6, 83, 9802, 'Pune'); INSERT INTO crm_customer VALUES (9802, 'C-M2', 'M2 Stores', 'M2', 393);");
+            Assert.Equal("Asha", (string)Json("GetContacts?CompanyIndex=1&CustomerID=9802")[0]["firstname"]);
+            Assert.Equal("Pune", (string)Json("GetAddress?CompanyIndex=1&CustomerID=9802")[0]["city"]);
+            Assert.Equal("ErrorMessage:No Contacts", (string)Json("GetAddress?CompanyIndex=1&CustomerID=x"));
+            Assert.Equal("4|9802|C-M2|M2 Stores|M2|1", Vals(Json("LoginCustomer?CompanyIndex=1&UserName=asha&PassWord=pw1")[0]));
+            Assert.Equal("ErrorMessage:Invalid Credentials", (string)Json("LoginCustomer?CompanyIndex=1&UserName=asha&PassWord=bad"));
+            Assert.Equal("InCorrect Password", (string)Json("ChangePassword?CompanyIndex=1&CustomerID=9802&OldPwd=bad&NewPwd=pw2"));
+            Assert.Equal("Invalid User", (string)Json("ChangePassword?CompanyIndex=1&CustomerID=9899&OldPwd=pw1&NewPwd=pw2"));
+
+            Echo("spADM_GetOnlineData", 3);
+            Assert.Equal("5|1|1", (string)Row(Json("GetOnlineData?CompanyIndex=1&TypeID=5"))["Got"]);
+            Echo("spADM_GetOrderData", 6);
+            Assert.Equal("2|9802|40011|70|1|1", (string)Row(Json("GetOnlineOrderInfo?CompanyIndex=1&Type=2&CustomerID=9802&CostCenterID=40011&DocID=70"))["Got"]);
+        }
     }
 }
