@@ -123,5 +123,41 @@ namespace MelnoTor.Tests
             Echo("spADM_GetOrderData", 6);
             Assert.Equal("2|9802|40011|70|1|1", (string)Row(Json("GetOnlineOrderInfo?CompanyIndex=1&Type=2&CustomerID=9802&CostCenterID=40011&DocID=70"))["Got"]);
         }
+
+        [Fact]
+        public void ActivitiesTasksAndFieldLookups()
+        {
+            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
+                CREATE TABLE IF NOT EXISTS crm_activities(activityid int, nodeid int, subject text); DELETE FROM crm_activities WHERE nodeid = 9803; INSERT INTO crm_activities VALUES (1, 9803, 'Visit M2');
+                CREATE TABLE IF NOT EXISTS adm_users(userid int, username text, isuserdeleted int, statusid int); DELETE FROM adm_users WHERE userid IN (9804, 9805); INSERT INTO adm_users VALUES (9804, 'm2rep', 0, 1), (9805, 'm2gone', 1, 1);
+                CREATE TABLE IF NOT EXISTS com_costcentercostcentermap(parentcostcenterid int, costcenterid int, parentnodeid int, nodeid int); DELETE FROM com_costcentercostcentermap WHERE parentnodeid = 9806; INSERT INTO com_costcentercostcentermap VALUES (7, 7, 9806, 9804);
+                CREATE TABLE IF NOT EXISTS com_ccccdata(nodeid bigint, costcenterid int); ALTER TABLE com_ccccdata ADD COLUMN IF NOT EXISTS ccnid2 int; DELETE FROM com_ccccdata WHERE nodeid = 9807; INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9807, 95, 9808);
+                CREATE TABLE IF NOT EXISTS com_location(nodeid int, name text, ccalpha3 text, ccalpha4 text, ccalpha5 text); DELETE FROM com_location WHERE nodeid = 9808; INSERT INTO com_location VALUES (9808, 'Pune Branch', '411001', NULL, 'MG Road');");
+            Assert.Equal("Visit M2", (string)Json("LoadActivities?CompanyIndex=1&UserID=3&CostCenterID=95&NodeID=9803")[0]["subject"]);
+            Assert.Equal("Visit M2", (string)Json("LoadTasks?CompanyIndex=1&UserID=3&CostCenterID=95&NodeID=9803")[0]["subject"]);
+            // user 1 sees every active user, another user those mapped under them
+            string all = Get("LoadAssignedUsers?CompanyIndex=1&UserID=1");
+            Assert.True(all.Contains("m2rep") && !all.Contains("m2gone"), all);
+            Assert.Equal("m2rep", (string)Json("LoadAssignedUsers?CompanyIndex=1&UserID=9806").Single()["username"]);
+            // the location (50002) of a cost-centre node's column, and the location's address
+            Assert.Equal("Pune Branch", (string)Json("LoadVPTCCData?CompanyIndex=1&UserID=3&ParenctCCID=95&NodeID=9807&ColName=ccnid2&CCID=50002")[0]["name"]);
+            Assert.Equal("Pune Branch|MG Road|411001|", Vals(Json("LoadBranchAddress?CompanyIndex=1&UserID=3&ParenctCCID=95&NodeID=9808&ColName=x&CCID=50002")[0]));
+
+            Echo("SPCRM_GetActivitiesCustomFields", 4);
+            Assert.Equal("95|m2|3|1", (string)Json("ActivitiesCustomFields?CompanyIndex=1&CostCenterID=95&UserName=%22m2%22&UserID=3&LanguageID=1")[0]["Got"]);
+            var a = "ActivityTypeID ScheduleID CCID STATUS PRIORITY CUSTOMERSELECTED IsReschedule AssignedUser ACTIVIYID SchID FreqType FreqInterval FreqSubdayType FreqSubdayInterval FreqRelativeInterval FreqRecurrenceFactor ContactID UserID LangId CompanyID SUBJECT LOCATION CUSTOMERID CUSTOMERTYPE REMARKS CLOSETIME STARTTIME ENDTIME EXTRAFIELDSQUERY AttachmentData FirstPostingDate RStartingTime REndDate REndingTime CompanyGUID UserName"
+                .Split(' ').ToDictionary(k => k, k => "1");
+            a["IsAllDayActivity"] = "false"; a["STARTDATE"] = a["ENDDATE"] = a["CLOSEDATE"] = "2026-03-10"; a["SUBJECT"] = "Visit M2"; a["CCID"] = "95"; a["UserName"] = "m2";
+            // the procedure's message when it returns an id, else "Error on Save"
+            Echo("spCRM_SetActivity", 39, body: "OPEN rs1 FOR SELECT concat_ws('|', p3, p5, p13, p14, p37) AS \"ErrorMessage\"; \"RETURN_VALUE\" := CASE WHEN p5 = '' THEN 0 ELSE 9803 END;");
+            Assert.Equal("95|Visit M2|10/Mar/2026|10/Mar/2026|m2|9803", Vals(Json("SaveActivity?Activityarray=" + E(new[] { a }))[0][0]));
+            a["SUBJECT"] = "";
+            Assert.Equal("Error on Save|0", Vals(Json("SaveActivity?Activityarray=" + E(new[] { a }))[0][0]));
+            Echo("spCRM_DeleteActivity", 1, col: "ErrorMessage");
+            Assert.Equal("9803", (string)Json("DeleteActivity?DelActivityarray=" + E(new { CompanyID = "1", UserID = "3", CCID = "95", ActivityID = "9803" })));
+            Echo("spPRJ_SettaskStatus", 9, rs: "rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor",
+                body: "OPEN rs1 FOR SELECT concat_ws('|', p1, p2, p3, p4, p5, p6, p7, p8) AS \"ErrorMessage\"; \"RETURN_VALUE\" := 44;");
+            Assert.Equal("95|9803|Start||10/Mar/2026|2|3|1", (string)Json("SettaskStatus?CompanyIndex=1&CostCenterID=95&NodeID=9803&Mode=Start&ProgressXml=-1&dt=2026-03-10&UserID=3&UserName=m2&LangID=1&RoleID=2"));
+        }
     }
 }
