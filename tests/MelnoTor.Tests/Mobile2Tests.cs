@@ -159,5 +159,43 @@ namespace MelnoTor.Tests
                 body: "OPEN rs1 FOR SELECT concat_ws('|', p1, p2, p3, p4, p5, p6, p7, p8) AS \"ErrorMessage\"; \"RETURN_VALUE\" := 44;");
             Assert.Equal("95|9803|Start||10/Mar/2026|2|3|1", (string)Json("SettaskStatus?CompanyIndex=1&CostCenterID=95&NodeID=9803&Mode=Start&ProgressXml=-1&dt=2026-03-10&UserID=3&UserName=m2&LangID=1&RoleID=2"));
         }
+
+        [Fact]
+        public void LeaveDetailsByStatusResignationAndRejoiningChecks()
+        {
+            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
+                CREATE TABLE IF NOT EXISTS inv_docdetails(invdocdetailsid int, docid int, voucherno text, costcenterid int, statusid int, docprefix text, docnumber text);
+                CREATE TABLE IF NOT EXISTS com_doctextdata(invdocdetailsid int, dcalpha4 text, dcalpha5 text, dcalpha7 text, dcalpha15 text);
+                CREATE TABLE IF NOT EXISTS com_docccdata(invdocdetailsid int, dcccnid51 int, dcccnid52 int);
+                CREATE TABLE IF NOT EXISTS com_cc50052(nodeid int, name text); CREATE TABLE IF NOT EXISTS com_status(statusid int, status text);
+                CREATE TABLE IF NOT EXISTS com_cc50054(componentid int, gradeid int, type int, payrolldate int, leaveothfeatures text);
+                DELETE FROM inv_docdetails WHERE docid BETWEEN 9711 AND 9713; DELETE FROM com_doctextdata WHERE invdocdetailsid BETWEEN 9711 AND 9713;
+                DELETE FROM com_docccdata WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_cc50052 WHERE nodeid = 9752; DELETE FROM com_cc50054;
+                DELETE FROM com_status WHERE statusid IN (369, 371); INSERT INTO com_status VALUES (369, 'Posted'), (371, 'Pending'); INSERT INTO com_cc50052 VALUES (9752, 'Annual M2');
+                INSERT INTO inv_docdetails VALUES (9711, 9711, 'LV-1', 40062, 371, NULL, '1'), (9712, 9712, 'LV-2', 40062, 369, 'LV-', '2'), (9713, 9713, 'RS-1', 40069, 369, NULL, '1');
+                INSERT INTO com_doctextdata VALUES (9711, '02-Mar-2026', '03-Mar-2026', '2', NULL), (9712, '09-Mar-2026', '11-Mar-2026', '3', NULL);
+                INSERT INTO com_docccdata VALUES (9711, 9751, 9752), (9712, 9751, 9752), (9713, 9751, NULL); INSERT INTO com_cc50054 VALUES (9752, 1, 4, 46100, 'x#REJOIN#');");
+            Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + E("\"" + status + "\"") + "&" + U).Select(r => r["voucherno"] + "/" + r["status"] + "/" + r["days"]));
+            Assert.Equal("LV-1/Pending/2", leaves("Pending"));
+            Assert.Equal("LV-2/Posted/3", leaves("Posted"));
+            Assert.Equal("LV-2/Posted/3,LV-1/Pending/2", leaves("All"));
+            Assert.Equal("ErrorMessage:No Data Exists.", (string)Json("EmployeeLeaveDetails?EmpID=9751&strStatus=Rejected&" + U));
+            // another resignation document of the employee
+            Assert.Equal("Employee Resignation document already exists, Check Document @ RS-1", (string)Json("ResgExistDetails?EmpID=9751&DocID=0&" + U)[0]["Msg"]);
+            Assert.Empty(Json("ResgExistDetails?EmpID=9751&DocID=9713&" + U));
+            // a posted leave of a rejoin leave type without its rejoining date
+            Assert.Equal("Please enter Rejoining date of this Employee to the Leave Type : Annual M2", (string)Json("CheckingRejoiningDates?EmpID=9751&" + U)[0]["Msg"]);
+            Assert.Equal("", (string)Json("CheckingRejoiningDates?EmpID=9799&" + U)[0]["Msg"]);
+
+            // an uploaded PDF lands in the Attachments folder under a new name
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(root, "002_MelnoTor0"))) root = System.IO.Path.GetDirectoryName(root.TrimEnd('/'));
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "002_MelnoTor0", "Attachments")).FullName;
+            JToken up = Post("UploadImage", new { Img = new { CompanyIndex = 1, UID = 3, UN = "m2", IE = "pdf", gid = System.Text.Encoding.ASCII.GetBytes("%PDF-m2") } });
+            Assert.True((bool)up["IsSuccess"], up.ToString());
+            string file = System.IO.Path.Combine(folder, (string)up["Msg"]);
+            Assert.Equal("%PDF-m2", System.IO.File.ReadAllText(file));
+            System.IO.File.Delete(file);
+        }
     }
 }
