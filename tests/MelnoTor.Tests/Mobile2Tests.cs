@@ -76,6 +76,8 @@ namespace MelnoTor.Tests
                 Stack.Query("SELECT args FROM m2_mail").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
         }
 
+        // the program's web root (002_MelnoTor0)
+        static string Web { get { string d = AppDomain.CurrentDomain.BaseDirectory; while (!System.IO.Directory.Exists(System.IO.Path.Combine(d, "002_MelnoTor0"))) d = System.IO.Path.GetDirectoryName(d.TrimEnd('/')); return System.IO.Path.Combine(d, "002_MelnoTor0"); } }
         static JToken Post(string path, object body = null) => Stack.Json(Stack.Post("api/MCommon/" + path, body ?? ""));
         static string Vals(JToken row) => string.Join("|", row.Values());
 
@@ -188,14 +190,43 @@ namespace MelnoTor.Tests
             Assert.Equal("", (string)Json("CheckingRejoiningDates?EmpID=9799&" + U)[0]["Msg"]);
 
             // an uploaded PDF lands in the Attachments folder under a new name
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!System.IO.Directory.Exists(System.IO.Path.Combine(root, "002_MelnoTor0"))) root = System.IO.Path.GetDirectoryName(root.TrimEnd('/'));
-            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "002_MelnoTor0", "Attachments")).FullName;
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Web, "Attachments")).FullName;
             JToken up = Post("UploadImage", new { Img = new { CompanyIndex = 1, UID = 3, UN = "m2", IE = "pdf", gid = System.Text.Encoding.ASCII.GetBytes("%PDF-m2") } });
             Assert.True((bool)up["IsSuccess"], up.ToString());
             string file = System.IO.Path.Combine(folder, (string)up["Msg"]);
             Assert.Equal("%PDF-m2", System.IO.File.ReadAllText(file));
             System.IO.File.Delete(file);
+        }
+
+        [Fact]
+        public void PrintLayoutsDocumentPdfsAndTheirDeletion()
+        {
+            const string rs = "rs1 refcursor, OUT rs2 refcursor";
+            Echo("spRPT_GetPrintLayouts", 5, rs: rs, body: "OPEN rs1 FOR SELECT 'Layout ' || p1 AS \"Name\", 5::bigint AS \"DocPrintLayoutID\", 1 AS \"IsDefault\";");
+            Assert.Equal("Layout 40978|5|1|89", Vals(Json("PrintConfirmationDocument?CostCenterID=40978&DocID=89&" + U)[0]));
+            Echo("spRPT_GetPrintLayout", 5, rs: rs, body: "OPEN rs1 FOR SELECT 'Tax Invoice' AS \"Name\", p2::bigint AS \"DocPrintLayoutID\" WHERE p2 <> '404';");
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS acc_docdetails(voucherno text);
+                ALTER TABLE acc_docdetails ADD COLUMN IF NOT EXISTS costcenterid bigint, ADD COLUMN IF NOT EXISTS docid bigint, ADD COLUMN IF NOT EXISTS docseqno int,
+                    ADD COLUMN IF NOT EXISTS docdate float, ADD COLUMN IF NOT EXISTS debitaccount bigint, ADD COLUMN IF NOT EXISTS creditaccount bigint, ADD COLUMN IF NOT EXISTS amount float;
+                CREATE TABLE IF NOT EXISTS acc_accounts(accountid bigint); ALTER TABLE acc_accounts ADD COLUMN IF NOT EXISTS accountname text;
+                DELETE FROM acc_docdetails WHERE costcenterid = 40978; INSERT INTO acc_docdetails(costcenterid, docid, docseqno, voucherno, docdate, amount) VALUES (40978, 89, 1, 'JV-89', 46367, 250.75);");
+            string q = "?UserName=m2&CostCenterID=40978&DOCID=89&ExportType=PDF&Type=-1&IsInventoryVoucher=false&" + U + "&PrintLayoutID=";
+            Assert.Equal("ErrorMessage:Layout Not Found", (string)Json("DownloadFile" + q + "404"));
+            foreach (string action in new[] { "DownloadFile", "DownloadPDFFile" })
+            {
+                // the PDF's path under Attachments, which DeletePrintedFile removes (a path out of the web root stays)
+                string file = "Attachments/" + (string)Json(action + q + "5");
+                Assert.Contains("(Voucher No : JV-89)", System.IO.File.ReadAllText(System.IO.Path.Combine(Web, file)));
+                Assert.Equal("1", (string)Json("DeletePrintedFile?filename=" + E(file)));
+                Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Web, file)));
+            }
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Web, "..", "m2keep.txt"), "x");
+            Json("DeletePrintedFile?filename=" + E("../m2keep.txt"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Web, "..", "m2keep.txt")));
+            System.IO.File.Delete(System.IO.Path.Combine(Web, "..", "m2keep.txt"));
+            // the app's print settings: PDF printing on (PDFPrintPath), no dot-matrix document types here
+            Assert.Equal("1", (string)Json("PDFPrintPath?CompanyIndex=1&CostCenterID=40978")["PDFPrintPath"]);
+            Assert.Equal("No Record Found", (string)Json("DotMatrixPrint?CompanyIndex=1&CostCenterID=40978"));
         }
     }
 }

@@ -114,7 +114,7 @@ namespace PACT.COMMON
             attachments = new List<AttachmentClass>();
             try
             {
-                string sql = "SELECT D.*, CONVERT(DATETIME, D.DocDate) VoucherDate, DA.AccountName DebitAccountName, CA.AccountName CreditAccountName"
+                string sql = "SELECT D.*, DA.AccountName DebitAccountName, CA.AccountName CreditAccountName"
                     + (IsInventoryVoucher ? ", P.ProductName FROM INV_DocDetails D WITH(NOLOCK) LEFT JOIN INV_Product P WITH(NOLOCK) ON P.ProductID=D.ProductID"
                                           : " FROM ACC_DocDetails D WITH(NOLOCK)")
                     + " LEFT JOIN ACC_Accounts DA WITH(NOLOCK) ON DA.AccountID=D.DebitAccount"
@@ -135,7 +135,10 @@ namespace PACT.COMMON
                 }
 
                 string title = LayoutName(PrintLayout, "Voucher");
-                string date = first["VoucherDate"] == DBNull.Value ? string.Empty : FormatValue("VoucherDate", first["VoucherDate"]);
+                // DocDate is a day number (0 = 1 Jan 1900), as CONVERT(DATETIME, DocDate) reads it
+                object docDate = dt.Columns.Contains("DocDate") ? first["DocDate"] : DBNull.Value;
+                string date = docDate == DBNull.Value ? string.Empty
+                    : FormatValue("VoucherDate", docDate is DateTime ? docDate : new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(docDate)));
                 string path = NewFilePath(AttachmentsFolder(), string.IsNullOrWhiteSpace(exportFolder) ? (toExcel ? "DocExportExcel" : "DocExportPDF") : exportFolder,
                     title, toExcel ? ".csv" : ".pdf");
 
