@@ -228,5 +228,33 @@ namespace MelnoTor.Tests
             Assert.Equal("1", (string)Json("PDFPrintPath?CompanyIndex=1&CostCenterID=40978")["PDFPrintPath"]);
             Assert.Equal("No Record Found", (string)Json("DotMatrixPrint?CompanyIndex=1&CostCenterID=40978"));
         }
+
+        [Fact]
+        public void ReportsAnswerTheReportProceduresRowsFiltersAndPdf()
+        {
+            const string rs = "rs1 refcursor, OUT rs2 refcursor";
+            Echo("spRPT_GetReport", 5, rs: rs, body: "OPEN rs1 FOR SELECT 'Leave Register ' || p2 AS \"ReportName\", '' AS \"DefaultPreferences\","
+                + " '<XML><Filters><PreDataFetch><TreeFilter><FilterDef><CCName>Location</CCName><CCID>50002</CCID></FilterDef></TreeFilter></PreDataFetch></Filters></XML>' AS \"ReportDefnXML\";");
+            Echo("spRPT_GetReportData", 6, rs: rs, body: "OPEN rs1 FOR SELECT * FROM (VALUES ('Asha', 2.5::float), ('Ravi', 1::float)) t(\"Employee\", \"Days\");");
+            string r = "ReportID=9201&UserName=m2&pass=x&AccMonth=4&FilterXML=-1&" + U;
+            JToken data = Json("ReportData?" + r);
+            Assert.Equal("Employee,Days", string.Join(",", data[0].Select(c => c["HeaderText"])));
+            Assert.Equal("Asha|2.50,Ravi|1.00", string.Join(",", data[1].Select(Vals)));
+            // the mobile grids: each cell "text~1~colour", numbers right-aligned
+            foreach (string action in new[] { "GetReportData", "GetPayrollReportData", "GetRptData" })
+            {
+                data = Json(action + "?" + r);
+                Assert.Equal("left|right", data[0][0]["DAL"] + "|" + data[0][1]["DAL"]);
+                Assert.Equal("Asha~1~#000000|2.50~1~#000000", Vals(data[1][0]));
+            }
+            Assert.Equal("{\"Location\":\"50002\"}", Json("GetReportCostCenterFilters?" + r).ToString(Formatting.None));
+            string pdf = (string)Json("ViewReport?" + r);
+            Assert.Contains("Leave Register 9201", System.IO.File.ReadAllText(System.IO.Path.Combine(Web, pdf)));
+
+            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
+                CREATE TABLE IF NOT EXISTS adm_dalranoureports(reportid int, defaultpreferences text, custompreferences text, reportdefnxml text);
+                DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
+            Assert.Equal("<XML/>||<XML>Leave</XML>", Vals(Json("GetReportIDData?ReportID=9201&" + U)[0]));
+        }
     }
 }

@@ -171,10 +171,10 @@ namespace MelnoTor._0.Controllers
             string VoucherPath = "";
             VoucherPath = viewReport.ExportPDF(false, null,out VoucherPath);
             
-            if (VoucherPath.Split('\\').Length < 2)
+            if (VoucherPath.Split('\\', '/').Length < 2)
                 VoucherPath = Path.Combine(System.Web.HttpContext.Current.Server.MapPath("~/Attachments/"), "")+ VoucherPath;
 
-            string[] folderName = VoucherPath.Split('\\');
+            string[] folderName = VoucherPath.Split('\\', '/');
             VoucherPath = folderName[folderName.Length - 2].ToString() + "/" + folderName[folderName.Length - 1].ToString(); // /Attachments
             VoucherPath = VoucherPath.Replace("\\\"", "\"");
             VoucherPath = VoucherPath.Trim("\"".ToCharArray());
