@@ -255,6 +255,34 @@ namespace MelnoTor.Tests
                 CREATE TABLE IF NOT EXISTS adm_dalranoureports(reportid int, defaultpreferences text, custompreferences text, reportdefnxml text);
                 DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
             Assert.Equal("<XML/>||<XML>Leave</XML>", Vals(Json("GetReportIDData?ReportID=9201&" + U)[0]));
+
+            // a dashboard (ribbon screen -> feature action) of a report (type 1) and a chart (type 2) of the same report
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_ribbonview(screenname text); ALTER TABLE adm_ribbonview ADD COLUMN IF NOT EXISTS screenname text, ADD COLUMN IF NOT EXISTS featureactionid int;
+                DELETE FROM adm_ribbonview WHERE screenname = 'M2 Board'; INSERT INTO adm_ribbonview(screenname, featureactionid) VALUES ('M2 Board', 9203);");
+            Echo("spRPT_GetDashBoard", 4, rs: rs, body: "OPEN rs1 FOR SELECT * FROM (VALUES (1, 9201, 'Leaves'), (2, 9201, 'Leave chart')) t(\"TypeID\", \"ReportID\", \"ReportName\") WHERE p1 = '9203';");
+            data = Json("Dashboard?UserName=m2&pass=x&AccMonth=4&DrpName=M2%20Board&AccDate=2026-03-01&RptDate=2026-03-01&" + U);
+            Assert.Equal("Leave Register 9201|Asha|2.50", data[0][0]["DisplayName"] + "|" + Vals(data[1][0]));
+            Assert.Equal("Leave chart|Column;Asha|2.5;Ravi|1;Days~#0077B9", string.Join(";", data[2].Select(Vals)));
+        }
+
+        [Fact]
+        public void ExternalReportRequestNeedsTheKeyAndTheOwnersPassword()
+        {
+            // the owner (main database): the program may have read this procedure's parameters before it existed, hence the defaults
+            Stack.Sql("DROP PROCEDURE IF EXISTS \"spADM_GetClientUserDetails\"; CREATE PROCEDURE \"spADM_GetClientUserDetails\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int,"
+                + " uname text DEFAULT NULL, lang text DEFAULT NULL, ver text DEFAULT NULL) LANGUAGE plpgsql AS $$ BEGIN OPEN rs1 FOR SELECT 'm2rpt' AS \"UserName\", 'pw-m2' AS \"Password\", 'Active' AS \"Status\""
+                + " WHERE coalesce(uname, 'm2rpt') = 'm2rpt'; END $$", "PACT2C");
+            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_dalranoureports(reportid int, defaultpreferences text, custompreferences text, reportdefnxml text);
+                ALTER TABLE adm_dalranoureports ADD COLUMN IF NOT EXISTS reportname text, ADD COLUMN IF NOT EXISTS query text; DELETE FROM adm_dalranoureports WHERE reportid = 9202;
+                INSERT INTO adm_dalranoureports(reportid, reportname, custompreferences, reportdefnxml, query) VALUES (9202, 'Leaves', '', '', 'SELECT ''Asha'' AS ""Employee"", 2.5 AS ""Days""');");
+            Func<string, string, string> req = (key, pw) => "<GetReport><Owner>m2rpt</Owner><Password>" + pw + "</Password><ReportID>9202</ReportID><ReportName>Leaves</ReportName><Key>" + key + "</Key></GetReport>";
+            string k = System.Configuration.ConfigurationManager.AppSettings["Secretkey"];
+            foreach (Func<string, JToken> send in new Func<string, JToken>[] { x => Json("GetReportData?rRequest=" + E(x)), x => Post("GetReport", new { RptRequest = x }) })
+            {
+                Assert.Equal("<ReportData><Leaves><Row><Employee>Asha</Employee><Days>2.5</Days></Row></Leaves></ReportData>", (string)send(req(k, "pw-m2"))[0]["msg"]);
+                Assert.Equal("<GetReport>Invalid Credentials</GetReport>", (string)send(req(k, "bad"))[0]["msg"]);
+                Assert.Equal("<GetReport>Please check the Authentication key</GetReport>", (string)send(req("x", "pw-m2"))[0]["msg"]);
+            }
         }
     }
 }
