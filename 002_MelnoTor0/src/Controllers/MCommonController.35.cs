@@ -107,7 +107,6 @@ namespace MelnoTor._0.Controllers
         public HttpResponseMessage DeletefromCart(int CompanyIndex, long ContactID, long CartId)
         {
             SessionManager.CompanyIndex = CompanyIndex;
-            SessionManager.CompanyIndex = CompanyIndex;
             SessionManager.UserID = 1;
             SessionManager.RoleID = 1;
             SessionManager.LanguageID = 1;
@@ -545,7 +544,6 @@ namespace MelnoTor._0.Controllers
         [HttpGet]
         public HttpResponseMessage GetOnlineOrderInfo(int CompanyIndex, int Type, int CustomerID, long CostCenterID, long DocID)
         {
-            SessionManager.CompanyIndex = CompanyIndex;
             SessionManager.CompanyIndex = CompanyIndex;
             SessionManager.UserID = 1;
             SessionManager.RoleID = 1;
