@@ -60,11 +60,12 @@ namespace MelnoTor.Tests
             Assert.Equal("key=M2", (string)push["Authorization"]);
             Assert.Equal("/topics/emp9751|Approved|M", push["Body"]["to"] + "|" + push["Body"]["notification"]["notifMsg"] + "|" + push["Body"]["data"]["dataMsg"]);
 
-            Stack.Sql("CREATE TABLE IF NOT EXISTS adm_globalpreferences(name text, value text); DELETE FROM adm_globalpreferences WHERE name LIKE 'Smtp%';"
-                + "INSERT INTO adm_globalpreferences VALUES ('SmtpHost', 'smtp.m2.test'); CREATE TABLE IF NOT EXISTS m2_mail(args text); DELETE FROM m2_mail;");
+            Table("adm_globalpreferences", "name text, value text");
+            Stack.Sql("DELETE FROM adm_globalpreferences WHERE name LIKE 'Smtp%'; INSERT INTO adm_globalpreferences(name, value) VALUES ('SmtpHost', 'smtp.m2.test');"
+                + "CREATE TABLE IF NOT EXISTS m2_mail(args text); DELETE FROM m2_mail;");
             const string rs = "rs1 refcursor, OUT rs2 refcursor";
             Echo("spRPT_GetEmailSMS", 5, rs: rs, body: "OPEN rs1 FOR SELECT p2::bigint AS \"TemplateID\", 'Leave ' || p1 AS \"TemplateName\", 'boss@m2.test' AS \"To\", 'hr@m2.test' AS \"CC\", 'Kind ' || p3 AS \"Subject\", 'Body' AS \"Body\";");
-            Echo("spCOM_SetNotifEventTemp", 17, rs: rs, body: "INSERT INTO m2_mail VALUES (concat_ws('|', p1, p2, p3, p7, p9, p10, p12, p13, p14, p15)); \"RETURN_VALUE\" := 41;");
+            Echo("spCOM_SetNotifEventTemp", 17, rs: rs, body: "INSERT INTO m2_mail(args) VALUES (concat_ws('|', p1, p2, p3, p7, p9, p10, p12, p13, p14, p15)); \"RETURN_VALUE\" := 41;");
             // the templates of a document type (call type 6) for document 12
             Assert.Equal("5|Leave 6|12", string.Join("|", Json("GetEmailSMS?DocID=12&TemplateID=5&Param1=x&" + U)[0].Values()));
             Json("Dashboard?UserName=m2&pass=x&AccMonth=4&DrpName=none&AccDate=2026-03-01&RptDate=2026-03-01&" + U); // signs in (the session's user name)
@@ -78,6 +79,9 @@ namespace MelnoTor.Tests
 
         // the program's web root (002_MelnoTor0)
         static string Web { get { string d = AppDomain.CurrentDomain.BaseDirectory; while (!System.IO.Directory.Exists(System.IO.Path.Combine(d, "002_MelnoTor0"))) d = System.IO.Path.GetDirectoryName(d.TrimEnd('/')); return System.IO.Path.Combine(d, "002_MelnoTor0"); } }
+        // a table the program's SQL reads, with the columns this file needs (other test files may have made it with others)
+        static void Table(string name, string columns) => Stack.Sql("CREATE TABLE IF NOT EXISTS " + name + "(); "
+            + string.Concat(columns.Split(',').Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
         static JToken Post(string path, object body = null) => Stack.Json(Stack.Post("api/MCommon/" + path, body ?? ""));
         static string Vals(JToken row) => string.Join("|", row.Values());
 
@@ -108,10 +112,14 @@ namespace MelnoTor.Tests
                 SelectedTypeId = "1", StatusID = "393", AccountID = "0", SelectedNodeID = "0", CustomFieldsQuery = "-1", CustomCostCenterFieldsQuery = "-1", ContactsXML = "-1", AddressXML = "-1", PrimaryContactQueryXML = "-1" }))[0][0]));
 
             // contacts, addresses, the customer's sign-in and password change read the tables
-            Stack.Sql(@"CREATE TABLE IF NOT EXISTS com_contacts(contactid int, featureid int, featurepk int, addresstypeid int, firstname text, username text, password text);
-                CREATE TABLE IF NOT EXISTS com_address(addressid int, featureid int, featurepk int, city text); CREATE TABLE IF NOT EXISTS crm_customer(customerid int, customercode text, customername text, aliasname text, statusid int);
-                CREATE OR REPLACE VIEW ""COM_Contacts"" AS SELECT * FROM com_contacts; DELETE FROM com_contacts WHERE featurepk = 9802; DELETE FROM com_address WHERE featurepk = 9802; DELETE FROM crm_customer WHERE customerid = 9802;
-                INSERT INTO com_contacts VALUES (4, 83, 9802, 1, 'Asha', 'asha', 'pw1'); INSERT INTO com_address VALUES (6, 83, 9802, 'Pune'); INSERT INTO crm_customer VALUES (9802, 'C-M2', 'M2 Stores', 'M2', 393);");
+            Table("com_contacts", "contactid int, featureid int, featurepk int, addresstypeid int, firstname text, username text, password text");
+            Table("com_address", "addressid int, featureid int, featurepk int, city text");
+            Table("crm_customer", "customerid int, customercode text, customername text, aliasname text, statusid int");
+            Stack.Sql(@"DROP VIEW IF EXISTS ""COM_Contacts""; CREATE VIEW ""COM_Contacts"" AS SELECT * FROM com_contacts;
+                DELETE FROM com_contacts WHERE featurepk = 9802; DELETE FROM com_address WHERE featurepk = 9802; DELETE FROM crm_customer WHERE customerid = 9802;
+                INSERT INTO com_contacts(contactid, featureid, featurepk, addresstypeid, firstname, username, password) VALUES (4, 83, 9802, 1, 'Asha', 'asha', 'pw1');
+                INSERT INTO com_address(addressid, featureid, featurepk, city) VALUES (6, 83, 9802, 'Pune');
+                INSERT INTO crm_customer(customerid, customercode, customername, aliasname, statusid) VALUES (9802, 'C-M2', 'M2 Stores', 'M2', 393);");
             Assert.Equal("Asha", (string)Json("GetContacts?CompanyIndex=1&CustomerID=9802")[0]["firstname"]);
             Assert.Equal("Pune", (string)Json("GetAddress?CompanyIndex=1&CustomerID=9802")[0]["city"]);
             Assert.Equal("ErrorMessage:No Contacts", (string)Json("GetAddress?CompanyIndex=1&CustomerID=x"));
@@ -129,12 +137,17 @@ namespace MelnoTor.Tests
         [Fact]
         public void ActivitiesTasksAndFieldLookups()
         {
+            Table("crm_activities", "activityid int, nodeid int, subject text");
+            Table("adm_users", "userid int, username text, isuserdeleted int, statusid int");
+            Table("com_costcentercostcentermap", "parentcostcenterid int, costcenterid int, parentnodeid int, nodeid int");
+            Table("com_ccccdata", "nodeid bigint, costcenterid int, ccnid2 bigint");
+            Table("com_location", "nodeid int, name text, ccalpha3 text, ccalpha4 text, ccalpha5 text");
             Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                CREATE TABLE IF NOT EXISTS crm_activities(activityid int, nodeid int, subject text); DELETE FROM crm_activities WHERE nodeid = 9803; INSERT INTO crm_activities VALUES (1, 9803, 'Visit M2');
-                CREATE TABLE IF NOT EXISTS adm_users(userid int, username text, isuserdeleted int, statusid int); DELETE FROM adm_users WHERE userid IN (9804, 9805); INSERT INTO adm_users VALUES (9804, 'm2rep', 0, 1), (9805, 'm2gone', 1, 1);
-                CREATE TABLE IF NOT EXISTS com_costcentercostcentermap(parentcostcenterid int, costcenterid int, parentnodeid int, nodeid int); DELETE FROM com_costcentercostcentermap WHERE parentnodeid = 9806; INSERT INTO com_costcentercostcentermap VALUES (7, 7, 9806, 9804);
-                CREATE TABLE IF NOT EXISTS com_ccccdata(nodeid bigint, costcenterid int); ALTER TABLE com_ccccdata ADD COLUMN IF NOT EXISTS ccnid2 int; DELETE FROM com_ccccdata WHERE nodeid = 9807; INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9807, 95, 9808);
-                CREATE TABLE IF NOT EXISTS com_location(nodeid int, name text, ccalpha3 text, ccalpha4 text, ccalpha5 text); DELETE FROM com_location WHERE nodeid = 9808; INSERT INTO com_location VALUES (9808, 'Pune Branch', '411001', NULL, 'MG Road');");
+                DELETE FROM crm_activities WHERE nodeid = 9803; INSERT INTO crm_activities(activityid, nodeid, subject) VALUES (1, 9803, 'Visit M2');
+                DELETE FROM adm_users WHERE userid IN (9804, 9805); INSERT INTO adm_users(userid, username, isuserdeleted, statusid) VALUES (9804, 'm2rep', 0, 1), (9805, 'm2gone', 1, 1);
+                DELETE FROM com_costcentercostcentermap WHERE parentnodeid = 9806; INSERT INTO com_costcentercostcentermap(parentcostcenterid, costcenterid, parentnodeid, nodeid) VALUES (7, 7, 9806, 9804);
+                DELETE FROM com_ccccdata WHERE nodeid = 9807; INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9807, 95, 9808);
+                DELETE FROM com_location WHERE nodeid = 9808; INSERT INTO com_location(nodeid, name, ccalpha3, ccalpha4, ccalpha5) VALUES (9808, 'Pune Branch', '411001', NULL, 'MG Road');");
             Assert.Equal("Visit M2", (string)Json("LoadActivities?CompanyIndex=1&UserID=3&CostCenterID=95&NodeID=9803")[0]["subject"]);
             Assert.Equal("Visit M2", (string)Json("LoadTasks?CompanyIndex=1&UserID=3&CostCenterID=95&NodeID=9803")[0]["subject"]);
             // user 1 sees every active user, another user those mapped under them
@@ -165,18 +178,21 @@ namespace MelnoTor.Tests
         [Fact]
         public void LeaveDetailsByStatusResignationAndRejoiningChecks()
         {
+            Table("inv_docdetails", "invdocdetailsid bigint, docid bigint, voucherno text, costcenterid int, statusid int, docprefix text, docnumber text");
+            Table("com_doctextdata", "invdocdetailsid bigint, dcalpha4 text, dcalpha5 text, dcalpha7 text, dcalpha15 text");
+            Table("com_docccdata", "invdocdetailsid bigint, dcccnid51 bigint, dcccnid52 bigint");
+            Table("com_cc50052", "nodeid bigint, name text");
+            Table("com_status", "statusid int, status text");
+            Table("com_cc50054", "componentid int, gradeid int, type int, payrolldate int, leaveothfeatures text");
             Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                CREATE TABLE IF NOT EXISTS inv_docdetails(invdocdetailsid int, docid int, voucherno text, costcenterid int, statusid int, docprefix text, docnumber text);
-                CREATE TABLE IF NOT EXISTS com_doctextdata(invdocdetailsid int, dcalpha4 text, dcalpha5 text, dcalpha7 text, dcalpha15 text);
-                CREATE TABLE IF NOT EXISTS com_docccdata(invdocdetailsid int, dcccnid51 int, dcccnid52 int);
-                CREATE TABLE IF NOT EXISTS com_cc50052(nodeid int, name text); CREATE TABLE IF NOT EXISTS com_status(statusid int, status text);
-                CREATE TABLE IF NOT EXISTS com_cc50054(componentid int, gradeid int, type int, payrolldate int, leaveothfeatures text);
-                DELETE FROM inv_docdetails WHERE docid BETWEEN 9711 AND 9713; DELETE FROM com_doctextdata WHERE invdocdetailsid BETWEEN 9711 AND 9713;
+                DELETE FROM inv_docdetails WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_doctextdata WHERE invdocdetailsid BETWEEN 9711 AND 9713;
                 DELETE FROM com_docccdata WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_cc50052 WHERE nodeid = 9752; DELETE FROM com_cc50054;
-                DELETE FROM com_status WHERE statusid IN (369, 371); INSERT INTO com_status VALUES (369, 'Posted'), (371, 'Pending'); INSERT INTO com_cc50052 VALUES (9752, 'Annual M2');
-                INSERT INTO inv_docdetails VALUES (9711, 9711, 'LV-1', 40062, 371, NULL, '1'), (9712, 9712, 'LV-2', 40062, 369, 'LV-', '2'), (9713, 9713, 'RS-1', 40069, 369, NULL, '1');
-                INSERT INTO com_doctextdata VALUES (9711, '02-Mar-2026', '03-Mar-2026', '2', NULL), (9712, '09-Mar-2026', '11-Mar-2026', '3', NULL);
-                INSERT INTO com_docccdata VALUES (9711, 9751, 9752), (9712, 9751, 9752), (9713, 9751, NULL); INSERT INTO com_cc50054 VALUES (9752, 1, 4, 46100, 'x#REJOIN#');");
+                DELETE FROM com_status WHERE statusid IN (369, 371); INSERT INTO com_status(statusid, status) VALUES (369, 'Posted'), (371, 'Pending'); INSERT INTO com_cc50052(nodeid, name) VALUES (9752, 'Annual M2');
+                INSERT INTO inv_docdetails(invdocdetailsid, docid, voucherno, costcenterid, statusid, docprefix, docnumber)
+                    VALUES (9711, 9711, 'LV-1', 40062, 371, NULL, '1'), (9712, 9712, 'LV-2', 40062, 369, 'LV-', '2'), (9713, 9713, 'RS-1', 40069, 369, NULL, '1');
+                INSERT INTO com_doctextdata(invdocdetailsid, dcalpha4, dcalpha5, dcalpha7) VALUES (9711, '02-Mar-2026', '03-Mar-2026', '2'), (9712, '09-Mar-2026', '11-Mar-2026', '3');
+                INSERT INTO com_docccdata(invdocdetailsid, dcccnid51, dcccnid52) VALUES (9711, 9751, 9752), (9712, 9751, 9752), (9713, 9751, NULL);
+                INSERT INTO com_cc50054(componentid, gradeid, type, payrolldate, leaveothfeatures) VALUES (9752, 1, 4, 46100, 'x#REJOIN#');");
             Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + E("\"" + status + "\"") + "&" + U).Select(r => r["voucherno"] + "/" + r["status"] + "/" + r["days"]));
             Assert.Equal("LV-1/Pending/2", leaves("Pending"));
             Assert.Equal("LV-2/Posted/3", leaves("Posted"));
@@ -251,14 +267,14 @@ namespace MelnoTor.Tests
             string pdf = (string)Json("ViewReport?" + r);
             Assert.Contains("Leave Register 9201", System.IO.File.ReadAllText(System.IO.Path.Combine(Web, pdf)));
 
+            Table("adm_dalranoureports", "reportid int, defaultpreferences text, custompreferences text, reportdefnxml text, reportname text, query text");
             Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                CREATE TABLE IF NOT EXISTS adm_dalranoureports(reportid int, defaultpreferences text, custompreferences text, reportdefnxml text);
-                DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
+                DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports(reportid, defaultpreferences, custompreferences, reportdefnxml) VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
             Assert.Equal("<XML/>||<XML>Leave</XML>", Vals(Json("GetReportIDData?ReportID=9201&" + U)[0]));
 
             // a dashboard (ribbon screen -> feature action) of a report (type 1) and a chart (type 2) of the same report
-            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_ribbonview(screenname text); ALTER TABLE adm_ribbonview ADD COLUMN IF NOT EXISTS screenname text, ADD COLUMN IF NOT EXISTS featureactionid int;
-                DELETE FROM adm_ribbonview WHERE screenname = 'M2 Board'; INSERT INTO adm_ribbonview(screenname, featureactionid) VALUES ('M2 Board', 9203);");
+            Table("adm_ribbonview", "screenname text, featureactionid int");
+            Stack.Sql(@"DELETE FROM adm_ribbonview WHERE screenname = 'M2 Board'; INSERT INTO adm_ribbonview(screenname, featureactionid) VALUES ('M2 Board', 9203);");
             Echo("spRPT_GetDashBoard", 4, rs: rs, body: "OPEN rs1 FOR SELECT * FROM (VALUES (1, 9201, 'Leaves'), (2, 9201, 'Leave chart')) t(\"TypeID\", \"ReportID\", \"ReportName\") WHERE p1 = '9203';");
             data = Json("Dashboard?UserName=m2&pass=x&AccMonth=4&DrpName=M2%20Board&AccDate=2026-03-01&RptDate=2026-03-01&" + U);
             Assert.Equal("Leave Register 9201|Asha|2.50", data[0][0]["DisplayName"] + "|" + Vals(data[1][0]));
@@ -272,8 +288,8 @@ namespace MelnoTor.Tests
             Stack.Sql("DROP PROCEDURE IF EXISTS \"spADM_GetClientUserDetails\"; CREATE PROCEDURE \"spADM_GetClientUserDetails\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int,"
                 + " uname text DEFAULT NULL, lang text DEFAULT NULL, ver text DEFAULT NULL) LANGUAGE plpgsql AS $$ BEGIN OPEN rs1 FOR SELECT 'm2rpt' AS \"UserName\", 'pw-m2' AS \"Password\", 'Active' AS \"Status\""
                 + " WHERE coalesce(uname, 'm2rpt') = 'm2rpt'; END $$", "PACT2C");
-            Stack.Sql(@"CREATE TABLE IF NOT EXISTS adm_dalranoureports(reportid int, defaultpreferences text, custompreferences text, reportdefnxml text);
-                ALTER TABLE adm_dalranoureports ADD COLUMN IF NOT EXISTS reportname text, ADD COLUMN IF NOT EXISTS query text; DELETE FROM adm_dalranoureports WHERE reportid = 9202;
+            Table("adm_dalranoureports", "reportid int, defaultpreferences text, custompreferences text, reportdefnxml text, reportname text, query text");
+            Stack.Sql(@"DELETE FROM adm_dalranoureports WHERE reportid = 9202;
                 INSERT INTO adm_dalranoureports(reportid, reportname, custompreferences, reportdefnxml, query) VALUES (9202, 'Leaves', '', '', 'SELECT ''Asha'' AS ""Employee"", 2.5 AS ""Days""');");
             Func<string, string, string> req = (key, pw) => "<GetReport><Owner>m2rpt</Owner><Password>" + pw + "</Password><ReportID>9202</ReportID><ReportName>Leaves</ReportName><Key>" + key + "</Key></GetReport>";
             string k = System.Configuration.ConfigurationManager.AppSettings["Secretkey"];
