@@ -7,7 +7,7 @@ using Xunit;
 namespace MelnoTor.Tests
 {
     /// <summary>The mobile app's endpoints, part 2 (MCommonController): ESS, activities, reports and printing, online store, notifications.</summary>
-    public class Mobile2Tests
+    public class Mobile2Tests : IClassFixture<Stack.FreshApp>
     {
         // A procedure of n text parameters answering them joined by '|' (column Got) and returning 77. Shared names keep the shape and
         // count of the other test files (the program keeps a procedure's parameters once read): ess = EssTests' shape, else Stack.Proc's.

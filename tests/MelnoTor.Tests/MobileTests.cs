@@ -7,8 +7,22 @@ using Xunit;
 namespace MelnoTor.Tests
 {
     /// <summary>The mobile app's endpoints (MCommonController, no token needed) with the procedures they call as test data.</summary>
-    public class MobileTests
+    public class MobileTests : IClassFixture<Stack.FreshApp>
     {
+        // The start-up procedures that any test's sign-in may reach first (the program keeps a procedure's parameters once read).
+        public MobileTests()
+        {
+            foreach (string catalog in new[] { "PACT2C", "PACT2C1" })
+            {
+                Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)", catalog);
+                Proc(catalog, "spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\"");
+            }
+            Proc("spADM_GetGlobalPreferences", 2, @"SELECT * FROM (VALUES ('EnableLocationWise', 'True'), ('EnableDivisionWise', 'False')) AS t(""DBText"", ""Value"")");
+            Proc("spADM_GetAllListViewsDef", 2, "SELECT 1 AS \"ListViewID\"");
+            Proc("spADM_GetRibbonView", 6, "INSERT INTO m1_calls(proc, args) VALUES ('ribbon', a1 || ',' || a2 || ',' || a3)",
+                "SELECT 101 AS \"FeatureActionID\", 'Sales' AS \"Name\"", "SELECT 1 AS \"T1\"", "SELECT 40990 AS \"FeatureID\", 'Add' AS \"Name\"");
+        }
+
         /// <summary>A procedure with as many IN parameters (a1..an, text) as the caller sends; each SELECT of sets opens the next
         /// result set, any other text runs as a statement (e.g. "RETURN_VALUE" := 5).</summary>
         static void Proc(string name, int n, params string[] sets) => Proc("PACT2C1", name, n, sets);
@@ -108,7 +122,7 @@ namespace MelnoTor.Tests
             Assert.Equal("40990 04/Mar/2026 <XML><Row Qty=\"2\"/></XML> 44", Calls("post")[0]);
 
             foreach (string catalog in new[] { "PACT2C", "PACT2C1" })
-                Proc(catalog, "spADM_GetClientUserDetails", 2, "SELECT a1 AS \"UserName\", 'pw' AS \"Password\", 'Active' AS \"Status\", 9 AS \"UserID\"");
+                Proc(catalog, "spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\", 'pw' AS \"Password\", 'Active' AS \"Status\", 9 AS \"UserID\"");
             Table("adm_userrolemap", "userid int, username text");
             Table("acc_docdetails", "costcenterid int, docid int, docprefix text, docnumber text, voucherno text");
             Table("inv_docdetails", "costcenterid int, docid int, docprefix text, docnumber text, voucherno text");
@@ -236,7 +250,7 @@ namespace MelnoTor.Tests
                 CREATE TABLE IF NOT EXISTS com_workflow(workflowid int, roleid int, userid int); CREATE TABLE IF NOT EXISTS com_workflowdef(workflowid int, costcenterid int);
                 DELETE FROM com_workflowdef WHERE costcenterid = 40990; INSERT INTO com_workflowdef VALUES (5, 40990);
                 DELETE FROM com_workflow WHERE workflowid = 5; INSERT INTO com_workflow VALUES (5, 4, 0);");
-            Proc("spADM_GetClientUserDetails", 2, "SELECT a1 AS \"UserName\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"");
+            Proc("spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"");
             Proc("spRPT_GetReport", 5, "SELECT 'Unapproved' AS \"ReportName\", '' AS \"ReportDefnXML\", '' AS \"DefaultPreferences\"");
             Proc("spRPT_GetReportData", 6, @"SELECT * FROM (VALUES ('M1-12', 'Ravi'), ('M1-15', 'Anu')) AS t(""VoucherNo"", ""CreatedBy"")");
             JToken list = GetJson("ApprovalsData?CompanyIndex=1&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0");
@@ -269,14 +283,10 @@ namespace MelnoTor.Tests
             foreach (string catalog in new[] { "PACT2C", "PACT2C1" })   // the sign-in reads the main database (company 0), then the company's
             {
                 Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)", catalog);
-                Proc(catalog, "spADM_GetClientUserDetails", 2, "INSERT INTO m1_calls(proc, args) VALUES ('user', a1)",
+                Proc(catalog, "spADM_GetClientUserDetails", -2, "INSERT INTO m1_calls(proc, args) VALUES ('user', a1)",
                     "SELECT a1 AS \"UserName\", 'pw' AS \"Password\", 'Active' AS \"Status\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"",
                     "SELECT 1 AS \"CompanyIndex\"", "SELECT 1 AS \"T2\"", "SELECT 7 AS \"NodeID\", 'Loc7' AS \"Name\"");
             }
-            Proc("spADM_GetGlobalPreferences", 2, @"SELECT * FROM (VALUES ('EnableLocationWise', 'True'), ('EnableDivisionWise', 'False')) AS t(""DBText"", ""Value"")");
-            Proc("spADM_GetAllListViewsDef", 2, "SELECT 1 AS \"ListViewID\"");
-            Proc("spADM_GetRibbonView", 6, "INSERT INTO m1_calls(proc, args) VALUES ('ribbon', a1 || ',' || a2 || ',' || a3)",
-                "SELECT 101 AS \"FeatureActionID\", 'Sales' AS \"Name\"", "SELECT 1 AS \"T1\"", "SELECT 40990 AS \"FeatureID\", 'Add' AS \"Name\"");
             Proc("spDOC_GetDocDueDate", 6, "INSERT INTO m1_calls(proc, args) VALUES ('due', a2 || ',' || a3)", "SELECT DATE '2026-02-04' AS \"DueDate\"");
 
             Assert.Equal(204, (int)Stack.Get("api/MCommon/GetSessionManger?UserID=9&RoleID=4&LanguageID=1&CompanyIndex=1", null).StatusCode);

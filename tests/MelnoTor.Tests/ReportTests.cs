@@ -12,7 +12,7 @@ namespace MelnoTor.Tests
     /// ReportController (reports, dashboards, layouts, exports, report mail/SMS, GST filing), PrintMaster and GSPClassAPI
     /// through the running program. Exported files land in the program's Attachments folder.
     /// </summary>
-    public class ReportTests
+    public class ReportTests : IClassFixture<Stack.FreshApp>
     {
         private static readonly string Attachments = Path.Combine(Root(AppDomain.CurrentDomain.BaseDirectory), "002_MelnoTor0", "Attachments");
 

@@ -23,33 +23,39 @@ namespace MelnoTor.Tests
         public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
 
         /// <summary>
-        /// A class fixture that recycles the application before the class's tests, as a changed Web.config does under IIS:
-        /// each class starts with the program's static state empty (the procedures' parameter lists that ConnectionLog
-        /// keeps, the session values), so one class's test procedures don't meet another's cached shapes.
+        /// A class fixture that gives each test class a clean start: the company databases lose the test data of earlier
+        /// classes (their procedures, functions and tables), and the program is started afresh ("start.sh web"), so its
+        /// static state is empty (the procedures' parameter lists that ConnectionLog keeps, the session).
         /// </summary>
         public class FreshApp
         {
             public FreshApp()
             {
-                string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0"));
-                File.SetLastWriteTimeUtc(Path.Combine(root, "Web.config"), DateTime.UtcNow);
-                DateTime until = DateTime.Now.AddSeconds(5);
-                while (DateTime.Now < until && Answers())
-                    System.Threading.Thread.Sleep(200);
-                until = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < until && !Answers())
-                    System.Threading.Thread.Sleep(200);
-            }
-
-            private static bool Answers()
-            {
-                try
+                foreach (DataRow database in Query("SELECT datname FROM pg_database WHERE datname LIKE 'PACT2C%'").Rows)
+                    Sql(@"DO $$ DECLARE r record; BEGIN
+                        FOR r IN SELECT tablename FROM pg_tables WHERE schemaname = 'public' LOOP
+                            EXECUTE 'DROP TABLE IF EXISTS public.' || quote_ident(r.tablename) || ' CASCADE'; END LOOP;
+                        FOR r IN SELECT p.oid::regprocedure AS sig, p.prokind FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace
+                            WHERE n.nspname = 'public' AND p.proname <> 'spUTL_GetProcedureMetaData' LOOP
+                            EXECUTE 'DROP ' || CASE r.prokind WHEN 'p' THEN 'PROCEDURE ' ELSE 'FUNCTION ' END || r.sig || ' CASCADE'; END LOOP;
+                        END $$", (string)database[0]);
+                string start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../start.sh"));
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "\"" + start + "\" web") { UseShellExecute = false }))
                 {
-                    return Http.GetAsync("api/nothing/here").Result.StatusCode == HttpStatusCode.NotFound;
+                    process.WaitForExit();
                 }
-                catch (Exception)
+                DateTime until = DateTime.Now.AddSeconds(60);
+                while (DateTime.Now < until)
                 {
-                    return false;
+                    try
+                    {
+                        if (Http.GetAsync("api/nothing/here").Result.StatusCode == HttpStatusCode.NotFound)
+                            return;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    System.Threading.Thread.Sleep(200);
                 }
             }
         }
