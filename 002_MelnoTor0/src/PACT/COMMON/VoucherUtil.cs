@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.Hosting;
@@ -290,10 +291,7 @@ namespace PACT.COMMON
             return string.Join(",", quoted);
         }
 
-        /// <summary>
-        /// A PDF 1.4 of the lines in Courier 8pt on A4 landscape pages (50 lines a page, 160 characters
-        /// a line; longer lines wrap).
-        /// </summary>
+        // The lines on landscape pages of 50 (ReportPdfWriter); a line over 160 characters wraps.
         private static void WritePdf(string path, List<string> lines)
         {
             const int LinesPerPage = 50;
@@ -309,70 +307,92 @@ namespace PACT.COMMON
                 }
                 while (text.Length > 0);
             }
-            int pageCount = Math.Max(1, (wrapped.Count + LinesPerPage - 1) / LinesPerPage);
+            List<List<string>> pages = new List<List<string>>();
+            for (int i = 0; i < wrapped.Count; i += LinesPerPage)
+                pages.Add(wrapped.GetRange(i, Math.Min(LinesPerPage, wrapped.Count - i)));
+            ReportPdfWriter.Write(path, pages, true);
+        }
+    }
 
-            // Objects: 1 catalog, 2 pages, 3 font, then a page and its content for each page.
-            List<string> objects = new List<string>();
-            StringBuilder kids = new StringBuilder();
-            for (int p = 0; p < pageCount; p++)
-                kids.Append(4 + p * 2).Append(" 0 R ");
-            objects.Add("<< /Type /Catalog /Pages 2 0 R >>");
-            objects.Add("<< /Type /Pages /Kids [" + kids.ToString().Trim() + "] /Count " + pageCount + " >>");
-            objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>");
-            for (int p = 0; p < pageCount; p++)
+    /// <summary>Writes text pages as a PDF 1.4 file (Courier 8 pt, Latin-1; other characters become '?').</summary>
+    internal static class ReportPdfWriter
+    {
+        public const int PortraitChars = 108;
+        public const int PortraitLines = 76;
+        public const int LandscapeLines = 52;
+        private const int FontSize = 8;
+        private const int Leading = 10;
+        private const int Margin = 36;
+
+        public static void Write(string path, List<List<string>> pages, bool landscape)
+        {
+            int width = landscape ? 842 : 595;
+            int height = landscape ? 595 : 842;
+            if (pages.Count == 0)
+                pages.Add(new List<string>());
+            List<byte[]> objects = new List<byte[]>();
+            // 1 catalog, 2 page tree, 3 font, then per page: page object, content stream
+            string kids = string.Join(" ", Enumerable.Range(0, pages.Count).Select(p => (4 + 2 * p) + " 0 R"));
+            objects.Add(Latin1("<< /Type /Catalog /Pages 2 0 R >>"));
+            objects.Add(Latin1("<< /Type /Pages /Kids [" + kids + "] /Count " + pages.Count + " >>"));
+            objects.Add(Latin1("<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>"));
+            for (int p = 0; p < pages.Count; p++)
             {
-                StringBuilder content = new StringBuilder("BT /F1 8 Tf 10 TL 36 551 Td\n");
-                for (int i = p * LinesPerPage; i < Math.Min(wrapped.Count, (p + 1) * LinesPerPage); i++)
-                    content.Append('(').Append(PdfEscape(wrapped[i])).Append(") Tj T*\n");
+                StringBuilder content = new StringBuilder();
+                content.Append("BT /F1 ").Append(FontSize).Append(" Tf ").Append(Leading).Append(" TL ")
+                    .Append(Margin).Append(' ').Append(height - Margin).Append(" Td\n");
+                foreach (string line in pages[p])
+                {
+                    content.Append('(').Append(Escape(line)).Append(") Tj T*\n");
+                }
                 content.Append("ET");
-                objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 842 595] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + p * 2) + " 0 R >>");
-                objects.Add("<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream");
+                byte[] stream = Latin1(content.ToString());
+                objects.Add(Latin1("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + width + " " + height + "] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + 2 * p) + " 0 R >>"));
+                byte[] head = Latin1("<< /Length " + stream.Length + " >>\nstream\n");
+                byte[] tail = Latin1("\nendstream");
+                objects.Add(head.Concat(stream).Concat(tail).ToArray());
             }
 
             using (MemoryStream ms = new MemoryStream())
             {
                 List<long> offsets = new List<long>();
-                WriteLatin1(ms, "%PDF-1.4\n");
+                WriteAscii(ms, "%PDF-1.4\n");
                 for (int i = 0; i < objects.Count; i++)
                 {
                     offsets.Add(ms.Position);
-                    WriteLatin1(ms, (i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
+                    WriteAscii(ms, (i + 1) + " 0 obj\n");
+                    ms.Write(objects[i], 0, objects[i].Length);
+                    WriteAscii(ms, "\nendobj\n");
                 }
                 long xref = ms.Position;
-                StringBuilder trailer = new StringBuilder();
-                trailer.Append("xref\n0 ").Append(objects.Count + 1).Append("\n0000000000 65535 f \n");
+                WriteAscii(ms, "xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n");
                 foreach (long offset in offsets)
-                    trailer.Append(offset.ToString("D10")).Append(" 00000 n \n");
-                trailer.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-                WriteLatin1(ms, trailer.ToString());
+                {
+                    WriteAscii(ms, offset.ToString("0000000000") + " 00000 n \n");
+                }
+                WriteAscii(ms, "trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
                 File.WriteAllBytes(path, ms.ToArray());
             }
         }
 
-        private static string PdfEscape(string text)
+        private static string Escape(string text)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (char c in text)
-            {
-                if (c == '(' || c == ')' || c == '\\')
-                    sb.Append('\\').Append(c);
-                else if (c < 32)
-                    sb.Append(' ');
-                else if (c > 255)
-                    sb.Append('?');
-                else
-                    sb.Append(c);
-            }
+            foreach (char c in text ?? "")
+                sb.Append(c == '(' || c == ')' || c == '\\' ? "\\" + c : c < ' ' ? " " : c.ToString());
             return sb.ToString();
         }
 
-        // One byte a character; PdfEscape has already replaced what lies outside Latin-1.
-        private static void WriteLatin1(Stream stream, string text)
+        // ISO-8859-1 bytes (the WinAnsi letters that matter); anything else becomes '?'
+        private static byte[] Latin1(string text)
         {
-            byte[] bytes = new byte[text.Length];
-            for (int i = 0; i < text.Length; i++)
-                bytes[i] = text[i] > 255 ? (byte)'?' : (byte)text[i];
-            stream.Write(bytes, 0, bytes.Length);
+            return text.Select(c => c <= '\u00FF' ? (byte)c : (byte)'?').ToArray();
+        }
+
+        private static void WriteAscii(Stream s, string text)
+        {
+            byte[] b = Encoding.ASCII.GetBytes(text);
+            s.Write(b, 0, b.Length);
         }
     }
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Security;
 using System.Text;
+using PACT.COMMON;
 
 namespace PACT.VIEWMODEL
 {
@@ -175,85 +176,6 @@ namespace PACT.VIEWMODEL
         {
             value = value ?? "";
             return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
-        }
-    }
-
-    /// <summary>Writes text pages as a PDF 1.4 file (Courier 8 pt, Latin-1; other characters become '?').</summary>
-    internal static class ReportPdfWriter
-    {
-        public const int PortraitChars = 108;
-        public const int PortraitLines = 76;
-        public const int LandscapeLines = 52;
-        private const int FontSize = 8;
-        private const int Leading = 10;
-        private const int Margin = 36;
-
-        public static void Write(string path, List<List<string>> pages, bool landscape)
-        {
-            int width = landscape ? 842 : 595;
-            int height = landscape ? 595 : 842;
-            if (pages.Count == 0)
-                pages.Add(new List<string>());
-            List<byte[]> objects = new List<byte[]>();
-            // 1 catalog, 2 page tree, 3 font, then per page: page object, content stream
-            string kids = string.Join(" ", Enumerable.Range(0, pages.Count).Select(p => (4 + 2 * p) + " 0 R"));
-            objects.Add(Latin1("<< /Type /Catalog /Pages 2 0 R >>"));
-            objects.Add(Latin1("<< /Type /Pages /Kids [" + kids + "] /Count " + pages.Count + " >>"));
-            objects.Add(Latin1("<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>"));
-            for (int p = 0; p < pages.Count; p++)
-            {
-                StringBuilder content = new StringBuilder();
-                content.Append("BT /F1 ").Append(FontSize).Append(" Tf ").Append(Leading).Append(" TL ")
-                    .Append(Margin).Append(' ').Append(height - Margin).Append(" Td\n");
-                foreach (string line in pages[p])
-                {
-                    content.Append('(').Append(Escape(line)).Append(") Tj T*\n");
-                }
-                content.Append("ET");
-                byte[] stream = Latin1(content.ToString());
-                objects.Add(Latin1("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + width + " " + height + "] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + 2 * p) + " 0 R >>"));
-                byte[] head = Latin1("<< /Length " + stream.Length + " >>\nstream\n");
-                byte[] tail = Latin1("\nendstream");
-                objects.Add(head.Concat(stream).Concat(tail).ToArray());
-            }
-
-            using (MemoryStream ms = new MemoryStream())
-            {
-                List<long> offsets = new List<long>();
-                WriteAscii(ms, "%PDF-1.4\n");
-                for (int i = 0; i < objects.Count; i++)
-                {
-                    offsets.Add(ms.Position);
-                    WriteAscii(ms, (i + 1) + " 0 obj\n");
-                    ms.Write(objects[i], 0, objects[i].Length);
-                    WriteAscii(ms, "\nendobj\n");
-                }
-                long xref = ms.Position;
-                WriteAscii(ms, "xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n");
-                foreach (long offset in offsets)
-                {
-                    WriteAscii(ms, offset.ToString("0000000000") + " 00000 n \n");
-                }
-                WriteAscii(ms, "trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-                File.WriteAllBytes(path, ms.ToArray());
-            }
-        }
-
-        private static string Escape(string text)
-        {
-            return (text ?? "").Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)").Replace("\t", " ");
-        }
-
-        // ISO-8859-1 bytes (the WinAnsi letters that matter); anything else becomes '?'
-        private static byte[] Latin1(string text)
-        {
-            return text.Select(c => c <= '\u00FF' ? (byte)c : (byte)'?').ToArray();
-        }
-
-        private static void WriteAscii(Stream s, string text)
-        {
-            byte[] b = Encoding.ASCII.GetBytes(text);
-            s.Write(b, 0, b.Length);
         }
     }
 }
