@@ -117,11 +117,7 @@ namespace PACT.MODEL
             param.Add(FieldXML);
             param.Add(FilterXML);
             param.Add(Options);
-            param.Add(SessionManager.UserName);
-            param.Add(SessionManager.UserID);
-            param.Add(SessionManager.RoleID);
-            param.Add(SessionManager.LanguageID);
-            return new General().SetWithDataSet(SessionManager.CompanyIndex, param, "spADM_BulkEditDetals", out ReturnValue);
+            return SetWithSession(param, "spADM_BulkEditDetals", out ReturnValue);
         }
 
         public static DataSet BulkApprovals(int CostCenterID, bool IsInventory, string Remarks, string DocInfo, int Status, DateTime Date, ref long ReturnValue)
@@ -133,11 +129,7 @@ namespace PACT.MODEL
             param.Add(DocInfo);
             param.Add(Status);
             param.Add(Date);
-            param.Add(SessionManager.UserName);
-            param.Add(SessionManager.UserID);
-            param.Add(SessionManager.RoleID);
-            param.Add(SessionManager.LanguageID);
-            return new General().SetWithDataSet(SessionManager.CompanyIndex, param, "spDOC_BulkApprovals", out ReturnValue);
+            return SetWithSession(param, "spDOC_BulkApprovals", out ReturnValue);
         }
 
         public DataSet SetDimensionWiseLockData(int Mode, string XML, out long ReturnValue)
@@ -145,11 +137,17 @@ namespace PACT.MODEL
             ArrayList param = new ArrayList();
             param.Add(Mode);
             param.Add(XML);
+            return SetWithSession(param, "spADM_SetDimensionWiseLockData", out ReturnValue);
+        }
+
+        // Appends @UserName, @UserID, @RoleID, @LangID and calls the procedure.
+        private static DataSet SetWithSession(ArrayList param, string SPName, out long ReturnValue)
+        {
             param.Add(SessionManager.UserName);
             param.Add(SessionManager.UserID);
             param.Add(SessionManager.RoleID);
             param.Add(SessionManager.LanguageID);
-            return new General().SetWithDataSet(SessionManager.CompanyIndex, param, "spADM_SetDimensionWiseLockData", out ReturnValue);
+            return new General().SetWithDataSet(SessionManager.CompanyIndex, param, SPName, out ReturnValue);
         }
 
         /// <summary>

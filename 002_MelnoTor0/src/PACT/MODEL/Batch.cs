@@ -51,14 +51,9 @@ namespace PACT.MODEL
                 param.AddRange(BatchParameters);
             }
             param.Add(IsEdit);
-            param.Add(SessionManager.CompanyGUID);
-            param.Add(SessionManager.UserName);
-            param.Add(SessionManager.UserID);
-            param.Add(SessionManager.RoleID);
-            param.Add(SessionManager.LanguageID);
 
             long ReturnValue;
-            ResultCode = new General().Set(SessionManager.CompanyIndex, param, "spINV_AddBatch", out ReturnValue);
+            ResultCode = MasterNode.SaveNode(param, "spINV_AddBatch", out ReturnValue);
             return ReturnValue;
         }
 

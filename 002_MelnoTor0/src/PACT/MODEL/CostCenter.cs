@@ -127,14 +127,9 @@ namespace PACT.MODEL
             param.Add(CustomFieldsQuery ?? "");
             param.Add(CustomCostCenterFieldsQuery ?? "");
             param.Add(string.IsNullOrEmpty(GUID) ? Guid.NewGuid().ToString() : GUID);
-            param.Add(SessionManager.CompanyGUID);
-            param.Add(SessionManager.UserName);
-            param.Add(SessionManager.UserID);
-            param.Add(SessionManager.RoleID);
-            param.Add(SessionManager.LanguageID);
 
             long ReturnValue;
-            Message = new General().Set(SessionManager.CompanyIndex, param, "spCOM_SaveCostCenterQuick", out ReturnValue);
+            Message = MasterNode.SaveNode(param, "spCOM_SaveCostCenterQuick", out ReturnValue);
             return ReturnValue;
         }
     }

@@ -56,7 +56,7 @@ namespace PACT.MODEL
         /// Appends @CompanyGUID, @UserName, @UserID, @RoleID, @LangID and calls the procedure;
         /// returns its message, the procedure's return value (the saved node) in ReturnValue.
         /// </summary>
-        protected static string SaveNode(ArrayList param, string SPName, out long ReturnValue)
+        internal static string SaveNode(ArrayList param, string SPName, out long ReturnValue)
         {
             param.Add(SessionManager.CompanyGUID);
             param.Add(SessionManager.UserName);

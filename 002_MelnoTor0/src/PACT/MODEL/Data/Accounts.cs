@@ -176,12 +176,7 @@ namespace PACT.MODEL.Data
             param.Add(StaticFieldsQuery ?? "");
             param.Add(CustomFieldsQuery ?? "");
             param.Add(string.IsNullOrEmpty(GUID) ? Guid.NewGuid().ToString() : GUID);
-            param.Add(SessionManager.CompanyGUID);
-            param.Add(SessionManager.UserName);
-            param.Add(SessionManager.UserID);
-            param.Add(SessionManager.RoleID);
-            param.Add(SessionManager.LanguageID);
-            return new General().Set(SessionManager.CompanyIndex, param, "spACC_SaveAccountQuick", out ReturnValue);
+            return MasterNode.SaveNode(param, "spACC_SaveAccountQuick", out ReturnValue);
         }
 
         public string DeleteAccount(long AccountID, out long ReturnValue)

@@ -114,6 +114,23 @@ namespace PACT.VIEWMODEL
             string clean = new string((name ?? "").Where(char.IsLetterOrDigit).ToArray());
             return Path.Combine(ReportExportBase.ExportFolder(), (clean == "" ? "Print" : clean) + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".xps");
         }
+
+        /// <summary>Writes the pages to OutputFile and points the printer's document at it; the error message, or "".</summary>
+        internal static string Print(MOVoucherPrinterBase printer, List<List<string>> pages, string sXpsFileName, string title)
+        {
+            try
+            {
+                string file = OutputFile(sXpsFileName, title);
+                ReportPdfWriter.Write(file, pages, false);
+                printer.Document.PrinterSettings.PrintToFile = true;
+                printer.Document.PrinterSettings.PrintFileName = file;
+                return "";
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
     }
 
     /// <summary>
@@ -189,17 +206,7 @@ namespace PACT.VIEWMODEL
                 return;
             if (Pages.Count == 0)
                 CalculatePages();
-            try
-            {
-                string file = VoucherPrinterBaseClass.OutputFile(sXpsFileName, Title);
-                ReportPdfWriter.Write(file, Pages, false);
-                Document.PrinterSettings.PrintToFile = true;
-                Document.PrinterSettings.PrintFileName = file;
-            }
-            catch (Exception ex)
-            {
-                ErrorMessage = ex.Message;
-            }
+            ErrorMessage = VoucherPrinterBaseClass.Print(this, Pages, sXpsFileName, Title);
         }
     }
 
@@ -207,12 +214,11 @@ namespace PACT.VIEWMODEL
     /// Prints one record with several layouts into one file; a layout whose PrintContinue flag is 1 goes on from the
     /// last page of the one before, any other starts a new page.
     /// </summary>
-    public class MultiMOVoucherPrinter
+    public class MultiMOVoucherPrinter : MOVoucherPrinterBase
     {
         private List<MOVoucherPrinter> Printers = new List<MOVoucherPrinter>();
         private List<int> PrintContinue;
         private List<List<string>> Pages = new List<List<string>>();
-        private PrintDocument _Document;
 
         public MultiMOVoucherPrinter(long CostCenterID, long NodeID, List<DataRow> lstLayouts, List<int> lstPrintContinue, string[] sFilterViewModel, Dictionary<string, string> dCaseCondition, DataSet dsData)
         {
@@ -236,16 +242,6 @@ namespace PACT.VIEWMODEL
         public string ErrorMessage { get; set; }
         public bool IsExportPrint { get; set; }
         public string sXpsFileName { get; set; }
-
-        public PrintDocument Document
-        {
-            get
-            {
-                if (_Document == null)
-                    _Document = new PrintDocument();
-                return _Document;
-            }
-        }
 
         public void CalculatePages(bool IsExport = false)
         {
@@ -275,17 +271,7 @@ namespace PACT.VIEWMODEL
                 return;
             if (Pages.Count == 0)
                 CalculatePages();
-            try
-            {
-                string file = VoucherPrinterBaseClass.OutputFile(sXpsFileName, Printers.Count > 0 ? Printers[0].Title : "");
-                ReportPdfWriter.Write(file, Pages, false);
-                Document.PrinterSettings.PrintToFile = true;
-                Document.PrinterSettings.PrintFileName = file;
-            }
-            catch (Exception ex)
-            {
-                ErrorMessage = ex.Message;
-            }
+            ErrorMessage = VoucherPrinterBaseClass.Print(this, Pages, sXpsFileName, Printers.Count > 0 ? Printers[0].Title : "");
         }
     }
 
