@@ -300,5 +300,63 @@ namespace MelnoTor.Tests
                 Assert.Equal("<GetReport>Please check the Authentication key</GetReport>", (string)send(req("x", "pw-m2"))[0]["msg"]);
             }
         }
+
+        [Fact]
+        public void VacationDaysDetailsAnswerTheSecondResultSet()
+        {
+            Echo("spPAY_GetVacationDays", 3, rs: "rs1 refcursor, OUT rs2 refcursor",
+                body: "OPEN rs1 FOR SELECT 5 AS \"Days\"; OPEN rs2 FOR SELECT concat_ws('|', p1, p2, p3) AS \"Got\" WHERE p3 <> '9799';");
+            string q = "&DocID=0&OPVacDays=2&FromDate=2026-03-02&ToDate=2026-03-06&" + U;
+            Assert.Equal("02/Mar/2026|06/Mar/2026|9751", (string)Json("GetVacationDaysDetails?EmpID=9751" + q)[0]["Got"]);
+            Assert.Equal("No Vacation Days Available", (string)Json("GetVacationDaysDetails?EmpID=9799" + q));
+        }
+
+        // A check-out of the field-service (attendance, 40089) document the employee checked in to that day: the document's lines with
+        // their dimensions, the open one with its check-out and total time, saved again through spDOC_SetTempInvDoc (a check-in adds a line).
+        [Fact]
+        public void FieldServiceCheckOutClosesTheOpenLineAndCheckInAddsOne()
+        {
+            Table("inv_docdetails", "invdocdetailsid bigint, docid bigint, voucherno text, costcenterid int, docprefix text, docnumber text, guid text");
+            Table("com_docccdata", "invdocdetailsid bigint, dcccnid51 bigint, dcccnid2 bigint");
+            Table("adm_costcenterdef", "costcenterid int, costcentercolid int, iscolumninuse int, syscolumnname text, sectionid int");
+            // T-SQL's LEN, ISDATE and CONVERT(datetime, x) as the database has them (a column datetime stands for the type)
+            Table("com_doctextdata", "invdocdetailsid bigint, datetime text, " + string.Join(", ", Enumerable.Range(1, 34).Select(k => "dcalpha" + k + " text")));
+            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
+                CREATE OR REPLACE FUNCTION len(text) RETURNS int LANGUAGE sql AS 'SELECT length($1)';
+                CREATE OR REPLACE FUNCTION isdate(text) RETURNS int LANGUAGE sql AS 'SELECT CASE WHEN $1 ~ ''^\d\d/[A-Za-z]{3}/\d{4}$'' THEN 1 ELSE 0 END';
+                CREATE OR REPLACE FUNCTION convert(text, text) RETURNS text LANGUAGE sql AS 'SELECT to_char(to_date($2, ''DD/Mon/YYYY''), ''DD/Mon/YYYY'')';
+                DELETE FROM inv_docdetails WHERE invdocdetailsid = 9721; DELETE FROM com_docccdata WHERE invdocdetailsid = 9721; DELETE FROM com_doctextdata WHERE invdocdetailsid = 9721;
+                INSERT INTO inv_docdetails(invdocdetailsid, docid, voucherno, costcenterid, docprefix, docnumber, guid) VALUES (9721, 9721, 'FS-5', 40089, 'FS-', '5', 'g-fs');
+                INSERT INTO com_docccdata(invdocdetailsid, dcccnid51, dcccnid2) VALUES (9721, 9751, 40);
+                DELETE FROM adm_costcenterdef WHERE costcenterid = 40089; INSERT INTO adm_costcenterdef(costcenterid, costcentercolid, iscolumninuse, syscolumnname, sectionid) VALUES (40089, 9725, 1, 'dcccnid2', 3);
+                INSERT INTO com_doctextdata(invdocdetailsid, dcalpha1, dcalpha2, dcalpha9, dcalpha12) VALUES (9721, '13/Mar/2026', '09:00', 'dev-in', 'Pune');
+                CREATE TABLE IF NOT EXISTS m2_fs(id serial, args text); DELETE FROM m2_fs;");
+            Echo("spDOC_SetTempInvDoc", 25, body: "INSERT INTO m2_fs(args) VALUES (concat_ws('|', p1, p2, p3, p4, p5, p8, p12)); OPEN rs1 FOR SELECT 'Saved ' || p3 || p4 AS \"ErrorMessage\"; \"RETURN_VALUE\" := 9721;");
+            var line = Enumerable.Range(16, 10).Concat(new[] { 30, 31, 34 }).ToDictionary(k => "dcAlpha" + k, k => "");
+            line["ProductID_Key"] = "9730"; line["DebitAccount_Key"] = "3"; line["LineNarration"] = "Visit"; line["dcAlpha3"] = "13/Mar/2026"; line["dcAlpha4"] = "17:30"; line["dcAlpha22"] = "Mumbai";
+            var user = new { CompanyID = "1", UserID = "3", UserName = "m2", RoleID = "2", LocatiomID = "0", DivisionID = "0", LangID = "1", Password = "x", AccountingDate = "2026-03-01",
+                AccountingFromMonth = "4", AccountingToMonth = "3", CompanyName = "M2", CompanyGUID = "g", CCID = "40089", DeviceUnID = "dev-out" };
+            Func<string, JToken> save = chk => Post("SaveFieldService", new { Userarray = JsonConvert.SerializeObject(user), StaticfieldsJson = "{\"DocDate\":\"13/Mar/2026\"}", HeaderfieldsJson = "{}",
+                lineitems = JsonConvert.SerializeObject(new[] { line }), Footeritems = "NoData", DDocID = 0, DVoucherNo = "-1", ccguid = "", guid = "", ChkType = chk, EmpCode = 9751, dtCheckInDate = "2026-03-13" });
+            Assert.Equal("Saved FS-5|1", Vals(save("Out")[0][0]));
+            string args = (string)Stack.Query("SELECT args FROM m2_fs").Rows[0][0];
+            Assert.StartsWith("40089|9721|FS-|5|13/Mar/2026|\u0011<Row><AccountsXML></AccountsXML><Transactions DocSeqNo=\"1\" DocDetailsID=\"9721\"", args);
+            Assert.Contains("ProductID=\"9730\"", args);
+            Assert.Contains("dcAlpha1='13/Mar/2026', dcAlpha2='09:00', dcAlpha3='13/Mar/2026', dcAlpha4='17:30', dcAlpha5='08.30', ", args);
+            Assert.Contains("dcAlpha9='dev-in', ", args);
+            Assert.Contains("dcAlpha19='dev-out', ", args);
+            Assert.Contains("dcAlpha22='Mumbai', ", args);
+            Assert.Contains("<CostCenters Query=\"dcccnid2=40, \" >", args);
+            Assert.EndsWith("|<XML DetailIds=\"9721\" ></XML>", args);
+            // a check-in adds a line of its own, with the dimension the app gives it
+            foreach (int k in new[] { 1, 2, 6, 7, 8, 10, 11, 12, 13, 14, 15, 28, 29, 33 }) line["dcAlpha" + k] = "";
+            line["dcAlpha2"] = "18:00"; line["dcccnid2_Key"] = "41";
+            save("In");
+            args = (string)Stack.Query("SELECT args FROM m2_fs ORDER BY id DESC LIMIT 1").Rows[0][0];
+            Assert.Contains("<Transactions DocSeqNo=\"2\" DocDetailsID=\"0\"", args);
+            Assert.Contains("dcAlpha2='18:00', ", args);
+            Assert.Contains("dcAlpha9='dev-out', ", args);
+            Assert.Contains("<CostCenters Query=\"dcccnid2=41, \" >", args);
+        }
     }
 }
