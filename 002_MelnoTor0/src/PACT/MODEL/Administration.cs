@@ -162,8 +162,7 @@ namespace PACT.MODEL
             {
                 values.AddRange(param);
             }
-            long ReturnValue;
-            return new General().Get(Convert.ToInt32(CompanyIndex), values, "spINV_GetUOM", out ReturnValue);
+            return getUOM(ScreenID, CompanyIndex, values);
         }
 
         public DataSet getUOM(string ScreenID, string CompanyIndex, ArrayList param)

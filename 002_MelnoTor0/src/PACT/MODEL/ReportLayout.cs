@@ -26,12 +26,12 @@ namespace PACT.MODEL
         /// </summary>
         public DataTable GetDataTable(string Query)
         {
-            DataSet ds = GetDataSet(Query);
-            if (ds.Tables.Count > 0)
-            {
-                return ds.Tables[0];
-            }
-            return new DataTable();
+            return FirstTable(GetDataSet(Query));
+        }
+
+        private static DataTable FirstTable(DataSet ds)
+        {
+            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace PACT.MODEL
         /// </summary>
         public DataTable GetNames(long CCID, string DefaultValue)
         {
-            return FirstTable("spCOM_GetNames", CCID, DefaultValue);
+            return NameTable("spCOM_GetNames", CCID, DefaultValue);
         }
 
         /// <summary>
@@ -73,10 +73,10 @@ namespace PACT.MODEL
         /// </summary>
         public DataTable GetNodeNames(long CCID, string DefaultValue)
         {
-            return FirstTable("spCOM_GetNodeNames", CCID, DefaultValue);
+            return NameTable("spCOM_GetNodeNames", CCID, DefaultValue);
         }
 
-        private DataTable FirstTable(string SPName, long CCID, string DefaultValue)
+        private DataTable NameTable(string SPName, long CCID, string DefaultValue)
         {
             ArrayList param = new ArrayList();
             param.Add(CCID);
@@ -85,12 +85,7 @@ namespace PACT.MODEL
             param.Add(SessionManager.LanguageID);
 
             long ReturnValue;
-            DataSet ds = new General().Get(SessionManager.CompanyIndex, param, SPName, out ReturnValue);
-            if (ds.Tables.Count > 0)
-            {
-                return ds.Tables[0];
-            }
-            return new DataTable();
+            return FirstTable(new General().Get(SessionManager.CompanyIndex, param, SPName, out ReturnValue));
         }
 
         public static void GetTableColumns(long CostCenterID, out string TableName, out string PrimaryKey, out string ColumnName)
