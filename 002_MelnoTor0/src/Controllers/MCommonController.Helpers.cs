@@ -11,7 +11,6 @@ using System.Web.Hosting;
 using System.Web.Http;
 using Newtonsoft.Json;
 using PACT.COMMON;
-using MelnoTor._0.Common;
 
 namespace MelnoTor._0.Controllers
 {
@@ -191,16 +190,9 @@ namespace MelnoTor._0.Controllers
         /// </summary>
         private static DataSet ExecuteParameterQuery(int companyIndex, string query, params SqlParameter[] parameters)
         {
-            DataSet ds = new DataSet();
             try
             {
-                using (SqlConnection connection = new SqlConnection(ConnectionLog.GetConnection(companyIndex)))
-                {
-                    SqlCommand command = new SqlCommand(query, connection);
-                    command.Parameters.AddRange(parameters);
-                    new SqlDataAdapter(command).Fill(ds);
-                }
-                return ds;
+                return Util.GetDataSet(companyIndex, query, parameters);
             }
             catch (Exception ex)
             {
