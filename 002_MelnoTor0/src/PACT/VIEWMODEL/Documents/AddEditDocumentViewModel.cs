@@ -10,6 +10,7 @@ using PACT.COMMON;
 using PACT.COMMON.PRINT;
 using PACT.MODEL;
 using PACT.VIEWMODEL.Base;
+using static PACT.VIEWMODEL.VoucherGenerator;
 
 namespace PACT.VIEWMODEL
 {
@@ -104,25 +105,22 @@ namespace PACT.VIEWMODEL
         /// <summary>Loads the previous/next document of the number in DocPrefix ("Previous", "Next").</summary>
         public void GetData(string action)
         {
-            DataSet ds = ScreenObject.GetDocument(Convert.ToString(ScreenObject.DocPrefix.ComboBox.SelectedValue), ScreenObject.DocPrefix.TextBox.Text, action, ScreenObject.DocID);
-            if (ScreenObject.LoadDocument(ds))
-            {
-                AfterLoad(ds);
-            }
+            Load(action, ScreenObject.DocID);
         }
 
+        /// <summary>Loads the document of the number in DocPrefix.</summary>
         public void OnDocPrefixChanged(string action)
         {
-            DateTime date = DocumentDate;
-            DataSet ds = ScreenObject.GetDocument(Convert.ToString(ScreenObject.DocPrefix.ComboBox.SelectedValue), ScreenObject.DocPrefix.TextBox.Text, "0", 0);
-            if (ScreenObject.LoadDocument(ds))
-            {
-                AfterLoad(ds);
-            }
+            Load("0", 0);
         }
 
-        private void AfterLoad(DataSet ds)
+        private void Load(string prevNext, long docID)
         {
+            DataSet ds = ScreenObject.GetDocument(Convert.ToString(ScreenObject.DocPrefix.ComboBox.SelectedValue), ScreenObject.DocPrefix.TextBox.Text, prevNext, docID);
+            if (!ScreenObject.LoadDocument(ds))
+            {
+                return;
+            }
             DataRow first = ds.Tables[0].Rows[0];
             DocID = ScreenObject.DocID;
             if (ds.Tables[0].Columns.Contains("StatusID") && first["StatusID"] != DBNull.Value)
@@ -146,36 +144,24 @@ namespace PACT.VIEWMODEL
         /// <summary>The workflow of this document type for the user or role (COM_WorkFlow), 0 when none.</summary>
         public int GetWorkFlow(bool showMessage)
         {
-            DataTable dt = Query(@"SELECT DISTINCT WD.WorkFlowID FROM COM_WorkFlow WF WITH(NOLOCK)
-                LEFT JOIN COM_WorkFlowDef WD WITH(NOLOCK) ON WD.WorkFlowID=WF.WorkFlowID
-                WHERE WD.CostCenterID=@CostCenterID AND (RoleID=@RoleID OR UserID=@UserID)",
-                new SqlParameter("@CostCenterID", CostCenterID), new SqlParameter("@RoleID", SessionManager.RoleID), new SqlParameter("@UserID", SessionManager.UserID));
-            int workFlowID = dt != null && dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value ? Convert.ToInt32(dt.Rows[0][0]) : 0;
+            int workFlowID = 0;
+            try
+            {
+                DataTable dt = Util.GetDataSet(SessionManager.CompanyIndex, @"SELECT DISTINCT WD.WorkFlowID FROM COM_WorkFlow WF WITH(NOLOCK)
+                    LEFT JOIN COM_WorkFlowDef WD WITH(NOLOCK) ON WD.WorkFlowID=WF.WorkFlowID
+                    WHERE WD.CostCenterID=@CostCenterID AND (RoleID=@RoleID OR UserID=@UserID)",
+                    new SqlParameter("@CostCenterID", CostCenterID), new SqlParameter("@RoleID", SessionManager.RoleID), new SqlParameter("@UserID", SessionManager.UserID)).Tables[0];
+                workFlowID = dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value ? Convert.ToInt32(dt.Rows[0][0]) : 0;
+            }
+            catch (Exception ex)
+            {
+                Logger.ErrorLog("AddEditDocumentViewModel.GetWorkFlow: " + ex.Message);
+            }
             if (workFlowID == 0 && showMessage)
             {
                 DisplayMessage = "No workflow defined";
             }
             return workFlowID;
-        }
-
-        private static DataTable Query(string sql, params SqlParameter[] parameters)
-        {
-            try
-            {
-                using (SqlConnection con = new SqlConnection(MelnoTor._0.Common.ConnectionLog.GetConnection(SessionManager.CompanyIndex)))
-                using (SqlCommand cmd = new SqlCommand(sql, con))
-                {
-                    cmd.Parameters.AddRange(parameters);
-                    DataTable dt = new DataTable();
-                    new SqlDataAdapter(cmd).Fill(dt);
-                    return dt;
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.ErrorLog("AddEditDocumentViewModel.Query: " + ex.Message);
-                return null;
-            }
         }
 
         /// <summary>Approves (369) or rejects (372) the document: DBHandler.SetDocStatus.</summary>
@@ -225,11 +211,6 @@ namespace PACT.VIEWMODEL
             SaveDocument(action, false);
         }
 
-        private static string Value(DataRow dr, string column)
-        {
-            return dr.Table.Columns.Contains(column) && dr[column] != DBNull.Value ? dr[column].ToString() : "";
-        }
-
         private static string ControlValue(PactControlData ctrl)
         {
             if (ctrl is PactTextBoxData) return ((PactTextBoxData)ctrl).Text;
@@ -254,7 +235,7 @@ namespace PACT.VIEWMODEL
         private bool IsFilledLine(DataRow dr)
         {
             string[] keys = IsInventoryVoucher ? new[] { "ProductID_Key" } : new[] { "AccountID_Key", "DebitAccount_Key", "CreditAccount_Key" };
-            return keys.Any(k => Value(dr, k) != "" && Value(dr, k) != "0");
+            return keys.Any(k => Col(dr, k) != "" && Col(dr, k) != "0");
         }
 
         private void SaveDocument(string action, bool isInventory)
@@ -315,7 +296,7 @@ namespace PACT.VIEWMODEL
                 {
                     if (col.ColumnName.StartsWith("dcNum", StringComparison.OrdinalIgnoreCase))
                     {
-                        header.Append(NumericQuery(col.ColumnName, Number(Value(footer, col.ColumnName)), currencyID, exchangeRate));
+                        header.Append(NumericQuery(col.ColumnName, Number(Col(footer, col.ColumnName)), currencyID, exchangeRate));
                     }
                 }
             }
@@ -327,19 +308,19 @@ namespace PACT.VIEWMODEL
                 {
                     continue;
                 }
-                xml.Append("<Row><AccountsXML></AccountsXML><Transactions DocSeqNo=\"" + Value(dr, "DocSeqNo") + "\" DocDetailsID=\"" + Number(Value(dr, "DocDetailsID")) + "\" ");
-                xml.Append("LinkedInvDocDetailsID=\"" + Number(Value(dr, "LinkedInvDocDetailsID")) + "\" LinkedFieldName=\"\" ");
+                xml.Append("<Row><AccountsXML></AccountsXML><Transactions DocSeqNo=\"" + Col(dr, "DocSeqNo") + "\" DocDetailsID=\"" + Number(Col(dr, "DocDetailsID")) + "\" ");
+                xml.Append("LinkedInvDocDetailsID=\"" + Number(Col(dr, "LinkedInvDocDetailsID")) + "\" LinkedFieldName=\"\" ");
                 if (isInventory)
                 {
-                    xml.Append("ProductID=\"" + Number(Value(dr, "ProductID_Key")) + "\" IsScheme=\"\" Quantity=\"" + Number(Value(dr, "Quantity")) + "\" ");
-                    xml.Append("Unit=\"" + Number(Value(dr, "Unit_Key") != "" ? Value(dr, "Unit_Key") : Value(dr, "Unit")) + "\" Rate=\"" + Number(Value(dr, "Rate")) + "\" ");
-                    xml.Append("Gross=\"" + Number(Value(dr, "Gross")) + "\" ");
+                    xml.Append("ProductID=\"" + Number(Col(dr, "ProductID_Key")) + "\" IsScheme=\"\" Quantity=\"" + Number(Col(dr, "Quantity")) + "\" ");
+                    xml.Append("Unit=\"" + Number(Col(dr, "Unit_Key") != "" ? Col(dr, "Unit_Key") : Col(dr, "Unit")) + "\" Rate=\"" + Number(Col(dr, "Rate")) + "\" ");
+                    xml.Append("Gross=\"" + Number(Col(dr, "Gross")) + "\" ");
                 }
                 else
                 {
-                    string debit = Value(dr, "DebitAccount_Key") != "" ? Value(dr, "DebitAccount_Key") : Value(dr, "AccountID_Key");
-                    xml.Append("DebitAccount=\"" + Number(debit) + "\" CreditAccount=\"" + Number(Value(dr, "CreditAccount_Key")) + "\" ");
-                    xml.Append("Amount=\"" + Number(Value(dr, "Amount") != "" ? Value(dr, "Amount") : Value(dr, "DebitAmount")) + "\" ");
+                    string debit = Col(dr, "DebitAccount_Key") != "" ? Col(dr, "DebitAccount_Key") : Col(dr, "AccountID_Key");
+                    xml.Append("DebitAccount=\"" + Number(debit) + "\" CreditAccount=\"" + Number(Col(dr, "CreditAccount_Key")) + "\" ");
+                    xml.Append("Amount=\"" + Number(Col(dr, "Amount") != "" ? Col(dr, "Amount") : Col(dr, "DebitAmount")) + "\" ");
                 }
                 xml.Append("></Transactions><Numeric Query=\"" + header);
                 StringBuilder lineAlpha = new StringBuilder(alpha.ToString());
@@ -349,19 +330,19 @@ namespace PACT.VIEWMODEL
                     string name = col.ColumnName;
                     if (name.StartsWith("dcNum", StringComparison.OrdinalIgnoreCase))
                     {
-                        xml.Append(NumericQuery(name, Number(Value(dr, name)), currencyID, exchangeRate));
+                        xml.Append(NumericQuery(name, Number(Col(dr, name)), currencyID, exchangeRate));
                     }
                     else if (name.StartsWith("dcAlpha", StringComparison.OrdinalIgnoreCase))
                     {
-                        lineAlpha.Append(name + "='" + SecurityElement.Escape(Value(dr, name).Replace("'", "''")) + "', ");
+                        lineAlpha.Append(name + "='" + SecurityElement.Escape(Col(dr, name).Replace("'", "''")) + "', ");
                     }
-                    else if (name.StartsWith("dcCCNID", StringComparison.OrdinalIgnoreCase) && name.EndsWith("_Key") && Value(dr, name) != "" && Value(dr, name) != "0")
+                    else if (name.StartsWith("dcCCNID", StringComparison.OrdinalIgnoreCase) && name.EndsWith("_Key") && Col(dr, name) != "" && Col(dr, name) != "0")
                     {
-                        lineCC.Append(name.Replace("_Key", "") + "=" + Number(Value(dr, name)) + ", ");
+                        lineCC.Append(name.Replace("_Key", "") + "=" + Number(Col(dr, name)) + ", ");
                     }
                 }
                 xml.Append("\" ></Numeric><Alpha Query=\"" + lineAlpha + "\" ></Alpha><CostCenters Query=\"" + lineCC + "\" ></CostCenters>");
-                xml.Append("<EXTRAXML>" + Value(dr, "BatchXML") + "</EXTRAXML></Row>");
+                xml.Append("<EXTRAXML>" + Col(dr, "BatchXML") + "</EXTRAXML></Row>");
             }
             xml.Append("</DocumentXML>");
 
@@ -378,7 +359,7 @@ namespace PACT.VIEWMODEL
                     extra.Append("<Row ");
                     foreach (DataColumn col in ViewActivities.ActivityGridData.Columns)
                     {
-                        extra.Append(col.ColumnName + "=\"" + SecurityElement.Escape(Value(act, col.ColumnName)) + "\" ");
+                        extra.Append(col.ColumnName + "=\"" + SecurityElement.Escape(Col(act, col.ColumnName)) + "\" ");
                     }
                     extra.Append("/>");
                 }
@@ -461,7 +442,7 @@ namespace PACT.VIEWMODEL
         public bool ValidateDataonSave(DgColumn column, DataRow row)
         {
             string member = column.DataType == "LISTBOX" ? column.ValueMember : column.DisplayMember;
-            if (column.IsMandatory && member != null && row.Table.Columns.Contains(member) && (Value(row, member) == "" || Value(row, member) == "0"))
+            if (column.IsMandatory && member != null && row.Table.Columns.Contains(member) && (Col(row, member) == "" || Col(row, member) == "0"))
             {
                 ScreenObject.Preferences["tempWarningMsg"] = column.Header + " is mandatory";
                 return true;

@@ -9,6 +9,7 @@ using PACT.COMMON;
 using PACT.MODEL;
 using PACT.VIEWMODEL.Common;
 using PACT.VIEWMODEL.Base;
+using static PACT.VIEWMODEL.VoucherGenerator;
 
 namespace PACT.VIEWMODEL
 {
@@ -177,11 +178,6 @@ namespace PACT.VIEWMODEL.Common
 
         public ObservableCollection<object> QuickAddFields { get; set; }
         public ObservableCollection<object> StaticFields { get; set; }
-
-        private static string Col(DataRow row, string name)
-        {
-            return row.Table.Columns.Contains(name) && row[name] != DBNull.Value ? row[name].ToString() : "";
-        }
 
         /// <summary>A control for one ADM_CostCenterDef row (CostCenterColID, SysColumnName, UserColumnName, ColumnDataType, SysTableName ...).</summary>
         public static PactControlData CreateField(DataRow row)

@@ -148,7 +148,8 @@ namespace PACT.VIEWMODEL
             FillDocumentPrefix(false);
         }
 
-        private static string Col(DataRow row, string name)
+        /// <summary>The text of a column of the row, "" when the column is missing or null.</summary>
+        internal static string Col(DataRow row, string name)
         {
             return row.Table.Columns.Contains(name) && row[name] != DBNull.Value ? row[name].ToString() : "";
         }
