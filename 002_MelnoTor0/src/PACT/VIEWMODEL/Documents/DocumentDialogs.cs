@@ -47,21 +47,12 @@ namespace PACT.VIEWMODEL
             ColumnSource = document.ScreenObject.ColumnSource;
             DataSet ds = document.ScreenObject.GetLinkDocDetails(docIDs, linkDefID);
             GridData = ds != null && ds.Tables.Count > 0 ? ds.Tables[0].Copy() : new DataTable();
-            if (!GridData.Columns.Contains("Select"))
+            foreach (string col in new[] { "Select", "TobeUsed", "ScannedBarcodes", "LinkedDocID" })
             {
-                GridData.Columns.Add("Select", typeof(string));
-            }
-            if (!GridData.Columns.Contains("TobeUsed"))
-            {
-                GridData.Columns.Add("TobeUsed", typeof(double));
-            }
-            if (!GridData.Columns.Contains("ScannedBarcodes"))
-            {
-                GridData.Columns.Add("ScannedBarcodes", typeof(string));
-            }
-            if (!GridData.Columns.Contains("LinkedDocID"))
-            {
-                GridData.Columns.Add("LinkedDocID", typeof(string));
+                if (!GridData.Columns.Contains(col))
+                {
+                    GridData.Columns.Add(col, col == "TobeUsed" ? typeof(double) : typeof(string));
+                }
             }
             foreach (DataRow dr in GridData.Rows)
             {

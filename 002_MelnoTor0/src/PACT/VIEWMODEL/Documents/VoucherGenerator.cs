@@ -585,11 +585,11 @@ namespace PACT.VIEWMODEL
         public void FillListViews(bool refresh = true)
         {
             // Names of the selected list-box values of the header and extra fields.
-            foreach (PactListBoxData list in AllFields().OfType<PactListBoxData>().Concat(AllFields().OfType<PactCodeNameListBoxData>().Select(c => c.Name)))
+            foreach (PactControlData owner in AllFields().Where(f => f is PactListBoxData || f is PactCodeNameListBoxData))
             {
-                PactControlData owner = AllFields().FirstOrDefault(f => f == list || f is PactCodeNameListBoxData && ((PactCodeNameListBoxData)f).Name == list);
+                PactListBoxData list = owner as PactListBoxData ?? ((PactCodeNameListBoxData)owner).Name;
                 long id;
-                if (owner == null || owner.CCID <= 0 || !long.TryParse(Convert.ToString(list.SelectedValue), out id) || id <= 0 || list.SelectedValueText != "")
+                if (owner.CCID <= 0 || !long.TryParse(Convert.ToString(list.SelectedValue), out id) || id <= 0 || list.SelectedValueText != "")
                 {
                     continue;
                 }
