@@ -57,11 +57,7 @@ namespace PACT.VIEWMODEL
         {
             DBList = new List<DashboardItem>();
             ArrayList param = new ArrayList { FeatureActionID, SessionManager.UserID, SessionManager.RoleID, SessionManager.LanguageID };
-            ds = new PACT.DBHandler.DBHandler().GetDashBoard(SessionManager.CompanyIndex, param) ?? new DataSet();
-            if (ds.Tables.Count == 0)
-            {
-                ds.Tables.Add(new DataTable());
-            }
+            ds = VoucherPrinterBaseClass.WithTable(new PACT.DBHandler.DBHandler().GetDashBoard(SessionManager.CompanyIndex, param));
             DataTable dt = ds.Tables[0];
             foreach (DataRow dr in dt.Rows)
             {
@@ -268,12 +264,8 @@ namespace PACT.VIEWMODEL
         {
             if (!value.HasValue)
                 return "";
-            int decimals = 2;
-            string pref;
-            if (SessionManager.Preferences.TryGetValue("DecimalsinAmount", out pref))
-                int.TryParse(pref, out decimals);
             return value.Value == Math.Floor(value.Value) ? value.Value.ToString("N0", CultureInfo.InvariantCulture)
-                : value.Value.ToString("N" + Math.Max(0, decimals), CultureInfo.InvariantCulture);
+                : ReportViewModel.FormatValue(value.Value, "float");
         }
 
         private static string Attr(XmlElement node, string name, string fallback)

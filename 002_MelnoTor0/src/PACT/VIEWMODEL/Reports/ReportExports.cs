@@ -64,20 +64,8 @@ namespace PACT.VIEWMODEL
                 title.Add(header);
                 title.Add(new string('-', header.Length));
 
-                List<List<string>> pages = new List<List<string>>();
-                int perPage = landscape ? ReportPdfWriter.LandscapeLines : ReportPdfWriter.PortraitLines;
-                foreach (List<string> lines in blocks)
-                {
-                    int start = 0;
-                    do
-                    {
-                        List<string> page = new List<string>(title);
-                        page.AddRange(lines.Skip(start).Take(perPage - title.Count));
-                        pages.Add(page);
-                        start += perPage - title.Count;
-                    }
-                    while (start < lines.Count);
-                }
+                int perPage = (landscape ? ReportPdfWriter.LandscapeLines : ReportPdfWriter.PortraitLines) - title.Count;
+                List<List<string>> pages = blocks.SelectMany(lines => VoucherPrinterBaseClass.Paginate(title, lines, perPage)).ToList();
 
                 string path = NewFilePath(".pdf");
                 ReportPdfWriter.Write(path, pages, landscape);

@@ -166,13 +166,11 @@ namespace PACT.VIEWMODEL
         public ReportViewModel(long ReportID, eReportViewType ViewType, object Parent, object Filters, string FilterXML, object Options = null) : this()
         {
             this.ReportID = ReportID;
-            this.ViewType = ViewType;
             this.FilterXML = FilterXML ?? "";
             LoadReport();
         }
 
         public long ReportID { get; set; }
-        public eReportViewType ViewType { get; set; }
         public string FilterXML { get; set; }
         public string DisplayName { get; set; }
         public string DisplayMessage { get; set; }

@@ -87,12 +87,17 @@ namespace PACT.VIEWMODEL
 
         internal static List<List<string>> Paginate(string title, List<string> lines)
         {
+            return Paginate(new List<string> { title, "" }, lines, ReportPdfWriter.PortraitLines - 2);
+        }
+
+        /// <summary>The lines in pages of perPage lines, each page headed by the title lines; at least one page.</summary>
+        internal static List<List<string>> Paginate(List<string> title, List<string> lines, int perPage)
+        {
             List<List<string>> pages = new List<List<string>>();
-            int perPage = ReportPdfWriter.PortraitLines - 2;
             int start = 0;
             do
             {
-                List<string> page = new List<string> { title, "" };
+                List<string> page = new List<string>(title);
                 page.AddRange(lines.Skip(start).Take(perPage));
                 pages.Add(page);
                 start += perPage;
