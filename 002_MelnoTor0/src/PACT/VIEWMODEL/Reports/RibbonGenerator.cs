@@ -3,22 +3,16 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Linq;
 using System.Text;
 using PACT.COMMON;
 
 namespace PACT.VIEWMODEL
 {
-    /// <summary>A ribbon tab: the ribbon rows (ADM_RibbonView: FeatureID, FeatureActionID, ScreenName ...) of one TabID.</summary>
+    /// <summary>A ribbon tab (a TabID of ADM_RibbonView).</summary>
     public class TabData
     {
-        public TabData()
-        {
-            Features = new List<DataRow>();
-        }
-
         public long TabID { get; set; }
-        public string TabName { get; set; }
-        public List<DataRow> Features { get; set; }
     }
 
     public class RibbonGenerator
@@ -64,7 +58,7 @@ namespace PACT.VIEWMODEL
             return ds;
         }
 
-        /// <summary>The ribbon's tabs in the order they first appear in Tables[0] (TabID, TabName when the column is there).</summary>
+        /// <summary>The ribbon's tabs in the order they first appear in Tables[0].</summary>
         public ObservableCollection<TabData> GetRibbon(DataSet ds)
         {
             ObservableCollection<TabData> tabs = new ObservableCollection<TabData>();
@@ -72,19 +66,9 @@ namespace PACT.VIEWMODEL
             {
                 return tabs;
             }
-            DataTable dt = ds.Tables[0];
-            Dictionary<long, TabData> byID = new Dictionary<long, TabData>();
-            foreach (DataRow dr in dt.Rows)
+            foreach (long tabID in ds.Tables[0].Rows.Cast<DataRow>().Select(dr => dr["TabID"] == DBNull.Value ? 0 : Convert.ToInt64(dr["TabID"])).Distinct())
             {
-                long tabID = dr["TabID"] == DBNull.Value ? 0 : Convert.ToInt64(dr["TabID"]);
-                TabData tab;
-                if (!byID.TryGetValue(tabID, out tab))
-                {
-                    tab = new TabData { TabID = tabID, TabName = dt.Columns.Contains("TabName") ? dr["TabName"].ToString() : "" };
-                    byID.Add(tabID, tab);
-                    tabs.Add(tab);
-                }
-                tab.Features.Add(dr);
+                tabs.Add(new TabData { TabID = tabID });
             }
             return tabs;
         }
