@@ -17,8 +17,7 @@ namespace MelnoTor.Tests
         /// </summary>
         public static void Def(string name, int n, string body)
         {
-            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int, "
-                + string.Join(", ", Enumerable.Range(1, n).Select(i => "p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+            Stack.ProcWithDefaults(name, Stack.TextDefaults(n), body);
         }
 
         /// <summary>The values p1..pn as they arrived, joined by '|' (null as ~).</summary>

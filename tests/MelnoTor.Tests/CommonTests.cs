@@ -102,7 +102,7 @@ namespace MelnoTor.Tests
         public void AttachmentsLandInTheUploadsFolder()
         {
             Proc("spADM_GetGlobalPreferences", 2, "OPEN rs1 FOR SELECT 'x' AS \"DBText\", '1' AS \"Value\" WHERE false; \"RETURN_VALUE\" := 1;");
-            string uploads = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/Uploads"));
+            string uploads = Path.Combine(Stack.Web, "Uploads");
             string q = "?UserID=4&UserName=ann&RoleID=2&LangID=1";
             string name = (string)Stack.Json(Stack.Post("api/Common/UploadAttachments" + q, new { guid = "data:application/pdf;base64," + Convert.ToBase64String(new byte[] { 37, 80, 68, 70 }), ChkType = "pdf" }));
             Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(Path.Combine(uploads, name)));
@@ -115,7 +115,7 @@ namespace MelnoTor.Tests
         [Fact]
         public void UploadOutsideTheUploadsFolderIsRefused()
         {
-            string escaped = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/up_out"));
+            string escaped = Path.Combine(Stack.Web, "up_out");
             var r = Stack.Post("api/Common/UploadAttachments?UserID=4&UserName=ann&RoleID=2&LangID=1", new { guid = Convert.ToBase64String(new byte[] { 1, 2 }), ChkType = "/../../up_out/pdf" });
             Assert.False(r.IsSuccessStatusCode);
             Assert.False(Directory.Exists(escaped));

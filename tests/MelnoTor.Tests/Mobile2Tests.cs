@@ -77,8 +77,6 @@ namespace MelnoTor.Tests
                 Stack.Query("SELECT args FROM m2_mail").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
         }
 
-        // the program's web root (002_MelnoTor0)
-        static string Web { get { string d = AppDomain.CurrentDomain.BaseDirectory; while (!System.IO.Directory.Exists(System.IO.Path.Combine(d, "002_MelnoTor0"))) d = System.IO.Path.GetDirectoryName(d.TrimEnd('/')); return System.IO.Path.Combine(d, "002_MelnoTor0"); } }
         // a table the program's SQL reads, with the columns this file needs (other test files may have made it with others)
         static void Table(string name, string columns) => Stack.Sql("CREATE TABLE IF NOT EXISTS " + name + "(); "
             + string.Concat(columns.Split(',').Select(c => "ALTER TABLE " + name + " ADD COLUMN IF NOT EXISTS " + c.Trim() + "; ")));
@@ -206,7 +204,7 @@ namespace MelnoTor.Tests
             Assert.Equal("", (string)Json("CheckingRejoiningDates?EmpID=9799&" + U)[0]["Msg"]);
 
             // an uploaded PDF lands in the Attachments folder under a new name
-            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Web, "Attachments")).FullName;
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Stack.Web, "Attachments")).FullName;
             JToken up = Post("UploadImage", new { Img = new { CompanyIndex = 1, UID = 3, UN = "m2", IE = "pdf", gid = System.Text.Encoding.ASCII.GetBytes("%PDF-m2") } });
             Assert.True((bool)up["IsSuccess"], up.ToString());
             string file = System.IO.Path.Combine(folder, (string)up["Msg"]);
@@ -232,14 +230,14 @@ namespace MelnoTor.Tests
             {
                 // the PDF's path under Attachments, which DeletePrintedFile removes (a path out of the web root stays)
                 string file = "Attachments/" + (string)Json(action + q + "5");
-                Assert.Contains("(Voucher No : JV-89)", System.IO.File.ReadAllText(System.IO.Path.Combine(Web, file)));
+                Assert.Contains("(Voucher No : JV-89)", System.IO.File.ReadAllText(System.IO.Path.Combine(Stack.Web, file)));
                 Assert.Equal("1", (string)Json("DeletePrintedFile?filename=" + E(file)));
-                Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Web, file)));
+                Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, file)));
             }
-            System.IO.File.WriteAllText(System.IO.Path.Combine(Web, "..", "m2keep.txt"), "x");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"), "x");
             Json("DeletePrintedFile?filename=" + E("../m2keep.txt"));
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Web, "..", "m2keep.txt")));
-            System.IO.File.Delete(System.IO.Path.Combine(Web, "..", "m2keep.txt"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt")));
+            System.IO.File.Delete(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"));
             // the app's print settings: PDF printing on (PDFPrintPath), no dot-matrix document types here
             Assert.Equal("1", (string)Json("PDFPrintPath?CompanyIndex=1&CostCenterID=40978")["PDFPrintPath"]);
             Assert.Equal("No Record Found", (string)Json("DotMatrixPrint?CompanyIndex=1&CostCenterID=40978"));
@@ -265,7 +263,7 @@ namespace MelnoTor.Tests
             }
             Assert.Equal("{\"Location\":\"50002\"}", Json("GetReportCostCenterFilters?" + r).ToString(Formatting.None));
             string pdf = (string)Json("ViewReport?" + r);
-            Assert.Contains("Leave Register 9201", System.IO.File.ReadAllText(System.IO.Path.Combine(Web, pdf)));
+            Assert.Contains("Leave Register 9201", System.IO.File.ReadAllText(System.IO.Path.Combine(Stack.Web, pdf)));
 
             Table("adm_dalranoureports", "reportid int, defaultpreferences text, custompreferences text, reportdefnxml text, reportname text, query text");
             Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';

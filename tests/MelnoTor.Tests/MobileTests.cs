@@ -154,7 +154,7 @@ namespace MelnoTor.Tests
         {
             string name = PostJson("DocUploadImage", new { Userarray = "1~1~admin~1~1", guid = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("m1 note")), ChkType = "txt" }).ToString();
             Assert.EndsWith(".txt", name);
-            Assert.Equal("m1 note", System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0/Attachments", name)));
+            Assert.Equal("m1 note", System.IO.File.ReadAllText(System.IO.Path.Combine(Stack.Web, "Attachments", name)));
         }
 
         // Previous/next through the screen model (the procedure is asked for "Previous"/"Next" of M1-12), the documents to link

@@ -14,12 +14,7 @@ namespace MelnoTor.Tests
     /// </summary>
     public class ReportTests : IClassFixture<Stack.FreshApp>
     {
-        private static readonly string Attachments = Path.Combine(Root(AppDomain.CurrentDomain.BaseDirectory), "002_MelnoTor0", "Attachments");
-
-        private static string Root(string dir)
-        {
-            return Directory.Exists(Path.Combine(dir, "002_MelnoTor0")) ? dir : Root(Path.GetDirectoryName(dir.TrimEnd('/', '\\')));
-        }
+        private static readonly string Attachments = Path.Combine(Stack.Web, "Attachments");
 
         static ReportTests()
         {
@@ -41,8 +36,7 @@ namespace MelnoTor.Tests
         /// </summary>
         private static void Proc(string name, int n, string body)
         {
-            Stack.Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int"
-                + string.Concat(Enumerable.Range(1, n).Select(i => ", p" + i + " text DEFAULT NULL")) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
+            Stack.ProcWithDefaults(name, Stack.TextDefaults(n), body);
         }
 
         /// <summary>A procedure answering its n parameters joined with '/' (column Args).</summary>

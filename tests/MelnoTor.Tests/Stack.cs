@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -19,6 +20,9 @@ namespace MelnoTor.Tests
     {
         public const string BaseUrl = "http://127.0.0.1:58080/";
         public const string Company = "Data Source=127.0.0.1,51433;Initial Catalog=PACT2C1;User ID=pact;Password=pact";
+
+        /// <summary>The web application's root (002_MelnoTor0), from the test assembly's tests/MelnoTor.Tests/bin/Debug/net48/.</summary>
+        public static readonly string Web = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0"));
 
         public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
 
@@ -39,7 +43,7 @@ namespace MelnoTor.Tests
                             WHERE n.nspname = 'public' AND p.proname <> 'spUTL_GetProcedureMetaData' LOOP
                             EXECUTE 'DROP ' || CASE r.prokind WHEN 'p' THEN 'PROCEDURE ' ELSE 'FUNCTION ' END || r.sig || ' CASCADE'; END LOOP;
                         END $$", (string)database[0]);
-                string start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../start.sh"));
+                string start = Path.GetFullPath(Path.Combine(Web, "../start.sh"));
                 using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "\"" + start + "\" web") { UseShellExecute = false }))
                 {
                     process.WaitForExit();
@@ -80,6 +84,19 @@ namespace MelnoTor.Tests
                 + "OUT rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor, OUT \"RETURN_VALUE\" int) LANGUAGE plpgsql AS $$ BEGIN "
                 + body + " END $$", catalog);
         }
+
+        /// <summary>
+        /// Stack.Proc for a procedure whose callers leave out some parameters: they take defaults, so PostgreSQL wants the
+        /// OUT arguments (rs1, rs2, "RETURN_VALUE") before them.
+        /// </summary>
+        public static void ProcWithDefaults(string name, string parameters, string body, string catalog = "PACT2C1")
+        {
+            Sql("DROP PROCEDURE IF EXISTS \"" + name + "\"; CREATE PROCEDURE \"" + name + "\"(OUT rs1 refcursor, OUT rs2 refcursor, OUT \"RETURN_VALUE\" int"
+                + (parameters == "" ? "" : ", " + parameters) + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$", catalog);
+        }
+
+        /// <summary>The text parameters p1..pn, each DEFAULT NULL (a null value the caller sends arrives as SQL Server's parameter default does).</summary>
+        public static string TextDefaults(int n) => string.Join(", ", Enumerable.Range(1, n).Select(i => "p" + i + " text DEFAULT NULL"));
 
         public static DataTable Query(string text)
         {
