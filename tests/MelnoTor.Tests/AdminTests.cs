@@ -35,10 +35,7 @@ namespace MelnoTor.Tests
         // The parameter names SignInTests gives spADM_GetClientUserDetails (the program keeps a procedure's parameter names once read).
         const string UserParams = ", uname text DEFAULT NULL, lang text DEFAULT NULL, ver text DEFAULT NULL";
 
-        internal static string Q(params object[] values)
-        {
-            return Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(values));
-        }
+        internal static string Q(params object[] values) => Tests.Echo.Q(values);
 
         /// <summary>Rows of (path, procedure, parameter count, answer): the procedure echoes what the action sent (a message answer ends "#7").</summary>
         internal static void Table(object[][] rows)

@@ -48,20 +48,14 @@ namespace MelnoTor.Tests
             return string.Join("|", V(n));
         }
 
-        private static string P(params object[] values)
-        {
-            return Uri.EscapeDataString(JsonConvert.SerializeObject(values));
-        }
+        private static string P(params object[] values) => Tests.Echo.Q(values);
 
         private static HttpResponseMessage Get(string path)
         {
             return Stack.Get("api/Document/" + path);
         }
 
-        private static string Args(HttpResponseMessage response, int table = 0)
-        {
-            return (string)Stack.Rows(response, table)[0]["Args"];
-        }
+        private static string Args(HttpResponseMessage response, int table = 0) => Tests.Echo.Args(response, table);
 
         /// <summary>Message and RetValue of a ResponseJson answer, as "message/ret".</summary>
         private static string Answer(HttpResponseMessage response)
