@@ -1,5 +1,5 @@
 #!/bin/bash
-# Builds the program, starts the SQL Server stand-in (with PostgreSQL) and the GST provider stand-in, and serves the program on
+# Builds the program, starts the SQL Server stand-in (with PostgreSQL), the GST provider and push stand-ins, and serves the program on
 # 127.0.0.1 through the IIS stand-in. PIDs land in $RUN_DIR; stop.sh stops everything. "start.sh web" starts the
 # program afresh alone (the stand-ins and the build already there).
 set -e

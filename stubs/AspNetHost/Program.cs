@@ -166,7 +166,7 @@ namespace AspNetHost
     {
         readonly HttpListenerContext ctx;
         readonly HttpListenerRequest req;
-        readonly string appPath, path, filePath, pathInfo, query;
+        readonly string appPath, path, query;
         readonly byte[] body;
         readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
         readonly MemoryStream output = new MemoryStream();
@@ -180,19 +180,6 @@ namespace AspNetHost
             appPath = HttpRuntime.AppDomainAppPath;
             path = PathOf(ctx);
             query = QueryOf(ctx);
-            filePath = path;
-            pathInfo = "";
-            // "/page.aspx/extra" -> file path "/page.aspx", path info "/extra" (only if that file exists)
-            for (int i = path.IndexOf('/', 1); i > 0; i = path.IndexOf('/', i + 1))
-            {
-                string prefix = path.Substring(0, i);
-                if (prefix.LastIndexOf('.') > prefix.LastIndexOf('/') && File.Exists(MapPath(prefix)))
-                {
-                    filePath = prefix;
-                    pathInfo = path.Substring(i);
-                    break;
-                }
-            }
             var buffer = new MemoryStream();
             if (req.HasEntityBody) req.InputStream.CopyTo(buffer);
             body = buffer.ToArray();
@@ -212,13 +199,13 @@ namespace AspNetHost
         public override string GetHttpVersion() { return "HTTP/" + req.ProtocolVersion; }
         public override string GetRawUrl() { return req.RawUrl; }
         public override string GetUriPath() { return path; }
-        public override string GetFilePath() { return filePath; }
-        public override string GetPathInfo() { return pathInfo; }
+        public override string GetFilePath() { return path; } // no page handlers (.aspx) here, so no path info
+        public override string GetPathInfo() { return ""; }
         public override string GetQueryString() { return query; }
         public override byte[] GetQueryStringRawBytes() { return Encoding.UTF8.GetBytes(query); }
         public override string GetAppPath() { return "/"; }
         public override string GetAppPathTranslated() { return appPath; }
-        public override string GetFilePathTranslated() { return MapPath(filePath); }
+        public override string GetFilePathTranslated() { return MapPath(path); }
         public override string MapPath(string virtualPath)
         {
             string rel = (virtualPath ?? "").TrimStart('/', '~').Replace('/', Path.DirectorySeparatorChar);

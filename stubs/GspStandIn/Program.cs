@@ -1,6 +1,6 @@
 // Stands in for the GST suvidha provider (GSP) API that GSPClassAPI calls (Web.config GSP_APIURLAUTH / GSP_APIURL),
 // which can't be reached from here. It answers on 127.0.0.1 (default port 58090):
-//   POST <prefix>/authenticate (headers gspappid, gspappsecret)  -> {"access_token", "token_type", "expires_in", "scope", "jti"}
+//   POST <prefix>/authenticate (headers gspappid, gspappsecret)  -> {"access_token"} (all GSPClassAPI reads)
 //   GET / POST / PUT <prefix>/<path>?action=...                   -> the call as it was received, as JSON
 // A data call must carry "Authorization: Bearer <a token this stand-in issued>" (else 401) and a 15-character gstin
 // (else 400), as the provider refuses them. Every call is appended to the log file (--log) as one JSON line.
@@ -32,7 +32,7 @@ app.Run(async context =>
     {
         string token = Guid.NewGuid().ToString("N");
         tokens[token] = true;
-        reply = new { access_token = token, token_type = "bearer", expires_in = 3600, scope = "gsp", jti = Guid.NewGuid().ToString() };
+        reply = new { access_token = token };
     }
     else
     {
