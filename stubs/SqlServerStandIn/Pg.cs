@@ -92,7 +92,7 @@ static class Pg
     }
 
     /// <summary>
-    /// spUTL_GetProcedureMetaData(objname): the parameters of a routine as SQL Server would list them:
+    /// The helper routines each database gets. spUTL_GetProcedureMetaData(objname): the parameters of a routine as SQL Server would list them:
     /// name with '@', SQL Server type name, length (-1 = max), ordinal, scale, direction (0 in, 1 out, 2 in/out).
     /// Refcursor arguments (result sets) and "RETURN_VALUE" (the return status) are not parameters.
     /// </summary>
@@ -121,6 +121,9 @@ static class Pg
             AND NOT (p.prokind <> 'p' AND p.proargmodes[a.n] = 'o')
           ORDER BY a.n
         $fn$;
+        -- T-SQL's ISNULL and GETDATE(), which the program's SQL text uses
+        CREATE OR REPLACE FUNCTION isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+        CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT localtimestamp';
         """;
 }
 
@@ -138,9 +141,50 @@ static partial class TSql
     [GeneratedRegex("""'(?:[^']|'')*'|@@?[A-Za-z_#$][\w#$@]*""")]
     private static partial Regex ParameterReference();
 
-    /// <summary>Strips WITH (NOLOCK) and dbo., turns [name] into "name".</summary>
-    public static string ToPostgres(string sql) => Rewritable().Replace(sql, m =>
-        m.Groups["keep"].Success ? m.Value : m.Groups["drop"].Success ? "" : Pg.Q(m.Groups["bracketed"].Value));
+    [GeneratedRegex("""
+        '(?:[^']|'')*'|"(?:[^"]|"")*"|\$(?<tag>[A-Za-z_]\w*|)\$[\s\S]*?\$\k<tag>\$|--[^\n]*
+        |\bselect\s+(?:distinct\s+)?(?<top>top\s+(?<n>\d+)\b)
+        """, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace)]
+    private static partial Regex Top();
+
+    /// <summary>Strips WITH (NOLOCK) and dbo., turns [name] into "name" and SELECT [DISTINCT] TOP n ... into SELECT ... LIMIT n.</summary>
+    public static string ToPostgres(string sql) => ToLimit(Rewritable().Replace(sql, m =>
+        m.Groups["keep"].Success ? m.Value : m.Groups["drop"].Success ? "" : Pg.Q(m.Groups["bracketed"].Value)));
+
+    /// <summary>
+    /// Each TOP n (last first, so that earlier positions stay) leaves its SELECT, and LIMIT n ends that statement: before the
+    /// ')' that closes its subquery, a ';' or the end of the text.
+    /// </summary>
+    static string ToLimit(string sql)
+    {
+        foreach (Match m in Top().Matches(sql).Where(m => m.Groups["top"].Success).Reverse())
+        {
+            var quoted = Top().Matches(sql).Where(q => !q.Groups["top"].Success).ToDictionary(q => q.Index, q => q.Length); // text, comments
+            int end = m.Index + m.Length, depth = 0;
+            for (; end < sql.Length && !(depth == 0 && sql[end] is ')' or ';'); end++)
+            {
+                if (quoted.TryGetValue(end, out int length)) end += length - 1;
+                else if (sql[end] == '(') depth++;
+                else if (sql[end] == ')') depth--;
+            }
+            var top = m.Groups["top"];
+            sql = sql[..top.Index] + sql[(top.Index + top.Length)..end] + " LIMIT " + m.Groups["n"].Value + sql[end..];
+        }
+        return sql;
+    }
+
+    /// <summary>
+    /// A column name PostgreSQL folded to lower case, spelt as the client's SQL text spells it (whole word, case-insensitive): where
+    /// it ends a select item (before ',', FROM, ';' or the end: the alias), else where it first stands; a name the text lacks stays.
+    /// </summary>
+    public static string Spelling(string name, string? text)
+    {
+        if (text == null || name != name.ToLowerInvariant()) return name;
+        string word = @"(?<!\w)" + Regex.Escape(name) + @"(?!\w)";
+        var spelt = Regex.Match(text, word + @"(?=\s*(?:,|\bfrom\b|;|$))", RegexOptions.IgnoreCase);
+        if (!spelt.Success) spelt = Regex.Match(text, word, RegexOptions.IgnoreCase);
+        return spelt.Success ? spelt.Value : name;
+    }
 
     /// <summary>Replaces @name references to the given parameters with $1, $2, ... (for sp_executesql).</summary>
     public static string ToPositional(string sql, List<string> names) => ParameterReference().Replace(sql, m =>

@@ -6,7 +6,8 @@
 //     PostgreSQL procedure, in one transaction: its OUT/INOUT arguments are the output parameters, each
 //     OUT refcursor argument is a result set (in argument order) and an OUT argument "RETURN_VALUE" is
 //     the return status; a PostgreSQL function is called as SELECT * FROM "name"(...), one result set;
-//   - SQL text (batches, sp_executesql) runs with light rewrites (no WITH (NOLOCK), no dbo., [x] -> "x");
+//   - SQL text (batches, sp_executesql) runs with light rewrites (no WITH (NOLOCK), no dbo., [x] -> "x",
+//     SELECT TOP n -> LIMIT n); its result columns keep the spelling the text gives them;
 //   - PostgreSQL errors come back as SQL Server errors (number 50000, severity 16).
 // Usage: SqlServerStandIn [--port 51433] [--pg "Host=127.0.0.1;Port=55432;Username=postgres"]
 using System.Net;
@@ -188,28 +189,29 @@ sealed class Session(TcpClient client)
     void Batch(string text)
     {
         int affected = -1;
-        bool ok = Guarded(false, "", (c, tx) => affected = RunText(c, tx, TSql.ToPostgres(text), [], Tokens.Done));
+        bool ok = Guarded(false, "", (c, tx) => affected = RunText(c, tx, text, TSql.ToPostgres(text), [], Tokens.Done));
         Out.DoneToken(Tokens.Done, !ok ? Tokens.Failed : affected >= 0 ? Tokens.Count : 0, Math.Max(affected, 0));
     }
 
-    /// <summary>Runs SQL text, sending each result set; returns the rows changed by non-queries (-1 for none).</summary>
-    int RunText(NpgsqlConnection c, NpgsqlTransaction? tx, string sql, List<object?> values, byte doneToken)
+    /// <summary>Runs SQL text (sql, rewritten from the client's text), sending each result set; returns the rows changed by non-queries (-1 for none).</summary>
+    int RunText(NpgsqlConnection c, NpgsqlTransaction? tx, string text, string sql, List<object?> values, byte doneToken)
     {
         using var cmd = new NpgsqlCommand(sql, c, tx);
         foreach (var v in values) cmd.Parameters.Add(new NpgsqlParameter { Value = v ?? DBNull.Value });
         using var reader = cmd.ExecuteReader();
         do
         {
-            if (reader.FieldCount > 0) SendRows(reader, doneToken);
+            if (reader.FieldCount > 0) SendRows(reader, doneToken, text);
         } while (reader.NextResult());
         return reader.RecordsAffected;
     }
 
-    void SendRows(NpgsqlDataReader reader, byte doneToken)
+    /// <summary>Sends a result set; with the client's SQL text, a column name PostgreSQL folded takes the text's spelling.</summary>
+    void SendRows(NpgsqlDataReader reader, byte doneToken, string? text = null)
     {
         var types = new TdsType[reader.FieldCount];
         var names = new string[reader.FieldCount];
-        for (int i = 0; i < types.Length; i++) (types[i], names[i]) = (TdsType.For(reader.GetFieldType(i)), reader.GetName(i));
+        for (int i = 0; i < types.Length; i++) (types[i], names[i]) = (TdsType.For(reader.GetFieldType(i)), TSql.Spelling(reader.GetName(i), text));
         Out.ColMetadata(names, types);
         var values = new object[types.Length];
         long rows = 0;
@@ -311,7 +313,7 @@ sealed class Session(TcpClient client)
         if (ps.Count == 0 || ps[0].Value is not string statement) throw new SqlError(50000, "sp_executesql needs a statement.");
         var values = ps.Skip(2).ToList();
         var sql = TSql.ToPostgres(TSql.ToPositional(statement, values.Select(p => p.Name).ToList()));
-        RunText(c, tx, sql, values.Select(p => p.Value).ToList(), Tokens.DoneInProc);
+        RunText(c, tx, statement, sql, values.Select(p => p.Value).ToList(), Tokens.DoneInProc);
         Out.ReturnStatus(0);
         SendOutputs(ps, []);
     }

@@ -128,11 +128,11 @@ namespace MelnoTor.Tests
                 INSERT INTO acc_accounts(accountid, accountname, isgroup, lft, rgt) VALUES
                     (9901, 'Assets', true, 99001, 99004), (9903, 'Cash', false, 99002, 99003), (9902, 'Income', true, 99005, 99006), (9904, 'Other', false, 99007, 99008);");
             var types = Stack.Rows(Stack.Get(A + "GetAccountTypes?UserID=5&LangID=1"));
-            Assert.Contains(types, t => (int)t["accounttypeid"] == 9902 && (string)t["accounttype"] == "Test cash");
+            Assert.Contains(types, t => (int)t["AccountTypeID"] == 9902 && (string)t["AccountType"] == "Test cash");
 
             // Only the numeric ids of the list reach the query text.
             var members = Stack.Rows(Stack.Get(A + "GetDataSet?strGroupID=" + Uri.EscapeDataString("9901, 1) or (1=1,9902") + "&CostCenterID=2&UserID=5&LangID=1"));
-            Assert.Equal(new[] { "Income", "Cash", "Assets" }, members.Select(m => (string)m["name"]));
+            Assert.Equal(new[] { "Income", "Cash", "Assets" }, members.Select(m => (string)m["Name"]));
         }
 
         /// <summary>Each fixed-asset job: the values the screen sends reach its procedure in order and its answer comes back.</summary>

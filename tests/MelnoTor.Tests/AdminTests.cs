@@ -115,8 +115,8 @@ namespace MelnoTor.Tests
             Stack.Sql("CREATE TABLE IF NOT EXISTS adm_features(featureid int, name text, isenabled int); DELETE FROM adm_features WHERE featureid IN (50097, 50098);"
                 + "INSERT INTO adm_features VALUES (50097, 'Zone', 1), (50098, 'Off', 0)");
             var rows = Stack.Rows(Stack.Get("api/Admin/GetTableData?UserID=4&LanguageID=1&ParentID=2"));
-            Assert.Contains(rows, r => (string)r["name"] == "Zone");
-            Assert.DoesNotContain(rows, r => (string)r["name"] == "Off");
+            Assert.Contains(rows, r => (string)r["Name"] == "Zone");
+            Assert.DoesNotContain(rows, r => (string)r["Name"] == "Off");
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace MelnoTor.Tests
             Echo("spCOM_GetNodeNames", 4);
             Assert.Equal("50002|Main|4|1", (string)Stack.Json(Stack.Get("api/Common/GetNodeNames?CCID=50002&DefaultValue=%22Main%22&CompanyID=1&UserID=4"))[0]["Args"]);
             Stack.Sql("CREATE TABLE IF NOT EXISTS com_cc50099(nodeid int, code text, name text); DELETE FROM com_cc50099; INSERT INTO com_cc50099 VALUES (5, 'Z1', 'Zone one')");
-            Assert.Equal("Zone one", (string)Stack.Rows(Stack.Get("api/Common/GetCodeName?UserID=4&LangID=1&CostCenterID=50099&NodeID=5"))[0]["name"]);
+            Assert.Equal("Zone one", (string)Stack.Rows(Stack.Get("api/Common/GetCodeName?UserID=4&LangID=1&CostCenterID=50099&NodeID=5"))[0]["Name"]);
         }
 
         [Fact]
@@ -42,8 +42,9 @@ namespace MelnoTor.Tests
             string q = "?UserID=4&RoleID=2&LangID=1&CompanyGUID=cg1&UserName=ann";
             Assert.Equal("Saved Zone in 50002 by ann#12", A(Stack.Post("api/Common/SaveCostCenter" + q, new { CostCenterID = 50002, Code = "Z", Name = "Zone" })));
             Assert.Equal("cg1#-66", A(Stack.Post("api/Common/SaveCostCenter" + q, new { CostCenterID = 50002, Code = "G", Name = "Zone" })));
-            Proc("spCOM_SaveCostCenterQuick", 15, "OPEN rs1 FOR SELECT 'Code ' || p5 || ' exists' AS \"ErrorMessage\"; \"RETURN_VALUE\" := -1;");
-            Assert.Equal("Code Z exists#-1", A(Stack.Post("api/Common/SaveCostCenterQuick" + q, new { CostCenterID = 50002, Code = "Z", Name = "Zone" })));
+            // the quick save sends the company GUID of its own request
+            Proc("spCOM_SaveCostCenterQuick", 15, "OPEN rs1 FOR SELECT 'Code ' || p5 || ' exists in ' || p11 AS \"ErrorMessage\"; \"RETURN_VALUE\" := -1;");
+            Assert.Equal("Code Z exists in cg2#-1", A(Stack.Post("api/Common/SaveCostCenterQuick" + q.Replace("cg1", "cg2"), new { CostCenterID = 50002, Code = "Z", Name = "Zone" })));
         }
 
         [Fact]
@@ -154,13 +155,12 @@ namespace MelnoTor.Tests
         public void QueriesGetDataSetGetDataTableAndExecute()
         {
             Stack.Sql("CREATE TABLE IF NOT EXISTS inv_bindetails(binid int, quantity numeric, vouchertype numeric, boe int, isqtyignored int); DELETE FROM inv_bindetails WHERE boe = 9071;"
-                + "INSERT INTO inv_bindetails VALUES (1, 5, 1, 9071, 0), (1, 2, -1, 9071, 0), (2, 4, 1, 9071, 1);"
-                + "CREATE OR REPLACE FUNCTION isnull(numeric, numeric) RETURNS numeric LANGUAGE sql AS 'SELECT coalesce($1, $2)'");
+                + "INSERT INTO inv_bindetails VALUES (1, 5, 1, 9071, 0), (1, 2, -1, 9071, 0), (2, 4, 1, 9071, 1);");
             Assert.Equal(4m, (decimal)Stack.Rows(Stack.Get("api/Common/GetDataSet?UserID=4&LangID=1&strQuery=" + Q2("select sum(quantity) as q from inv_bindetails where boe = 9071 and cast(binid as text) like '~2~'")))[0]["q"]);
             string p1 = Q("", "", 9071, 7, "", "", "False", 50010, "True", "False");
             var t = Stack.Json(Stack.Get("api/Common/GetDataTable?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1));
-            Assert.Equal(3m, (decimal)t[0]["quantity"]);
-            Assert.Equal(3m, (decimal)Stack.Rows(Stack.Get("api/Common/GetDataSet?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1))[0]["quantity"]);
+            Assert.Equal(3m, (decimal)t[0]["Quantity"]);
+            Assert.Equal(3m, (decimal)Stack.Rows(Stack.Get("api/Common/GetDataSet?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1))[0]["Quantity"]);
             Assert.Equal("-1", (string)Stack.Json(Stack.Post("api/Common/ExecuteQuery_ReturnString?UserID=4&LangID=1&QueryCode=GetInvBinDetails&p1=" + p1, "")));
         }
 

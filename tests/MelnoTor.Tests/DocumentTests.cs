@@ -223,8 +223,8 @@ namespace MelnoTor.Tests
                 INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9731, 3, 50002), (9732, 3, 50003);");
             const string U = "GetCCValues?UserID=3&LangID=1&names=";
             Assert.Equal("Ink", (string)Stack.Rows(Get(U + "%27DP-32%27&ccid=3&iscode=1&Where="))[0]["name"]);
-            Assert.Equal("DA-32", (string)Stack.Rows(Get(U + "%27Cash%27,%27Debtor%27&ccid=2&iscode=0&Where=%20and%20isbillwise%3D1")).Single()["code"]);
-            Assert.Equal(9731, (int)Stack.Rows(Get(U + "nodeid%3E9730%20and%20ccnid2%3D50002&ccid=3&DimCol=ccnid2")).Single()["id"]);
+            Assert.Equal("DA-32", (string)Stack.Rows(Get(U + "%27Cash%27,%27Debtor%27&ccid=2&iscode=0&Where=%20and%20isbillwise%3D1")).Single()["Code"]);
+            Assert.Equal(9731, (int)Stack.Rows(Get(U + "nodeid%3E9730%20and%20ccnid2%3D50002&ccid=3&DimCol=ccnid2")).Single()["ID"]);
             Echo("spDOC_GetCCValues", 3);
             Assert.Equal("<x/>|3|1", Args(Get("GetCCValues?UserID=3&LangID=1&xml=%3Cx%2F%3E")));
             Echo("spDOC_TestAnyProcedure", 2);

@@ -169,7 +169,6 @@ namespace MelnoTor.Tests
         [Fact]
         public void LeaveDetailsAreTheEmployeesLeaveRequestsOfTheStatusAsked()
         {
-            Stack.Sql("CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)'");
             Table("inv_docdetails", "invdocdetailsid bigint, docid bigint, voucherno text, costcenterid int, statusid int, docprefix text, docnumber text");
             Table("com_doctextdata", "invdocdetailsid bigint, dcalpha4 text, dcalpha5 text, dcalpha7 text");
             Table("com_docccdata", "invdocdetailsid bigint, dcccnid51 bigint, dcccnid52 bigint");
@@ -184,9 +183,9 @@ INSERT INTO com_cc50052(nodeid, name) VALUES (905201, 'Annual Leave');
 INSERT INTO com_status(statusid, status) SELECT s, n FROM (VALUES (441, 'Approved'), (371, 'Pending')) v(s, n) WHERE NOT EXISTS (SELECT 1 FROM com_status WHERE statusid=s);");
             string q = "api/ESS/EmployeeLeaveDetails?" + U + "&EmpID=9051&strStatus=";
             JToken approved = Stack.Json(Stack.Get(q + "Approved"))[0];
-            Assert.Equal("LV-1|Annual Leave|02 Mar 2026|04 Mar 2026|3|Approved|", string.Join("|", new[] { "voucherno", "leavetype", "fromdate", "todate", "days", "status", "docprefix" }.Select(c => (string)approved[c])));
-            Assert.Equal("LV-2", (string)Stack.Json(Stack.Get(q + E("\"Pending\"")))[0]["voucherno"]);
-            Assert.Equal(new[] { "LV-2", "LV-1" }, Stack.Json(Stack.Get(q + "All")).Select(r => (string)r["voucherno"]));
+            Assert.Equal("LV-1|Annual Leave|02 Mar 2026|04 Mar 2026|3|Approved|", string.Join("|", new[] { "VOUCHERNO", "LEAVETYPE", "FROMDATE", "TODATE", "DAYS", "STATUS", "DocPrefix" }.Select(c => (string)approved[c])));
+            Assert.Equal("LV-2", (string)Stack.Json(Stack.Get(q + E("\"Pending\"")))[0]["VOUCHERNO"]);
+            Assert.Equal(new[] { "LV-2", "LV-1" }, Stack.Json(Stack.Get(q + "All")).Select(r => (string)r["VOUCHERNO"]));
             Assert.Equal("ErrorMessage:No Data Exists.", (string)Stack.Json(Stack.Get(q + "Rejected")));
         }
     }

@@ -55,8 +55,8 @@ namespace MelnoTor.Tests
                 DELETE FROM com_lookuptypes WHERE nodeid = 9901;
                 INSERT INTO com_lookuptypes(nodeid, lookupname) VALUES (9901, 'Test colours');
                 CREATE OR REPLACE FUNCTION fngetbarcode() RETURNS text LANGUAGE sql AS $$ SELECT '2000000000015' $$;");
-            Assert.Contains(Stack.Rows(Stack.Get(I + "GetLookups?" + Session)), l => (int)l["nodeid"] == 9901 && (string)l["lookupname"] == "Test colours");
-            Assert.Equal("2000000000015", (string)Stack.Rows(Stack.Get(I + "GetAutoBarcode?" + Session))[0]["barcode"]);
+            Assert.Contains(Stack.Rows(Stack.Get(I + "GetLookups?" + Session)), l => (int)l["NodeID"] == 9901 && (string)l["LookupName"] == "Test colours");
+            Assert.Equal("2000000000015", (string)Stack.Rows(Stack.Get(I + "GetAutoBarcode?" + Session))[0]["BARCODE"]);
         }
 
         /// <summary>

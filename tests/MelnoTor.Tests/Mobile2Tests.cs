@@ -140,8 +140,7 @@ namespace MelnoTor.Tests
             Table("com_costcentercostcentermap", "parentcostcenterid int, costcenterid int, parentnodeid int, nodeid int");
             Table("com_ccccdata", "nodeid bigint, costcenterid int, ccnid2 bigint");
             Table("com_location", "nodeid int, name text, ccalpha3 text, ccalpha4 text, ccalpha5 text");
-            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                DELETE FROM crm_activities WHERE nodeid = 9803; INSERT INTO crm_activities(activityid, nodeid, subject) VALUES (1, 9803, 'Visit M2');
+            Stack.Sql(@"DELETE FROM crm_activities WHERE nodeid = 9803; INSERT INTO crm_activities(activityid, nodeid, subject) VALUES (1, 9803, 'Visit M2');
                 DELETE FROM adm_users WHERE userid IN (9804, 9805); INSERT INTO adm_users(userid, username, isuserdeleted, statusid) VALUES (9804, 'm2rep', 0, 1), (9805, 'm2gone', 1, 1);
                 DELETE FROM com_costcentercostcentermap WHERE parentnodeid = 9806; INSERT INTO com_costcentercostcentermap(parentcostcenterid, costcenterid, parentnodeid, nodeid) VALUES (7, 7, 9806, 9804);
                 DELETE FROM com_ccccdata WHERE nodeid = 9807; INSERT INTO com_ccccdata(nodeid, costcenterid, ccnid2) VALUES (9807, 95, 9808);
@@ -151,9 +150,9 @@ namespace MelnoTor.Tests
             // user 1 sees every active user, another user those mapped under them
             string all = Get("LoadAssignedUsers?CompanyIndex=1&UserID=1");
             Assert.True(all.Contains("m2rep") && !all.Contains("m2gone"), all);
-            Assert.Equal("m2rep", (string)Json("LoadAssignedUsers?CompanyIndex=1&UserID=9806").Single()["username"]);
+            Assert.Equal("m2rep", (string)Json("LoadAssignedUsers?CompanyIndex=1&UserID=9806").Single()["UserName"]);
             // the location (50002) of a cost-centre node's column, and the location's address
-            Assert.Equal("Pune Branch", (string)Json("LoadVPTCCData?CompanyIndex=1&UserID=3&ParenctCCID=95&NodeID=9807&ColName=ccnid2&CCID=50002")[0]["name"]);
+            Assert.Equal("Pune Branch", (string)Json("LoadVPTCCData?CompanyIndex=1&UserID=3&ParenctCCID=95&NodeID=9807&ColName=ccnid2&CCID=50002")[0]["Name"]);
             Assert.Equal("Pune Branch|MG Road|411001|", Vals(Json("LoadBranchAddress?CompanyIndex=1&UserID=3&ParenctCCID=95&NodeID=9808&ColName=x&CCID=50002")[0]));
 
             Echo("SPCRM_GetActivitiesCustomFields", 4);
@@ -182,8 +181,7 @@ namespace MelnoTor.Tests
             Table("com_cc50052", "nodeid bigint, name text");
             Table("com_status", "statusid int, status text");
             Table("com_cc50054", "componentid int, gradeid int, type int, payrolldate int, leaveothfeatures text");
-            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                DELETE FROM inv_docdetails WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_doctextdata WHERE invdocdetailsid BETWEEN 9711 AND 9713;
+            Stack.Sql(@"DELETE FROM inv_docdetails WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_doctextdata WHERE invdocdetailsid BETWEEN 9711 AND 9713;
                 DELETE FROM com_docccdata WHERE invdocdetailsid BETWEEN 9711 AND 9713; DELETE FROM com_cc50052 WHERE nodeid = 9752; DELETE FROM com_cc50054;
                 DELETE FROM com_status WHERE statusid IN (369, 371); INSERT INTO com_status(statusid, status) VALUES (369, 'Posted'), (371, 'Pending'); INSERT INTO com_cc50052(nodeid, name) VALUES (9752, 'Annual M2');
                 INSERT INTO inv_docdetails(invdocdetailsid, docid, voucherno, costcenterid, statusid, docprefix, docnumber)
@@ -191,7 +189,7 @@ namespace MelnoTor.Tests
                 INSERT INTO com_doctextdata(invdocdetailsid, dcalpha4, dcalpha5, dcalpha7) VALUES (9711, '02-Mar-2026', '03-Mar-2026', '2'), (9712, '09-Mar-2026', '11-Mar-2026', '3');
                 INSERT INTO com_docccdata(invdocdetailsid, dcccnid51, dcccnid52) VALUES (9711, 9751, 9752), (9712, 9751, 9752), (9713, 9751, NULL);
                 INSERT INTO com_cc50054(componentid, gradeid, type, payrolldate, leaveothfeatures) VALUES (9752, 1, 4, 46100, 'x#REJOIN#');");
-            Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + E("\"" + status + "\"") + "&" + U).Select(r => r["voucherno"] + "/" + r["status"] + "/" + r["days"]));
+            Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + E("\"" + status + "\"") + "&" + U).Select(r => r["VOUCHERNO"] + "/" + r["STATUS"] + "/" + r["DAYS"]));
             Assert.Equal("LV-1/Pending/2", leaves("Pending"));
             Assert.Equal("LV-2/Posted/3", leaves("Posted"));
             Assert.Equal("LV-2/Posted/3,LV-1/Pending/2", leaves("All"));
@@ -228,12 +226,14 @@ namespace MelnoTor.Tests
             Assert.Equal("ErrorMessage:Layout Not Found", (string)Json("DownloadFile" + q + "404"));
             foreach (string action in new[] { "DownloadFile", "DownloadPDFFile" })
             {
-                // the PDF's path under Attachments, which DeletePrintedFile removes (a path out of the web root stays)
-                string file = "Attachments/" + (string)Json(action + q + "5");
-                Assert.Contains("(Voucher No : JV-89)", System.IO.File.ReadAllText(System.IO.Path.Combine(Stack.Web, file)));
+                // the PDF's path from the web root, served there, which DeletePrintedFile removes (a path out of the web root stays)
+                string file = (string)Json(action + q + "5");
+                Assert.StartsWith("Attachments/", file);
+                Assert.Contains("(Voucher No : JV-89)", Stack.Get(file, null).Content.ReadAsStringAsync().Result);
                 Assert.Equal("1", (string)Json("DeletePrintedFile?filename=" + E(file)));
                 Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, file)));
             }
+            Assert.Equal("Attachments/", (string)Json("DownloadFile" + q.Replace("DOCID=89", "DOCID=404") + "5"));   // no such voucher: no file, no error
             System.IO.File.WriteAllText(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"), "x");
             Json("DeletePrintedFile?filename=" + E("../m2keep.txt"));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt")));
@@ -266,8 +266,7 @@ namespace MelnoTor.Tests
             Assert.Contains("Leave Register 9201", System.IO.File.ReadAllText(System.IO.Path.Combine(Stack.Web, pdf)));
 
             Table("adm_dalranoureports", "reportid int, defaultpreferences text, custompreferences text, reportdefnxml text, reportname text, query text");
-            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports(reportid, defaultpreferences, custompreferences, reportdefnxml) VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
+            Stack.Sql(@"DELETE FROM adm_dalranoureports WHERE reportid = 9201; INSERT INTO adm_dalranoureports(reportid, defaultpreferences, custompreferences, reportdefnxml) VALUES (9201, '<XML/>', NULL, '<XML>Leave</XML>');");
             Assert.Equal("<XML/>||<XML>Leave</XML>", Vals(Json("GetReportIDData?ReportID=9201&" + U)[0]));
 
             // a dashboard (ribbon screen -> feature action) of a report (type 1) and a chart (type 2) of the same report
@@ -319,8 +318,7 @@ namespace MelnoTor.Tests
             Table("adm_costcenterdef", "costcenterid int, costcentercolid int, iscolumninuse int, syscolumnname text, sectionid int");
             // T-SQL's LEN, ISDATE and CONVERT(datetime, x) as the database has them (a column datetime stands for the type)
             Table("com_doctextdata", "invdocdetailsid bigint, datetime text, " + string.Join(", ", Enumerable.Range(1, 34).Select(k => "dcalpha" + k + " text")));
-            Stack.Sql(@"CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)';
-                CREATE OR REPLACE FUNCTION len(text) RETURNS int LANGUAGE sql AS 'SELECT length($1)';
+            Stack.Sql(@"CREATE OR REPLACE FUNCTION len(text) RETURNS int LANGUAGE sql AS 'SELECT length($1)';
                 CREATE OR REPLACE FUNCTION isdate(text) RETURNS int LANGUAGE sql AS 'SELECT CASE WHEN $1 ~ ''^\d\d/[A-Za-z]{3}/\d{4}$'' THEN 1 ELSE 0 END';
                 CREATE OR REPLACE FUNCTION convert(text, text) RETURNS text LANGUAGE sql AS 'SELECT to_char(to_date($2, ''DD/Mon/YYYY''), ''DD/Mon/YYYY'')';
                 DELETE FROM inv_docdetails WHERE invdocdetailsid = 9721; DELETE FROM com_docccdata WHERE invdocdetailsid = 9721; DELETE FROM com_doctextdata WHERE invdocdetailsid = 9721;

@@ -63,7 +63,7 @@ namespace MelnoTor.Tests
         static readonly string Userarray = UserJson();
 
         // spDOC_GetDocumentDefinition of document type 40990: a header text field (dcAlpha1 "Driver"), an extra field
-        // (section 2: dcAlpha2 "Remarks"), the line grid's account and amount,
+        // (section 2: dcAlpha2 "Remarks"), the line grid's account and amount, table 1 the rule of the driver field (Action 3: warn),
         // table 3 the type (accounting), 4 the prefixes, 5 the link definitions, 7 the preferences, 8 the prefix parts.
         static void Definition()
         {
@@ -71,7 +71,8 @@ namespace MelnoTor.Tests
                 @"SELECT * FROM (VALUES (11, 'VoucherNo', 'No', 'TEXT', '', 0, 1, 0, 1), (12, 'DocDate', 'Date', 'DATE', '', 0, 1, 0, 1), (901, 'dcAlpha1', 'Driver', 'TEXT', 'none', 0, 1, 0, 1),
                     (904, 'dcAlpha2', 'Remarks', 'TEXT', '', 0, 2, 0, 1), (903, 'DebitAccount', 'Account', 'LISTBOX', '', 2, 3, 0, 1), (902, 'Amount', 'Amount', 'NUMERIC', '', 0, 3, 0, 1))
                     AS t(""CostCenterColID"", ""SysColumnName"", ""UserColumnName"", ""ColumnDataType"", ""UserDefaultValue"", ""ColumnCostCenterID"", ""SectionID"", ""IsMandatory"", ""IsVisible"")",
-                "SELECT 1 AS \"T1\"", "SELECT 2 AS \"T2\"", "SELECT 0 AS \"IsInventory\", 14 AS \"DocumentType\"",
+                "SELECT 901 AS \"CostCenterColID\", 'Driver = \"\"' AS \"Expression\", 3 AS \"ActionOptionID\", 'Driver is required' AS \"FailureMessage\"",
+                "SELECT 2 AS \"T2\"", "SELECT 0 AS \"IsInventory\", 14 AS \"DocumentType\"",
                 "SELECT 'M1-' AS \"Prefix\", 7 AS \"NextNo\"", "SELECT 31 AS \"DocumentLinkDefID\", 'Sales Order' AS \"DocumentName\"", "SELECT 6 AS \"T6\"",
                 "SELECT 'ShowRemarks' AS \"PrefName\", 'True' AS \"PrefValue\"",
                 @"SELECT * FROM (VALUES (true, '', 0, '', 'M1-'), (false, '', 0, 'YY', '/')) AS t(""Isdefault"", ""sysColumnName"", ""CCID"", ""Length"", ""Delimiter"")");
@@ -195,15 +196,16 @@ namespace MelnoTor.Tests
                 + Uri.EscapeDataString(UserJson("DocPrefix", "M1-", "DocNo", "12", "LockWhere", "-1", "IsInventory", "false"))).ToString());
         }
 
-        static JToken Save(string number, string remarks) => PostJson("SaveDocument", new
+        static JToken Save(string number, string remarks, string driver = "Ravi", string user = null) => PostJson("SaveDocument", new
         {
-            Userarray = Userarray, StaticfieldsJson = "{\"11\":\"" + number + "\",\"11txt\":\"M1-\",\"12\":\"04/Mar/2026\",\"901\":\"Ravi\"}",
+            Userarray = user ?? Userarray, StaticfieldsJson = "{\"11\":\"" + number + "\",\"11txt\":\"M1-\",\"12\":\"04/Mar/2026\",\"901\":\"" + driver + "\"}",
             HeaderfieldsJson = "{\"904\":\"" + remarks + "\"}", lineitems = "[{\"DebitAccount_Key\":\"3\",\"Amount\":\"250.5\"}]", Footeritems = "NoData",
             DDocID = 0, DVoucherNo = "-1", ccguid = "", guid = "", BillWiseXml = "-1", ActivityJson = "-1"
         })[0][0];
 
         // SaveDocument fills the screen model from the app's fields and saves it (spDOC_SetTempAccDocument): the saved number,
-        // the procedure's refusal, or "Error While Saving" when it saves nothing and says nothing (SaveDocument1 alike, by GET).
+        // the procedure's refusal, or "Error While Saving" when it saves nothing and says nothing (SaveDocument1 alike, by GET);
+        // asked to warn (WarnonSave), a field whose rule holds (no driver) warns with its message instead of saving.
         [Fact]
         public void SaveDocumentAnswersTheSavedNumberOrTheRefusal()
         {
@@ -225,6 +227,10 @@ namespace MelnoTor.Tests
             Assert.Equal("Number 13 is locked", Save("13", "")["msg"].ToString());
             Assert.Equal("-999", Save("13", "")["type"].ToString());
             Assert.Equal("Error While Saving", Save("14", "")["msg"].ToString());
+            JToken warned = Save("15", "", "", UserJson("WarnonSave", "-1"));
+            Assert.Equal("Warning: Driver is required -1", warned["msg"] + " " + warned["type"]);
+            Assert.DoesNotContain(Calls("acc"), c => c.StartsWith("M1-15"));
+            Assert.Equal("501", Save("15", "", "Ravi", UserJson("WarnonSave", "-1"))["type"].ToString());
 
             // SaveDocument1: the same save with the fields in the query string
             JToken saved1 = GetJson("SaveDocument1?Userarray=" + Uri.EscapeDataString(Userarray) + "&StaticfieldsJson="
@@ -253,10 +259,15 @@ namespace MelnoTor.Tests
             Proc("spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\", 9 AS \"UserID\", 4 AS \"RoleID\", 1 AS \"DefaultLanguage\", 'm@x' AS \"Email1\"");
             Proc("spRPT_GetReport", 5, "SELECT 'Unapproved' AS \"ReportName\", '' AS \"ReportDefnXML\", '' AS \"DefaultPreferences\"");
             Proc("spRPT_GetReportData", 6, @"SELECT * FROM (VALUES ('M1-12', 'Ravi'), ('M1-15', 'Anu')) AS t(""VoucherNo"", ""CreatedBy"")");
+            // each voucher's document and screen: the first of its rows (TOP 1)
+            Table("inv_docdetails", "costcenterid int, docprefix text, docnumber text, voucherno text");
+            Table("adm_ribbonview", "featureid int, screenname text, tabid int");
+            Stack.Sql(@"DELETE FROM inv_docdetails WHERE voucherno = 'M1-15'; INSERT INTO inv_docdetails(costcenterid, docprefix, docnumber, voucherno) VALUES (40990, 'M1-', '15', 'M1-15'), (40990, 'M1-', '15', 'M1-15');
+                DELETE FROM adm_ribbonview WHERE featureid = 40990; INSERT INTO adm_ribbonview VALUES (40990, 'Receipts', 7)");
             JToken list = GetJson("ApprovalsData?CompanyIndex=1&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0");
             Assert.Equal("VoucherNo,CreatedBy", string.Join(",", list[0].Select(h => h["HeaderText"])));
-            Assert.Equal("M1-15", list[1][1]["VoucherNo"].ToString());
-            Assert.Equal("Anu", list[1][1]["CreatedBy"].ToString());
+            Assert.Equal("M1-15 Anu 40990 Receipts M1- 15 7", string.Join(" ", ((JObject)list[1][1]).Properties().Select(p => p.Value)));
+            Assert.Null(list[1][0]["CostCenterID"]);
             JToken detail = GetJson("DetailApprovalData?CompanyIndex=1&VoucherNo=M1-15&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0");
             Assert.Equal("Anu", detail.Last.Single()["CreatedBy"].ToString());
             JToken ess = GetJson("ESSApprovalData?CompanyIndex=1&ReportName=M1%20Leave%20Approvals&UserID=9&UserName=m1user&AccDate=2026-01-01&AccMonth=1&LocID=0&RoleID=4");
@@ -326,7 +337,7 @@ namespace MelnoTor.Tests
             Table("com_languageresources", "resourceid int, languageid int, resourcedata text");
             Table("adm_globalpreferences", "name text, value text");
             Table("com_files", "fileid int, actualfilename text, guid text, fileextension text, isdefaultimage boolean, featurepk int, featureid int");
-            Stack.Sql(@"DELETE FROM com_lookup WHERE lookuptype = 9401; INSERT INTO com_lookup(nodeid, name, lookuptype) VALUES (71, 'M1 Cash', 9401);
+            Stack.Sql(@"DELETE FROM com_lookup WHERE lookuptype = 9401; INSERT INTO com_lookup(nodeid, name, lookuptype) VALUES (71, 'M1 Cash', 9401), (72, 'M1 Card', 9401);
                 DELETE FROM adm_documenttypes WHERE costcenterid = 40990; INSERT INTO adm_documenttypes(costcenterid, documentname) VALUES (40990, 'M1 Receipt');
                 DELETE FROM com_currency WHERE currencyid = 9402; INSERT INTO com_currency(currencyid, name) VALUES (9402, 'M1 Dirham');
                 DELETE FROM inv_product WHERE productid IN (9404, 9405, 9406); INSERT INTO inv_product(productid, productcode, productname, producttypeid, uomid, statusid, isgroup, parentid, lft)
@@ -340,13 +351,15 @@ namespace MelnoTor.Tests
                 DELETE FROM adm_globalpreferences WHERE name = 'webfileurl'; INSERT INTO adm_globalpreferences(name, value) VALUES ('webfileurl', 'http://files/m1/');
                 DELETE FROM com_files WHERE featurepk = 9405; INSERT INTO com_files(fileid, actualfilename, guid, fileextension, isdefaultimage, featurepk, featureid) VALUES (94051, 'rice', 'g-rice', 'png', true, 9405, 3);");
             Proc("spDOC_GetCurrencyExchange", 4, "SELECT 3.67 AS \"Rate\"");
-            Assert.Equal("M1 Cash", GetJson("GetLookupData?CompanyIndex=1&LookUpTypeID=9401&UserID=1")[0]["itemname"].ToString());
-            Assert.Contains(GetJson("GetCostCenterNames?CompanyIndex=1&UserName=admin"), r => r["costcentername"].ToString() == "M1 Receipt");
+            // SQL text's columns keep the names the query spells
+            Assert.Equal("71 M1 Cash M1 Cash|72 M1 Card M1 Card", string.Join("|", GetJson("GetLookupData?CompanyIndex=1&LookUpTypeID=9401&UserID=1")
+                .OrderBy(r => (int)r["ItemID"]).Select(r => r["ItemID"] + " " + r["ItemCode"] + " " + r["ItemName"])));
+            Assert.Contains(GetJson("GetCostCenterNames?CompanyIndex=1&UserName=admin"), r => r["CostCenterName"].ToString() == "M1 Receipt");
             Assert.Contains(GetJson("GetCurrencies?CompanyIndex=1"), r => r["name"].ToString() == "M1 Dirham");
             Assert.Equal("M1 Dirham  -   3.67", GetJson("GetCurrencyExchangeRate?CompanyIndex=1&CurrId=9402&dt=2026-03-04&NodeID=0&LanguageID=1").ToString());
             Assert.Equal("True", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9405&UserID=1&LanguageID=1").ToString());
             Assert.Equal("False", GetJson("IsBatchWiseProduct?CompanyIndex=1&ProductID=9406&UserID=1&LanguageID=1").ToString());
-            Assert.Equal("93", GetJson("GetDefUOMForProduct?CompanyIndex=1&ProductID=9405&UserID=1&RoleID=1&LanguageID=1")[0]["uomid"].ToString());
+            Assert.Equal("93", GetJson("GetDefUOMForProduct?CompanyIndex=1&ProductID=9405&UserID=1&RoleID=1&LanguageID=1")[0]["UOMID"].ToString());
             Proc("spADM_GetFavorites", 5, @"SELECT * FROM (VALUES (1, 'Sales'), (2, 'Stock')) AS t(""ID"", ""FavName"")", "SELECT 2 AS \"FavID\"");
             Assert.Equal("Sales:0 Stock:1", string.Join(" ", GetJson("GetFavorites?FavName=%22%22&FavID=0&CompanyIndex=1&UserID=1&RoleID=1&LanguageID=1").Select(f => f["FavName"] + ":" + f["FavDefID"])));
             Assert.Equal("42.5", GetJson("GetBatchWiseQOH?Referencearray=" + Uri.EscapeDataString("{\"Query\":\"SELECT 42.5\",\"CompanyID\":\"1\",\"UserID\":\"1\",\"LangID\":\"1\",\"RoleID\":\"1\"}")).ToString());
@@ -446,7 +459,6 @@ namespace MelnoTor.Tests
         [Fact]
         public void DeviceSecurityCodeAndUserRegistration()
         {
-            Stack.Sql("CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql AS 'SELECT coalesce($1, $2)'");   // T-SQL's, as the database has it
             Table("adm_globalpreferences", "name text, value text");
             Table("com_cc50951", "nodeid int, isgroup int, aliasname text");
             Table("adm_proles", "roleid int, name text");

@@ -115,7 +115,7 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant accoun
             Assert.Equal(-999, (long)refused["RetValue"]);
             Assert.Null(Load());
 
-            var saved = Contract(new { CostCenterID = 95, ContractDate = "2025-12-20", StartDate = "2026-01-01", EndDate = "2026-12-31", TenantID = 9401, Code = "RT-1" });
+            var saved = Contract(new { CostCenterID = 95, StartDate = "2026-01-01", EndDate = "2026-12-31", TenantID = 9401, Code = "RT-1" });   // no contract date: NULL
             Assert.Equal("", (string)saved["Message"]);
             Assert.Equal(9501, (long)saved["RetValue"]);
             var row = Load();
@@ -151,7 +151,7 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant accoun
             CrmEcho.Get(Api("GetPostingDetails?UserID=1&LanguageID=3&ConID=9501&CostCenterID=95&CallType=2&VatNode=4&invccid=40001&PropertyID=9201&UnitID=9301"
                 + "&TenantID=9401&RentRecID=6&DepositLinkDimension=50010"), "spREN_GetPostingDetails", "95|9201|9301|9401|6|9501|2|4|50010|40001|1|3");
             var income = Stack.Rows(Stack.Get(Api("getPOstIntCome?UserID=1&LanguageID=3&units=9301,9302")));
-            Assert.Equal("9301:1,9302:0", string.Join(",", income.OrderBy(r => (long)r["unitid"]).Select(r => r["unitid"] + ":" + r["postincome"])));
+            Assert.Equal("9301:1,9302:0", string.Join(",", income.OrderBy(r => (long)r["UnitID"]).Select(r => r["UnitID"] + ":" + r["PostIncome"])));
             CrmEcho.Save(Api("UnPostInvoice?UserID=1&UserName=ren&RoleID=2&LanguageID=3&ccid=40001&DocID=88&SchedID=6"), "spREN_UnPostInvoice", "40001|88|6|G1|ren|1|2|3");
             CrmEcho.Save(Api("SaveCompletionDate?UserID=1&LanguageID=3&xml=%3CU%2F%3E&complDate=2026-07-15&TCCNID=9501"), "spREN_SaveCompletionDate", "<U/>|15/Jul/2026|9501|1|3");
             Assert.Equal("Contract", (string)Stack.Json(Stack.Get(Api("GetCCName?UserID=1&LanguageID=3&CCID=95")))["Message"]);
@@ -177,10 +177,10 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant accoun
         {
             CrmEcho.Get(Api("GetQuotationDetails?UserID=1&RoleID=2&LanguageID=3&ContractID=12901"), "spREN_GetQuotationDetails", "12901|2|1|3");
             CrmEcho.Save(Api("SaveQuotation?" + Session + "&validtill=&LinkedQuotationID=5"), "spREN_SaveQuotation",
-                "12901|129|01/05/2026 00:00:00|01/10/2026 00:00:00|07/09/2026 00:00:00|9201|9301|9401|0|False|Q1|||1||||||||g|02/01/2026 00:00:00|5|" + Sent,
-                new { ContractID = 12901, CostCenterID = 129, ContractDate = "2026-01-05", StartDate = "2026-01-10", EndDate = "2026-07-09", PropertyID = 9201, UnitID = 9301, TenantID = 9401, Code = "Q1", StatusID = 1, GUID = "g", ExtndTill = "2026-02-01" });
+                "12901|129|01/05/2026 00:00:00|01/10/2026 00:00:00|07/09/2026 00:00:00|9201|9301|9401|0|False|Q1|||1||||||||g|null|5|" + Sent,   // no ExtndTill: NULL
+                new { ContractID = 12901, CostCenterID = 129, ContractDate = "2026-01-05", StartDate = "2026-01-10", EndDate = "2026-07-09", PropertyID = 9201, UnitID = 9301, TenantID = 9401, Code = "Q1", StatusID = 1, GUID = "g" });
             CrmEcho.Save(Api("DeleteQuotation?UserID=1&RoleID=2&LanguageID=3&ccid=129&id=12901"), "spREN_DeleteQuotation", "129|12901|1|2|3");
-            Assert.Equal(12901, (long)Stack.Rows(Stack.Get(Api("GetQuotationID?UserID=1&LanguageID=3&Prefix=RTQ&number=4")))[0]["quotationid"]);
+            Assert.Equal(12901, (long)Stack.Rows(Stack.Get(Api("GetQuotationID?UserID=1&LanguageID=3&Prefix=RTQ&number=4")))[0]["QuotationID"]);
         }
 
         [Fact]
@@ -199,7 +199,7 @@ INSERT INTO acc_accounts(accountid, accountname) VALUES (2941, 'RT Tenant accoun
             CrmEcho.Get(Api("GetPayTermsofProperty?UserID=1&LanguageID=3&where=a.NodeID%3D9201&cols=a.Name&join=x"), "spREN_GetPayTermsofProperty", "a.NodeID=9201|a.Name|x|1|3");
             CrmEcho.Get(Api("IsBillWiseAccount?UserID=1&LanguageID=3&AccountID=2941"), "spDOC_IsAccountBillWise", "2941|1|3");
             Assert.Equal(1500.5, (double)Stack.Json(Stack.Get(Api("GetAmtByVoucherNo?UserID=1&LanguageID=3&VNO=RT-RCT-1"))));
-            Assert.Equal("RT Tenant account", (string)Stack.Rows(Stack.Get(Api("GetAccountName?UserID=1&LanguageID=3&ACCOUNTID=2941")))[0]["accountname"]);
+            Assert.Equal("RT Tenant account", (string)Stack.Rows(Stack.Get(Api("GetAccountName?UserID=1&LanguageID=3&ACCOUNTID=2941")))[0]["ACCOUNTNAME"]);
             CrmEcho.GetList("api/Rental", "getProfileBasedon", "spDOC_getProfileBasedon", "95|9201");
         }
     }

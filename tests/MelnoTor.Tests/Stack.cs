@@ -40,7 +40,7 @@ namespace MelnoTor.Tests
                         FOR r IN SELECT tablename FROM pg_tables WHERE schemaname = 'public' LOOP
                             EXECUTE 'DROP TABLE IF EXISTS public.' || quote_ident(r.tablename) || ' CASCADE'; END LOOP;
                         FOR r IN SELECT p.oid::regprocedure AS sig, p.prokind FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace
-                            WHERE n.nspname = 'public' AND p.proname <> 'spUTL_GetProcedureMetaData' LOOP
+                            WHERE n.nspname = 'public' AND p.proname NOT IN ('spUTL_GetProcedureMetaData', 'isnull', 'getdate') LOOP
                             EXECUTE 'DROP ' || CASE r.prokind WHEN 'p' THEN 'PROCEDURE ' ELSE 'FUNCTION ' END || r.sig || ' CASCADE'; END LOOP;
                         END $$", (string)database[0]);
                 string start = Path.GetFullPath(Path.Combine(Web, "../start.sh"));

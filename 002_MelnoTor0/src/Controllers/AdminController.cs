@@ -350,7 +350,7 @@ select @AllowSession AllowSession
             {
 
                 Logger.DebugLog("Login", "Login", "Login");
-                if (PACT.COMMON.SessionManager.CompanyIndex < 1)
+                if (objLogin.CompanyIndex < 1)
                 {
                     ds = objAdministration.GetClientUserDetails(0, uname, out ret);
                 }

@@ -79,6 +79,7 @@ namespace MelnoTor._0.Controllers
                 SessionManager.RoleID = RoleID;
                 SessionManager.LanguageID = LangID;
                 SessionManager.UserName = UserName;
+                SessionManager.CompanyGUID = CompanyGUID;
                 ret = obj.SaveCostCenterQuick(out M);
             }
             catch (System.Exception ex)

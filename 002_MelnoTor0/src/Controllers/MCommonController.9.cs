@@ -148,11 +148,11 @@ namespace MelnoTor._0.Controllers
                         PrintVoucher = "Layout Not Found";
                         return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + PrintVoucher);
                     }
-                    if (filepath.Split('\\').Length < 2)
+                    if (filepath.Split('\\', '/').Length < 2)
                     {
                         filepath = Path.Combine(HttpContext.Current.Server.MapPath("~/Attachments/"), "") + filepath;
                     }
-                    string[] split = filepath.Split('\\');
+                    string[] split = filepath.Split('\\', '/');
                     filepath = split[split.Length - 2].ToString() + "/" + split[split.Length - 1].ToString();
                     filepath = filepath.Replace("\\\"", "\"");
                     filepath = filepath.Trim('"');
@@ -211,7 +211,7 @@ namespace MelnoTor._0.Controllers
                     {
                         filepath = Path.Combine(HttpContext.Current.Server.MapPath("~/Attachments/"), "") + filepath;
                     }
-                    string[] split = filepath.Split('\\');
+                    string[] split = filepath.Split('\\', '/');
                     filepath = split[split.Length - 2].ToString() + "/" + split[split.Length - 1].ToString();
                     filepath = filepath.Replace("\\\"", "\"");
                     filepath = filepath.Trim('"');
@@ -339,11 +339,11 @@ namespace MelnoTor._0.Controllers
                         PrintString = "Layout Not Found";
                         return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + PrintString);
                     }
-                    if (filepath.Split('\\').Length < 2)
+                    if (filepath.Split('\\', '/').Length < 2)
                     {
                         filepath = Path.Combine(HttpContext.Current.Server.MapPath("~/Attachments/"), "") + filepath;
                     }
-                    string[] split = filepath.Split('\\');
+                    string[] split = filepath.Split('\\', '/');
                     filepath = split[split.Length - 2].ToString() + "/" + split[split.Length - 1].ToString();
                     filepath = filepath.Replace("\\\"", "\"");
                     filepath = filepath.Trim('"');

@@ -22,7 +22,7 @@ namespace MelnoTor._0.Controllers
     public partial class MCommonController : ApiController
     {
 
-        public ExpnParseEval.ExpnParseEval eval;
+        public ExpnParseEval.ExpnParseEval eval = new ExpnParseEval.ExpnParseEval();
 
         public DataSet GetData(int CompanyIndex, System.Collections.ArrayList Param, string SpName)
         {

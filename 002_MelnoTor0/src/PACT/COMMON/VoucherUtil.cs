@@ -12,7 +12,7 @@ using System.Web.Hosting;
 namespace PACT.COMMON
 {
     /// <summary>
-    /// Exports a document or a master record to a file under ~/Attachments/&lt;folder&gt;/: PDF (a plain
+    /// Exports a document or a master record to a file under ~/Attachments/ (or a folder in it): PDF (a plain
     /// table of the data) or Excel (CSV). The file name handed back uses '\' separators, since the
     /// callers split it on '\' to send "folder/file" to the client.
     /// </summary>
@@ -30,7 +30,7 @@ namespace PACT.COMMON
         /// <summary>
         /// Writes the document (CostCenterID, DocID) as a PDF; returns "" or the error message.
         /// fileName gets the file, subject the voucher number. exportFolder, when given, is the folder
-        /// under Attachments (default DocExportPDF).
+        /// under Attachments (default: Attachments itself, where the mobile downloads answer "Attachments/file").
         /// </summary>
         public static string ExportPDF(int CompanyIndex, long CostCenterID, bool IsInventoryVoucher, long DocID, string OtherDocNos, bool ClubOtherDocs,
             DataRow PrintLayout, bool IsPreview, Dictionary<string, object> Values, out string fileName, out string subject, out List<AttachmentClass> attachments,
@@ -140,7 +140,7 @@ namespace PACT.COMMON
                 object docDate = dt.Columns.Contains("DocDate") ? first["DocDate"] : DBNull.Value;
                 string date = docDate == DBNull.Value ? string.Empty
                     : FormatValue("VoucherDate", docDate is DateTime ? docDate : new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(docDate)));
-                string path = NewFilePath(AttachmentsFolder(), string.IsNullOrWhiteSpace(exportFolder) ? (toExcel ? "DocExportExcel" : "DocExportPDF") : exportFolder,
+                string path = NewFilePath(AttachmentsFolder(), string.IsNullOrWhiteSpace(exportFolder) ? (toExcel ? "DocExportExcel" : "") : exportFolder,
                     title, toExcel ? ".csv" : ".pdf");
 
                 if (toExcel)
@@ -188,8 +188,7 @@ namespace PACT.COMMON
 
         private static string NewFilePath(string root, string folder, string name, string extension)
         {
-            folder = SafeName(folder);
-            string directory = Path.Combine(root ?? string.Empty, folder);
+            string directory = folder.Length == 0 ? root : Path.Combine(root ?? string.Empty, SafeName(folder));
             Directory.CreateDirectory(directory);
             if (!string.IsNullOrEmpty(extension) && !extension.StartsWith("."))
                 extension = "." + extension;

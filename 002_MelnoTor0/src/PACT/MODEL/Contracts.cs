@@ -30,9 +30,9 @@ namespace PACT.MODEL
             ArrayList param = new ArrayList();
             param.Add(ContractID);
             param.Add(CostCenterID);
-            param.Add(ContractDate);
-            param.Add(StartDate);
-            param.Add(EndDate);
+            param.Add((object)ContractDate ?? DBNull.Value);
+            param.Add((object)StartDate ?? DBNull.Value);
+            param.Add((object)EndDate ?? DBNull.Value);
             param.Add(PropertyID);
             param.Add(UnitID);
             param.Add(TenantID);
@@ -53,7 +53,7 @@ namespace PACT.MODEL
         public string SaveQuotation(DateTime? ExtndTill, long LinkedQuotationID, out long ReturnValue)
         {
             ArrayList param = ContractParameters();
-            param.Add(ExtndTill);
+            param.Add((object)ExtndTill ?? DBNull.Value);
             param.Add(LinkedQuotationID);
             return SaveNode(param, "spREN_SaveQuotation", out ReturnValue);
         }
