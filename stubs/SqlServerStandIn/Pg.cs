@@ -130,26 +130,21 @@ static class Pg
 /// <summary>The few T-SQL to PostgreSQL rewrites applied to SQL text, outside quoted text.</summary>
 static partial class TSql
 {
-    // literals and comments are kept as they are; the other alternatives are rewritten
+    // literals and comments are kept as they are; the other alternatives are rewritten (TOP n by ToLimit)
     [GeneratedRegex("""
         (?<keep>'(?:[^']|'')*'|"(?:[^"]|"")*"|\$(?<tag>[A-Za-z_]\w*|)\$[\s\S]*?\$\k<tag>\$|--[^\n]*)
         |(?<drop>(?:\bwith\s*)?\(\s*nolock\s*\)|(?:\[dbo\]|\bdbo)\.)
         |(?<![\w\]\)"])\[(?<bracketed>[A-Za-z_][\w ]*)\]
+        |\bselect\s+(?:distinct\s+)?(?<top>top\s+(?<n>\d+)\b)
         """, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace)]
     private static partial Regex Rewritable();
 
     [GeneratedRegex("""'(?:[^']|'')*'|@@?[A-Za-z_#$][\w#$@]*""")]
     private static partial Regex ParameterReference();
 
-    [GeneratedRegex("""
-        '(?:[^']|'')*'|"(?:[^"]|"")*"|\$(?<tag>[A-Za-z_]\w*|)\$[\s\S]*?\$\k<tag>\$|--[^\n]*
-        |\bselect\s+(?:distinct\s+)?(?<top>top\s+(?<n>\d+)\b)
-        """, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace)]
-    private static partial Regex Top();
-
     /// <summary>Strips WITH (NOLOCK) and dbo., turns [name] into "name" and SELECT [DISTINCT] TOP n ... into SELECT ... LIMIT n.</summary>
     public static string ToPostgres(string sql) => ToLimit(Rewritable().Replace(sql, m =>
-        m.Groups["keep"].Success ? m.Value : m.Groups["drop"].Success ? "" : Pg.Q(m.Groups["bracketed"].Value)));
+        m.Groups["keep"].Success || m.Groups["top"].Success ? m.Value : m.Groups["drop"].Success ? "" : Pg.Q(m.Groups["bracketed"].Value)));
 
     /// <summary>
     /// Each TOP n (last first, so that earlier positions stay) leaves its SELECT, and LIMIT n ends that statement: before the
@@ -157,9 +152,9 @@ static partial class TSql
     /// </summary>
     static string ToLimit(string sql)
     {
-        foreach (Match m in Top().Matches(sql).Where(m => m.Groups["top"].Success).Reverse())
+        foreach (Match m in Rewritable().Matches(sql).Where(m => m.Groups["top"].Success).Reverse())
         {
-            var quoted = Top().Matches(sql).Where(q => !q.Groups["top"].Success).ToDictionary(q => q.Index, q => q.Length); // text, comments
+            var quoted = Rewritable().Matches(sql).Where(q => q.Groups["keep"].Success).ToDictionary(q => q.Index, q => q.Length); // text, comments
             int end = m.Index + m.Length, depth = 0;
             for (; end < sql.Length && !(depth == 0 && sql[end] is ')' or ';'); end++)
             {
