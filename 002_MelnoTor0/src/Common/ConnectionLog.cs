@@ -12,18 +12,21 @@ namespace MelnoTor._0.Common
         public static string GetConnection(int CompanyIndex)
         {
             string PACT_Company = CompanyIndex == 0 ? "" : CompanyIndex.ToString();
-            ConnectionCache.Clear();
-            if (ConfigurationManager.AppSettings["DBAuthentication"] == "SQLServer")
+            lock (ConnectionCache)
             {
+                ConnectionCache.Clear();
+                if (ConfigurationManager.AppSettings["DBAuthentication"] == "SQLServer")
+                {
                     ConnectionCache.Add(CompanyIndex, "Data Source=" + ConfigurationManager.AppSettings["DBServer"] + ";Initial Catalog=PACT2C" + PACT_Company + ";Persist Security Info=True;User ID=" + ConfigurationManager.AppSettings["DBUserID"] + ";Password=" + ConfigurationManager.AppSettings["DBPassword"]);
-            }
-            else
-            {
+                }
+                else
+                {
 
                     ConnectionCache.Add(CompanyIndex, "Data Source=" + ConfigurationManager.AppSettings["DBServer"] + ";Initial Catalog=PACT2C" + PACT_Company + ";Trusted_Connection=Yes;");
-            }
+                }
 
-            return ConnectionCache[CompanyIndex];
+                return ConnectionCache[CompanyIndex];
+            }
         }
 
         // There is one company database whether the caller works offline or not.
@@ -94,7 +97,7 @@ namespace MelnoTor._0.Common
                                                     new TypeMap("int", SqlDbType.Int),
                                                     new TypeMap("money", SqlDbType.Money),
                                                     new TypeMap("nchar", SqlDbType.NChar),
-                                                    new TypeMap("numeric", SqlDbType.Int),
+                                                    new TypeMap("numeric", SqlDbType.Decimal),
                                                     new TypeMap("nvarchar", SqlDbType.NVarChar),
                                                     new TypeMap("real", SqlDbType.Real),
                                                     new TypeMap("smalldatetime", SqlDbType.SmallDateTime),
@@ -106,7 +109,7 @@ namespace MelnoTor._0.Common
                                                     new TypeMap("varbinary", SqlDbType.VarBinary),
                                                     new TypeMap("varchar", SqlDbType.VarChar),
                                                     new TypeMap("variant", SqlDbType.Variant),
-                                                    new TypeMap("ntext", SqlDbType.Text)
+                                                    new TypeMap("ntext", SqlDbType.NText)
                                                 };
 
             public string ParameterName;
