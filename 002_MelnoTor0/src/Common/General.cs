@@ -299,19 +299,21 @@ namespace MelnoTor._0.Common
         {
             try
             {
-                SqlConnection cn = new SqlConnection(ConnectionLog.GetConnection(CompanyIndex));
-                SqlCommand objCmd = new SqlCommand(strQuery, cn);
-                // A timeout of 0 lets the query run with no time limit.
-                objCmd.CommandTimeout = 0;
-                SqlDataAdapter da = new SqlDataAdapter();
-                da.SelectCommand = objCmd;
-                if (cn.State == ConnectionState.Closed)
-                    cn.Open();
-                DataSet dtst = new DataSet();
-                da.Fill(dtst);
-                cn.Close();
-                da.Dispose();
-                return dtst;
+                using (SqlConnection cn = new SqlConnection(ConnectionLog.GetConnection(CompanyIndex)))
+                {
+                    SqlCommand objCmd = new SqlCommand(strQuery, cn);
+                    // A timeout of 0 lets the query run with no time limit.
+                    objCmd.CommandTimeout = 0;
+                    SqlDataAdapter da = new SqlDataAdapter();
+                    da.SelectCommand = objCmd;
+                    if (cn.State == ConnectionState.Closed)
+                        cn.Open();
+                    DataSet dtst = new DataSet();
+                    da.Fill(dtst);
+                    cn.Close();
+                    da.Dispose();
+                    return dtst;
+                }
             }
             catch (Exception)
             {
