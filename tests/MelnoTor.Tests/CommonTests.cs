@@ -109,6 +109,8 @@ namespace MelnoTor.Tests
             Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(Path.Combine(uploads, name)));
             string png = (string)Stack.Json(Stack.Post("api/Common/UploadAttachments" + q, new { guid = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==", ChkType = "png" }));
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(uploads, png)).Take(4));
+            string sheet = (string)Stack.Json(Stack.Post("api/Common/UploadAttachments" + q, new { guid = Convert.ToBase64String(new byte[] { 80, 75, 3, 4 }), ChkType = "xlsx" }));
+            Assert.Equal(new byte[] { 80, 75, 3, 4 }, File.ReadAllBytes(Path.Combine(uploads, sheet)));
             Echo("spCOM_SetCostCenterNodeFiles", 7);
             Assert.Equal("50002|8|1|" + name + "|ann|2|1", A(Stack.Get("api/Common/SetCostCenterNodeFiles?CompanyGUID=1&UserName=ann&RoleID=2&LanguageID=1&guid=" + name + "&param=" + Q(50002, 8))));
         }

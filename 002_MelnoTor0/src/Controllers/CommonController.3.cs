@@ -47,12 +47,12 @@ namespace MelnoTor._0.Controllers
                 if (Arr[4] == "1")
                 {
                     SelectQUery = SelectQUery + "JOIN COM_CCCCData CC with(nolock) ON CC.COSTCENTERID=" + CC1 + " AND CC.NODEID=a.NODEID ";
-                    SelectQUery = SelectQUery + " where ccnid" + (CC2 - 50000) + "=" + pNodeID1;
+                    SelectQUery = SelectQUery + " where (ccnid" + (CC2 - 50000) + "=" + pNodeID1;
                     if (Arr[5] == "1")
                     {
                         SelectQUery = SelectQUery + " OR ccnid" + (CC2 - 50000) + "=1 ";
                     }
-                    SelectQUery = SelectQUery + " and a.NODEID=" + pNodeID2;
+                    SelectQUery = SelectQUery + ") and a.NODEID=" + pNodeID2;
                 }
                 else
                 {
@@ -480,7 +480,7 @@ namespace MelnoTor._0.Controllers
                 {
                     File.WriteAllBytes(path, bytes);
                 }
-                else if (ChkType.ToLower() == "txt" || ChkType.ToLower() == "docx" || ChkType.ToLower() == "doc" || ChkType.ToLower() == "xlxs" || ChkType.ToLower() == "xls")
+                else if (ChkType.ToLower() == "txt" || ChkType.ToLower() == "docx" || ChkType.ToLower() == "doc" || ChkType.ToLower() == "xlsx" || ChkType.ToLower() == "xls")
                 {
                     File.WriteAllBytes(path, bytes);
                 }
