@@ -336,7 +336,7 @@ namespace MelnoTor._0.Controllers
             {
 
                 Logger.ErrorLog("CopyCommon:: CopyCommon" + expObj.StackTrace.ToString());
-                base.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, expObj.InnerException);
+                return base.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, expObj.InnerException ?? expObj);
             }
             return GetResponse(strResult, ret);
 
