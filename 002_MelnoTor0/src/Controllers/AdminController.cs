@@ -843,7 +843,7 @@ select @AllowSession AllowSession
             catch (Exception ex)
             {
                 Logger.ErrorLog("Admin:: GetDashBoardRoles" + ex.StackTrace.ToString());
-                this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds);
 
@@ -1404,7 +1404,7 @@ select @AllowSession AllowSession
             catch (Exception ex)
             {
                 Logger.ErrorLog("Admin:: GetRegisters" + ex.StackTrace.ToString());
-                this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return this.Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds);
 

@@ -313,7 +313,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("Administration:: GetCostCenterListViewData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, null);
         }
@@ -334,7 +334,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("GetCostCenterListViewDataByIDs:: GetCostCenterListViewDataByIDs" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, null);
         }
@@ -360,7 +360,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("RibbonGenerator:: GetCodeData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
@@ -385,7 +385,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("RibbonGenerator:: GetCodeData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             if (ds != null && ds.Tables.Count > 0 && !ds.Tables[0].Columns.Contains("ErrorMessage"))
             {
@@ -512,10 +512,9 @@ namespace MelnoTor._0.Controllers
             }
             catch (Exception ex)
             {
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
                 Logger.ErrorLog("Upload Image Error: " + ex.Message.ToString());
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
-            return null;
         }
         [HttpPost]
         public HttpResponseMessage SetAddressQuick([FromBody] RequestObj obj)
@@ -560,8 +559,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("ControlGenerator:: GetCostCenterQuickViewSummary" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
-                return null;
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
         }
     }

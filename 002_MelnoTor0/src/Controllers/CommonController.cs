@@ -46,7 +46,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.InfoLog("CommonController:: Exiting Exception");
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, objAdministration);
         }
@@ -64,7 +64,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.InfoLog("CommonController::   Exception GetCostCenterDetails");
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, objCC);
         }
@@ -85,7 +85,7 @@ namespace MelnoTor._0.Controllers
             catch (System.Exception ex)
             {
                 Logger.InfoLog("CommonController::   Exception SaveCostCenterQuick");
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetResponse(M, ret);
         }
@@ -112,7 +112,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.InfoLog("CommonController::   Exception SaveCostCenter");
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetResponse(M, ret);
         }
@@ -204,7 +204,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.ErrorLog("RibbonGenerator:: GetRibbonViewWeb" + ex.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return Request.CreateResponse(HttpStatusCode.OK, dsRibon);
         }
@@ -221,7 +221,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.ErrorLog("RibbonGenerator:: GetRibbonViewWeb" + ex.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(dsRibon,objAdministration);
         }
@@ -252,7 +252,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.ErrorLog("RibbonGenerator:: GetRibbonView" + ex.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, null);
         }
@@ -324,7 +324,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.ErrorLog("RibbonGenerator:: GetRibbonView" + ex.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return Request.CreateResponse(HttpStatusCode.OK, new DataSetJson(ds));
         }
@@ -343,7 +343,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.ErrorLog("RibbonGenerator:: GetRibbonView" + ex.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, objAdministration);
         }
@@ -390,8 +390,8 @@ namespace MelnoTor._0.Controllers
             }
             catch (Exception ex)
             {
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
                 PACT.COMMON.Logger.ErrorLog("GetScreenInfo:: GetScreenInfo" + ex.StackTrace.ToString());
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, objAdministration);
         }
