@@ -9,6 +9,7 @@ using System.Diagnostics;
 using PACT.COMMON;
 using PACT.DBHandler;
 using Newtonsoft.Json;
+using System.Text.RegularExpressions;
 using MelnoTor._0.Auth;
 
 namespace MelnoTor._0.Controllers
@@ -1360,6 +1361,8 @@ set @getregis=0
             {
                 string safeVno = (Vno ?? string.Empty).Replace("'", "''");
                 string safeSeqNo = Convert.ToInt64(SeqNo).ToString();
+                if (!Regex.IsMatch(cols ?? string.Empty, @"^(\s*,\s*[\w\.]+)*\s*$"))
+                    throw new ArgumentException("cols");
                 ArrayList paramsList = new ArrayList();
                 paramsList.Add(@"select sum(amount) amt" + cols + @" from acc_docdetails a with(nolock) 
             join com_docccdata c on a.invdocdetailsID=c.invdocdetailsID where voucherno='" + safeVno + @"' 
@@ -2199,6 +2202,8 @@ set @getregis=0
         public HttpResponseMessage ReOpenClosedShift(string param)
         {
             ArrayList paramsList = JsonConvert.DeserializeObject<ArrayList>(param);
+            paramsList[0] = Convert.ToInt64(paramsList[0]);
+            paramsList[1] = Convert.ToInt64(paramsList[1]);
             string CmdText = " delete from POS_loginHistory where POSLoginHistoryID=" + paramsList[0] + @"  
                             declare @ID BIGint,@CostCenterID int,@DocID bigint,@return_value int,@shiftID BIGINT,@day float
                            select @ID=POSLoginHistoryID,@shiftID=ShiftNodeID,@day=Day from pos_loginhistory WITH(NOLOCK)
@@ -2208,6 +2213,10 @@ set @getregis=0
 
             if (paramsList.Count > 2 && (paramsList[2].ToString() == "2" || paramsList[2].ToString() == "1"))
             {
+                string userName = paramsList[6].ToString();
+                if (userName.Length > 1 && userName.StartsWith("'") && userName.EndsWith("'"))
+                    userName = userName.Substring(1, userName.Length - 2).Replace("''", "'");
+                paramsList[6] = "N'" + userName.Replace("'", "''") + "'";
                 CmdText += @"  select @CostCenterID=CostCenterID,@DocID=docid from acc_docdetails a WITH(NOLOCK)
                             join com_docccdata b WITH(NOLOCK) on a.accdocdetailsid=b.accdocdetailsid
                             where refccid=259 and docdate=@day and b.dcccnid" + (Convert.ToInt32(paramsList[3]) - 50000) + "=" + paramsList[0];
