@@ -136,10 +136,12 @@ namespace MelnoTor.Tests
         {
             Stack.Sql("CREATE TABLE IF NOT EXISTS com_cc50068(nodeid int, bankname text); DELETE FROM com_cc50068 WHERE nodeid=9051; INSERT INTO com_cc50068 VALUES (9051, 'Essbank');"
                 + "CREATE TABLE IF NOT EXISTS pay_customizepayrollfields(costcenterid int, roleid text, fieldname text); DELETE FROM pay_customizepayrollfields WHERE roleid='9051';"
-                + "INSERT INTO pay_customizepayrollfields VALUES (260, '9051', 'Basic');");
+                + "INSERT INTO pay_customizepayrollfields VALUES (260, '9051', 'Basic');"
+                + "CREATE TABLE IF NOT EXISTS com_cc50063(nodeid int, code text); DELETE FROM com_cc50063 WHERE nodeid=27; INSERT INTO com_cc50063 VALUES (27, 'MH');");
             string q = "api/ESS/GetQueryData?" + U + "&strDate=&p2=&p3=&NodeID=9051&type=";
             Assert.Equal("Essbank", (string)Stack.Rows(Stack.Get(q + "GetBankDetails&p1="))[0]["bankname"]);
             Assert.Equal("Basic", (string)Stack.Json(Stack.Get(q + "MPL009&p1="))[0]["fieldname"]);
+            Assert.Equal("MH", (string)Stack.Json(Stack.Get(q + "GSTState&p1=27"))[0]["code"]);
             Echo("spPAY_ExecuteQuery", 7);
             Assert.StartsWith("9051|12||IF EXISTS(SELECT SeqNo FROM PAY_EMPPAY WHERE EmployeeID=9051 AND SeqNo<>12)", Got(q + "cmnAppr_Click&p1=12"));
             Echo("spPAY_GetEmpDimensionsAsOnDate", 3);

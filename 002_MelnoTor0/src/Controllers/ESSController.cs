@@ -594,12 +594,12 @@ WHERE CONVERT(DATETIME,PayrollDate)=@PayrollMonth
                 DateTime PayrollEnd = DateTime.Now;
 
                 if (!string.IsNullOrEmpty(p1))
-                    PayrollMonth = Convert.ToDateTime(p1);
+                    DateTime.TryParse(p1, out PayrollMonth);
                 if (!string.IsNullOrEmpty(p2))
                     PayrollStart = Convert.ToDateTime(p2);
                 if (!string.IsNullOrEmpty(p3))
                     PayrollEnd = Convert.ToDateTime(p3);
-                Query = @"Select code from com_cc50063 where nodeid=" + p1; 
+                Query = @"Select code from com_cc50063 where nodeid=" + SqlNumbers(p1); 
             }
             else if (type=="DimwiseBinsinUse")
             {
@@ -934,7 +934,7 @@ WHERE a.CostCenterID=40054 AND a.VoucherNo='" + SqlText(p1) + @"'";
             }
             else if (type == "MPL002")
             {
-                Query = @"Select dbo.fnPAY_CanApprove( "+JsonConvert.DeserializeObject<string>(p1)+@" ) as CanApprove ";
+                Query = @"Select dbo.fnPAY_CanApprove( "+SqlNumbers(JsonConvert.DeserializeObject<string>(p1))+@" ) as CanApprove ";
             }
             else if (type == "MPL003")
             {
@@ -1077,7 +1077,7 @@ AND CONVERT(DATETIME,a.DueDate)< CONVERT(DATETIME,'" + Convert.ToDateTime(p2).To
                                             JOIN PAY_DocNumData c ON c.INVDOCDETAILSID=a.INVDOCDETAILSID
                                             JOIN COM_DocTextData d WITH(NOLOCK) ON d.INVDOCDETAILSID=a.INVDOCDETAILSID
                                             LEFT JOIN PAY_EmpMonthlyAdjustments e WITH(NOLOCK) ON e.EmpSeqNo=b.dcCCNID51 AND e.AdjMonth=CONVERT(DateTime,a.DueDate) 
-                                            WHERE a.CostCenterID=40054 AND a.StatusID=369 AND b.dcCCNID51="+NodeID+" AND CONVERT(DATETIME,a.DueDate) IN("+JsonConvert.DeserializeObject<string>(p1)+@") ";
+                                            WHERE a.CostCenterID=40054 AND a.StatusID=369 AND b.dcCCNID51="+NodeID+" AND CONVERT(DATETIME,a.DueDate) IN("+SqlDateList(JsonConvert.DeserializeObject<string>(p1))+@") ";
             }
             else if (type == "BulkInvoicePosting")
             {
@@ -1217,6 +1217,16 @@ WHERE a.NodeID=" + NodeID + @"
         private static string SqlText(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string SqlDateList(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return value;
+            List<string> dates = new List<string>();
+            foreach (string part in value.Split(','))
+                dates.Add("'" + Convert.ToDateTime(part.Trim().Trim('\'')).ToString("dd MMM yyyy") + "'");
+            return string.Join(",", dates);
         }
 
         private static string SqlNumbers(string value)
