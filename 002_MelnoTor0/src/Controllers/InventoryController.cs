@@ -622,6 +622,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("Product:: SetSubstituteGroups" + ex.Message);
+                functionReturnValue = ex.Message;
             }
             return GetResponse(functionReturnValue, PKay);
         }
