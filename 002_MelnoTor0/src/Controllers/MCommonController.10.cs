@@ -570,43 +570,43 @@ namespace MelnoTor._0.Controllers
             {
                 formula = formula.Replace("(plus)", "+");
             }
-            else if (formula.Contains("(minus)"))
+            if (formula.Contains("(minus)"))
             {
                 formula = formula.Replace("(minus)", "-");
             }
-            else if (formula.Contains("(divide)"))
+            if (formula.Contains("(divide)"))
             {
                 formula = formula.Replace("(divide)", "/");
             }
-            else if (formula.Contains("(Ques)"))
+            if (formula.Contains("(Ques)"))
             {
                 formula = formula.Replace("(Ques)", "?");
             }
-            else if (formula.Contains("(semi)"))
+            if (formula.Contains("(semi)"))
             {
                 formula = formula.Replace("(semi)", ";");
             }
-            else if (formula.Contains("(colons)"))
+            if (formula.Contains("(colons)"))
             {
                 formula = formula.Replace("(colons)", ":");
             }
-            else if (formula.Contains("(dollor)"))
+            if (formula.Contains("(dollor)"))
             {
                 formula = formula.Replace("(dollor)", "$");
             }
-            else if (formula.Contains("(atd)"))
+            if (formula.Contains("(atd)"))
             {
                 formula = formula.Replace("(atd)", "@");
             }
-            else if (formula.Contains("(ad)"))
+            if (formula.Contains("(ad)"))
             {
                 formula = formula.Replace("(ad)", "&");
             }
-            else if (formula.Contains("(eqll)"))
+            if (formula.Contains("(eqll)"))
             {
                 formula = formula.Replace("(eqll)", "=");
             }
-            else if (formula.Contains("(empt)"))
+            if (formula.Contains("(empt)"))
             {
                 formula = formula.Replace("(empt)", "");
             }
