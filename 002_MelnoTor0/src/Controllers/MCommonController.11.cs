@@ -289,19 +289,21 @@ namespace MelnoTor._0.Controllers
             prmproducts.Add(Convert.ToInt32(jsonValue["CostCenterID"]));
             prmproducts.Add(Convert.ToDateTime(jsonValue["DueDate"]).ToString("dd/MMM/yyyy"));
 
-            if (jsonValue.ContainsKey("DCreditAccount"))
-            {
-                prmproducts.Add(Convert.ToInt64(jsonValue["DCreditAccount"]));
-            }
-
-            if (jsonValue.ContainsKey("DDebitAccount"))
-            {
-                prmproducts.Add(Convert.ToInt64(jsonValue["DDebitAccount"]));
-            }
-
             if (jsonValue.ContainsKey("accid"))
             {
                 prmproducts.Add(Convert.ToInt32(jsonValue["accid"]));
+            }
+            else if (jsonValue.ContainsKey("DDebitAccount"))
+            {
+                prmproducts.Add(Convert.ToInt64(jsonValue["DDebitAccount"]));
+            }
+            else if (jsonValue.ContainsKey("DCreditAccount"))
+            {
+                prmproducts.Add(Convert.ToInt64(jsonValue["DCreditAccount"]));
+            }
+            else
+            {
+                prmproducts.Add(0L);
             }
             prmproducts.Add(Convert.ToDouble(jsonValue["Qty"]));
             prmproducts.Add(Convert.ToBoolean(jsonValue["AvgrateExists"]));
