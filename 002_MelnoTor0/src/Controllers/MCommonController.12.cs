@@ -317,7 +317,7 @@ namespace MelnoTor._0.Controllers
                     transactionAddEDitModel.ScreenObject.FillPendingList(true);
                 }
             }
-            return Request.CreateResponse(HttpStatusCode.OK, vouchersDS.Tables[0]);
+            return Request.CreateResponse(HttpStatusCode.OK, vouchersDS.Tables.Count > 0 ? vouchersDS.Tables[0] : new DataTable());
         }
 
         [HttpGet]
