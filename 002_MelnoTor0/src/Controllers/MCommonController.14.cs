@@ -85,7 +85,7 @@ namespace MelnoTor._0.Controllers
                     PactListBoxData d = (PactListBoxData)model.ScreenObject.HeaderFields[i];
                     if (d.Visible)
                     {
-                        if (d.DBColumnName != null && d.DBColumnName.ToLower().Contains("to"))//for to fields
+                        if (d.DBColumnName != null && d.DBColumnName.ToLower().StartsWith("to"))//for to fields
                         {
                             if (IsOffline)
                             {
@@ -208,7 +208,7 @@ namespace MelnoTor._0.Controllers
                         PactListBoxData d = (PactListBoxData)model.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (d.Visible)
                         {
-                            if (d.DBColumnName != null && d.DBColumnName.ToLower().Contains("to")) //for to fields
+                            if (d.DBColumnName != null && d.DBColumnName.ToLower().StartsWith("to")) //for to fields
                             {
                                 if (IsOffline)
                                 {

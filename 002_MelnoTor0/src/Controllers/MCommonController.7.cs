@@ -236,7 +236,7 @@ namespace MelnoTor._0.Controllers
                             PactCodeNameListBoxData _AccountID = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[headercounter];
                             if (_AccountID.Visible)
                             {
-                                if (_AccountID.DBColumnName != null && _AccountID.DBColumnName.ToLower().Contains("to"))
+                                if (_AccountID.DBColumnName != null && _AccountID.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     headerlist.Add((_AccountID.DBColumnID.ToString() + "TO"), _AccountID.SelectedValue.ToString());
                                     headerlist.Add((_AccountID.DBColumnID.ToString() + "TOtxt"), _AccountID.Name.SelectedValueText.ToString());
@@ -257,7 +257,7 @@ namespace MelnoTor._0.Controllers
                             PactListBoxData MGL_ID = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[headercounter];
                             if (MGL_ID.Visible)
                             {
-                                if (MGL_ID.DBColumnName != null && MGL_ID.DBColumnName.ToLower().Contains("to"))
+                                if (MGL_ID.DBColumnName != null && MGL_ID.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     headerlist.Add((MGL_ID.DBColumnID.ToString() + "TO"), MGL_ID.SelectedValue.ToString());
                                     headerlist.Add((MGL_ID.DBColumnID.ToString() + "TOtxt"), MGL_ID.SelectedValueText.ToString());
@@ -359,7 +359,7 @@ namespace MelnoTor._0.Controllers
                             {
                                 PactListBoxData item = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[tab].Fields[fields];
 
-                                if (item.DBColumnName != null && item.DBColumnName.ToLower().Contains("to"))
+                                if (item.DBColumnName != null && item.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     extraFieldList.Add(item.DBColumnID.ToString() + "TO", item.SelectedValue.ToString());
                                     extraFieldList.Add(item.DBColumnID.ToString() + "TOtxt", item.SelectedValueText.ToString());
@@ -379,7 +379,7 @@ namespace MelnoTor._0.Controllers
                                 PactCodeNameListBoxData item = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[tab].Fields[fields];
                                 if (item.Visible)
                                 {
-                                    if (item.DBColumnName != null && item.DBColumnName.ToLower().Contains("to"))
+                                    if (item.DBColumnName != null && item.DBColumnName.ToLower().StartsWith("to"))
                                     {
                                         extraFieldList.Add(item.DBColumnID.ToString() + "TO", item.SelectedValue.ToString());
                                         extraFieldList.Add((item.DBColumnID.ToString() + "TOtxt"), item.Name.SelectedValueText.ToString());

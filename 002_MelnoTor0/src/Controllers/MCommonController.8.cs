@@ -235,7 +235,7 @@ namespace MelnoTor._0.Controllers
                             PactCodeNameListBoxData feild = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[i];
                             if (feild.Visible)
                             {
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TOtxt", feild.Name.SelectedValueText.ToString());
@@ -256,7 +256,7 @@ namespace MelnoTor._0.Controllers
                             PactListBoxData feild = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[i];
                             if (feild.Visible)
                             {
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {                                    
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TOtxt", feild.SelectedValueText.ToString());
@@ -357,7 +357,7 @@ namespace MelnoTor._0.Controllers
                             else if (objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i] is PactListBoxData)
                             {
                                 PactListBoxData feild = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i];
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     hsDocumentData1.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData1.Add(feild.DBColumnID.ToString() + "TOtxt", feild.SelectedValueText.ToString());
@@ -378,7 +378,7 @@ namespace MelnoTor._0.Controllers
                                 PactCodeNameListBoxData feild = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i];
                                 if (feild.Visible)
                                 {
-                                    if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                    if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                     {
                                         hsDocumentData1.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                         hsDocumentData1.Add(feild.DBColumnID.ToString() + "TOtxt", feild.Name.SelectedValueText.ToString());
