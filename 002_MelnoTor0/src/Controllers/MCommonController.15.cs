@@ -43,7 +43,7 @@ namespace MelnoTor._0.Controllers
                 VGridData = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(GridDataStr);
             }
 
-            Dictionary<string, string> DDimWhere = JsonConvert.DeserializeObject<Dictionary<string, string>>(DimWhere);
+            Dictionary<string, string> DDimWhere = JsonConvert.DeserializeObject<Dictionary<string, string>>(DimWhere ?? "") ?? new Dictionary<string, string>();
 
             #endregion Gettting Call data from SmartApp
 
@@ -361,7 +361,7 @@ namespace MelnoTor._0.Controllers
 
             Logger.DebugLog("SelectiveLinkfinalData", "Map CR/DR", "");
 
-            Dictionary<string, string> DDimWhere = JsonConvert.DeserializeObject<Dictionary<string, string>>(DimWhere) ?? new Dictionary<string, string>();
+            Dictionary<string, string> DDimWhere = JsonConvert.DeserializeObject<Dictionary<string, string>>(DimWhere ?? "") ?? new Dictionary<string, string>();
 
             for (int i = 0; i < LinkOBj.ScreenObject.HeaderFields.Count; i++)
             {
