@@ -297,6 +297,8 @@ namespace MelnoTor._0.Controllers
             }
             catch (Exception e)
             {
+                Logger.ErrorLog("GetSchemesData:: " + e.Message.ToString() + e.StackTrace.ToString());
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Failed to load schemes");
             }
 
         return Request.CreateResponse<List<Dictionary<string, string>>>(HttpStatusCode.OK, rtn);
