@@ -305,7 +305,8 @@ namespace MelnoTor._0.Controllers
                 dynamicDict = new Dictionary<string, string>();
                 for (int col = 0; col < objRptVM.ReportColumns.Count; col++)
                 {
-                    dynamicDict.Add(objRptVM.ReportColumns[col].HeaderText.Trim(), objRptVM.Data[row].Cells[col].Text);
+                    string colKey = objRptVM.ReportColumns[col].HeaderText.Trim();
+                    dynamicDict.Add(dynamicDict.ContainsKey(colKey) ? colKey + "1" : colKey, objRptVM.Data[row].Cells[col].Text);
                 }
                 dynamicDataLst.Add(dynamicDict);
             }
