@@ -51,7 +51,7 @@ namespace MelnoTor._0.Controllers
                         }
                         else
                         {
-                            Dictkeys.Add(viewmodel.Filter.CostCenters.Items[i].Name.Trim() + "1", viewmodel.Filter.CostCenters.Items[i].Value.Trim());
+                            Dictkeys.Add(NextFreeKey(Dictkeys, viewmodel.Filter.CostCenters.Items[i].Name.Trim() + "1"), viewmodel.Filter.CostCenters.Items[i].Value.Trim());
                         }
                     }
 
@@ -327,7 +327,7 @@ namespace MelnoTor._0.Controllers
                     }
                     else
                     {
-                        Datas.Add(viewmodel.ReportColumns[j].HeaderText.Trim() + "1", viewmodel.Data[i].Cells[j].Text + "~" + viewmodel.Data[i].Cells[j].ColSpan + "~" + fore);
+                        Datas.Add(NextFreeKey(Datas, viewmodel.ReportColumns[j].HeaderText.Trim() + "1"), viewmodel.Data[i].Cells[j].Text + "~" + viewmodel.Data[i].Cells[j].ColSpan + "~" + fore);
                     }
                 }
                 DataResult.Add(Datas);
@@ -562,7 +562,7 @@ namespace MelnoTor._0.Controllers
                     }
                     else
                     {
-                        Datas.Add(viewmodel.ReportColumns[j].HeaderText.Trim() + "1", viewmodel.Data[i].Cells[j].Text + "~" + viewmodel.Data[i].Cells[j].ColSpan + "~" + fore);
+                        Datas.Add(NextFreeKey(Datas, viewmodel.ReportColumns[j].HeaderText.Trim() + "1"), viewmodel.Data[i].Cells[j].Text + "~" + viewmodel.Data[i].Cells[j].ColSpan + "~" + fore);
                     }
                 }
                 DataResult.Add(Datas);
@@ -570,6 +570,15 @@ namespace MelnoTor._0.Controllers
             MainDict.Add(DataResult);
 
             return Request.CreateResponse(HttpStatusCode.OK, MainDict);
+        }
+
+        private static string NextFreeKey(Dictionary<string, string> dict, string key)
+        {
+            while (dict.ContainsKey(key))
+            {
+                key += "1";
+            }
+            return key;
         }
     }
 }
