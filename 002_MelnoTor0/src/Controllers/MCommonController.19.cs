@@ -40,7 +40,7 @@ namespace MelnoTor._0.Controllers
                             default: DaysBefore = WD - DayOfWeek.Monday; break;
                         }
                     }
-                    else DaysBefore = WD - DayOfWeek.Monday; WDate = DateTime.Now.AddDays(-DaysBefore);
+                    else DaysBefore = WD - DayOfWeek.Monday; if (DaysBefore < 0) DaysBefore += 7; WDate = DateTime.Now.AddDays(-DaysBefore);
                     Date = new DateTime(WDate.Year, WDate.Month, WDate.Day);
                     break;
                 case "WEEK_END":
@@ -58,7 +58,7 @@ namespace MelnoTor._0.Controllers
                             default: DaysBefore = WD - DayOfWeek.Monday; break;
                         }
                     }
-                    else DaysBefore = WD - DayOfWeek.Monday;
+                    else DaysBefore = WD - DayOfWeek.Monday; if (DaysBefore < 0) DaysBefore += 7;
                     WDate = DateTime.Now.AddDays(-DaysBefore);
                     Date = WDate.AddDays(6);
                     break;
@@ -144,12 +144,15 @@ namespace MelnoTor._0.Controllers
             else parameter = FilterXML.ToString();
             try
             {
+                if (parameter.Contains("FISCAL_YEAR_START")) parameter = parameter.Replace("FISCAL_YEAR_START", GetDateFromKeyWord("FISCAL_YEAR_START").ToString("dd/MMM/yyyy"));
+                if (parameter.Contains("FISCAL_YEAR_END")) parameter = parameter.Replace("FISCAL_YEAR_END", GetDateFromKeyWord("FISCAL_YEAR_END").ToString("dd/MMM/yyyy"));
+                if (parameter.Contains("YEAR_END(DEFAULT_DATE)")) parameter = parameter.Replace("YEAR_END(DEFAULT_DATE)", GetDateFromKeyWord("YEAR_END(DEFAULT_DATE)").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("DEFAULT_DATE")) parameter = parameter.Replace("DEFAULT_DATE", GetDateFromKeyWord("DEFAULT_DATE").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("TODAY")) parameter = parameter.Replace("TODAY", GetDateFromKeyWord("TODAY").ToString("dd/MMM/yyyy"));
 
-                if (parameter.ToUpper().Contains("DATE")) parameter = parameter.Replace("DATE", GetDateFromKeyWord("DATE").ToString("dd/MMM/yyyy"));
-
                 if (parameter.Contains("ACCOUNTING_DATE")) parameter = parameter.Replace("ACCOUNTING_DATE", GetDateFromKeyWord("ACCOUNTING_DATE").ToString("dd/MMM/yyyy"));
+
+                if (parameter.ToUpper().Contains("DATE")) parameter = parameter.Replace("DATE", GetDateFromKeyWord("DATE").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("WEEK_START")) parameter = parameter.Replace("WEEK_START", GetDateFromKeyWord("WEEK_START").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("WEEK_END")) parameter = parameter.Replace("WEEK_END", GetDateFromKeyWord("WEEK_END").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("MONTH_START")) parameter = parameter.Replace("MONTH_START", GetDateFromKeyWord("MONTH_START").ToString("dd/MMM/yyyy"));
@@ -158,9 +161,6 @@ namespace MelnoTor._0.Controllers
                 if (parameter.Contains("QUARTER_END")) parameter = parameter.Replace("QUARTER_END", GetDateFromKeyWord("QUARTER_END").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("YEAR_START")) parameter = parameter.Replace("YEAR_START", GetDateFromKeyWord("YEAR_START").ToString("dd/MMM/yyyy"));
                 if (parameter.Contains("YEAR_END")) parameter = parameter.Replace("YEAR_END", GetDateFromKeyWord("YEAR_END").ToString("dd/MMM/yyyy"));
-                if (parameter.Contains("FISCAL_YEAR_START")) parameter = parameter.Replace("FISCAL_YEAR_START", GetDateFromKeyWord("FISCAL_YEAR_START").ToString("dd/MMM/yyyy"));
-                if (parameter.Contains("FISCAL_YEAR_END")) parameter = parameter.Replace("FISCAL_YEAR_END", GetDateFromKeyWord("FISCAL_YEAR_END").ToString("dd/MMM/yyyy"));
-                if (parameter.Contains("YEAR_END(DEFAULT_DATE)")) parameter = parameter.Replace("YEAR_END(DEFAULT_DATE)", GetDateFromKeyWord("YEAR_END(DEFAULT_DATE)").ToString("dd/MMM/yyyy"));
             }
             catch(Exception)
             { }
