@@ -134,7 +134,7 @@ namespace MelnoTor._0.Controllers{
                     itemData = new Dictionary<string, string>();
                     for (int ColumnNo = 0; ColumnNo < model.ReportColumns.Count; ColumnNo++)
                     {
-                    itemData.Add(model.ReportColumns[ColumnNo].HeaderText.Trim(), model.Data[i].Cells[ColumnNo].Text);
+                    itemData[lstHeader[ColumnNo]["HeaderText"].Trim()] = model.Data[i].Cells[ColumnNo].Text;
                     }
                     for (int ColumnNo = 0; ColumnNo < model.ReportColumns.Count; ColumnNo++)
                     {
@@ -374,9 +374,11 @@ namespace MelnoTor._0.Controllers{
                                        "  <Condition>" + Condition + "</Condition> ";
                             string ColumnDataType = string.Empty;
                             DataSet dtCompency = new DataSet();
-                            if (Convert.ToInt64(SelectedField) > 0)
+                            long selFieldId;
+                            long.TryParse(SelectedField, out selFieldId);
+                            if (selFieldId > 0)
                             {
-                                dtCompency = new ReportLayout().GetDataSet("select * from ADM_CostCenterDef with (nolock) where CostCenterColID=" + Convert.ToInt64(SelectedField));
+                                dtCompency = new ReportLayout().GetDataSet("select * from ADM_CostCenterDef with (nolock) where CostCenterColID=" + selFieldId);
                             }
                             else
                             {
