@@ -100,19 +100,19 @@ namespace MelnoTor._0.Controllers
                 row["AssignUserID"] = jarr[n].ContainsKey("AssignedUser") ? Convert.ToInt32(jarr[n]["AssignedUser"]) : Convert.ToInt32(jarr[n]["AssignUserID"]);
                 row["Activity"] = "";
                 row["AttachmentXML"] = jarr[n].ContainsKey("AttachmentData") ? Convert.ToString(jarr[n]["AttachmentData"]) : Convert.ToString(jarr[n]["AttachmentXML"]);
-                if ((jarr[n].ContainsKey("STATUS") && Convert.ToInt32(jarr[n]["STATUS"]) == 412) || Convert.ToInt32(jarr[n]["SchStatus"]) == 412)
+                if ((jarr[n].ContainsKey("STATUS") ? Convert.ToInt32(jarr[n]["STATUS"]) : Convert.ToInt32(jarr[n]["SchStatus"])) == 412)
                 {
                     row["Status"] = "Open";
                 }
-                else if((jarr[n].ContainsKey("STATUS") && Convert.ToInt32(jarr[n]["STATUS"]) == 413) || Convert.ToInt32(jarr[n]["SchStatus"]) == 413)
+                else if((jarr[n].ContainsKey("STATUS") ? Convert.ToInt32(jarr[n]["STATUS"]) : Convert.ToInt32(jarr[n]["SchStatus"])) == 413)
                 {
                     row["Status"] = "Close";
                 }
-                else if ((jarr[n].ContainsKey("STATUS") && Convert.ToInt32(jarr[n]["STATUS"]) == 8) || Convert.ToInt32(jarr[n]["SchStatus"]) == 8)
+                else if ((jarr[n].ContainsKey("STATUS") ? Convert.ToInt32(jarr[n]["STATUS"]) : Convert.ToInt32(jarr[n]["SchStatus"])) == 8)
                 {
                     row["Status"] = "Confirmed";
                 }
-                else if ((jarr[n].ContainsKey("STATUS") && Convert.ToInt32(jarr[n]["STATUS"]) == 414) || Convert.ToInt32(jarr[n]["SchStatus"]) == 414)
+                else if ((jarr[n].ContainsKey("STATUS") ? Convert.ToInt32(jarr[n]["STATUS"]) : Convert.ToInt32(jarr[n]["SchStatus"])) == 414)
                 {
                     row["Status"] = "Re-Schedule";
                 } 
