@@ -677,7 +677,7 @@ namespace MelnoTor._0.Controllers
                             {
                                 PactCodeNameListBoxData plist = (PactCodeNameListBoxData)AddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[k];
 
-                                if (plist.Visible)
+                                if (plist.Visible && _HeaderData.ContainsKey(plist.DBColumnID.ToString()) && !string.IsNullOrEmpty(_HeaderData[plist.DBColumnID.ToString()]))
                                 {
                                     plist.SelectedValue = Convert.ToInt64(_HeaderData[plist.DBColumnID.ToString()]);
                                 }
@@ -735,11 +735,11 @@ namespace MelnoTor._0.Controllers
                     }
                 }
 
-                if (Convert.ToInt32(AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count) < Convert.ToInt32(lineitems.Length))
+                if (Convert.ToInt32(AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count) < Convert.ToInt32(dynmastData.Count))
                 {
-                    var differencecount = Convert.ToInt32(lineitems.Length) - Convert.ToInt32(AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count);
+                    var differencecount = Convert.ToInt32(dynmastData.Count) - Convert.ToInt32(AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count);
 
-                    for (int i = Convert.ToInt32(AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count); i <= (differencecount); i++)
+                    for (int i = 0; i < (differencecount); i++)
                     {
                         DataRow newrow = AddEditDocumentViewModel.ScreenObject.GridData.NewRow();
                         newrow["DocSeqNo"] = AddEditDocumentViewModel.ScreenObject.GridData.Rows.Count + 1;
