@@ -385,7 +385,7 @@ namespace MelnoTor._0.Controllers
                 {
                     if (Convert.ToInt32(dtClientUser.Tables[1].Rows[i]["DBIndex"].ToString()) == Convert.ToInt32(ConfigurationManager.AppSettings["CompanyIndex"].ToString()))
                     {
-                        var objFroma = new DateTime(DateTime.Now.Year, Convert.ToInt32(dtClientUser.Tables[1].Rows[i]["AccountingFromMonth"].ToString()), 1);
+                        var objFroma = new DateTime(stdate.Year, Convert.ToInt32(dtClientUser.Tables[1].Rows[i]["AccountingFromMonth"].ToString()), 1);
 
                         if (Convert.ToDateTime(objFroma) > Convert.ToDateTime(stdate.Date))
                         {
