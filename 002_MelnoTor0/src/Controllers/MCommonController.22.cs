@@ -499,13 +499,13 @@ namespace MelnoTor._0.Controllers
                                        FROM COM_Files C       
                                        INNER JOIN @XML.nodes('/AttachmentsXML/Row') as Data(X)        
                                        ON convert(bigint,X.value('@AttachmentID','bigint'))=C.FileID      
-                                       WHERE X.value('@Action','NVARCHAR(500)')='MODIFY'      
+                                       WHERE X.value('@Action','NVARCHAR(500)')='MODIFY' AND C.FeatureID=2 AND C.FeaturePK=" + AccountID + @"      
       
                                        --If Action is DELETE then delete Attachments      
                                        DELETE FROM COM_Files      
                                        WHERE FileID IN(SELECT X.value('@AttachmentID','bigint')      
                                         FROM @XML.nodes('/AttachmentsXML/Row') as Data(X)      
-                                        WHERE X.value('@Action','NVARCHAR(10)')='DELETE')   ";
+                                        WHERE X.value('@Action','NVARCHAR(10)')='DELETE') AND FeatureID=2 AND FeaturePK=" + AccountID + "   ";
 
 
                     PACT.COMMON.Logger.DebugLog("SaveAccountImage", fileQString);

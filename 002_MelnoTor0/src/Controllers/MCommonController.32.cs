@@ -149,7 +149,7 @@ namespace MelnoTor._0.Controllers
                     System.Drawing.Image restoredImage = System.Drawing.Image.FromStream(ms);
                     File_Name_Format = File_Name_Format + "." + filename1.Replace(".", "");
 
-                    if ((filename1.ToLower()) == ("jpg"))
+                    if ((filename1.ToLower()) == ("jpg") || (filename1.ToLower()) == "jpeg")
                     {
                         restoredImage.Save(path + File_Name_Format, System.Drawing.Imaging.ImageFormat.Jpeg);
                     }
@@ -168,6 +168,10 @@ namespace MelnoTor._0.Controllers
                     else if (filename1 == "icon")
                     {
                         restoredImage.Save(path + File_Name_Format, System.Drawing.Imaging.ImageFormat.Icon);
+                    }
+                    else
+                    {
+                        throw new Exception("Unsupported file type: " + filename1);
                     }
                 }
                 Success = true;
@@ -238,13 +242,13 @@ namespace MelnoTor._0.Controllers
                                            FROM COM_Files C       
                                            INNER JOIN @XML.nodes('/AttachmentsXML/Row') as Data(X)        
                                            ON convert(bigint,X.value('@AttachmentID','bigint'))=C.FileID      
-                                           WHERE X.value('@Action','NVARCHAR(500)')='MODIFY'      
+                                           WHERE X.value('@Action','NVARCHAR(500)')='MODIFY' AND C.FeatureID=" + ProCCID + " AND C.FeaturePK=" + Convert.ToInt32(CObj.UJ.EmpID) + @"      
       
                                            --If Action is DELETE then delete Attachments      
                                            DELETE FROM COM_Files      
                                            WHERE FileID IN(SELECT X.value('@AttachmentID','bigint')      
                                             FROM @XML.nodes('/AttachmentsXML/Row') as Data(X)      
-                                            WHERE X.value('@Action','NVARCHAR(10)')='DELETE')   ";
+                                            WHERE X.value('@Action','NVARCHAR(10)')='DELETE') AND FeatureID=" + ProCCID + " AND FeaturePK=" + Convert.ToInt32(CObj.UJ.EmpID) + "   ";
                     Logger.DebugLog("SaveEmployeeImage", sQry);
                     DataSet Ds = GetDataSet(sQry, "SaveEmployeeImage");
                     Msg = "";
