@@ -410,7 +410,7 @@ namespace MelnoTor._0.Controllers
                         ,DocType,(SELECT TOP 1 ACC.StatusID FROM ACC_DocDetails ACC with(nolock) WHERE ACC.VoucherNo=B.DocNo) StatusID 
                         FROM COM_Billwise B with(nolock) INNER JOIN ACC_Accounts A WITH(NOLOCK) ON B.AccountID=A.AccountID AND A.AccountID IN ( " + safeAccountIDs + @")    
                         INNER JOIN COM_Location AS C50002 with(nolock) ON B.dcCCNID2 = C50002.NodeID AND C50002.NodeID =" + LocationID + @"   
-                        INNER JOIN COM_Salesman AS T1 with(nolock) ON T1.NodeID=B.dcCCNID5 WHERE B.IsNewReference=1 AND B.DocDate<=@To AND B.dcCCNID2 IN (34) ) AS T  WHERE (Adjusted IS NULL OR abs(Amount+Adjusted)>0.099) AND DocType<>14 AND DocType<>19 and (StatusID=369 or StatusID=429) ORDER BY AccountName,DocDate,AmtOrder,DocNo ";
+                        INNER JOIN COM_Salesman AS T1 with(nolock) ON T1.NodeID=B.dcCCNID5 WHERE B.IsNewReference=1 AND B.DocDate<=@To AND B.dcCCNID2 IN (" + LocationID + @") ) AS T  WHERE (Adjusted IS NULL OR abs(Amount+Adjusted)>0.099) AND DocType<>14 AND DocType<>19 and (StatusID=369 or StatusID=429) ORDER BY AccountName,DocDate,AmtOrder,DocNo ";
 
              PACT.COMMON.Logger.DebugLog("GetListOfOutstandingBills", query, "");
              DataTable dt = new PACT.MODEL.ReportLayout().GetDataTable(query);
