@@ -118,7 +118,9 @@ namespace MelnoTor.Tests
                 INSERT INTO com_contacts(contactid, featureid, featurepk, addresstypeid, firstname, username, password) VALUES (4, 83, 9802, 1, 'Asha', 'asha', 'pw1');
                 INSERT INTO com_address(addressid, featureid, featurepk, city) VALUES (6, 83, 9802, 'Pune');
                 INSERT INTO crm_customer(customerid, customercode, customername, aliasname, statusid) VALUES (9802, 'C-M2', 'M2 Stores', 'M2', 393);");
-            Assert.Equal("Asha", (string)Json("GetContacts?CompanyIndex=1&CustomerID=9802")[0]["firstname"]);
+            JToken contact = Json("GetContacts?CompanyIndex=1&CustomerID=9802")[0];
+            Assert.Equal("Asha", (string)contact["firstname"]);
+            Assert.Null(contact["password"]);
             Assert.Equal("Pune", (string)Json("GetAddress?CompanyIndex=1&CustomerID=9802")[0]["city"]);
             Assert.Equal("ErrorMessage:No Contacts", (string)Json("GetAddress?CompanyIndex=1&CustomerID=x"));
             Assert.Equal("4|9802|C-M2|M2 Stores|M2|1", Vals(Json("LoginCustomer?CompanyIndex=1&UserName=asha&PassWord=pw1")[0]));

@@ -265,19 +265,19 @@ namespace MelnoTor._0.Controllers
 
                                 XML = XML + "<Row Action='MODIFY' ContactID='" + ContactListdataSet.Tables[0].Rows[i]["ContactID"] + "'";
                                 XML = XML + " AddressTypeID='" + ContactListdataSet.Tables[0].Rows[i]["AddressTypeID"] + "'";
-                                XML = XML + " StaticFields=''FirstName='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["FirstName"]) + "'";
-                                XML = XML + " ,MiddleName='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["MiddleName"]) + "'";
-                                XML = XML + " ,JobTitle='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["JobTitle"]) + "'";
-                                XML = XML + " ,Company='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Company"]) + "'";
-                                XML = XML + " ,Phone1='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Phone1"]) + "'";
-                                XML = XML + " ,Phone2='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Phone2"]) + "'";
-                                XML = XML + " ,Email1='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Email1"]) + "'";
-                                XML = XML + " ,Fax='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Fax"]) + "'";
-                                XML = XML + " ,Department='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Department"]) + "'";
-                                XML = XML + " ,Address1='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Address1"]) + "'";
-                                XML = XML + " ,Address2='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Address2"]) + "'";
-                                XML = XML + " ,UserName='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["UserName"]) + "'";
-                                XML = XML + " ,Password='" + Convert.ToString(ContactListdataSet.Tables[0].Rows[i]["Password"]) + "'";
+                                XML = XML + " StaticFields=''FirstName='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["FirstName"]) + "'";
+                                XML = XML + " ,MiddleName='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["MiddleName"]) + "'";
+                                XML = XML + " ,JobTitle='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["JobTitle"]) + "'";
+                                XML = XML + " ,Company='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Company"]) + "'";
+                                XML = XML + " ,Phone1='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Phone1"]) + "'";
+                                XML = XML + " ,Phone2='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Phone2"]) + "'";
+                                XML = XML + " ,Email1='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Email1"]) + "'";
+                                XML = XML + " ,Fax='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Fax"]) + "'";
+                                XML = XML + " ,Department='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Department"]) + "'";
+                                XML = XML + " ,Address1='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Address1"]) + "'";
+                                XML = XML + " ,Address2='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Address2"]) + "'";
+                                XML = XML + " ,UserName='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["UserName"]) + "'";
+                                XML = XML + " ,Password='" + EscapeStaticFieldValue(ContactListdataSet.Tables[0].Rows[i]["Password"]) + "'";
                                 XML = XML + "'''";
                                 XML = XML + " ExtraTextFields=''''";
                                 XML = XML + " CCFields=''''";
@@ -443,6 +443,8 @@ namespace MelnoTor._0.Controllers
             ReportLayout _ReportLayoutModel = new ReportLayout();
 
             DataSet ds = _ReportLayoutModel.GetDataSet("Select * from COM_Contacts WITH(NOLOCK) WHERE FeatureID=83 and FeaturePK=" + CustomerID);
+            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Columns.Contains("Password"))
+                ds.Tables[0].Columns.Remove("Password");
 
 
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
@@ -566,6 +568,11 @@ namespace MelnoTor._0.Controllers
             }
             else
                 return Request.CreateResponse(HttpStatusCode.OK, "[]");
+        }
+
+        private static string EscapeStaticFieldValue(object value)
+        {
+            return System.Security.SecurityElement.Escape(Convert.ToString(value).Replace("'", "''"));
         }
 
 
