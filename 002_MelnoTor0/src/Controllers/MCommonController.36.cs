@@ -16,6 +16,7 @@ using System.Net.Mail;
 using PACT.COMMON;
 using System.Net.Http.Headers;
 using System.Globalization;
+using System.Security;
 using System.IdentityModel.Tokens.Jwt;
 using PACT.VIEWMODEL.Base;
 using PACT.VIEWMODEL.Reports;
@@ -651,7 +652,7 @@ namespace MelnoTor._0.Controllers
                                         SegmentValues.Append(objCCDef.lstColumn[i].SysColumnName + "=N'" + (objCCDef.lstColumn[i].ActualValue ?? "").Replace("'", "''") + "',");
                                     }
 
-                                    if (objCCDef.lstColumn[i].SysColumnName.Contains("AccountID")
+                                    if ((objCCDef.lstColumn[i].SysColumnName.Contains("AccountID")
                                     || objCCDef.lstColumn[i].SysColumnName.Contains("PurchaseRate")
                                     || objCCDef.lstColumn[i].SysColumnName.Contains("SellingRate")
                                     || objCCDef.lstColumn[i].SysColumnName.Contains("Reorder")
@@ -666,8 +667,8 @@ namespace MelnoTor._0.Controllers
                                     || objCCDef.lstColumn[i].SysColumnName == "Wastage"
                                     || objCCDef.lstColumn[i].SysColumnName == "PreexpiryDays"
                                     || objCCDef.lstColumn[i].SysColumnName == "CreditDays"
-                                    || objCCDef.lstColumn[i].SysColumnName == "KitSize"
-                                    && objCCDef.lstColumn[i].ActualValue != ""
+                                    || objCCDef.lstColumn[i].SysColumnName == "KitSize")
+                                    && !string.IsNullOrEmpty(objCCDef.lstColumn[i].ActualValue)
                                     )
                                     {
                                         if (iProductID > 0 && objCCDef.lstColumn[i].SysColumnName == "SellingRate")
@@ -804,7 +805,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (nodeChild.ChildNodes[i].InnerText != "")
+                                                                if (nodeChild.ChildNodes[i].InnerText != "" && objContactDef[nodeChild.ChildNodes[i].Name] != null)
                                                                 {
                                                                     objContactDef[nodeChild.ChildNodes[i].Name].ActualValue = nodeChild.ChildNodes[i].InnerText;
                                                                 }
@@ -863,7 +864,7 @@ namespace MelnoTor._0.Controllers
                                                             {
                                                                 if (objContactDef.lstColumn[i].ActualValue != "")
                                                                 {
-                                                                    sContactT.Append(objContactDef.lstColumn[i].SysColumnName + "=N'" + objContactDef.lstColumn[i].ActualValue.Replace("'", "''") + "',");
+                                                                    sContactT.Append(objContactDef.lstColumn[i].SysColumnName + "=N'" + SecurityElement.Escape(objContactDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
                                                                 }
                                                             }
                                                         }
@@ -959,7 +960,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (nodeChild.ChildNodes[i].InnerText != "")
+                                                                if (nodeChild.ChildNodes[i].InnerText != "" && objAddressDef[nodeChild.ChildNodes[i].Name] != null)
                                                                 {
                                                                     objAddressDef[nodeChild.ChildNodes[i].Name].ActualValue = nodeChild.ChildNodes[i].InnerText;
                                                                 }
@@ -1013,7 +1014,7 @@ namespace MelnoTor._0.Controllers
                                                             {
                                                                 if (objAddressDef.lstColumn[i].ActualValue != "")
                                                                 {
-                                                                    sContactT.Append(objAddressDef.lstColumn[i].SysColumnName + "=N'" + objAddressDef.lstColumn[i].ActualValue.Replace("'", "''") + "',");
+                                                                    sContactT.Append(objAddressDef.lstColumn[i].SysColumnName + "=N'" + SecurityElement.Escape(objAddressDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
                                                                 }
                                                             }
                                                         }
@@ -1053,7 +1054,7 @@ namespace MelnoTor._0.Controllers
                                                 sNoteT.Append("<Row ");
                                                 sNoteT.Append("Action=\"NEW\" ");
                                                 sNoteT.Append("NoteID=\"0\" ");
-                                                sNoteT.Append("Note=\"" + nodeChild.InnerText + "\" ");
+                                                sNoteT.Append("Note=\"" + SecurityElement.Escape(nodeChild.InnerText) + "\" ");
                                                 sNoteT.Append(" />");
                                             }
                                             sNoteT.Append("</NotesXML>");

@@ -567,12 +567,12 @@ namespace MelnoTor._0.Controllers
                                         {
                                             sbMst.Append(objMst.lstColumn[i].SysColumnName + "=N'" + EscapeSqlText(objMst.lstColumn[i].ActualValue) + "',");
                                         }
-                                        if (objMst.lstColumn[i].SysColumnName.Contains("AccountID") || objMst.lstColumn[i].SysColumnName.Contains("PurchaseRate")
+                                        if ((objMst.lstColumn[i].SysColumnName.Contains("AccountID") || objMst.lstColumn[i].SysColumnName.Contains("PurchaseRate")
                                                 || objMst.lstColumn[i].SysColumnName.Contains("SellingRate") || objMst.lstColumn[i].SysColumnName.Contains("Reorder")
                                                 || objMst.lstColumn[i].SysColumnName.Contains("Tolerance") || objMst.lstColumn[i].SysColumnName == "ValuationID" || objMst.lstColumn[i].SysColumnName == "CurrencyID"
                                                 || objMst.lstColumn[i].SysColumnName == "Length" || objMst.lstColumn[i].SysColumnName == "Width" || objMst.lstColumn[i].SysColumnName == "Height"
                                                 || objMst.lstColumn[i].SysColumnName == "Volume" || objMst.lstColumn[i].SysColumnName == "Weight" || objMst.lstColumn[i].SysColumnName == "Wastage"
-                                                || objMst.lstColumn[i].SysColumnName == "PreexpiryDays" || objMst.lstColumn[i].SysColumnName == "CreditDays" || objMst.lstColumn[i].SysColumnName == "KitSize"
+                                                || objMst.lstColumn[i].SysColumnName == "PreexpiryDays" || objMst.lstColumn[i].SysColumnName == "CreditDays" || objMst.lstColumn[i].SysColumnName == "KitSize")
                                                 && objMst.lstColumn[i].ActualValue != "")
                                         {
                                             if (nProductID > 0 && objMst.lstColumn[i].SysColumnName == "SellingRate")
