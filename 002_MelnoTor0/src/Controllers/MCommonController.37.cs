@@ -686,7 +686,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (xnMst.ChildNodes[k].InnerText != "")
+                                                                if (xnMst.ChildNodes[k].InnerText != "" && objContacts[xnMst.ChildNodes[k].Name] != null)
                                                                 {
                                                                     objContacts[xnMst.ChildNodes[k].Name].ActualValue = xnMst.ChildNodes[k].InnerText;
                                                                 }
@@ -826,7 +826,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (xnMst.ChildNodes[k].InnerText != "")
+                                                                if (xnMst.ChildNodes[k].InnerText != "" && objAdrs[xnMst.ChildNodes[k].Name] != null)
                                                                 {
                                                                     objAdrs[xnMst.ChildNodes[k].Name].ActualValue = xnMst.ChildNodes[k].InnerText;
                                                                 }
@@ -910,7 +910,7 @@ namespace MelnoTor._0.Controllers
                                                 sbNotes.Append("<Row ");
                                                 sbNotes.Append("Action=\"NEW\" ");
                                                 sbNotes.Append("NoteID=\"0\" ");
-                                                sbNotes.Append("Note=\"" + xnNote.InnerText + "\" ");
+                                                sbNotes.Append("Note=\"" + System.Security.SecurityElement.Escape(xnNote.InnerText) + "\" ");
                                                 sbNotes.Append(" />");
                                             }
                                             sbNotes.Append("</NotesXML>");
