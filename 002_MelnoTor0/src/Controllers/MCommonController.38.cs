@@ -766,9 +766,9 @@ namespace MelnoTor._0.Controllers
                                             }
                                         }
                                         #region Link Validation Body
-                                        try
+                                        for (int j = 0; j < DD.lstColumn.Count; j++)
                                         {
-                                            for (int j = 0; j < DD.lstColumn.Count; j++)
+                                            try
                                             {
                                                 if (DD.lstColumn[j].ActualValue == "")
                                                 {
@@ -830,8 +830,8 @@ namespace MelnoTor._0.Controllers
                                                     }
                                                 }
                                             }
+                                            catch { }
                                         }
-                                        catch { }
                                         #endregion
 
                                         if (IsInventory == 1)
@@ -1255,28 +1255,28 @@ namespace MelnoTor._0.Controllers
                                             {
                                                 if (DD[0, "ChequeMaturityDate"].ActualValue != "")
                                                 {
-                                                    DocumentXML.Append("ChequeMaturityDate=\"" + DD[0, "ChequeMaturityDate"].ActualValue + "\" ");
+                                                    DocumentXML.Append("ChequeMaturityDate=\"" + GetValidXml(DD[0, "ChequeMaturityDate"].ActualValue) + "\" ");
                                                 }
                                             }
                                             if (DD.lstColumn.Contains(DD[0, "ChequeDate"]))
                                             {
                                                 if (DD[0, "ChequeDate"].ActualValue != "")
                                                 {
-                                                    DocumentXML.Append("ChequeDate=\"" + DD[0, "ChequeDate"].ActualValue + "\" ");
+                                                    DocumentXML.Append("ChequeDate=\"" + GetValidXml(DD[0, "ChequeDate"].ActualValue) + "\" ");
                                                 }
                                             }
                                             if (DD.lstColumn.Contains(DD[0, "ChequeNumber"]))
                                             {
                                                 if (DD[0, "ChequeNumber"].ActualValue != "")
                                                 {
-                                                    DocumentXML.Append("ChequeNumber=\"" + DD[0, "ChequeNumber"].ActualValue + "\" ");
+                                                    DocumentXML.Append("ChequeNumber=\"" + GetValidXml(DD[0, "ChequeNumber"].ActualValue) + "\" ");
                                                 }
                                             }
                                             if (DD.lstColumn.Contains(DD[0, "ChequeBankName"]))
                                             {
                                                 if (DD[0, "ChequeBankName"].ActualValue != "")
                                                 {
-                                                    DocumentXML.Append("ChequeBankName=\"" + DD[0, "ChequeBankName"].ActualValue + "\" ");
+                                                    DocumentXML.Append("ChequeBankName=\"" + GetValidXml(DD[0, "ChequeBankName"].ActualValue) + "\" ");
                                                 }
                                             }
 
@@ -1284,7 +1284,7 @@ namespace MelnoTor._0.Controllers
                                             {
                                                 if (DD[0, "ChequeBookNo"].ActualValue != "")
                                                 {
-                                                    DocumentXML.Append("ChequeBookNo=\"" + DD[0, "ChequeBookNo"].ActualValue + "\" ");
+                                                    DocumentXML.Append("ChequeBookNo=\"" + GetValidXml(DD[0, "ChequeBookNo"].ActualValue) + "\" ");
                                                 }
                                             }
 

@@ -452,6 +452,7 @@ namespace MelnoTor._0.Controllers
                                             {
                                                 foreach (XmlNode xN1 in xdocl)
                                                 {
+                                                    xnum = xcalcnum = 0;
                                                     for (int j = 0; j < xN1.ChildNodes.Count; j++)
                                                     {
                                                         if (xN1.ChildNodes[j].Name == "dcNum")
@@ -541,6 +542,7 @@ namespace MelnoTor._0.Controllers
                                                     {
                                                         foreach (XmlNode xN in xdoceBill)
                                                         {
+                                                            xnum = xcalcnum = 0;
                                                             for (int i = 0; i < xN.ChildNodes.Count; i++)
                                                             {
                                                                 if (xN.ChildNodes[i].Name == "dcNum")
@@ -592,9 +594,9 @@ namespace MelnoTor._0.Controllers
                                                     
                                             }                                            
                                         }
-                                        try
+                                        for (int n = 0; n < objdoc.lstColumn.Count; n++)
                                         {
-                                            for (int n = 0; n < objdoc.lstColumn.Count; n++)
+                                            try
                                             {
                                                 if (objdoc.lstColumn[n].ActualValue == "")
                                                 {
@@ -656,8 +658,8 @@ namespace MelnoTor._0.Controllers
                                                         objdoc.lstColumn[n].DebitAccount = Convert.ToInt32(dimstr);
                                                 }
                                             }
+                                            catch { }
                                         }
-                                        catch { }
                                         if (isInventory == 1)
                                         {
                                             Ldata = GetProductTypeDetails(Convert.ToInt32(objdoc[0, "ProductID"].ActualValue), sPosGUID, costcenterid, companyindex, userId, roleId, Convert.ToInt32(objdoc[0, "Unit"].ActualValue == "" ? "0" : objdoc[0, "Unit"].ActualValue));
@@ -967,15 +969,15 @@ namespace MelnoTor._0.Controllers
                                                 strAccountsXML.Append("AmtFc=\"" + objdoc[0, "DebitAmount"].ActualValue + "\" ");
                                             }
                                             if (objdoc.lstColumn.Contains(objdoc[0, "ChequeMaturityDate"]) && objdoc[0, "ChequeMaturityDate"].ActualValue != "")
-                                                strAccountsXML.Append("ChequeMaturityDate=\"" + objdoc[0, "ChequeMaturityDate"].ActualValue + "\" ");
+                                                strAccountsXML.Append("ChequeMaturityDate=\"" + GetValidXml(objdoc[0, "ChequeMaturityDate"].ActualValue) + "\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "ChequeDate"]) && objdoc[0, "ChequeDate"].ActualValue != "")
-                                                strAccountsXML.Append("ChequeDate=\"" + objdoc[0, "ChequeDate"].ActualValue + "\" ");
+                                                strAccountsXML.Append("ChequeDate=\"" + GetValidXml(objdoc[0, "ChequeDate"].ActualValue) + "\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "ChequeNumber"]) && objdoc[0, "ChequeNumber"].ActualValue != "")
-                                                strAccountsXML.Append("ChequeNumber=\"" + objdoc[0, "ChequeNumber"].ActualValue + "\" ");
+                                                strAccountsXML.Append("ChequeNumber=\"" + GetValidXml(objdoc[0, "ChequeNumber"].ActualValue) + "\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "ChequeBankName"]) && objdoc[0, "ChequeBankName"].ActualValue != "")
-                                                strAccountsXML.Append("ChequeBankName=\"" + objdoc[0, "ChequeBankName"].ActualValue + "\" ");
+                                                strAccountsXML.Append("ChequeBankName=\"" + GetValidXml(objdoc[0, "ChequeBankName"].ActualValue) + "\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "ChequeBookNo"]) && objdoc[0, "ChequeBookNo"].ActualValue != "")
-                                                strAccountsXML.Append("ChequeBookNo=\"" + objdoc[0, "ChequeBookNo"].ActualValue + "\" ");
+                                                strAccountsXML.Append("ChequeBookNo=\"" + GetValidXml(objdoc[0, "ChequeBookNo"].ActualValue) + "\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "Denomination"]))
                                                 strAccountsXML.Append("Denomination=\"Denominations\" ");
                                             if (objdoc.lstColumn.Contains(objdoc[0, "Amount"]))
