@@ -290,7 +290,8 @@ namespace MelnoTor._0.Controllers
                             field.TextBox.Text = staticinfo[field.DBColumnID.ToString()];
                         }
                     }
-                    aom.ScreenObject.DocPrefix.ComboBox.SelectedValue = staticinfo[field.DBColumnID.ToString() + "txt"];
+                    if (staticinfo.ContainsKey(field.DBColumnID.ToString() + "txt"))
+                        aom.ScreenObject.DocPrefix.ComboBox.SelectedValue = staticinfo[field.DBColumnID.ToString() + "txt"];
 
                 }
             }
