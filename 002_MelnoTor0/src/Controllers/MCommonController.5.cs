@@ -269,7 +269,7 @@ namespace MelnoTor._0.Controllers
                 {
                     addViewModel.BillWiseXML = "";
                 }
-                addViewModel.IgnoreOnSave.Add("BillWise", "");
+                addViewModel.IgnoreOnSave["BillWise"] = "";
             }
 
             string mobileDimensionColumn = "";
@@ -361,7 +361,7 @@ namespace MelnoTor._0.Controllers
                     {
                         if (!string.IsNullOrEmpty(staticData[C_frm.DBColumnID.ToString()]))
                         {
-                            if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to"))
+                            if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to") && staticData.ContainsKey(C_frm.DBColumnID.ToString() + "to"))
                             {
                                 C_frm.SelectedValue = Convert.ToInt64(staticData[C_frm.DBColumnID.ToString() + "to"]);
                                 C_frm.Text = staticData[C_frm.DBColumnID.ToString() + "to"];
@@ -389,7 +389,7 @@ namespace MelnoTor._0.Controllers
                     {
                         if (!string.IsNullOrEmpty(staticData[C_frm.DBColumnID.ToString()]))
                         {
-                            if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to"))
+                            if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to") && staticData.ContainsKey(C_frm.DBColumnID.ToString() + "to"))
                             {
                                 C_frm.SelectedValue = Convert.ToInt64(staticData[C_frm.DBColumnID.ToString() + "to"]);
                             }
@@ -500,7 +500,7 @@ namespace MelnoTor._0.Controllers
                         {
                             if (!string.IsNullOrEmpty(headerData[C_frm.DBColumnID.ToString()]))
                             {
-                                if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to"))
+                                if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to") && headerData.ContainsKey(C_frm.DBColumnID.ToString() + "to"))
                                 {
                                     C_frm.SelectedValue = Convert.ToInt64(headerData[C_frm.DBColumnID.ToString() + "to"]);
                                     C_frm.Text = headerData[C_frm.DBColumnID.ToString() + "to"];
@@ -528,7 +528,7 @@ namespace MelnoTor._0.Controllers
                         {
                             if (!string.IsNullOrEmpty(headerData[C_frm.DBColumnID.ToString()]))
                             {
-                                if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to"))
+                                if (C_frm.DBColumnName != null && C_frm.DBColumnName.ToLower().Contains("to") && headerData.ContainsKey(C_frm.DBColumnID.ToString() + "to"))
                                 {
                                     C_frm.SelectedValue = Convert.ToInt64(headerData[C_frm.DBColumnID.ToString() + "to"]);
                                 }
@@ -583,9 +583,9 @@ namespace MelnoTor._0.Controllers
             }
             Logger.DebugLog("SaveDocument", "HeaderFieldsMapping", "End");
             Logger.DebugLog("SaveDocument", "LineitemsFieldsMapping", "Start");
-            if (Convert.ToInt32(addViewModel.ScreenObject.GridData.Rows.Count) < Convert.ToInt32(strLine.Length))
+            if (Convert.ToInt32(addViewModel.ScreenObject.GridData.Rows.Count) < Convert.ToInt32(lineData.Count))
             {
-                for (int i = Convert.ToInt32(strLine.Length) - Convert.ToInt32(addViewModel.ScreenObject.GridData.Rows.Count), j = Convert.ToInt32(addViewModel.ScreenObject.GridData.Rows.Count); j <= i; j++)
+                for (int i = Convert.ToInt32(lineData.Count) - Convert.ToInt32(addViewModel.ScreenObject.GridData.Rows.Count), j = 0; j < i; j++)
                 {
                     DataRow dr = addViewModel.ScreenObject.GridData.NewRow();
                     dr["DocSeqNo"] = addViewModel.ScreenObject.GridData.Rows.Count + 1;
@@ -1031,7 +1031,7 @@ namespace MelnoTor._0.Controllers
                             valuesforBW.Add(obj.NewReferenceDetails.Columns[j].ColumnName, dt1.ToString("dd/MMM/yyyy"));
                         }
 
-                        else if (obj.GridData.Columns[j].ColumnName.ToString() == "DocNo" || obj.GridData.Columns[j].ColumnName.ToString() == "Docnumber" || obj.GridData.Columns[j].ColumnName.ToString() == "AmountPaid" || obj.GridData.Columns[j].ColumnName.ToString() == "Amount" || obj.GridData.Columns[j].ColumnName.ToString() == "Paid" || obj.GridData.Columns[j].ColumnName.ToString() == "StatusID" || obj.GridData.Columns[j].ColumnName.ToString() == "AmountFC" || obj.GridData.Columns[j].ColumnName.ToString() == "ExchgRate" || obj.GridData.Columns[j].ColumnName.ToString() == "AdjExchRT")
+                        else if (obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "DocNo" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "Docnumber" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "AmountPaid" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "Amount" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "Paid" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "StatusID" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "AmountFC" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "ExchgRate" || obj.NewReferenceDetails.Columns[j].ColumnName.ToString() == "AdjExchRT")
                         {
                             valuesforBW.Add(obj.NewReferenceDetails.Columns[j].ColumnName, obj.NewReferenceDetails.Rows[i][obj.NewReferenceDetails.Columns[j].ColumnName].ToString());
                         }
