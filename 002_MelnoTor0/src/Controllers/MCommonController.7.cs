@@ -21,6 +21,10 @@ namespace MelnoTor._0.Controllers
         [HttpGet]
         public HttpResponseMessage PreviousNextDocument([FromBody] clsNextPrevDoc obj)
         {
+            if (obj == null || obj.PNArray == null)
+            {
+                return Request.CreateResponse(HttpStatusCode.BadRequest, "Request body with PNArray is required.");
+            }
             List<List<Dictionary<string, string>>> outerarray = new List<List<Dictionary<string, string>>>();
             try
             {
