@@ -90,6 +90,7 @@ namespace MelnoTor._0.Controllers
                 catch (Exception ex)
                 {
                     PACT.COMMON.Logger.DebugLog("PreviousDocument-EX", "UserarrayEX", ex.Message);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest);
                 }
                 
                 #endregion
@@ -332,6 +333,7 @@ namespace MelnoTor._0.Controllers
                 catch (Exception ex)
                 {
                     PACT.COMMON.Logger.DebugLog("PreviousDocument", "HeaderData", ex.Message);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError);
                 }
                 #endregion
 
@@ -587,6 +589,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.DebugLog("PreviousDocument", "ObjAddEditViewModel-EXCP", ex.Message.ToString()+ex.StackTrace.ToString());
+                return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }
             return Request.CreateResponse(HttpStatusCode.OK, lstDocument);
         }
