@@ -15,7 +15,7 @@ namespace MelnoTor.Tests
             foreach (string catalog in new[] { "PACT2C", "PACT2C1" })
             {
                 Stack.Sql("CREATE TABLE IF NOT EXISTS m1_calls(id serial, proc text, args text)", catalog);
-                Proc(catalog, "spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\"");
+                Proc(catalog, "spADM_GetClientUserDetails", -2, "SELECT a1 AS \"UserName\", '' AS \"Password\", 'Active' AS \"Status\"");
             }
             Proc("spADM_GetGlobalPreferences", 2, @"SELECT * FROM (VALUES ('EnableLocationWise', 'True'), ('EnableDivisionWise', 'False')) AS t(""DBText"", ""Value"")");
             Proc("spADM_GetAllListViewsDef", 2, "SELECT 1 AS \"ListViewID\"");

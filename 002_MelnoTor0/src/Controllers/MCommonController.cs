@@ -217,10 +217,11 @@ namespace MelnoTor._0.Controllers
                         if (ds.Tables.Count == 6)
                         {
                             PACT.COMMON.SessionManager.Locations = ds.Tables[5];
-                            PACT.COMMON.SessionManager.Divisions = ds.Tables[6];
+                            if (ds.Tables.Count > 6)
+                                PACT.COMMON.SessionManager.Divisions = ds.Tables[6];
                             if (ds.Tables[3].Rows.Count == 1)
                             {
-                                PACT.COMMON.SessionManager.LocationID = Convert.ToInt64(dsPref.Tables[3].Rows[0]["NodeID"].ToString());
+                                PACT.COMMON.SessionManager.LocationID = Convert.ToInt64(ds.Tables[3].Rows[0]["NodeID"].ToString());
                                 PACT.COMMON.SessionManager.LocationName = ds.Tables[3].Rows[0]["Name"].ToString();
 
                                 PACT.COMMON.SessionManager.LocationWhere = PACT.COMMON.SessionManager.LocationID.ToString();
@@ -271,13 +272,13 @@ namespace MelnoTor._0.Controllers
                                 if (PACT.COMMON.SessionManager.Preferences["EnableDivisionWise"] == "True")
                                 {
                                     PACT.COMMON.SessionManager.DivisionName = "Division";
-                                    if (ds.Tables.Count > 5 && ds.Tables[6].Rows.Count == 1)
+                                    if (ds.Tables.Count > 6 && ds.Tables[6].Rows.Count == 1)
                                     {
                                         PACT.COMMON.SessionManager.DivisionID = Convert.ToInt64(ds.Tables[6].Rows[0]["NodeID"].ToString());
                                         PACT.COMMON.SessionManager.DivisionName = ds.Tables[6].Rows[0]["Division"].ToString();
                                         PACT.COMMON.SessionManager.DivisionWhere = ds.Tables[6].Rows[0]["NodeID"].ToString();
                                     }
-                                    if (ds.Tables.Count > 5 && ds.Tables[6].Rows.Count > 1)
+                                    if (ds.Tables.Count > 6 && ds.Tables[6].Rows.Count > 1)
                                     {
                                         PACT.COMMON.SessionManager.DivisionID = Convert.ToInt64(ds.Tables[6].Rows[0]["NodeID"].ToString());
                                         PACT.COMMON.SessionManager.DivisionName = Convert.ToString(ds.Tables[6].Rows[0]["Division"].ToString());
@@ -296,13 +297,13 @@ namespace MelnoTor._0.Controllers
                             else if (PACT.COMMON.SessionManager.Preferences["EnableDivisionWise"] == "True" && PACT.COMMON.SessionManager.Preferences["EnableLocationWise"] == "False")
                             {
                                 PACT.COMMON.SessionManager.DivisionName = "Division";
-                                if (ds.Tables.Count > 5 && ds.Tables[6].Rows.Count == 1)
+                                if (ds.Tables.Count > 6 && ds.Tables[6].Rows.Count == 1)
                                 {
                                     PACT.COMMON.SessionManager.DivisionID = Convert.ToInt64(ds.Tables[6].Rows[0]["NodeID"].ToString());
                                     PACT.COMMON.SessionManager.DivisionName = ds.Tables[6].Rows[0]["Division"].ToString();
                                     PACT.COMMON.SessionManager.DivisionWhere = ds.Tables[6].Rows[0]["NodeID"].ToString();
                                 }
-                                if (ds.Tables.Count > 5 && ds.Tables[6].Rows.Count > 1)
+                                if (ds.Tables.Count > 6 && ds.Tables[6].Rows.Count > 1)
                                 {
                                     PACT.COMMON.SessionManager.DivisionID = Convert.ToInt64(ds.Tables[6].Rows[0]["NodeID"].ToString());
                                     PACT.COMMON.SessionManager.DivisionName = Convert.ToString(ds.Tables[6].Rows[0]["Division"].ToString());
@@ -328,7 +329,8 @@ namespace MelnoTor._0.Controllers
             }
             catch (System.Exception exc)
             {
-
+                PACT.COMMON.Logger.DebugLog("SetSessionManager", exc.ToString(), string.Empty);
+                throw;
             }
         }
 
@@ -661,7 +663,7 @@ namespace MelnoTor._0.Controllers
                             {
                                 Row[columnname + "_1"] = Convert.ChangeType(Row[columnname], typeof(String));
                             }
-                            else if (colType == "Int64")
+                            else
                             {
                                 Row[columnname + "_1"] = Convert.ChangeType(Row[columnname], typeof(Int64));
                             }
