@@ -27,7 +27,7 @@ namespace MelnoTor._0.Controllers
 
             var encrypted = Convert.FromBase64String(cipherText);
             var decriptedFromJavascript = DecryptStringFromBytes(encrypted, keybytes, iv);
-            return string.Format(decriptedFromJavascript);
+            return decriptedFromJavascript;
         }
 
         private static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)
@@ -114,7 +114,10 @@ namespace MelnoTor._0.Controllers
                 dsUser = dbHandler.GetClientUserDetails(CompanyIndex, objArrayList, ref lngRes);
                 if (dsUser.Tables.Count == 0)
 					{
-                    objArrayList.RemoveAt(2);
+                    if (objArrayList.Count > 2)
+                    {
+                        objArrayList.RemoveAt(2);
+                    }
                     dsUser = dbHandler.GetUserDetails(CompanyIndex, objArrayList, ref lngRes);
                 }
                 if (CompanyIndex > 0)
@@ -133,7 +136,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception exGetUserDetails)
             {
                 PACT.COMMON.Logger.ErrorLog("AdminController:: GetUserDetails Error" + exGetUserDetails.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, exGetUserDetails.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, exGetUserDetails);
             }
             return GetDataSetResponse(dsUser, objResponse);
         }
@@ -225,6 +228,15 @@ namespace MelnoTor._0.Controllers
             else if (Flag == 1)
             {
                 ds = objPactvalidation.GetClientUserDetails(0, uname, out lngRes);
+                if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 && !ds.Tables[0].Columns.Contains("ErrorMessage") && Decrypt(ds.Tables[0].Rows[0]) != Password)
+                {
+                    objResponse = new LoginResponse()
+                    {
+                        PactToken = "ErrorMessage:Password is Incorrect",
+                        IsStattus = 400
+                    };
+                    return Request.CreateResponse(HttpStatusCode.OK, objResponse);
+                }
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 && !ds.Tables[0].Columns.Contains("ErrorMessage") && ds.Tables[0].Rows[0]["Status"].ToString() == "Active")
                 {
 
@@ -322,7 +334,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception excheckCredentials)
             {
                 cmm.Logger.ErrorLog("PactRequestTokenController:: checkCredentials Error" + excheckCredentials.StackTrace.ToString());
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, excheckCredentials.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, excheckCredentials);
             }
             return Request.CreateResponse(HttpStatusCode.OK, response);
         }
