@@ -651,8 +651,11 @@ namespace MelnoTor._0.Controllers
                     drPrev["AgainstAccount"] = DBNull.Value;
                 }
             }
-            ds = new DataSet();
-            ds.Tables.Add(dtSorted);
+            ds.Tables[0].Clear();
+            foreach (DataRow drSorted in dtSorted.Rows)
+            {
+                ds.Tables[0].ImportRow(drSorted);
+            }
         }
 
         /// <summary>
@@ -800,7 +803,7 @@ namespace MelnoTor._0.Controllers
                     // the following month, so only the first and last months can be partial.
                     for (ldtTemp2 = ldtFrom; ldtTemp2 <= ldtToDt; ldtTemp2 = ldtTemp2.AddDays(1 - ldtTemp2.Day).AddMonths(1))
                     {
-                        ldtTo2 = ldtTemp2.AddMonths(1);
+                        ldtTo2 = new DateTime(ldtTemp2.Year, ldtTemp2.Month, System.DateTime.DaysInMonth(ldtTemp2.Year, ldtTemp2.Month));
                         // The last month ends at the end date. Every other month ends on its last
                         // calendar day.
                         if (ldtTo2 > ldtToDt)
