@@ -583,6 +583,7 @@ namespace MelnoTor._0.Controllers
             }
             catch (Exception E)
             {
+                throw;
             }
         }
 
