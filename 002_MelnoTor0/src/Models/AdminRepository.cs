@@ -293,7 +293,7 @@ namespace MelnoTor._0.Models
                             SELECT distinct NodeID from COM_CostCenterCostCenterMap with(nolock) where ParentCostCenterID =7 and ParentNodeID =" + UsrID + @"
 			                and CostCenterId=50005 and NodeID>0 ORDER BY NodeID desc
                         ");
-                if (ds1 != null && ds1.Tables.Count > 0)
+                if (ds1 != null && ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0)
                 {
                     ReportLayout rep = new ReportLayout();
                     ds = rep.GetDataSet(@"
@@ -308,7 +308,7 @@ namespace MelnoTor._0.Models
             catch (Exception ex)
             {
             }
-            return ds.Tables[0];
+            return ds == null ? new DataTable() : ds.Tables[0];
         }
         public DataTable UserAssignDimensionValues(int CompanyIndex, int CostCenterID, int UID)
         {
