@@ -101,6 +101,8 @@ namespace MelnoTor._0.Models
             }
             catch (Exception Ex)
             {
+                LogException(param, SPName, CompanyIndex, null, Ex.Message.ToString(), 0);
+                return "Problem in processing your request,Please contact administrator.";
             }
             return ReturnValue;
         }
