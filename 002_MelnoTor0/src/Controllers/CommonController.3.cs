@@ -47,12 +47,12 @@ namespace MelnoTor._0.Controllers
                 if (Arr[4] == "1")
                 {
                     SelectQUery = SelectQUery + "JOIN COM_CCCCData CC with(nolock) ON CC.COSTCENTERID=" + CC1 + " AND CC.NODEID=a.NODEID ";
-                    SelectQUery = SelectQUery + " where ccnid" + (CC2 - 50000) + "=" + pNodeID1;
+                    SelectQUery = SelectQUery + " where (ccnid" + (CC2 - 50000) + "=" + pNodeID1;
                     if (Arr[5] == "1")
                     {
                         SelectQUery = SelectQUery + " OR ccnid" + (CC2 - 50000) + "=1 ";
                     }
-                    SelectQUery = SelectQUery + " and a.NODEID=" + pNodeID2;
+                    SelectQUery = SelectQUery + ") and a.NODEID=" + pNodeID2;
                 }
                 else
                 {
@@ -313,7 +313,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("Administration:: GetCostCenterListViewData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, null);
         }
@@ -334,7 +334,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("GetCostCenterListViewDataByIDs:: GetCostCenterListViewDataByIDs" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             return GetDataSetResponse(ds, null);
         }
@@ -360,7 +360,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("RibbonGenerator:: GetCodeData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
@@ -385,7 +385,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("RibbonGenerator:: GetCodeData" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
             if (ds != null && ds.Tables.Count > 0 && !ds.Tables[0].Columns.Contains("ErrorMessage"))
             {
@@ -480,7 +480,7 @@ namespace MelnoTor._0.Controllers
                 {
                     File.WriteAllBytes(path, bytes);
                 }
-                else if (ChkType.ToLower() == "txt" || ChkType.ToLower() == "docx" || ChkType.ToLower() == "doc" || ChkType.ToLower() == "xlxs" || ChkType.ToLower() == "xls")
+                else if (ChkType.ToLower() == "txt" || ChkType.ToLower() == "docx" || ChkType.ToLower() == "doc" || ChkType.ToLower() == "xlsx" || ChkType.ToLower() == "xls")
                 {
                     File.WriteAllBytes(path, bytes);
                 }
@@ -512,10 +512,9 @@ namespace MelnoTor._0.Controllers
             }
             catch (Exception ex)
             {
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
                 Logger.ErrorLog("Upload Image Error: " + ex.Message.ToString());
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
-            return null;
         }
         [HttpPost]
         public HttpResponseMessage SetAddressQuick([FromBody] RequestObj obj)
@@ -560,8 +559,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 Logger.ErrorLog("ControlGenerator:: GetCostCenterQuickViewSummary" + ex.StackTrace);
-                Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
-                return null;
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.InnerException);
             }
         }
     }

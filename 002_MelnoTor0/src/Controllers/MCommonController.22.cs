@@ -140,7 +140,7 @@ namespace MelnoTor._0.Controllers
                                         return Request.CreateResponse(HttpStatusCode.OK, IsAutoGen.ToString());
                                     }
                                     long nex;
-                                    long.TryParse(dr["Number"].ToString(), out nex);
+                                    long.TryParse(dr != null ? dr["Number"].ToString() : "", out nex);
                                     if (Convert.ToBoolean(Value[0]["IsName"]) && Convert.ToBoolean(Value[0]["IsEnable"]))
                                     {
                                         IsAutoGen = nex == 1 ? "true-Name" : "false-Name";
@@ -401,7 +401,7 @@ namespace MelnoTor._0.Controllers
                                                     StrXML.Append("NodeID=\"" + nds.Tables[0].Rows[j]["HistoryNodeID"].ToString() + "\" ");
                                                     StrXML.Append("FromDate=\"" + Convert.ToDateTime(nds.Tables[0].Rows[j]["FromDate"].ToString()).ToString("dd/MMM/yyyy") + "\" ");
                                                     StrXML.Append("ToDate=\"" + Convert.ToDateTime(DateTime.Now.Date).AddDays(-1).ToString("dd/MMM/yyyy") + "\" ");
-                                                    StrXML.Append("Remarks=\"" + nds.Tables[0].Rows[j]["Remarks"].ToString() + "\" ");
+                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
 
@@ -410,7 +410,7 @@ namespace MelnoTor._0.Controllers
                                                     StrXML.Append("CCID=\"" + nds.Tables[0].Rows[j]["CCID"].ToString() + "\" ");
                                                     StrXML.Append("NodeID=\"" + pld.SelectedValue + "\" ");
                                                     StrXML.Append("FromDate=\"" + Convert.ToDateTime(DateTime.Now.Date).ToString("dd/MMM/yyyy") + "\" ");
-                                                    StrXML.Append("Remarks=\"" + nds.Tables[0].Rows[j]["Remarks"].ToString() + "\" ");
+                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
                                                 }
@@ -425,7 +425,7 @@ namespace MelnoTor._0.Controllers
                                                     {
                                                         StrXML.Append("ToDate=\"" + Convert.ToDateTime(nds.Tables[0].Rows[j]["ToDate"].ToString()).ToString("dd/MMM/yyyy") + "\" ");
                                                     }
-                                                    StrXML.Append("Remarks=\"" + nds.Tables[0].Rows[j]["Remarks"].ToString() + "\" ");
+                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
                                                 }
@@ -499,13 +499,13 @@ namespace MelnoTor._0.Controllers
                                        FROM COM_Files C       
                                        INNER JOIN @XML.nodes('/AttachmentsXML/Row') as Data(X)        
                                        ON convert(bigint,X.value('@AttachmentID','bigint'))=C.FileID      
-                                       WHERE X.value('@Action','NVARCHAR(500)')='MODIFY'      
+                                       WHERE X.value('@Action','NVARCHAR(500)')='MODIFY' AND C.FeatureID=2 AND C.FeaturePK=" + AccountID + @"      
       
                                        --If Action is DELETE then delete Attachments      
                                        DELETE FROM COM_Files      
                                        WHERE FileID IN(SELECT X.value('@AttachmentID','bigint')      
                                         FROM @XML.nodes('/AttachmentsXML/Row') as Data(X)      
-                                        WHERE X.value('@Action','NVARCHAR(10)')='DELETE')   ";
+                                        WHERE X.value('@Action','NVARCHAR(10)')='DELETE') AND FeatureID=2 AND FeaturePK=" + AccountID + "   ";
 
 
                     PACT.COMMON.Logger.DebugLog("SaveAccountImage", fileQString);

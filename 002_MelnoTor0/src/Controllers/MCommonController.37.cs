@@ -567,12 +567,12 @@ namespace MelnoTor._0.Controllers
                                         {
                                             sbMst.Append(objMst.lstColumn[i].SysColumnName + "=N'" + EscapeSqlText(objMst.lstColumn[i].ActualValue) + "',");
                                         }
-                                        if (objMst.lstColumn[i].SysColumnName.Contains("AccountID") || objMst.lstColumn[i].SysColumnName.Contains("PurchaseRate")
+                                        if ((objMst.lstColumn[i].SysColumnName.Contains("AccountID") || objMst.lstColumn[i].SysColumnName.Contains("PurchaseRate")
                                                 || objMst.lstColumn[i].SysColumnName.Contains("SellingRate") || objMst.lstColumn[i].SysColumnName.Contains("Reorder")
                                                 || objMst.lstColumn[i].SysColumnName.Contains("Tolerance") || objMst.lstColumn[i].SysColumnName == "ValuationID" || objMst.lstColumn[i].SysColumnName == "CurrencyID"
                                                 || objMst.lstColumn[i].SysColumnName == "Length" || objMst.lstColumn[i].SysColumnName == "Width" || objMst.lstColumn[i].SysColumnName == "Height"
                                                 || objMst.lstColumn[i].SysColumnName == "Volume" || objMst.lstColumn[i].SysColumnName == "Weight" || objMst.lstColumn[i].SysColumnName == "Wastage"
-                                                || objMst.lstColumn[i].SysColumnName == "PreexpiryDays" || objMst.lstColumn[i].SysColumnName == "CreditDays" || objMst.lstColumn[i].SysColumnName == "KitSize"
+                                                || objMst.lstColumn[i].SysColumnName == "PreexpiryDays" || objMst.lstColumn[i].SysColumnName == "CreditDays" || objMst.lstColumn[i].SysColumnName == "KitSize")
                                                 && objMst.lstColumn[i].ActualValue != "")
                                         {
                                             if (nProductID > 0 && objMst.lstColumn[i].SysColumnName == "SellingRate")
@@ -686,7 +686,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (xnMst.ChildNodes[k].InnerText != "")
+                                                                if (xnMst.ChildNodes[k].InnerText != "" && objContacts[xnMst.ChildNodes[k].Name] != null)
                                                                 {
                                                                     objContacts[xnMst.ChildNodes[k].Name].ActualValue = xnMst.ChildNodes[k].InnerText;
                                                                 }
@@ -826,7 +826,7 @@ namespace MelnoTor._0.Controllers
                                                             }
                                                             else
                                                             {
-                                                                if (xnMst.ChildNodes[k].InnerText != "")
+                                                                if (xnMst.ChildNodes[k].InnerText != "" && objAdrs[xnMst.ChildNodes[k].Name] != null)
                                                                 {
                                                                     objAdrs[xnMst.ChildNodes[k].Name].ActualValue = xnMst.ChildNodes[k].InnerText;
                                                                 }
@@ -910,7 +910,7 @@ namespace MelnoTor._0.Controllers
                                                 sbNotes.Append("<Row ");
                                                 sbNotes.Append("Action=\"NEW\" ");
                                                 sbNotes.Append("NoteID=\"0\" ");
-                                                sbNotes.Append("Note=\"" + xnNote.InnerText + "\" ");
+                                                sbNotes.Append("Note=\"" + System.Security.SecurityElement.Escape(xnNote.InnerText) + "\" ");
                                                 sbNotes.Append(" />");
                                             }
                                             sbNotes.Append("</NotesXML>");

@@ -21,6 +21,10 @@ namespace MelnoTor._0.Controllers
         [HttpGet]
         public HttpResponseMessage PreviousNextDocument([FromBody] clsNextPrevDoc obj)
         {
+            if (obj == null || obj.PNArray == null)
+            {
+                return Request.CreateResponse(HttpStatusCode.BadRequest, "Request body with PNArray is required.");
+            }
             List<List<Dictionary<string, string>>> outerarray = new List<List<Dictionary<string, string>>>();
             try
             {
@@ -236,7 +240,7 @@ namespace MelnoTor._0.Controllers
                             PactCodeNameListBoxData _AccountID = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[headercounter];
                             if (_AccountID.Visible)
                             {
-                                if (_AccountID.DBColumnName != null && _AccountID.DBColumnName.ToLower().Contains("to"))
+                                if (_AccountID.DBColumnName != null && _AccountID.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     headerlist.Add((_AccountID.DBColumnID.ToString() + "TO"), _AccountID.SelectedValue.ToString());
                                     headerlist.Add((_AccountID.DBColumnID.ToString() + "TOtxt"), _AccountID.Name.SelectedValueText.ToString());
@@ -257,7 +261,7 @@ namespace MelnoTor._0.Controllers
                             PactListBoxData MGL_ID = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[headercounter];
                             if (MGL_ID.Visible)
                             {
-                                if (MGL_ID.DBColumnName != null && MGL_ID.DBColumnName.ToLower().Contains("to"))
+                                if (MGL_ID.DBColumnName != null && MGL_ID.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     headerlist.Add((MGL_ID.DBColumnID.ToString() + "TO"), MGL_ID.SelectedValue.ToString());
                                     headerlist.Add((MGL_ID.DBColumnID.ToString() + "TOtxt"), MGL_ID.SelectedValueText.ToString());
@@ -359,7 +363,7 @@ namespace MelnoTor._0.Controllers
                             {
                                 PactListBoxData item = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[tab].Fields[fields];
 
-                                if (item.DBColumnName != null && item.DBColumnName.ToLower().Contains("to"))
+                                if (item.DBColumnName != null && item.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     extraFieldList.Add(item.DBColumnID.ToString() + "TO", item.SelectedValue.ToString());
                                     extraFieldList.Add(item.DBColumnID.ToString() + "TOtxt", item.SelectedValueText.ToString());
@@ -379,7 +383,7 @@ namespace MelnoTor._0.Controllers
                                 PactCodeNameListBoxData item = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[tab].Fields[fields];
                                 if (item.Visible)
                                 {
-                                    if (item.DBColumnName != null && item.DBColumnName.ToLower().Contains("to"))
+                                    if (item.DBColumnName != null && item.DBColumnName.ToLower().StartsWith("to"))
                                     {
                                         extraFieldList.Add(item.DBColumnID.ToString() + "TO", item.SelectedValue.ToString());
                                         extraFieldList.Add((item.DBColumnID.ToString() + "TOtxt"), item.Name.SelectedValueText.ToString());

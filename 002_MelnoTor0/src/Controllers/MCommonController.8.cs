@@ -90,6 +90,7 @@ namespace MelnoTor._0.Controllers
                 catch (Exception ex)
                 {
                     PACT.COMMON.Logger.DebugLog("PreviousDocument-EX", "UserarrayEX", ex.Message);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest);
                 }
                 
                 #endregion
@@ -235,7 +236,7 @@ namespace MelnoTor._0.Controllers
                             PactCodeNameListBoxData feild = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[i];
                             if (feild.Visible)
                             {
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TOtxt", feild.Name.SelectedValueText.ToString());
@@ -256,7 +257,7 @@ namespace MelnoTor._0.Controllers
                             PactListBoxData feild = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.HeaderFields[i];
                             if (feild.Visible)
                             {
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {                                    
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData.Add(feild.DBColumnID.ToString() + "TOtxt", feild.SelectedValueText.ToString());
@@ -332,6 +333,7 @@ namespace MelnoTor._0.Controllers
                 catch (Exception ex)
                 {
                     PACT.COMMON.Logger.DebugLog("PreviousDocument", "HeaderData", ex.Message);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError);
                 }
                 #endregion
 
@@ -357,7 +359,7 @@ namespace MelnoTor._0.Controllers
                             else if (objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i] is PactListBoxData)
                             {
                                 PactListBoxData feild = (PactListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i];
-                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                 {
                                     hsDocumentData1.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                     hsDocumentData1.Add(feild.DBColumnID.ToString() + "TOtxt", feild.SelectedValueText.ToString());
@@ -378,7 +380,7 @@ namespace MelnoTor._0.Controllers
                                 PactCodeNameListBoxData feild = (PactCodeNameListBoxData)objAddEditDocumentViewModel.ScreenObject.CustomTab.Pages[j].Fields[i];
                                 if (feild.Visible)
                                 {
-                                    if (feild.DBColumnName != null && feild.DBColumnName.ToLower().Contains("to"))
+                                    if (feild.DBColumnName != null && feild.DBColumnName.ToLower().StartsWith("to"))
                                     {
                                         hsDocumentData1.Add(feild.DBColumnID.ToString() + "TO", feild.SelectedValue.ToString());
                                         hsDocumentData1.Add(feild.DBColumnID.ToString() + "TOtxt", feild.Name.SelectedValueText.ToString());
@@ -587,6 +589,7 @@ namespace MelnoTor._0.Controllers
             catch (Exception ex)
             {
                 PACT.COMMON.Logger.DebugLog("PreviousDocument", "ObjAddEditViewModel-EXCP", ex.Message.ToString()+ex.StackTrace.ToString());
+                return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }
             return Request.CreateResponse(HttpStatusCode.OK, lstDocument);
         }
