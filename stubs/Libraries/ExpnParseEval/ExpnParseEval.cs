@@ -1,7 +1,7 @@
 // Stands in for the ExpnParseEval library (class ExpnParseEval.ExpnParseEval), which no package
 // registry here serves. It evaluates the formula of a document field over the other fields of the
-// document: MCommonController.10 EvaluateExpression (fields = Dictionary<string, MimizField>) and the
-// document save of MCommonController.5 (fields = the view model's fldDict, label -> control).
+// document: MCommonController.EvaluateExpression (fields = Dictionary<string, MimizField>) and the
+// document save of MCommonController.SaveDocument (fields = the view model's fldDict, label -> control).
 //
 // Syntax (case-insensitive):
 //   numbers 12, 12.5, .5; strings "text" or 'text'; TRUE, FALSE

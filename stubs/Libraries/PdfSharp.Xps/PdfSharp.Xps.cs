@@ -1,6 +1,6 @@
 // Stands in for PdfSharp.Xps (XpsModel.XpsDocument.Open and XpsConverter.Convert) and the namespace
 // PdfSharp.Pdf, which no package registry here serves. The XPS files come from the desktop print path
-// (PrintMaster, ReportController.3), whose only printer here (VoucherPrinterBaseClass.Print) writes a PDF
+// (PrintMaster, ReportController.ExportVPT), whose only printer here (VoucherPrinterBaseClass.Print) writes a PDF
 // into the .xps file. No XPS renderer is rebuilt: Open fails on a missing file as the library does;
 // Convert copies that PDF to the .pdf file.
 using System;

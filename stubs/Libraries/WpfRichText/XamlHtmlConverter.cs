@@ -1,6 +1,6 @@
 // Stands in for the XAML/HTML converter of the WpfRichText.Ex library (namespace
 // WpfRichText.Ex.XamlToHtmlParser: HtmlFromXamlConverter, HtmlToXamlConverter), which no package
-// registry here serves. CommonController.4 ConvertXamlToHtml / ConvertHtmlToXaml use it for the
+// registry here serves. CommonController.ConvertXamlToHtml / ConvertHtmlToXaml use it for the
 // rich-text fields: FlowDocument XAML (Section, Paragraph, Run, Span, Bold, Italic, Underline,
 // LineBreak, Hyperlink, List/ListItem, Table/TableRowGroup/TableRow/TableCell with FontWeight,
 // FontStyle, TextDecorations, FontSize, FontFamily, Foreground, Background, TextAlignment) to HTML

@@ -36,7 +36,7 @@ namespace PACT.MODEL
         public string GUID { get; set; }
 
         /// <summary>
-        /// The node's details, with the parameters of MCommonController.24 GetCostCenterDetails.
+        /// The node's details, with the parameters of MCommonController.GetCostCenterDetails.
         /// </summary>
         public DataSet GetCostCenterDetails(int CallType)
         {
@@ -65,8 +65,8 @@ namespace PACT.MODEL
         }
 
         /// <summary>
-        /// Saves the node through spCOM_SetCostCenter in the parameter order of MCommonController.25
-        /// SaveCostCenter; returns the NodeID, Message is the procedure's message.
+        /// Saves the node through spCOM_SetCostCenter in the parameter order of
+        /// MCommonController.SaveCostCenter; returns the NodeID, Message is the procedure's message.
         /// </summary>
         public long SaveCostCenter(out string Message)
         {

@@ -8,7 +8,7 @@ namespace PACT.MODEL
     /// <summary>
     /// The values that a master screen (account, product, cost center, unit, property, tenant,
     /// contract, employee) posts for one node. The typed fields come as the screens' field
-    /// fragments, the same way MCommonController.25 SaveCostCenter and QuickAddBatch pass them.
+    /// fragments, the same way MCommonController.SaveCostCenter and QuickAddBatch pass them.
     /// </summary>
     public abstract class MasterNode
     {

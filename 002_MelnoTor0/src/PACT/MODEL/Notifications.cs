@@ -27,7 +27,7 @@ namespace PACT.MODEL
         }
 
         /// <summary>
-        /// Queues a notification with the caller's values (MCommonController.9 SendMail).
+        /// Queues a notification with the caller's values (MCommonController.SendMail).
         /// </summary>
         public static string SetNotifEventTemp(ArrayList param, out long ReturnValue)
         {

@@ -7,7 +7,7 @@ namespace PACT.MODEL
 {
     /// <summary>
     /// A product (cost center 3) as the product screens post it; the field names are the product
-    /// columns that the mobile import (MCommonController.37) sends to spINV_SetProduct.
+    /// columns that the mobile import (MCommonController.SetCostCenterData) sends to spINV_SetProduct.
     /// Address1..3 and IsGroup are also the three values and the flag of the substitute-group and
     /// unit-of-measure screens (InventoryController.SetSubstituteGroups / AddUOM).
     /// </summary>
@@ -42,7 +42,7 @@ namespace PACT.MODEL
         public string Address3 { get; set; }
 
         /// <summary>
-        /// Saves the product through spINV_SetProduct in the parameter order of MCommonController.37;
+        /// Saves the product through spINV_SetProduct in the parameter order of MCommonController.SetCostCenterData;
         /// returns the ProductID, ResultCode is the procedure's message.
         /// </summary>
         public long AddProduct(out string ResultCode)

@@ -2,7 +2,7 @@ namespace PACT.MODEL
 {
     /// <summary>
     /// The desktop voucher printer; the web code only declares a variable of this type
-    /// (ReportController.4 VoucherExport_PDF) and exports through VoucherExport_PDF.
+    /// (ReportController.VoucherExport_PDF) and exports through VoucherExport_PDF.
     /// </summary>
     public class VoucherPrinter
     {

@@ -8,7 +8,7 @@ namespace PACT.MODEL.Data
 {
     /// <summary>
     /// An account (cost center 2) as the account screens post it; the field names are the
-    /// account columns that the mobile import (MCommonController.37) sends to spACC_SetAccount.
+    /// account columns that the mobile import (MCommonController.SetCostCenterData) sends to spACC_SetAccount.
     /// </summary>
     public class Accounts
     {
@@ -93,7 +93,7 @@ namespace PACT.MODEL.Data
         }
 
         /// <summary>
-        /// Saves the account through spACC_SetAccount in the parameter order of MCommonController.37;
+        /// Saves the account through spACC_SetAccount in the parameter order of MCommonController.SetCostCenterData;
         /// the positions that only the offline import fills go as its defaults.
         /// </summary>
         public string SaveAccount(out long ReturnValue)
@@ -191,7 +191,7 @@ namespace PACT.MODEL.Data
 
         /// <summary>
         /// The caller's list (@NodeID, @WID, @CCMapXML, @UserName, @UserID, @LangID), saved as
-        /// CommonController.3 SetAddressQuick saves it.
+        /// CommonController.SetAddressQuick saves it.
         /// </summary>
         public static string SaveAddressQuick(ArrayList param, out long ReturnValue)
         {

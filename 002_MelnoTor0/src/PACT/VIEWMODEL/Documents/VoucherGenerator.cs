@@ -626,7 +626,7 @@ namespace PACT.VIEWMODEL
             }
         }
 
-        /// <summary>NodeID and name of the nodes (comma separated ids) of a master, MCommonController.15 style; null when none.</summary>
+        /// <summary>NodeID and name of the nodes (comma separated ids) of a master, as MCommonController.SelectiveLinkData reads them; null when none.</summary>
         private static DataTable GetNames(int costCenterID, int typeID, string nodeIDs)
         {
             ArrayList param = new ArrayList();
