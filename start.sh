@@ -12,13 +12,13 @@ if [ "$1" != web ]; then
     dotnet build -nologo -v q -c Release stubs/PushStandIn/PushStandIn.csproj > "$RUN_DIR/push-build.log"
     nohup dotnet stubs/PushStandIn/bin/Release/net10.0/PushStandIn.dll --port 58091 > "$RUN_DIR/push.log" 2>&1 &
     echo $! > "$RUN_DIR/push.pid"
-    dotnet build -nologo -v q 002_MelnoTor0/MelnoTor.0.csproj
+    dotnet build -nologo -v q MelnoTor.0/MelnoTor.0.csproj
     dotnet build -nologo -v q stubs/AspNetHost/AspNetHost.csproj
     dotnet build -nologo -v q stubs/GspStandIn/GspStandIn.csproj
     nohup dotnet stubs/GspStandIn/bin/Debug/net10.0/GspStandIn.dll --log "$RUN_DIR/gsp.log" > "$RUN_DIR/gsp.out" 2>&1 &
     echo $! > "$RUN_DIR/gsp.pid"
 fi
-cd 002_MelnoTor0
+cd MelnoTor.0
 mkdir -p Uploads PDFPrint Logs Attachments
 if [ -f "$RUN_DIR/web.pid" ]; then
     old=$(cat "$RUN_DIR/web.pid")

@@ -21,8 +21,8 @@ namespace MelnoTor.Tests
         public const string BaseUrl = "http://127.0.0.1:58080/";
         public const string Company = "Data Source=127.0.0.1,51433;Initial Catalog=PACT2C1;User ID=pact;Password=pact";
 
-        /// <summary>The web application's root (002_MelnoTor0), from the test assembly's tests/MelnoTor.Tests/bin/Debug/net48/.</summary>
-        public static readonly string Web = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_MelnoTor0"));
+        /// <summary>The web application's root (MelnoTor.0), from the test assembly's tests/MelnoTor.Tests/bin/Debug/net48/.</summary>
+        public static readonly string Web = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../MelnoTor.0"));
 
         public static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
 
