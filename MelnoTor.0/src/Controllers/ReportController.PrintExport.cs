@@ -125,8 +125,8 @@ namespace MelnoTor._0.Controllers
             string sFileName = "";
             System.Collections.ArrayList ob = req.getObjArray();
 
-            long ReportID = Convert.ToInt64(ob[0]);
-            string DocPrefix = ob[1].ToString();
+            long CostCenterID = Convert.ToInt64(ob[0]);
+            string DocID = ob[1].ToString();
             long drLayoutID = Convert.ToInt64(ob[2]);
             string sType = ob[3].ToString();
 
@@ -184,7 +184,7 @@ namespace MelnoTor._0.Controllers
             SessionManager.IsWebApplication = true;
             SessionManager.IsWeb = true;
 
-            System.Data.DataSet ds = PACT.MODEL.PrintLayout.GetPrintLayout(Convert.ToInt64(ReportID), drLayoutID);
+            System.Data.DataSet ds = PACT.MODEL.PrintLayout.GetPrintLayout(CostCenterID, drLayoutID);
             System.Data.DataRow dr_select = ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
 
             if (dr_select != null)
@@ -205,8 +205,8 @@ namespace MelnoTor._0.Controllers
 
                 if (sType == "EXCEL")
                 {
-                    msg = VoucherUtil.ExportExcel(SessionManager.CompanyIndex, ReportID, isInventoryVoucher,
-                            Convert.ToInt64(DocPrefix), otherdocnos, isExportClubOtherDocs, dr_select, false,
+                    msg = VoucherUtil.ExportExcel(SessionManager.CompanyIndex, CostCenterID, isInventoryVoucher,
+                            Convert.ToInt64(DocID), otherdocnos, isExportClubOtherDocs, dr_select, false,
                             dicAttachments, out sFileName, out sFolderName, out attachments);
                 }
                 else if (sType == "PDF")
@@ -226,9 +226,9 @@ namespace MelnoTor._0.Controllers
 
 
                         AddEditDocumentViewModel VM = new AddEditDocumentViewModel();
-                        VM.CostCenterID = Convert.ToInt32(ReportID);
+                        VM.CostCenterID = Convert.ToInt32(CostCenterID);
                         VM.IsInventoryVoucher = isInventoryVoucher;
-                        msg = VM.PrintVoucher(false, DocPrefix.ToString(), true, null, -1, dr_select, true, sXpsFileName);
+                        msg = VM.PrintVoucher(false, DocID, true, null, -1, dr_select, true, sXpsFileName);
 
                         if (VM.oPrint != null)
                         {
@@ -247,8 +247,8 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                     else
-                        msg = VoucherUtil.ExportPDF(SessionManager.CompanyIndex, ReportID, isInventoryVoucher,
-                            Convert.ToInt64(DocPrefix), otherdocnos, isExportClubOtherDocs,
+                        msg = VoucherUtil.ExportPDF(SessionManager.CompanyIndex, CostCenterID, isInventoryVoucher,
+                            Convert.ToInt64(DocID), otherdocnos, isExportClubOtherDocs,
                             dr_select, false, dicAttachments, out sFileName, out sFolderName, out attachments);
                 }
             }
@@ -274,8 +274,8 @@ namespace MelnoTor._0.Controllers
             string sFolderName = "";
             System.Collections.ArrayList ob = req.getObjArray();
 
-            long ReportID = Convert.ToInt64(ob[0]);
-            long drRecordID = Convert.ToInt64(ob[1]);
+            long CostCenterID = Convert.ToInt64(ob[0]);
+            long NodeID = Convert.ToInt64(ob[1]);
             long drLayoutID = Convert.ToInt64(ob[2]);
             string sType = ob[3].ToString();
             if (!SessionManager.Preferences.ContainsKey("DecimalsinAmount"))
@@ -319,7 +319,7 @@ namespace MelnoTor._0.Controllers
             SessionManager.IsWeb = true;
             SessionManager.RoleID = req.RoleID;
 
-            System.Data.DataSet ds = PACT.MODEL.PrintLayout.GetPrintLayout(Convert.ToInt64(ReportID), drLayoutID);
+            System.Data.DataSet ds = PACT.MODEL.PrintLayout.GetPrintLayout(CostCenterID, drLayoutID);
             System.Data.DataRow dr_select = ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
 
             if (dr_select != null)
@@ -328,7 +328,7 @@ namespace MelnoTor._0.Controllers
 
                 if (sType == "EXCEL")
                 {
-                    msg = VoucherUtil.ExportPDF_Masters(SessionManager.CompanyIndex, ReportID, drRecordID, dr_select, null, null, null, false, ref sFileName, ref sFolderName, ref attachments);
+                    msg = VoucherUtil.ExportPDF_Masters(SessionManager.CompanyIndex, CostCenterID, NodeID, dr_select, null, null, null, false, ref sFileName, ref sFolderName, ref attachments);
                 }
                 else if (sType == "PDF")
                 {
@@ -346,7 +346,7 @@ namespace MelnoTor._0.Controllers
 
                         string sXpsFileName = VoucherUtil.GetFileNameWithTime(sFolderName, ".xps", sPath);
 
-                        PrintMaster print = new PrintMaster(ReportID, drRecordID, 0, dr_select, true, sXpsFileName);
+                        PrintMaster print = new PrintMaster(CostCenterID, NodeID, 0, dr_select, true, sXpsFileName);
                         msg = print.PrintVoucher(false);
 
 
@@ -375,7 +375,7 @@ namespace MelnoTor._0.Controllers
 
                     }
                     else
-                        msg = VoucherUtil.ExportPDF_Masters(SessionManager.CompanyIndex, ReportID, drRecordID, dr_select, null, null, null, false, ref sFileName, ref sFolderName, ref attachments);
+                        msg = VoucherUtil.ExportPDF_Masters(SessionManager.CompanyIndex, CostCenterID, NodeID, dr_select, null, null, null, false, ref sFileName, ref sFolderName, ref attachments);
                 }
             }
             else { msg = "Layout Not Found"; }
