@@ -30,16 +30,16 @@ namespace MelnoTor._0.Controllers
             try
             {
                 DBHandler dbh = new DBHandler();
-                ArrayList ocm = new ArrayList();
-                ocm.Add(CostCenterID);
-                if(LocID > 0) { ocm.Add(LocID); } else { ocm.Add(""); }
-                if(DivID > 0) { ocm.Add(DivID); } else { ocm.Add(""); }
-                ocm.Add("");
-                ocm.Add(UserName);
-                ocm.Add(UserID);
-                ocm.Add(RoleID);
-                ocm.Add(LanguageID);
-                ds = dbh.GetDocumentDefinition(SessionManager.CompanyIndex, ocm);
+                ArrayList procParams = new ArrayList();
+                procParams.Add(CostCenterID);
+                if(LocID > 0) { procParams.Add(LocID); } else { procParams.Add(""); }
+                if(DivID > 0) { procParams.Add(DivID); } else { procParams.Add(""); }
+                procParams.Add("");
+                procParams.Add(UserName);
+                procParams.Add(UserID);
+                procParams.Add(RoleID);
+                procParams.Add(LanguageID);
+                ds = dbh.GetDocumentDefinition(SessionManager.CompanyIndex, procParams);
                 return GetDataSetResponse(ds, null);
             }
             catch (Exception ex) { return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + ex.Message); }
@@ -314,11 +314,11 @@ namespace MelnoTor._0.Controllers
             SessionManager.RoleID = RoleID;
             SessionManager.LanguageID = LanguageID;
 
-            ArrayList Ocm = new ArrayList();            
-            Ocm.Add(EmpID);
+            ArrayList procParams = new ArrayList();            
+            procParams.Add(EmpID);
 
             MelnoTor._0.Models.General m = new MelnoTor._0.Models.General();
-            DataSet ds = m.Get(SessionManager.CompanyIndex, Ocm, "spPAY_GetEmployeeProfile");
+            DataSet ds = m.Get(SessionManager.CompanyIndex, procParams, "spPAY_GetEmployeeProfile");
             if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
                 return GetDataSetResponse(ds, null);
@@ -1353,17 +1353,17 @@ WHERE a.NodeID=" + NodeID + @"
                 paramPayrollMonthEnd = Convert.ToDateTime(PayrollMonthEnd);
 
             DataSet ds = null;
-            ArrayList ocm = new ArrayList();
-            ocm.Add(sEmpSeqNo);
-            ocm.Add(paramPayrollMonth.ToString("dd/MMM/yyyy"));
-            ocm.Add(paramPayrollMonthStart.ToString("dd/MMM/yyyy"));
-            ocm.Add(paramPayrollMonthEnd.ToString("dd/MMM/yyyy"));
-            ocm.Add(SessionManager.UserID);
-            ocm.Add(SessionManager.RoleID);
-            ocm.Add(SessionManager.LanguageID);
+            ArrayList procParams = new ArrayList();
+            procParams.Add(sEmpSeqNo);
+            procParams.Add(paramPayrollMonth.ToString("dd/MMM/yyyy"));
+            procParams.Add(paramPayrollMonthStart.ToString("dd/MMM/yyyy"));
+            procParams.Add(paramPayrollMonthEnd.ToString("dd/MMM/yyyy"));
+            procParams.Add(SessionManager.UserID);
+            procParams.Add(SessionManager.RoleID);
+            procParams.Add(SessionManager.LanguageID);
 
             DBHandler dbh = new DBHandler();
-            ds = dbh.GetData(SessionManager.CompanyIndex, ocm, "spPAY_GetEmpPayrollDetailsMultiple");
+            ds = dbh.GetData(SessionManager.CompanyIndex, procParams, "spPAY_GetEmpPayrollDetailsMultiple");
 
 
             return GetDataSetResponse(ds, null);
@@ -1379,16 +1379,16 @@ WHERE a.NodeID=" + NodeID + @"
             if (!string.IsNullOrEmpty(PayrollMonthEnd))
                 paramPayrollMonthEnd = Convert.ToDateTime(PayrollMonthEnd);
 
-            ArrayList ocm_1 = new ArrayList();            
-            ocm_1.Add(paramPayrollMonthEnd.ToString("dd MMM yyyy"));
+            ArrayList procParams = new ArrayList();            
+            procParams.Add(paramPayrollMonthEnd.ToString("dd MMM yyyy"));
             if (sFilter == null) sFilter = "";
-            ocm_1.Add(sFilter);
-            ocm_1.Add(SessionManager.RoleID);
-            ocm_1.Add(SessionManager.UserID);
-            ocm_1.Add(SessionManager.LanguageID);
+            procParams.Add(sFilter);
+            procParams.Add(SessionManager.RoleID);
+            procParams.Add(SessionManager.UserID);
+            procParams.Add(SessionManager.LanguageID);
 
             DBHandler dbh = new DBHandler();
-            DataSet ds = dbh.GetData(SessionManager.CompanyIndex, ocm_1, "spPAY_GetEmpMasterCCDetails");
+            DataSet ds = dbh.GetData(SessionManager.CompanyIndex, procParams, "spPAY_GetEmpMasterCCDetails");
             
             return GetDataSetResponse(ds, null);
         }
@@ -1435,15 +1435,15 @@ WHERE a.NodeID=" + NodeID + @"
             SessionManager.LanguageID = LangID;
             SessionManager.CompanyGUID = CompanyGUID;
             SessionManager.UserName = UserName;
-            ArrayList ocm = new ArrayList();
-            ocm.Add(obj.AccountID);
-            ocm.Add(obj.WID);
-            ocm.Add(obj.CCMapXML);
-            ocm.Add(SessionManager.UserName);
-            ocm.Add(SessionManager.UserID);
-            ocm.Add(SessionManager.LanguageID);
+            ArrayList procParams = new ArrayList();
+            procParams.Add(obj.AccountID);
+            procParams.Add(obj.WID);
+            procParams.Add(obj.CCMapXML);
+            procParams.Add(SessionManager.UserName);
+            procParams.Add(SessionManager.UserID);
+            procParams.Add(SessionManager.LanguageID);
             Int64 NodeID = 0;
-            string result = PACT.MODEL.Data.Accounts.SaveAddressQuick(ocm, out NodeID);
+            string result = PACT.MODEL.Data.Accounts.SaveAddressQuick(procParams, out NodeID);
 
             return GetResponse(result, NodeID);
         }
@@ -1470,8 +1470,8 @@ WHERE a.NodeID=" + NodeID + @"
             try
             {
                 DBHandler dbh = new DBHandler();
-                ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-                ds = dbh.GetData(SessionManager.CompanyIndex, ocm_1, "spPAY_GetEmpMasterCCDetails");
+                ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+                ds = dbh.GetData(SessionManager.CompanyIndex, procParams, "spPAY_GetEmpMasterCCDetails");
                 return GetDataSetResponse(ds, null);
             }
             catch (Exception ex) { return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + ex.Message); }
@@ -1485,8 +1485,8 @@ WHERE a.NodeID=" + NodeID + @"
             try
             {
                 DBHandler dbh = new DBHandler();
-                ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-                ds = dbh.GetData(SessionManager.CompanyIndex, ocm_1, "spPAY_GetEmpPayrollDetailsMultiple");
+                ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+                ds = dbh.GetData(SessionManager.CompanyIndex, procParams, "spPAY_GetEmpPayrollDetailsMultiple");
                 return GetDataSetResponse(ds, null);
             }
             catch (Exception ex) { return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + ex.Message); }
@@ -1499,8 +1499,8 @@ WHERE a.NodeID=" + NodeID + @"
         {
             
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetAllEmployeesList(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetAllEmployeesList(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1508,8 +1508,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetPayrollComponents(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetPayrollComponents(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetPayrollComponents(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1517,8 +1517,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetVacationDetails(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetVacationDetails(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetVacationDetails(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1526,8 +1526,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetVacationDays(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetVacationDays(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetVacationDays(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1535,8 +1535,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetEmployeePayrollInfo(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetEmployeePayrollInfo(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetEmployeePayrollInfo(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1544,8 +1544,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetTDSMonthlyandQuarterlyDetails(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetTDSMonthlyandQuarterlyDetails(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetTDSMonthlyandQuarterlyDetails(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1553,8 +1553,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetAssignLeaves(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetAssignLeaves(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetAssignLeaves(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
         
@@ -1562,8 +1562,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetEmpDimensionDetails(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetEmpDimensionDetails(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetEmpDimensionDetails(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1571,8 +1571,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetLoanRepayAmountDetails(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetLoanRepayAmountDetails(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetLoanRepayAmountDetails(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1580,8 +1580,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetVacationAmount(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetVacationAmount(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetVacationAmount(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1589,8 +1589,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetAdjustmentLeaves(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetAdjustmentLeaves(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetAdjustmentLeaves(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1616,8 +1616,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetIncomeTaxComponents(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm = JsonConvert.DeserializeObject<ArrayList>(param); ;
-            DataSet ds = dbh.GetIncomeTaxComponents(SessionManager.CompanyIndex, ocm);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param); ;
+            DataSet ds = dbh.GetIncomeTaxComponents(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1625,8 +1625,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetIncomeTaxCalcDetails(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm = JsonConvert.DeserializeObject<ArrayList>(param); ;
-            DataSet ds = dbh.GetIncomeTaxCalcDetails(SessionManager.CompanyIndex, ocm);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param); ;
+            DataSet ds = dbh.GetIncomeTaxCalcDetails(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1634,8 +1634,8 @@ WHERE a.NodeID=" + NodeID + @"
         public HttpResponseMessage GetPayrollProcessedStatus(string param)
         {
             DBHandler dbh = new DBHandler();
-            ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-            DataSet ds = dbh.GetPayrollProcessedStatus(SessionManager.CompanyIndex, ocm_1);
+            ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+            DataSet ds = dbh.GetPayrollProcessedStatus(SessionManager.CompanyIndex, procParams);
             return GetDataSetResponse(ds, null);
         }
 
@@ -1646,8 +1646,8 @@ WHERE a.NodeID=" + NodeID + @"
             try
             {
                 DBHandler dbh = new DBHandler();
-                ArrayList ocm_1 = JsonConvert.DeserializeObject<ArrayList>(param);
-                ds = dbh.GetData(SessionManager.CompanyIndex, ocm_1, spName);
+                ArrayList procParams = JsonConvert.DeserializeObject<ArrayList>(param);
+                ds = dbh.GetData(SessionManager.CompanyIndex, procParams, spName);
                 return GetDataSetResponse(ds, null);
             }
             catch (Exception ex) { return Request.CreateResponse(HttpStatusCode.OK, "ErrorMessage:" + ex.Message); }
