@@ -773,17 +773,17 @@ namespace MelnoTor._0.Controllers
             PrefVal.Add(RoleID);
             PrefVal.Add(LanguageID);
             DBHandler DBH = new DBHandler();
-            DataSet OAds = DBH.GetSameLevelCostCenterNodes(SessionManager.CompanyIndex, PrefVal);
+            DataSet ds = DBH.GetSameLevelCostCenterNodes(SessionManager.CompanyIndex, PrefVal);
 
-            return GetDataSetResponse(OAds);
+            return GetDataSetResponse(ds);
         }
         [HttpGet]
         public HttpResponseMessage GetWorkFlowScreenDetails(string param)
         {
             ArrayList PrefValues = JsonConvert.DeserializeObject<ArrayList>(param);
             DBHandler DBH = new DBHandler();
-            DataSet OAd = DBH.GetWorkFlowScreenDetails(SessionManager.CompanyIndex, PrefValues);
-            return GetDataSetResponse(OAd);
+            DataSet ds = DBH.GetWorkFlowScreenDetails(SessionManager.CompanyIndex, PrefValues);
+            return GetDataSetResponse(ds);
         }
 
         [HttpGet]
@@ -791,8 +791,8 @@ namespace MelnoTor._0.Controllers
         {
             ArrayList PrefValues = JsonConvert.DeserializeObject<ArrayList>(param);
             DBHandler DBH = new DBHandler();
-            DataSet OAd = DBH.GetDenominationDetails(SessionManager.CompanyIndex, PrefValues);
-            return GetDataSetResponse(OAd);
+            DataSet ds = DBH.GetDenominationDetails(SessionManager.CompanyIndex, PrefValues);
+            return GetDataSetResponse(ds);
         }
 
         [HttpGet]
@@ -800,8 +800,8 @@ namespace MelnoTor._0.Controllers
         {
             ArrayList PrefValues = JsonConvert.DeserializeObject<ArrayList>(param);
             DBHandler DBH = new DBHandler();
-            DataSet OAd = DBH.GetBudgetScreenDetails(SessionManager.CompanyIndex, PrefValues);
-            return GetDataSetResponse(OAd);
+            DataSet ds = DBH.GetBudgetScreenDetails(SessionManager.CompanyIndex, PrefValues);
+            return GetDataSetResponse(ds);
         }
 
         [HttpPost]
@@ -818,14 +818,14 @@ namespace MelnoTor._0.Controllers
         [HttpPost]
         public HttpResponseMessage GetProductPrices([System.Web.Http.FromBody] RequestObj obj)
         {
-            DataSet OAds = null;
+            DataSet ds = null;
             try
             {
                 DBHandler DBH = new DBHandler();
                 ArrayList PV = JsonConvert.DeserializeObject<ArrayList>(obj.p1);
-                OAds = DBH.GetProductPrices(SessionManager.CompanyIndex, PV);
+                ds = DBH.GetProductPrices(SessionManager.CompanyIndex, PV);
               
-                    return GetDataSetResponse(OAds);
+                    return GetDataSetResponse(ds);
             }
             catch (Exception ex)
             {
@@ -839,9 +839,9 @@ namespace MelnoTor._0.Controllers
         {
             ArrayList PrefValues = JsonConvert.DeserializeObject<ArrayList>(param);
             DBHandler DBH = new DBHandler();
-            DataSet OAd = DBH.GetCostCenterSelectionBoxData(SessionManager.CompanyIndex, PrefValues);
+            DataSet ds = DBH.GetCostCenterSelectionBoxData(SessionManager.CompanyIndex, PrefValues);
            
-            return GetDataSetResponse(OAd);
+            return GetDataSetResponse(ds);
         }
         public static string DecodeBase64(string EncodeData)
         {

@@ -26,55 +26,55 @@ namespace MelnoTor._0.Controllers
             SessionManager.UserName = Convert.ToString(myDeserializedObjList[0]["UserName"]);
             SessionManager.LanguageID = Convert.ToInt32(myDeserializedObjList[0]["LangId"]);
 
-            ArrayList objThree = new ArrayList();
+            ArrayList activityParams = new ArrayList();
 
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["ActivityTypeID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["ScheduleID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["CCID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["STATUS"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["SUBJECT"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["PRIORITY"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["LOCATION"]));
-            objThree.Add(Convert.ToBoolean(myDeserializedObjList[0]["IsAllDayActivity"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["CUSTOMERID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["CUSTOMERSELECTED"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["CUSTOMERTYPE"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["ActivityTypeID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["ScheduleID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["CCID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["STATUS"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["SUBJECT"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["PRIORITY"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["LOCATION"]));
+            activityParams.Add(Convert.ToBoolean(myDeserializedObjList[0]["IsAllDayActivity"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["CUSTOMERID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["CUSTOMERSELECTED"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["CUSTOMERTYPE"]));
 
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["REMARKS"]));
-            objThree.Add(Convert.ToDateTime(myDeserializedObjList[0]["STARTDATE"]).ToString("dd/MMM/yyyy"));
-            objThree.Add(Convert.ToDateTime(myDeserializedObjList[0]["ENDDATE"]).ToString("dd/MMM/yyyy"));
-            objThree.Add(Convert.ToDateTime(myDeserializedObjList[0]["CLOSEDATE"]).ToString("dd/MMM/yyyy"));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["CLOSETIME"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["STARTTIME"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["REMARKS"]));
+            activityParams.Add(Convert.ToDateTime(myDeserializedObjList[0]["STARTDATE"]).ToString("dd/MMM/yyyy"));
+            activityParams.Add(Convert.ToDateTime(myDeserializedObjList[0]["ENDDATE"]).ToString("dd/MMM/yyyy"));
+            activityParams.Add(Convert.ToDateTime(myDeserializedObjList[0]["CLOSEDATE"]).ToString("dd/MMM/yyyy"));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["CLOSETIME"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["STARTTIME"]));
 
 
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["ENDTIME"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["IsReschedule"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["AssignedUser"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["EXTRAFIELDSQUERY"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["AttachmentData"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["ACTIVIYID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["SchID"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqType"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqInterval"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqSubdayType"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqSubdayInterval"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["ENDTIME"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["IsReschedule"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["AssignedUser"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["EXTRAFIELDSQUERY"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["AttachmentData"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["ACTIVIYID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["SchID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqType"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqInterval"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqSubdayType"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqSubdayInterval"]));
 
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqRelativeInterval"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqRecurrenceFactor"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["FirstPostingDate"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["RStartingTime"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["REndDate"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["REndingTime"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["ContactID"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["CompanyGUID"]));
-            objThree.Add(Convert.ToString(myDeserializedObjList[0]["UserName"]));
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["UserID"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqRelativeInterval"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["FreqRecurrenceFactor"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["FirstPostingDate"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["RStartingTime"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["REndDate"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["REndingTime"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["ContactID"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["CompanyGUID"]));
+            activityParams.Add(Convert.ToString(myDeserializedObjList[0]["UserName"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["UserID"]));
 
-            objThree.Add(Convert.ToInt32(myDeserializedObjList[0]["LangId"]));
+            activityParams.Add(Convert.ToInt32(myDeserializedObjList[0]["LangId"]));
 
             long lngErrCode;
-            string Res = new Models.General().Set(SessionManager.CompanyIndex, objThree, "spCRM_SetActivity", out lngErrCode);
+            string Res = new Models.General().Set(SessionManager.CompanyIndex, activityParams, "spCRM_SetActivity", out lngErrCode);
 
             Hashes = new List<List<Dictionary<string, string>>>();
             List<Dictionary<string, string>> Hash = new List<Dictionary<string, string>>();

@@ -82,7 +82,7 @@ namespace MelnoTor._0.Controllers
             RefreshListViewDef();
             GetSessionManger(SessionManager.UserID, SessionManager.RoleID, SessionManager.LanguageID, SessionManager.CompanyIndex);
             bool isquick = false;
-            AddEditDocumentViewModel aom = new AddEditDocumentViewModel(CCID, "", isquick);
+            AddEditDocumentViewModel addViewModel = new AddEditDocumentViewModel(CCID, "", isquick);
 
             if (ActivityJson.ToString() != "-1")
             {
@@ -90,42 +90,42 @@ namespace MelnoTor._0.Controllers
                 ActivitiesViewModel sda = new ActivitiesViewModel();
                 sda.LoadCustomFields(CCID);
                 fields = sda.Fields;
-                ViewActivitiesViewModel lvmm_1 = new ViewActivitiesViewModel();
-                lvmm_1.CostCenterID = CCID;
-                lvmm_1.ActivitisActualData();
-                DataTable dtactivity = ActivityDocXml(lvmm_1, ActivityJson.ToString(), fields);
-                lvmm_1.ActivityGridData = dtactivity;
-                sda.ViewActivities = lvmm_1;
-                aom.ViewActivities = sda.ViewActivities;
+                ViewActivitiesViewModel viewActivities = new ViewActivitiesViewModel();
+                viewActivities.CostCenterID = CCID;
+                viewActivities.ActivitisActualData();
+                DataTable dtactivity = ActivityDocXml(viewActivities, ActivityJson.ToString(), fields);
+                viewActivities.ActivityGridData = dtactivity;
+                sda.ViewActivities = viewActivities;
+                addViewModel.ViewActivities = sda.ViewActivities;
             }
-            aom.ScreenObject.DocID = DDocID;
-            aom.ScreenObject.CCguid = ccguid;
+            addViewModel.ScreenObject.DocID = DDocID;
+            addViewModel.ScreenObject.CCguid = ccguid;
             if (DDocID > 0)
             {
-                aom.ScreenObject.VoucherNo = DVoucherNo;
-                aom.ScreenObject.guid = guid;
+                addViewModel.ScreenObject.VoucherNo = DVoucherNo;
+                addViewModel.ScreenObject.guid = guid;
             }
-            if (!aom.ScreenObject.GridColumnType.ContainsKey("id"))
+            if (!addViewModel.ScreenObject.GridColumnType.ContainsKey("id"))
             {
-                aom.ScreenObject.GridColumnType.Add("id", "Int64");
+                addViewModel.ScreenObject.GridColumnType.Add("id", "Int64");
             }
             if (ser["Action"] == "BillWise")
             {
-                aom.BillWiseXML = sBillWiseXml;
-                aom.IgnoreOnSave.Add("BillWise", "");
+                addViewModel.BillWiseXML = sBillWiseXml;
+                addViewModel.IgnoreOnSave.Add("BillWise", "");
             }
             string mobiledim = "";
 
             if (SessionManager.Preferences.ContainsKey("MobileDeviceDimension"))
             {
                 mobiledim = "dcCCNID" + Convert.ToString(Convert.ToInt32(SessionManager.Preferences["MobileDeviceDimension"]) - 50000);
-                if (!aom.ScreenObject.GridData.Columns.Contains(mobiledim))
+                if (!addViewModel.ScreenObject.GridData.Columns.Contains(mobiledim))
                 {
                     DataSet spaidcc = new ReportLayout().GetDataSet("Select CostCenterColID from Adm_CostCenterDef with(nolock) where CostCenterID=" + CCID + " and SysColumnName ='" + mobiledim + "'");
                     if (spaidcc != null && spaidcc.Tables.Count > 0 && spaidcc.Tables[0].Rows.Count > 0)
                     {
-                        aom.ScreenObject.GridData.Columns.Add(mobiledim, typeof(string));
-                        aom.ScreenObject.GridData.Columns.Add(mobiledim + "_Key", typeof(long));
+                        addViewModel.ScreenObject.GridData.Columns.Add(mobiledim, typeof(string));
+                        addViewModel.ScreenObject.GridData.Columns.Add(mobiledim + "_Key", typeof(long));
                         DgColumn ser1 = new DgColumn();
                         ser1.ID = Convert.ToString(spaidcc.Tables[0].Rows[0][0]);
                         ser1.Header = "MobileDeviceDimension";
@@ -135,89 +135,89 @@ namespace MelnoTor._0.Controllers
                         ser1.CostCenterID = Convert.ToInt32(SessionManager.Preferences["MobileDeviceDimension"]);
                         ser1.DataType = "LISTBOX";
                         ser1.IsColumnUserDefined = true;
-                        if (!aom.ScreenObject.ColumnSource.Contains(ser1))
-                            aom.ScreenObject.ColumnSource.Add(ser1);
+                        if (!addViewModel.ScreenObject.ColumnSource.Contains(ser1))
+                            addViewModel.ScreenObject.ColumnSource.Add(ser1);
                     }
                 }
             }
             if (IsOfflineDoc >= 1)
             {
-                if (!aom.ScreenObject.GridData.Columns.Contains("dcAlpha1"))
+                if (!addViewModel.ScreenObject.GridData.Columns.Contains("dcAlpha1"))
                 {
-                    aom.ScreenObject.GridData.Columns.Add("dcAlpha1", typeof(string));
+                    addViewModel.ScreenObject.GridData.Columns.Add("dcAlpha1", typeof(string));
                     DgColumn alphaCol = new DgColumn();
                     alphaCol.Header = "dcAlpha1";
                     alphaCol.DisplayMember = "dcAlpha1";
                     alphaCol.DataType = "TEXT";
                     alphaCol.IsColumnUserDefined = true;
-                    if (!aom.ScreenObject.ColumnSource.Contains(alphaCol))
-                        aom.ScreenObject.ColumnSource.Add(alphaCol);
+                    if (!addViewModel.ScreenObject.ColumnSource.Contains(alphaCol))
+                        addViewModel.ScreenObject.ColumnSource.Add(alphaCol);
                 }
-                if (!aom.ScreenObject.GridData.Columns.Contains("dcAlpha2"))
+                if (!addViewModel.ScreenObject.GridData.Columns.Contains("dcAlpha2"))
                 {
-                    aom.ScreenObject.GridData.Columns.Add("dcAlpha2", typeof(string));
+                    addViewModel.ScreenObject.GridData.Columns.Add("dcAlpha2", typeof(string));
                     DgColumn alphaCol = new DgColumn();
                     alphaCol.Header = "dcAlpha2";
                     alphaCol.DisplayMember = "dcAlpha2";
                     alphaCol.DataType = "TEXT";
                     alphaCol.IsColumnUserDefined = true;
-                    if (!aom.ScreenObject.ColumnSource.Contains(alphaCol))
-                        aom.ScreenObject.ColumnSource.Add(alphaCol);
+                    if (!addViewModel.ScreenObject.ColumnSource.Contains(alphaCol))
+                        addViewModel.ScreenObject.ColumnSource.Add(alphaCol);
                 }
-                if (!aom.ScreenObject.GridData.Columns.Contains("dcAlpha3"))
+                if (!addViewModel.ScreenObject.GridData.Columns.Contains("dcAlpha3"))
                 {
-                    aom.ScreenObject.GridData.Columns.Add("dcAlpha3", typeof(string));
+                    addViewModel.ScreenObject.GridData.Columns.Add("dcAlpha3", typeof(string));
                     DgColumn alphaCol = new DgColumn();
                     alphaCol.Header = "dcAlpha3";
                     alphaCol.DisplayMember = "dcAlpha3";
                     alphaCol.DataType = "TEXT";
                     alphaCol.IsColumnUserDefined = true;
-                    if (!aom.ScreenObject.ColumnSource.Contains(alphaCol))
-                        aom.ScreenObject.ColumnSource.Add(alphaCol);
+                    if (!addViewModel.ScreenObject.ColumnSource.Contains(alphaCol))
+                        addViewModel.ScreenObject.ColumnSource.Add(alphaCol);
                 }
-                if (!aom.ScreenObject.GridData.Columns.Contains("dcAlpha4"))
+                if (!addViewModel.ScreenObject.GridData.Columns.Contains("dcAlpha4"))
                 {
-                    aom.ScreenObject.GridData.Columns.Add("dcAlpha4", typeof(string));
+                    addViewModel.ScreenObject.GridData.Columns.Add("dcAlpha4", typeof(string));
                     DgColumn alphaCol = new DgColumn();
                     alphaCol.Header = "dcAlpha4";
                     alphaCol.DisplayMember = "dcAlpha4";
                     alphaCol.DataType = "TEXT";
                     alphaCol.IsColumnUserDefined = true;
-                    if (!aom.ScreenObject.ColumnSource.Contains(alphaCol))
-                        aom.ScreenObject.ColumnSource.Add(alphaCol);
+                    if (!addViewModel.ScreenObject.ColumnSource.Contains(alphaCol))
+                        addViewModel.ScreenObject.ColumnSource.Add(alphaCol);
                 }
             }
-            for (int i = 0; i < aom.ScreenObject.GridData.Columns.Count; i++)
+            for (int i = 0; i < addViewModel.ScreenObject.GridData.Columns.Count; i++)
             {
-                if (!aom.ScreenObject.GridColumnType.ContainsKey(aom.ScreenObject.GridData.Columns[i].ColumnName))
+                if (!addViewModel.ScreenObject.GridColumnType.ContainsKey(addViewModel.ScreenObject.GridData.Columns[i].ColumnName))
                 {
-                    aom.ScreenObject.GridColumnType.Add(aom.ScreenObject.GridData.Columns[i].ColumnName, aom.ScreenObject.GridData.Columns[i].DataType.Name);
+                    addViewModel.ScreenObject.GridColumnType.Add(addViewModel.ScreenObject.GridData.Columns[i].ColumnName, addViewModel.ScreenObject.GridData.Columns[i].DataType.Name);
                 }
             }
-            for (int j = 0; j < aom.ScreenObject.FooterGridData.Columns.Count; j++)
+            for (int j = 0; j < addViewModel.ScreenObject.FooterGridData.Columns.Count; j++)
             {
-                if (!aom.ScreenObject.footerGridColumnType.ContainsKey(aom.ScreenObject.FooterGridData.Columns[j].ColumnName))
+                if (!addViewModel.ScreenObject.footerGridColumnType.ContainsKey(addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName))
                 {
-                    aom.ScreenObject.footerGridColumnType.Add(aom.ScreenObject.FooterGridData.Columns[j].ColumnName, aom.ScreenObject.FooterGridData.Columns[j].DataType.Name);
+                    addViewModel.ScreenObject.footerGridColumnType.Add(addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName, addViewModel.ScreenObject.FooterGridData.Columns[j].DataType.Name);
                 }
             }
-            for (int i = 0; i < aom.ScreenObject.HeaderFields.Count; i++)
+            for (int i = 0; i < addViewModel.ScreenObject.HeaderFields.Count; i++)
             {
-                if (aom.ScreenObject.HeaderFields[i] is PactVoucherDateData)
+                if (addViewModel.ScreenObject.HeaderFields[i] is PactVoucherDateData)
                 {
-                    PactVoucherDateData field = (PactVoucherDateData)aom.ScreenObject.HeaderFields[i];
+                    PactVoucherDateData field = (PactVoucherDateData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
                         {
                             field.Date = Convert.ToDateTime(staticinfo[field.DBColumnID.ToString()]);
-                            aom.DocumentDate = Convert.ToDateTime(staticinfo[field.DBColumnID.ToString()]);
+                            addViewModel.DocumentDate = Convert.ToDateTime(staticinfo[field.DBColumnID.ToString()]);
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactExtraFieldDateData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactExtraFieldDateData)
                 {
-                    PactExtraFieldDateData field = (PactExtraFieldDateData)aom.ScreenObject.HeaderFields[i];
+                    PactExtraFieldDateData field = (PactExtraFieldDateData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
@@ -228,9 +228,9 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactListBoxData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactListBoxData)
                 {
-                    PactListBoxData field = (PactListBoxData)aom.ScreenObject.HeaderFields[i];
+                    PactListBoxData field = (PactListBoxData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
@@ -243,9 +243,9 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactCodeNameListBoxData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactCodeNameListBoxData)
                 {
-                    PactCodeNameListBoxData field = (PactCodeNameListBoxData)aom.ScreenObject.HeaderFields[i];
+                    PactCodeNameListBoxData field = (PactCodeNameListBoxData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
@@ -257,9 +257,9 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactTextBoxData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactTextBoxData)
                 {
-                    PactTextBoxData field = (PactTextBoxData)aom.ScreenObject.HeaderFields[i];
+                    PactTextBoxData field = (PactTextBoxData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
@@ -268,9 +268,9 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactCurrencyData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactCurrencyData)
                 {
-                    PactCurrencyData field = (PactCurrencyData)aom.ScreenObject.HeaderFields[i];
+                    PactCurrencyData field = (PactCurrencyData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnName.ToString()))
@@ -280,9 +280,9 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                 }
-                else if (aom.ScreenObject.HeaderFields[i] is PactComboTextData)
+                else if (addViewModel.ScreenObject.HeaderFields[i] is PactComboTextData)
                 {
-                    PactComboTextData field = (PactComboTextData)aom.ScreenObject.HeaderFields[i];
+                    PactComboTextData field = (PactComboTextData)addViewModel.ScreenObject.HeaderFields[i];
                     if (field.Visible)
                     {
                         if (staticinfo.ContainsKey(field.DBColumnID.ToString()))
@@ -291,17 +291,17 @@ namespace MelnoTor._0.Controllers
                         }
                     }
                     if (staticinfo.ContainsKey(field.DBColumnID.ToString() + "txt"))
-                        aom.ScreenObject.DocPrefix.ComboBox.SelectedValue = staticinfo[field.DBColumnID.ToString() + "txt"];
+                        addViewModel.ScreenObject.DocPrefix.ComboBox.SelectedValue = staticinfo[field.DBColumnID.ToString() + "txt"];
 
                 }
             }
-            for (int i = 0; i < aom.ScreenObject.CustomTab.Pages.Count; i++)
+            for (int i = 0; i < addViewModel.ScreenObject.CustomTab.Pages.Count; i++)
             {
-                for (int j = 0; j < aom.ScreenObject.CustomTab.Pages[i].Fields.Count; j++)
+                for (int j = 0; j < addViewModel.ScreenObject.CustomTab.Pages[i].Fields.Count; j++)
                 {
-                    if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactTextBoxData)
+                    if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactTextBoxData)
                     {
-                        PactTextBoxData field = (PactTextBoxData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactTextBoxData field = (PactTextBoxData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -310,9 +310,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactListBoxData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactListBoxData)
                     {
-                        PactListBoxData field = (PactListBoxData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactListBoxData field = (PactListBoxData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -325,9 +325,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactCodeNameListBoxData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactCodeNameListBoxData)
                     {
-                        PactCodeNameListBoxData field = (PactCodeNameListBoxData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactCodeNameListBoxData field = (PactCodeNameListBoxData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -339,9 +339,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactExtraFieldDateData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactExtraFieldDateData)
                     {
-                        PactExtraFieldDateData field = (PactExtraFieldDateData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactExtraFieldDateData field = (PactExtraFieldDateData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -350,9 +350,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactSelectionBoxData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactSelectionBoxData)
                     {
-                        PactSelectionBoxData field = (PactSelectionBoxData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactSelectionBoxData field = (PactSelectionBoxData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -361,9 +361,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactDateTimeData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactDateTimeData)
                     {
-                        PactDateTimeData field = (PactDateTimeData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactDateTimeData field = (PactDateTimeData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -372,9 +372,9 @@ namespace MelnoTor._0.Controllers
                             }
                         }
                     }
-                    else if (aom.ScreenObject.CustomTab.Pages[i].Fields[j] is PactComboBoxData)
+                    else if (addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j] is PactComboBoxData)
                     {
-                        PactComboBoxData field = (PactComboBoxData)aom.ScreenObject.CustomTab.Pages[i].Fields[j];
+                        PactComboBoxData field = (PactComboBoxData)addViewModel.ScreenObject.CustomTab.Pages[i].Fields[j];
                         if (field.Visible)
                         {
                             if (headerfields.ContainsKey(field.DBColumnID.ToString()))
@@ -388,27 +388,27 @@ namespace MelnoTor._0.Controllers
             string coltype;
             for (int i = 0; i < LineItenms.Count; i++)
             {
-                for (int j = 0; j < aom.ScreenObject.GridData.Columns.Count; j++)
+                for (int j = 0; j < addViewModel.ScreenObject.GridData.Columns.Count; j++)
                 {
-                    if (LineItenms[0].ContainsKey(aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()) && aom.ScreenObject.GridData.Columns.Contains(aom.ScreenObject.GridData.Columns[j].ColumnName))
+                    if (LineItenms[0].ContainsKey(addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()) && addViewModel.ScreenObject.GridData.Columns.Contains(addViewModel.ScreenObject.GridData.Columns[j].ColumnName))
                     {
-                        if (aom.ScreenObject.GridColumnType.ContainsKey(aom.ScreenObject.GridData.Columns[j].ColumnName))
+                        if (addViewModel.ScreenObject.GridColumnType.ContainsKey(addViewModel.ScreenObject.GridData.Columns[j].ColumnName))
                         {
-                            coltype = aom.ScreenObject.GridColumnType[aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()];
+                            coltype = addViewModel.ScreenObject.GridColumnType[addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()];
                             switch (coltype)
                             {
                                 case "Double":
-                                    aom.ScreenObject.GridData.Rows[i][aom.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName] == "" ? 0 : Convert.ToDouble(LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName]);
+                                    addViewModel.ScreenObject.GridData.Rows[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName] == "" ? 0 : Convert.ToDouble(LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName]);
                                     break;
                                 case "DateTime":
-                                    if (LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()] != "")
-                                        aom.ScreenObject.GridData.Rows[i][aom.ScreenObject.GridData.Columns[j].ColumnName] = Convert.ToDateTime(LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()]);
+                                    if (LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()] != "")
+                                        addViewModel.ScreenObject.GridData.Rows[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName] = Convert.ToDateTime(LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()]);
                                     break;
                                 case "Int64":
-                                    aom.ScreenObject.GridData.Rows[i][aom.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()] == "" ? 0 : Convert.ToInt64(LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()]);
+                                    addViewModel.ScreenObject.GridData.Rows[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()] == "" ? 0 : Convert.ToInt64(LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()]);
                                     break;
                                 case "String":
-                                    aom.ScreenObject.GridData.Rows[i][aom.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][aom.ScreenObject.GridData.Columns[j].ColumnName.ToString()];
+                                    addViewModel.ScreenObject.GridData.Rows[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName] = LineItenms[i][addViewModel.ScreenObject.GridData.Columns[j].ColumnName.ToString()];
                                     break;
                                 default:
                                     break;
@@ -420,30 +420,30 @@ namespace MelnoTor._0.Controllers
             }
             for (int i = 0; i < FooterItenms.Count; i++)
             {
-                for (int j = 0; j < aom.ScreenObject.FooterGridData.Columns.Count; j++)
+                for (int j = 0; j < addViewModel.ScreenObject.FooterGridData.Columns.Count; j++)
                 {
-                    if (FooterItenms[0].ContainsKey(aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()) && aom.ScreenObject.FooterGridData.Columns.Contains(aom.ScreenObject.FooterGridData.Columns[j].ColumnName))
+                    if (FooterItenms[0].ContainsKey(addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()) && addViewModel.ScreenObject.FooterGridData.Columns.Contains(addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName))
                     {
-                        if (aom.ScreenObject.footerGridColumnType.ContainsKey(aom.ScreenObject.FooterGridData.Columns[j].ColumnName))
+                        if (addViewModel.ScreenObject.footerGridColumnType.ContainsKey(addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName))
                         {
-                            coltype = aom.ScreenObject.footerGridColumnType[aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()];
+                            coltype = addViewModel.ScreenObject.footerGridColumnType[addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()];
                             switch (coltype)
                             {
                                 case "Double":
-                                    if (aom.ScreenObject.FooterGridData.Rows.Count - 1 == i)
-                                        aom.ScreenObject.FooterGridData.Rows[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName] == "" ? 0 : Convert.ToDouble(FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName]);
+                                    if (addViewModel.ScreenObject.FooterGridData.Rows.Count - 1 == i)
+                                        addViewModel.ScreenObject.FooterGridData.Rows[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName] == "" ? 0 : Convert.ToDouble(FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName]);
                                     break;
                                 case "DateTime":
-                                    if (aom.ScreenObject.FooterGridData.Rows.Count - 1 == i && FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()] != "")
-                                        aom.ScreenObject.FooterGridData.Rows[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName] = Convert.ToDateTime(FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()]);
+                                    if (addViewModel.ScreenObject.FooterGridData.Rows.Count - 1 == i && FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()] != "")
+                                        addViewModel.ScreenObject.FooterGridData.Rows[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName] = Convert.ToDateTime(FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()]);
                                     break;
                                 case "Int64":
-                                    if (aom.ScreenObject.FooterGridData.Rows.Count - 1 == i)
-                                        aom.ScreenObject.FooterGridData.Rows[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()] == "" ? 0 : Convert.ToInt64(FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()]);
+                                    if (addViewModel.ScreenObject.FooterGridData.Rows.Count - 1 == i)
+                                        addViewModel.ScreenObject.FooterGridData.Rows[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()] == "" ? 0 : Convert.ToInt64(FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()]);
                                     break;
                                 case "String":
-                                    if (aom.ScreenObject.FooterGridData.Rows.Count - 1 == i)
-                                        aom.ScreenObject.FooterGridData.Rows[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][aom.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()];
+                                    if (addViewModel.ScreenObject.FooterGridData.Rows.Count - 1 == i)
+                                        addViewModel.ScreenObject.FooterGridData.Rows[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName] = FooterItenms[i][addViewModel.ScreenObject.FooterGridData.Columns[j].ColumnName.ToString()];
                                     break;
                                 default:
                                     break;
@@ -453,21 +453,21 @@ namespace MelnoTor._0.Controllers
                     }
                 }
             }
-            if (aom.IsInventoryVoucher == true)
+            if (addViewModel.IsInventoryVoucher == true)
             {
                 if (CCID == 40090)
                 {
-                    aom.SaveInventoryDocument("Save", true, true);
+                    addViewModel.SaveInventoryDocument("Save", true, true);
                 }
                 else
-                    aom.SaveInventoryDocument("Save");
+                    addViewModel.SaveInventoryDocument("Save");
             }
             else
-                aom.SaveAccountingDocument("Save");
+                addViewModel.SaveAccountingDocument("Save");
             retList = new List<List<Dictionary<string, string>>>();
-            if (aom.DialogResult == false && aom.IgnoreOnSave.Count > 0 && aom.IgnoreOnSave.ContainsKey("ACTION") && aom.IgnoreOnSave["ACTION"] == "BillWise")
+            if (addViewModel.DialogResult == false && addViewModel.IgnoreOnSave.Count > 0 && addViewModel.IgnoreOnSave.ContainsKey("ACTION") && addViewModel.IgnoreOnSave["ACTION"] == "BillWise")
             {
-                BillWiseViewModel bw = (BillWiseViewModel)aom.IgnoreOnSave["BillWise"];
+                BillWiseViewModel bw = (BillWiseViewModel)addViewModel.IgnoreOnSave["BillWise"];
                 List<List<Dictionary<string, string>>> totalList = new List<List<Dictionary<string, string>>>();
                 List<Dictionary<string, string>> accountsvalue = new List<Dictionary<string, string>>();
                 List<Dictionary<string, string>> validlist = new List<Dictionary<string, string>>();
@@ -543,8 +543,8 @@ namespace MelnoTor._0.Controllers
             }
             List<Dictionary<string, string>> ValidationGrid = new List<Dictionary<string, string>>();
             Dictionary<string, string> VaidationMessage = new Dictionary<string, string>();
-            VaidationMessage.Add("msg", aom.DisplayMessage);
-            VaidationMessage.Add("type", aom.RetValue.ToString());
+            VaidationMessage.Add("msg", addViewModel.DisplayMessage);
+            VaidationMessage.Add("type", addViewModel.RetValue.ToString());
             ValidationGrid.Add(VaidationMessage);
             retList.Add(ValidationGrid);
             return Request.CreateResponse<List<List<Dictionary<string, string>>>>(System.Net.HttpStatusCode.Created, retList);

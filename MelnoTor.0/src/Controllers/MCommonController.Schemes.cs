@@ -375,7 +375,7 @@ namespace MelnoTor._0.Controllers
         [HttpPost]
         public System.Net.Http.HttpResponseMessage ResetPassword([FromBody]clsResetpassword UDtls)
         {
-            string ds = "";
+            string msg = "";
             List<Dictionary<string, string>> jsresult = new List<Dictionary<string, string>>();
             Dictionary<string, string> rtn = new Dictionary<string, string>();
             try
@@ -387,10 +387,10 @@ namespace MelnoTor._0.Controllers
                 SessionManager.LanguageID = UDtls.LID;
 
                 DBHandler objDBHandler = new DBHandler();
-                ds = Util.ValidatePassword(UDtls.PWD);
-                if (ds.Length > 0)
+                msg = Util.ValidatePassword(UDtls.PWD);
+                if (msg.Length > 0)
                 {
-                    rtn.Add("msg", ds);
+                    rtn.Add("msg", msg);
                     rtn.Add("type", rowCount.ToString());
                     jsresult.Add(rtn);
                     return Request.CreateResponse<List<Dictionary<string, string>>>(HttpStatusCode.OK, jsresult);
@@ -404,12 +404,12 @@ namespace MelnoTor._0.Controllers
                 alAddParameters.Add(SessionManager.UserID);
                 alAddParameters.Add(SessionManager.LanguageID);
                 DataSet dsResult = objAdministration.ResetPassword(SessionManager.CompanyIndex, alAddParameters,out rowCount);
-                if (rowCount > 0) ds = "User Updated Successfully";
+                if (rowCount > 0) msg = "User Updated Successfully";
                 else if (dsResult != null && dsResult.Tables.Count > 1)
                 {
-                    ds = dsResult.Tables[dsResult.Tables.Count - 1].Rows[0]["ErrorMessage"].ToString();
+                    msg = dsResult.Tables[dsResult.Tables.Count - 1].Rows[0]["ErrorMessage"].ToString();
                 }
-                rtn.Add("msg", ds);
+                rtn.Add("msg", msg);
                 rtn.Add("type", rowCount.ToString());
                 jsresult.Add(rtn);
                 return Request.CreateResponse<List<Dictionary<string, string>>>(HttpStatusCode.OK, jsresult);

@@ -708,27 +708,27 @@ namespace MelnoTor._0.Controllers
                             #region Tabs
                             if (sTabItems != "")
                             {
-                                XmlDocument x1 = new XmlDocument();
-                                x1.LoadXml(sTabItems);
-                                if (x1.ChildNodes.Count > 0 && x1.ChildNodes[0].ChildNodes.Count > 0)
+                                XmlDocument tabItemsXml = new XmlDocument();
+                                tabItemsXml.LoadXml(sTabItems);
+                                if (tabItemsXml.ChildNodes.Count > 0 && tabItemsXml.ChildNodes[0].ChildNodes.Count > 0)
                                 {
-                                    for (int i = 0; i < x1.ChildNodes[0].ChildNodes.Count; i++)
+                                    for (int i = 0; i < tabItemsXml.ChildNodes[0].ChildNodes.Count; i++)
                                     {
-                                        if (x1.ChildNodes[0].ChildNodes[i].Name == "Contacts")
+                                        if (tabItemsXml.ChildNodes[0].ChildNodes[i].Name == "Contacts")
                                         {
-                                            sContact = x1.ChildNodes[0].ChildNodes[i].OuterXml;
+                                            sContact = tabItemsXml.ChildNodes[0].ChildNodes[i].OuterXml;
                                         }
-                                        else if (x1.ChildNodes[0].ChildNodes[i].Name == "Address")
+                                        else if (tabItemsXml.ChildNodes[0].ChildNodes[i].Name == "Address")
                                         {
-                                            sAddress = x1.ChildNodes[0].ChildNodes[i].OuterXml;
+                                            sAddress = tabItemsXml.ChildNodes[0].ChildNodes[i].OuterXml;
                                         }
-                                        else if (x1.ChildNodes[0].ChildNodes[i].Name == "Notes")
+                                        else if (tabItemsXml.ChildNodes[0].ChildNodes[i].Name == "Notes")
                                         {
-                                            sNote = x1.ChildNodes[0].ChildNodes[i].OuterXml;
+                                            sNote = tabItemsXml.ChildNodes[0].ChildNodes[i].OuterXml;
                                         }
-                                        else if (x1.ChildNodes[0].ChildNodes[i].Name == "Assign")
+                                        else if (tabItemsXml.ChildNodes[0].ChildNodes[i].Name == "Assign")
                                         {
-                                            Groups = x1.ChildNodes[0].ChildNodes[i].OuterXml;
+                                            Groups = tabItemsXml.ChildNodes[0].ChildNodes[i].OuterXml;
                                         }
                                     }
                                     #region Contact

@@ -225,7 +225,7 @@ namespace MelnoTor._0.Controllers
                                 }
                                 string vstr = "";
                                 string dimstr = "";
-                                string esqr = "";
+                                string billNo = "";
                                 string eBillstr = "";
                                 DataSet myPrefdata = null;
                                 DataSet prefdata = null;
@@ -423,7 +423,7 @@ namespace MelnoTor._0.Controllers
                                     dtduedate = zdate.ToString("dd/MMM/yyyy");
                                 }                                
                                 if (objdoc.lstColumn.Contains(objdoc[0, "BillNo"]) && objdoc[0, "BillNo"].ActualValue != "")
-                                    esqr = objdoc[0, "BillNo"].ActualValue;
+                                    billNo = objdoc[0, "BillNo"].ActualValue;
                                 if (objdoc.lstColumn.Contains(objdoc[0, "CurrencyID"]) && objdoc[0, "CurrencyID"].ActualValue != "" && Convert.ToInt32(objdoc[0, "CurrencyID"].ActualValue) > 1)
                                 {
                                     DataSet PData = GetDetails(Convert.ToInt32(objdoc[0, "CurrencyID"].ActualValue), 12, companyindex);
@@ -1432,7 +1432,7 @@ namespace MelnoTor._0.Controllers
                                     localparameters.Add(snum);
                                     localparameters.Add(dtdate);
                                     localparameters.Add(dtduedate);
-                                    localparameters.Add(esqr);
+                                    localparameters.Add(billNo);
                                     localparameters.Add(sqry);
                                     localparameters.Add(billWiseXml);
                                     localparameters.Add(sNumXml);
@@ -1461,7 +1461,7 @@ namespace MelnoTor._0.Controllers
                                     localparameters.Add(snum);
                                     localparameters.Add(dtdate);
                                     localparameters.Add(dtduedate);
-                                    localparameters.Add(esqr);
+                                    localparameters.Add(billNo);
                                     localparameters.Add(sqry);
                                     localparameters.Add(sNumXml);
                                     localparameters.Add(sXMLAccounts);
