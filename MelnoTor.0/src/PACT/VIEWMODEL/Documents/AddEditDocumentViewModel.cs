@@ -64,8 +64,8 @@ namespace PACT.VIEWMODEL
         private static DataSet GetDefinition(int costCenterID)
         {
             ArrayList param = new ArrayList();
-            long locationID = Convert.ToInt64(SessionManager.LocationID);
-            long divisionID = Convert.ToInt64(SessionManager.DivisionID);
+            long locationID = SessionManager.LocationID;
+            long divisionID = SessionManager.DivisionID;
             param.Add(costCenterID);
             param.Add(locationID > 0 ? (object)locationID : "");
             param.Add(divisionID > 0 ? (object)divisionID : "");
@@ -116,7 +116,7 @@ namespace PACT.VIEWMODEL
 
         private void Load(string prevNext, long docID)
         {
-            DataSet ds = ScreenObject.GetDocument(Convert.ToString(ScreenObject.DocPrefix.ComboBox.SelectedValue), ScreenObject.DocPrefix.TextBox.Text, prevNext, docID);
+            DataSet ds = ScreenObject.GetDocument(ScreenObject.DocPrefix.ComboBox.SelectedValue, ScreenObject.DocPrefix.TextBox.Text, prevNext, docID);
             if (!ScreenObject.LoadDocument(ds))
             {
                 return;
@@ -217,11 +217,11 @@ namespace PACT.VIEWMODEL
             if (ctrl is PactTextAreaData) return ((PactTextAreaData)ctrl).Text;
             if (ctrl is PactCodeNameListBoxData) return Convert.ToString(((PactCodeNameListBoxData)ctrl).SelectedValue);
             if (ctrl is PactListBoxData) return Convert.ToString(((PactListBoxData)ctrl).SelectedValue);
-            if (ctrl is PactComboBoxData) return Convert.ToString(((PactComboBoxData)ctrl).SelectedValue);
+            if (ctrl is PactComboBoxData) return ((PactComboBoxData)ctrl).SelectedValue;
             if (ctrl is PactHistoryData) return Convert.ToString(((PactHistoryData)ctrl).SelectedValue);
             if (ctrl is PactVoucherDateData) return ((PactVoucherDateData)ctrl).Date.HasValue ? ((PactVoucherDateData)ctrl).Date.Value.ToString("dd/MMM/yyyy") : "";
             if (ctrl is PactExtraFieldDateData) return ((PactExtraFieldDateData)ctrl).Date.HasValue ? ((PactExtraFieldDateData)ctrl).Date.Value.ToString("dd/MMM/yyyy") : "";
-            if (ctrl is PactDateTimeData) return ((PactDateTimeData)ctrl).Date.HasValue ? ((PactDateTimeData)ctrl).Date.Value.ToString("dd/MMM/yyyy HH:mm:ss") : Convert.ToString(((PactDateTimeData)ctrl).Text);
+            if (ctrl is PactDateTimeData) return ((PactDateTimeData)ctrl).Date.HasValue ? ((PactDateTimeData)ctrl).Date.Value.ToString("dd/MMM/yyyy HH:mm:ss") : ((PactDateTimeData)ctrl).Text;
             return "";
         }
 
@@ -252,7 +252,7 @@ namespace PACT.VIEWMODEL
                 DocumentNumber.OnSave(action);
             }
             ScreenObject.UpdateSequence();
-            string prefix = Convert.ToString(ScreenObject.DocPrefix.ComboBox.SelectedValue) ?? "";
+            string prefix = ScreenObject.DocPrefix.ComboBox.SelectedValue ?? "";
             string number = ScreenObject.DocPrefix.TextBox.Text ?? "";
             DateTime docDate = ScreenObject.DocDate.Date ?? DocumentDate;
             DateTime dueDate = ScreenObject.DueDate != null && ScreenObject.DueDate.Date.HasValue ? ScreenObject.DueDate.Date.Value : docDate;
@@ -262,7 +262,7 @@ namespace PACT.VIEWMODEL
             PactCurrencyData currency = ScreenObject.AllFields().OfType<PactCurrencyData>().FirstOrDefault();
             if (currency != null && currency.Currency.SelectedValue != null)
             {
-                currencyID = Convert.ToString(currency.Currency.SelectedValue);
+                currencyID = currency.Currency.SelectedValue;
                 exchangeRate = Number(currency.ExchangeRate.Text);
             }
 
@@ -390,8 +390,8 @@ namespace PACT.VIEWMODEL
             exec.Add("");                        // CostCenterXML
             exec.Add(extra.ToString());          // ExtraXML
             exec.Add(false);                     // DocBinaryXml
-            exec.Add(Convert.ToInt64(SessionManager.LocationID));
-            exec.Add(Convert.ToInt64(SessionManager.DivisionID));
+            exec.Add(SessionManager.LocationID);
+            exec.Add(SessionManager.DivisionID);
             exec.Add(GetWorkFlow(false));
             exec.Add(SessionManager.RoleID);
             if (isInventory)
@@ -466,7 +466,7 @@ namespace PACT.VIEWMODEL
         public void OnLinkDocumentCheckedChanged(CheckedListBoxItem item)
         {
             long linkDefID;
-            long.TryParse(Convert.ToString(ScreenObject.Link.LinkCombo.SelectedValue), out linkDefID);
+            long.TryParse(ScreenObject.Link.LinkCombo.SelectedValue, out linkDefID);
             if (item.IsChecked)
             {
                 LinkDocument link = new LinkDocument(this, item.Value, linkDefID, 0, false);
@@ -535,7 +535,7 @@ namespace PACT.VIEWMODEL.Base
             }
             ArrayList param = new ArrayList();
             param.Add(document.CostCenterID);
-            param.Add(Convert.ToString(document.ScreenObject.DocPrefix.ComboBox.SelectedValue));
+            param.Add(document.ScreenObject.DocPrefix.ComboBox.SelectedValue);
             param.Add(SessionManager.UserID);
             param.Add(SessionManager.LanguageID);
             DataSet ds = new PACT.DBHandler.DBHandler().GetCurrentCodeNumber(SessionManager.CompanyIndex, param);

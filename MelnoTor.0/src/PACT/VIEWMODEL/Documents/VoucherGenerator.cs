@@ -426,7 +426,7 @@ namespace PACT.VIEWMODEL
         /// <summary>The prefix of a new document from the prefix definition (Tables[8], rows with Isdefault).</summary>
         public void FillDocumentPrefix(bool keepSelected)
         {
-            if (keepSelected && DocPrefix.ComboBox.SelectedValue != null && Convert.ToString(DocPrefix.ComboBox.SelectedValue) != "")
+            if (keepSelected && DocPrefix.ComboBox.SelectedValue != null && DocPrefix.ComboBox.SelectedValue != "")
             {
                 return;
             }
@@ -459,7 +459,7 @@ namespace PACT.VIEWMODEL
                 else
                 {
                     PactControlData ctrl = AllFields().FirstOrDefault(f => f.CCID.ToString() == Col(dr, "CCID"));
-                    part = ctrl is PactListBoxData ? Convert.ToString(((PactListBoxData)ctrl).SelectedValueText) : "";
+                    part = ctrl is PactListBoxData ? ((PactListBoxData)ctrl).SelectedValueText : "";
                     int len;
                     if (int.TryParse(length, out len) && len > 0 && part.Length > len)
                     {
@@ -474,7 +474,7 @@ namespace PACT.VIEWMODEL
         /// <summary>On a change of the document number: loads that document when it exists.</summary>
         public void OnDocPrefixChanged(string action, int costCenterID, long docID, ref DateTime docDate, bool isCopy, int flag)
         {
-            DataSet ds = GetDocument(Convert.ToString(DocPrefix.ComboBox.SelectedValue), DocPrefix.TextBox.Text, "0", docID);
+            DataSet ds = GetDocument(DocPrefix.ComboBox.SelectedValue, DocPrefix.TextBox.Text, "0", docID);
             if (LoadDocument(ds) && DocDate.Date.HasValue)
             {
                 docDate = DocDate.Date.Value;
