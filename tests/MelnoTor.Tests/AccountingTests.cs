@@ -29,7 +29,7 @@ namespace MelnoTor.Tests
             Def(name, n, "OPEN rs1 FOR SELECT " + Join(n) + " AS \"" + column + "\"; \"RETURN_VALUE\" := " + ret + ";");
         }
 
-        public static string Q(params object[] values) => Uri.EscapeDataString(JsonConvert.SerializeObject(values));
+        public static string EscapedList(params object[] values) => Uri.EscapeDataString(JsonConvert.SerializeObject(values));
 
         /// <summary>A RequestObj body as the screens post it: the procedure's values in "al".</summary>
         public static object Al(params object[] values) => new { UserID = 1, LangID = 1, al = JsonConvert.SerializeObject(values) };
@@ -102,7 +102,7 @@ namespace MelnoTor.Tests
             Echo.Proc("spACC_ChangeAccount", 4, "ErrorMessage", 4);
             Assert.Equal("11|6|5|1#4", Echo.Msg(Stack.Get(A + "ChangeAccount?AccountID=11&AccountType=6&UserID=5&LangID=1")));
             Echo.Proc("spACC_TransferAccount", 5, "ErrorMessage", 5);
-            Assert.Equal("11|30|5|2|1#5", Echo.Msg(Stack.Get(A + "TransferAccount?" + Session + "&param=" + Echo.Q(11, 30))));
+            Assert.Equal("11|30|5|2|1#5", Echo.Msg(Stack.Get(A + "TransferAccount?" + Session + "&param=" + Echo.EscapedList(11, 30))));
         }
 
         [Fact]
@@ -110,8 +110,8 @@ namespace MelnoTor.Tests
         {
             Echo.Def("spACC_CheckDuplicateName", 3, "IF p2 = 'Cash' THEN OPEN rs1 FOR SELECT p2 || ' exists already' AS \"ErrorMessage\"; \"RETURN_VALUE\" := 41; "
                 + "ELSE OPEN rs1 FOR SELECT 1 AS \"Free\"; \"RETURN_VALUE\" := 0; END IF;");
-            Assert.Equal("Cash exists already#41", Echo.Msg(Stack.Get(A + "CheckDuplicateName?param=" + Echo.Q(2, "Cash", 0))));
-            Assert.Equal("#0", Echo.Msg(Stack.Get(A + "CheckDuplicateName?param=" + Echo.Q(2, "Bank", 0))));
+            Assert.Equal("Cash exists already#41", Echo.Msg(Stack.Get(A + "CheckDuplicateName?param=" + Echo.EscapedList(2, "Cash", 0))));
+            Assert.Equal("#0", Echo.Msg(Stack.Get(A + "CheckDuplicateName?param=" + Echo.EscapedList(2, "Bank", 0))));
         }
 
         [Fact]
@@ -172,8 +172,8 @@ namespace MelnoTor.Tests
             Echo.Proc(proc, 4, shape == "set" || shape == "delete" ? "ErrorMessage" : "Args", 9);
             switch (shape)
             {
-                case "get": Assert.Equal(arrived, Echo.Args(Stack.Get(path + "param=" + Echo.Q(values)))); break;
-                case "delete": Assert.Equal(arrived + "#9", Echo.Msg(Stack.Get(path + "param=" + Echo.Q(values)))); break;
+                case "get": Assert.Equal(arrived, Echo.Args(Stack.Get(path + "param=" + Echo.EscapedList(values)))); break;
+                case "delete": Assert.Equal(arrived + "#9", Echo.Msg(Stack.Get(path + "param=" + Echo.EscapedList(values)))); break;
                 case "set": Assert.Equal(arrived + "#9", Echo.Msg(Stack.Post(path, Echo.Al(values)))); break;
                 case "post":
                     var response = Stack.Post(path, Echo.Al(values));

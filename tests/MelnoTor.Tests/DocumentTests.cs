@@ -37,18 +37,18 @@ namespace MelnoTor.Tests
                     + ") LANGUAGE plpgsql AS $$ BEGIN " + body + " END $$");
         }
 
-        /// <summary>n values of a param list: "D-1", 7, 3, 4, ...; J(n) is what Echo answers for them.</summary>
-        private static object[] V(int n)
+        /// <summary>n values of a param list: "D-1", 7, 3, 4, ...; SampleAnswer(n) is what Echo answers for them.</summary>
+        private static object[] SampleValues(int n)
         {
             return new object[] { "D-1", 7 }.Concat(Enumerable.Range(3, Math.Max(0, n - 2)).Cast<object>()).Take(n).ToArray();
         }
 
-        private static string J(int n)
+        private static string SampleAnswer(int n)
         {
-            return string.Join("|", V(n));
+            return string.Join("|", SampleValues(n));
         }
 
-        private static string P(params object[] values) => Tests.Echo.Q(values);
+        private static string EscapedList(params object[] values) => Tests.Echo.EscapedList(values);
 
         private static HttpResponseMessage Get(string path)
         {
@@ -80,7 +80,7 @@ namespace MelnoTor.Tests
                 string action = parts[0], proc = parts.Length > 1 && !job.StartsWith(action + ":") ? parts[1] : "spDOC_" + action;
                 int n = job.Contains(":") ? int.Parse(job.Substring(job.IndexOf(':') + 1)) : 2;
                 Echo(proc, n);
-                Assert.Equal(action + " " + J(n), action + " " + Args(Get(action + "?param=" + P(V(n)))));
+                Assert.Equal(action + " " + SampleAnswer(n), action + " " + Args(Get(action + "?param=" + EscapedList(SampleValues(n)))));
             }
         }
 
@@ -106,9 +106,9 @@ namespace MelnoTor.Tests
             Echo("spDOC_GetInvDocument", 10);
             Assert.Equal("40011|SI|12|1|0|x=1|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=SI&docnumber=12&IsPrevNext=1&DocID=0&LockWhere=x%3D1&IsInv=0")));
             Assert.Equal("40011|||0|55|x=2|3|2|kim|1", Args(Get("GetEditData?UserID=3&RoleID=2&UserName=kim&LangID=1&CostCenterID=40011&docprefix=&docnumber=&IsPrevNext=&DocID=55&LockWhere=x%3D2&IsInv=1")));
-            Assert.Equal(J(10), Args(Get("GetEditDataCopy?IsInv=1&param=" + P(V(10)))));
+            Assert.Equal(SampleAnswer(10), Args(Get("GetEditDataCopy?IsInv=1&param=" + EscapedList(SampleValues(10)))));
             Echo("spDOC_GetAccDocumentByVersion", 10);
-            Assert.Equal(J(10), Args(Get("GetEditDataByVersion?IsInv=0&param=" + P(V(10)))));
+            Assert.Equal(SampleAnswer(10), Args(Get("GetEditDataByVersion?IsInv=0&param=" + EscapedList(SampleValues(10)))));
             Echo("spDOC_GetDocDetailsByVoucherNO", 3);
             Assert.Equal("SI-12|40011|1", Args(Get("GetDocDetailsByVoucherNO?LangID=1&VNO=SI-12&CCID=40011")));
             Echo("spDOC_GetDocDetailsByInvID", 2);
@@ -118,7 +118,7 @@ namespace MelnoTor.Tests
             Echo("spDOC_GetListViewDataByIDs", 3);
             Assert.Equal("5,6|3|1", Args(Stack.Post("api/Document/GetListViewDataByIDs?UserID=3&LangID=1", new { p1 = "5,6" })));
             Echo("spDOC_GetCrossDimLinkDetails", 2);
-            Assert.Equal("D-1|7", Args(Get("GetCrossDimLinkDetails?CompanyIndex=1&param=" + P("D-1", 7))));
+            Assert.Equal("D-1|7", Args(Get("GetCrossDimLinkDetails?CompanyIndex=1&param=" + EscapedList("D-1", 7))));
             ParamGets("GetDocDetailsByDOcID=spDOC_GetDocDetailsByDocID", "GetDetailsByDocno", "GetDetailsByInvDetID=spDOC_GetDocDetailsBYInvDetID",
                 "GetAllDocuments", "GetDocVouchersList", "GetBulkDocumentInfo", "GetCCListViewDataID:5");
         }
@@ -151,10 +151,10 @@ namespace MelnoTor.Tests
             {
                 string[] parts = job.Split('|');
                 Echo(parts[1], 9, "ErrorMessage");
-                Assert.Equal(parts[1] + " " + J(9) + "/4711", parts[1] + " " + Answer(Get(parts[0] + P(V(9)))));
+                Assert.Equal(parts[1] + " " + SampleAnswer(9) + "/4711", parts[1] + " " + Answer(Get(parts[0] + EscapedList(SampleValues(9)))));
             }
             Echo("spDOC_DeleteDocumentDraft", 1);
-            Assert.Equal("/4711", Answer(Get("DeleteDocumentDraft?param=" + P(8))));
+            Assert.Equal("/4711", Answer(Get("DeleteDocumentDraft?param=" + EscapedList(8))));
         }
 
         [Fact]
@@ -176,7 +176,7 @@ namespace MelnoTor.Tests
             Echo("spDOC_GetDocDueDate", 6);
             Assert.Equal("5|6|7|8|3|1", Args(Get("GetDocDueDate?UserID=3&LangID=1&NodeId=5&LocationID=6&DivisionID=7&DimensionID=8")));
             Echo("spDOC_PostBillWiseDetails", 2, "ErrorMessage");
-            Assert.Equal("D-1|7/4711", Answer(Get("PostBillWiseDetails?param=" + P("D-1", 7))));
+            Assert.Equal("D-1|7/4711", Answer(Get("PostBillWiseDetails?param=" + EscapedList("D-1", 7))));
             Echo("spDOC_GetPDRChequeDiscount", 2);
             Assert.Equal("<xml/>|3", Args(Stack.Post("api/Document/GetPDRChequeDiscount", Body("<xml/>", 3))));
             ParamGets("IsAccountBillWise:3", "GetBillWiseData", "GetBillWiseDetails:15", "GetBills", "GetLCBills", "GetChequeReturnHistory", "GetPDCDocuments",
@@ -204,7 +204,7 @@ namespace MelnoTor.Tests
         public void PointOfSale()
         {
             Stack.Proc("spADM_POSLogin", "IN pin text", "OPEN rs1 FOR SELECT pin AS \"Args\";"); // the sign-in tests' layout
-            Assert.Equal("4711", Args(Get("POSLogin?param=" + P("4711"))));
+            Assert.Equal("4711", Args(Get("POSLogin?param=" + EscapedList("4711"))));
             ParamGets("GetPOSDetails", "GetPosVoucherDetails", "GetPOSCash");
         }
 
@@ -252,12 +252,12 @@ namespace MelnoTor.Tests
             Stack.Proc("spDOC_SetTempInvDoc", In, "IF EXISTS (" + stock + @") THEN OPEN rs1 FOR SELECT 'Stock goes negative for ' || p1 AS ""ErrorMessage""; ""RETURN_VALUE"" := -999;
                 ELSE INSERT INTO ""DocT_Saved"" VALUES ('inv'); OPEN rs1 FOR SELECT 'Document saved' AS ""ErrorMessage""; ""RETURN_VALUE"" := 502; END IF;");
 
-            Assert.Equal(1200, (int)Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 300))).Single()["NewBalance"]);
-            Assert.Empty(Stack.Rows(Get("CheckCreditLimit?param=" + P(9741, 100))));
+            Assert.Equal(1200, (int)Stack.Rows(Get("CheckCreditLimit?param=" + EscapedList(9741, 300))).Single()["NewBalance"]);
+            Assert.Empty(Stack.Rows(Get("CheckCreditLimit?param=" + EscapedList(9741, 100))));
             Assert.Equal("Credit limit exceeded/-999", Answer(Stack.Post("api/Document/SetTempAccDocument", Body(9741, 300))));
             Assert.Equal("Document saved/501", Answer(Stack.Post("api/Document/SetTempAccDocument", Body(9741, 100))));
 
-            Assert.Equal(-3, (int)Stack.Rows(Get("CheckNegativeStock?param=" + P(9741, 8))).Single()["Balance"]);
+            Assert.Equal(-3, (int)Stack.Rows(Get("CheckNegativeStock?param=" + EscapedList(9741, 8))).Single()["Balance"]);
             JToken refused = Stack.Json(Stack.Post("api/Document/SetTempInvDocument", Body(9741, 8)));
             Assert.Equal("Stock goes negative for 9741", (string)refused["Tables"][0][0]["ErrorMessage"]);
             Assert.Equal(-999, (int)refused["obj"]);
@@ -272,7 +272,7 @@ namespace MelnoTor.Tests
             Assert.StartsWith("ErrorMessage:", (string)Stack.Json(Stack.Post("api/Document/PostVoucherSave", new { p1 = "no list" })));
             Assert.StartsWith("ErrorMessage:", (string)Stack.Json(Get("GetLinkDetails?param=not-json")));
             Assert.Equal("ErrorMessage:No DataTable.", (string)Stack.Json(Get("GetPosDetails?UserID=3&RoleID=2&LanguageID=1&UserName=kim&CostCenterID=40011")));
-            Assert.Equal(HttpStatusCode.Unauthorized, Stack.Send(HttpMethod.Get, "api/Document/GetLinkDetails?param=" + P(1), null, null).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Stack.Send(HttpMethod.Get, "api/Document/GetLinkDetails?param=" + EscapedList(1), null, null).StatusCode);
         }
     }
 }

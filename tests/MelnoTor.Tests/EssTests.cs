@@ -8,7 +8,7 @@ namespace MelnoTor.Tests
     /// <summary>The jobs of ESSController (employee self-service, HR and payroll) through the running program.</summary>
     public class EssTests : IClassFixture<Stack.FreshApp>
     {
-        private static string E(object value)
+        private static string Escaped(object value)
         {
             return Uri.EscapeDataString(value as string ?? Newtonsoft.Json.JsonConvert.SerializeObject(value));
         }
@@ -52,7 +52,7 @@ namespace MelnoTor.Tests
         public void ParamListJobsAnswerTheProceduresRows(string action, string proc, int n)
         {
             Echo(proc, n);
-            Assert.Equal("51|01/Mar/2026|Annual", Got("api/ESS/" + action + (action.Contains("?") ? "&" : "?") + "param=" + E(new object[] { 51, "01/Mar/2026", "Annual" })));
+            Assert.Equal("51|01/Mar/2026|Annual", Got("api/ESS/" + action + (action.Contains("?") ? "&" : "?") + "param=" + Escaped(new object[] { 51, "01/Mar/2026", "Annual" })));
         }
 
         private const string U = "UserID=3&RoleID=2&LanguageID=1";
@@ -65,7 +65,7 @@ namespace MelnoTor.Tests
             Assert.Equal("40062||||ess|3|2|1", Got("api/ESS/GetCostCenterDefDetails?" + U + "&UserName=ess&CostCenterID=40062&LocID=0&DivID=0"));
             Assert.Equal("40062|4|5||ess|3|2|1", Got("api/ESS/GetCostCenterDefDetails?" + U + "&UserName=ess&CostCenterID=40062&LocID=4&DivID=5"));
             Echo("spCOM_GetReferenceData", 18);
-            string got = Got("api/ESS/GetLinkReferenceData?" + U + "&CostCenterColId=77&DocId=40062&NodeId=9&dt=x&AccID=12&cc=" + E("\"dcNum1*2\"") + "&DefaultProfileID=P1");
+            string got = Got("api/ESS/GetLinkReferenceData?" + U + "&CostCenterColId=77&DocId=40062&NodeId=9&dt=x&AccID=12&cc=" + Escaped("\"dcNum1*2\"") + "&DefaultProfileID=P1");
             Assert.Equal("77|40062|9|" + DateTime.Now.ToString("MM/dd/yyyy") + " 00:00:00|12|dcNum1*2|P1|0|0|0|0|0|0||3|1|2", got);
         }
 
@@ -88,7 +88,7 @@ namespace MelnoTor.Tests
             Echo("spPAY_GetEmpMasterDetails", 4);
             Assert.Equal("9051|3|2|1", Got("api/ESS/GetEmpMasterDetails?" + U + "&NodeID=9051"));
             Echo("spADM_GetUserRoles", 4);
-            Assert.Equal("5,6|3|1", Got("api/ESS/getUserRoles?" + U + "&ScreenID=260&arr=" + E("\"null~5,6\"")));
+            Assert.Equal("5,6|3|1", Got("api/ESS/getUserRoles?" + U + "&ScreenID=260&arr=" + Escaped("\"null~5,6\"")));
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace MelnoTor.Tests
             Echo("spPAY_GetEmpPayrollDetailsMultiple", 7);
             Assert.Equal("9051,9052|31/Mar/2026|01/Mar/2026|31/Mar/2026|3|2|1", Got("api/ESS/LoadStructure?" + U + "&sEmpSeqNo=9051,9052&PayrollMonth=2026-03-31&PayrollMonthStart=2026-03-01&PayrollMonthEnd=2026-03-31"));
             Echo("spPAY_GetEmpMasterCCDetails", 5);
-            Assert.Equal("31 Mar 2026|and a=1|2|3|1", Got("api/ESS/LoadStructure_1?" + U + "&PayrollMonthEnd=2026-03-31&sFilter=" + E("and a=1")));
+            Assert.Equal("31 Mar 2026|and a=1|2|3|1", Got("api/ESS/LoadStructure_1?" + U + "&PayrollMonthEnd=2026-03-31&sFilter=" + Escaped("and a=1")));
         }
 
         private static JToken Save(string path, object body)
@@ -186,7 +186,7 @@ INSERT INTO com_status(statusid, status) SELECT s, n FROM (VALUES (441, 'Approve
             string q = "api/ESS/EmployeeLeaveDetails?" + U + "&EmpID=9051&strStatus=";
             JToken approved = Stack.Json(Stack.Get(q + "Approved"))[0];
             Assert.Equal("LV-1|Annual Leave|02 Mar 2026|04 Mar 2026|3|Approved|", string.Join("|", new[] { "VOUCHERNO", "LEAVETYPE", "FROMDATE", "TODATE", "DAYS", "STATUS", "DocPrefix" }.Select(c => (string)approved[c])));
-            Assert.Equal("LV-2", (string)Stack.Json(Stack.Get(q + E("\"Pending\"")))[0]["VOUCHERNO"]);
+            Assert.Equal("LV-2", (string)Stack.Json(Stack.Get(q + Escaped("\"Pending\"")))[0]["VOUCHERNO"]);
             Assert.Equal(new[] { "LV-2", "LV-1" }, Stack.Json(Stack.Get(q + "All")).Select(r => (string)r["VOUCHERNO"]));
             Assert.Equal("ErrorMessage:No Data Exists.", (string)Stack.Json(Stack.Get(q + "Rejected")));
         }

@@ -90,7 +90,7 @@ namespace MelnoTor.Tests
         public void InventoryReadAnswersItsProceduresRows(string verb, string action, string proc, string arrived)
         {
             Echo.Proc(proc, arrived.Split('|').Length);
-            string path = I + (action.EndsWith("=") && !action.EndsWith("strParam=") ? action + Echo.Q(12, "A", 1.5) : action);
+            string path = I + (action.EndsWith("=") && !action.EndsWith("strParam=") ? action + Echo.EscapedList(12, "A", 1.5) : action);
             Assert.Equal(arrived, Echo.Args(verb == "GET" ? Stack.Get(path) : Stack.Post(path, action.Contains("?") ? "{}" : (object)Echo.Al(12, "A", 1.5))));
         }
 
@@ -105,7 +105,7 @@ namespace MelnoTor.Tests
         public void InventorySaveAnswersItsProceduresMessage(string verb, string action, string proc, string arrived)
         {
             Echo.Proc(proc, arrived.Split('|').Length, "ErrorMessage", 8);
-            string path = I + (action.EndsWith("=") ? action + Echo.Q(12, "A", 1.5) : action);
+            string path = I + (action.EndsWith("=") ? action + Echo.EscapedList(12, "A", 1.5) : action);
             Assert.Equal(arrived, Echo.Msg(verb == "GET" ? Stack.Get(path) : Stack.Post(path, new { Address1 = "S", Address2 = "12,13", IsGroup = true })));
         }
 
@@ -135,7 +135,7 @@ namespace MelnoTor.Tests
             Assert.Equal(id + "|5|1|2", (string)loaded["Tables"][0][0]["Args"]);
             Assert.Equal(id, (long)loaded["obj"]["BatchID"]);
 
-            JToken quick = Stack.Json(Stack.Post(I + "AddBatchQuickAndGroup?" + Saver + "&param=" + Echo.Q("B-2", 12), new { BatchID = 0 }));
+            JToken quick = Stack.Json(Stack.Post(I + "AddBatchQuickAndGroup?" + Saver + "&param=" + Echo.EscapedList("B-2", 12), new { BatchID = 0 }));
             Assert.StartsWith("0|B-2|12|False|CG-3|cy|5|2|1|~", (string)Stack.Query("SELECT args FROM invtest_batches WHERE id = " + quick["RetValue"]).Rows[0][0]);
         }
 
@@ -143,7 +143,7 @@ namespace MelnoTor.Tests
         public void MultipleBatchesKeepTheSequenceMark()
         {
             Echo.Proc("spINV_SetQuickBatchMumtiple", 3, "Args", 2);
-            JToken answer = Stack.Json(Stack.Get(I + "SetQuickBatchMumtiple?param=" + Echo.Q("B-$SEQ$", 12, 3)));
+            JToken answer = Stack.Json(Stack.Get(I + "SetQuickBatchMumtiple?param=" + Echo.EscapedList("B-$SEQ$", 12, 3)));
             Assert.Equal("B-#SEQ#|12|3", (string)answer["Tables"][0][0]["Args"]);
             Assert.Equal(2, (int)answer["obj"]);
         }

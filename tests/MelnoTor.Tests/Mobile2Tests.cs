@@ -25,11 +25,11 @@ namespace MelnoTor.Tests
 
         static string Get(string path) => Stack.Get("api/MCommon/" + path).Content.ReadAsStringAsync().Result;
         static JToken Json(string path) => Stack.Json(Stack.Get("api/MCommon/" + path));
-        static string E(object o) => Uri.EscapeDataString(o as string ?? JsonConvert.SerializeObject(o));
+        static string Escaped(object o) => Uri.EscapeDataString(o as string ?? JsonConvert.SerializeObject(o));
         // the first row of an answered table or of a DataSet's first table ({"Table":[...]})
         static JToken Row(JToken t) => t is JArray ? t[0] : ((JObject)t).Properties().First().Value[0];
         const string U = "CompanyIndex=1&UserID=3&RoleID=2&LanguageID=1";
-        static readonly string Leave = E(new { CompanyID = "1", UserID = "3", RoleID = "2", LangID = "1", EmpID = "9751", LeaveTypeID = "7",
+        static readonly string Leave = Escaped(new { CompanyID = "1", UserID = "3", RoleID = "2", LangID = "1", EmpID = "9751", LeaveTypeID = "7",
             Date = "2026-03-15", FromDate = "2026-03-02", ToDate = "2026-03-06", Session = "Full", DocID = "0", CurrDate = "2026-03-15", Flag = "2", AccountingFromMonth = "4" });
 
         [Theory]
@@ -92,8 +92,8 @@ namespace MelnoTor.Tests
                 ELSE OPEN rs1 FOR SELECT cartid AS ""CartID"", xml AS ""DataXml"" FROM m2_cart WHERE contact = p2 AND typeid = p4 ORDER BY cartid; END IF;
                 ""RETURN_VALUE"" := (SELECT count(*) FROM m2_cart WHERE contact = p2);");
             Func<string> cart = () => string.Join(",", ((JObject)Json("GetCart?CompanyIndex=1&ContactID=9801&TypeID=1"))["Table"].Select(r => r["DataXml"]));
-            Assert.Equal("Added|1", Vals(Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + E("<Row Item='Pen'/>"))[0]));
-            Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + E("<Row Item='Ink'/>"));
+            Assert.Equal("Added|1", Vals(Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + Escaped("<Row Item='Pen'/>"))[0]));
+            Post("SavetoCart?CompanyIndex=1&ContactID=9801&CartId=0&TypeID=1&DataXml=" + Escaped("<Row Item='Ink'/>"));
             Assert.Equal("<Row Item='Pen'/>,<Row Item='Ink'/>", cart());
             int first = (int)Stack.Query("SELECT min(cartid) FROM m2_cart").Rows[0][0];
             Assert.Equal("Removed|1", Vals(Post("DeletefromCart?CompanyIndex=1&ContactID=9801&CartId=" + first)[0]));
@@ -164,11 +164,11 @@ namespace MelnoTor.Tests
             a["IsAllDayActivity"] = "false"; a["STARTDATE"] = a["ENDDATE"] = a["CLOSEDATE"] = "2026-03-10"; a["SUBJECT"] = "Visit M2"; a["CCID"] = "95"; a["UserName"] = "m2";
             // the procedure's message when it returns an id, else "Error on Save"
             Echo("spCRM_SetActivity", 39, body: "OPEN rs1 FOR SELECT concat_ws('|', p3, p5, p13, p14, p37) AS \"ErrorMessage\"; \"RETURN_VALUE\" := CASE WHEN p5 = '' THEN 0 ELSE 9803 END;");
-            Assert.Equal("95|Visit M2|10/Mar/2026|10/Mar/2026|m2|9803", Vals(Json("SaveActivity?Activityarray=" + E(new[] { a }))[0][0]));
+            Assert.Equal("95|Visit M2|10/Mar/2026|10/Mar/2026|m2|9803", Vals(Json("SaveActivity?Activityarray=" + Escaped(new[] { a }))[0][0]));
             a["SUBJECT"] = "";
-            Assert.Equal("Error on Save|0", Vals(Json("SaveActivity?Activityarray=" + E(new[] { a }))[0][0]));
+            Assert.Equal("Error on Save|0", Vals(Json("SaveActivity?Activityarray=" + Escaped(new[] { a }))[0][0]));
             Echo("spCRM_DeleteActivity", 1, col: "ErrorMessage");
-            Assert.Equal("9803", (string)Json("DeleteActivity?DelActivityarray=" + E(new { CompanyID = "1", UserID = "3", CCID = "95", ActivityID = "9803" })));
+            Assert.Equal("9803", (string)Json("DeleteActivity?DelActivityarray=" + Escaped(new { CompanyID = "1", UserID = "3", CCID = "95", ActivityID = "9803" })));
             Echo("spPRJ_SettaskStatus", 9, rs: "rs1 refcursor, OUT rs2 refcursor, OUT rs3 refcursor, OUT rs4 refcursor",
                 body: "OPEN rs1 FOR SELECT concat_ws('|', p1, p2, p3, p4, p5, p6, p7, p8) AS \"ErrorMessage\"; \"RETURN_VALUE\" := 44;");
             Assert.Equal("95|9803|Start||10/Mar/2026|2|3|1", (string)Json("SettaskStatus?CompanyIndex=1&CostCenterID=95&NodeID=9803&Mode=Start&ProgressXml=-1&dt=2026-03-10&UserID=3&UserName=m2&LangID=1&RoleID=2"));
@@ -191,7 +191,7 @@ namespace MelnoTor.Tests
                 INSERT INTO com_doctextdata(invdocdetailsid, dcalpha4, dcalpha5, dcalpha7) VALUES (9711, '02-Mar-2026', '03-Mar-2026', '2'), (9712, '09-Mar-2026', '11-Mar-2026', '3');
                 INSERT INTO com_docccdata(invdocdetailsid, dcccnid51, dcccnid52) VALUES (9711, 9751, 9752), (9712, 9751, 9752), (9713, 9751, NULL);
                 INSERT INTO com_cc50054(componentid, gradeid, type, payrolldate, leaveothfeatures) VALUES (9752, 1, 4, 46100, 'x#REJOIN#');");
-            Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + E("\"" + status + "\"") + "&" + U).Select(r => r["VOUCHERNO"] + "/" + r["STATUS"] + "/" + r["DAYS"]));
+            Func<string, string> leaves = status => string.Join(",", Json("EmployeeLeaveDetails?EmpID=9751&strStatus=" + Escaped("\"" + status + "\"") + "&" + U).Select(r => r["VOUCHERNO"] + "/" + r["STATUS"] + "/" + r["DAYS"]));
             Assert.Equal("LV-1/Pending/2", leaves("Pending"));
             Assert.Equal("LV-2/Posted/3", leaves("Posted"));
             Assert.Equal("LV-2/Posted/3,LV-1/Pending/2", leaves("All"));
@@ -232,12 +232,12 @@ namespace MelnoTor.Tests
                 string file = (string)Json(action + q + "5");
                 Assert.StartsWith("Attachments/", file);
                 Assert.Contains("(Voucher No : JV-89)", Stack.Get(file, null).Content.ReadAsStringAsync().Result);
-                Assert.Equal("1", (string)Json("DeletePrintedFile?filename=" + E(file)));
+                Assert.Equal("1", (string)Json("DeletePrintedFile?filename=" + Escaped(file)));
                 Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, file)));
             }
             Assert.Equal("Attachments/", (string)Json("DownloadFile" + q.Replace("DOCID=89", "DOCID=404") + "5"));   // no such voucher: no file, no error
             System.IO.File.WriteAllText(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"), "x");
-            Json("DeletePrintedFile?filename=" + E("../m2keep.txt"));
+            Json("DeletePrintedFile?filename=" + Escaped("../m2keep.txt"));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt")));
             System.IO.File.Delete(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"));
             // the app's print settings: PDF printing on (PDFPrintPath), no dot-matrix document types here
@@ -292,7 +292,7 @@ namespace MelnoTor.Tests
                 INSERT INTO adm_dalranoureports(reportid, reportname, custompreferences, reportdefnxml, query) VALUES (9202, 'Leaves', '', '', 'SELECT ''Asha'' AS ""Employee"", 2.5 AS ""Days""');");
             Func<string, string, string> req = (key, pw) => "<GetReport><Owner>m2rpt</Owner><Password>" + pw + "</Password><ReportID>9202</ReportID><ReportName>Leaves</ReportName><Key>" + key + "</Key></GetReport>";
             string k = System.Configuration.ConfigurationManager.AppSettings["Secretkey"];
-            foreach (Func<string, JToken> send in new Func<string, JToken>[] { x => Json("GetReportData?rRequest=" + E(x)), x => Post("GetReport", new { RptRequest = x }) })
+            foreach (Func<string, JToken> send in new Func<string, JToken>[] { x => Json("GetReportData?rRequest=" + Escaped(x)), x => Post("GetReport", new { RptRequest = x }) })
             {
                 Assert.Equal("<ReportData><Leaves><Row><Employee>Asha</Employee><Days>2.5</Days></Row></Leaves></ReportData>", (string)send(req(k, "pw-m2"))[0]["msg"]);
                 Assert.Equal("<GetReport>Invalid Credentials</GetReport>", (string)send(req(k, "bad"))[0]["msg"]);
