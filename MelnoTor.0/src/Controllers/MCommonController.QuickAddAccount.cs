@@ -401,7 +401,7 @@ namespace MelnoTor._0.Controllers
                                                     StrXML.Append("NodeID=\"" + nds.Tables[0].Rows[j]["HistoryNodeID"].ToString() + "\" ");
                                                     StrXML.Append("FromDate=\"" + Convert.ToDateTime(nds.Tables[0].Rows[j]["FromDate"].ToString()).ToString("dd/MMM/yyyy") + "\" ");
                                                     StrXML.Append("ToDate=\"" + Convert.ToDateTime(DateTime.Now.Date).AddDays(-1).ToString("dd/MMM/yyyy") + "\" ");
-                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
+                                                    StrXML.Append("Remarks=\"" + GetValidXml(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
 
@@ -410,7 +410,7 @@ namespace MelnoTor._0.Controllers
                                                     StrXML.Append("CCID=\"" + nds.Tables[0].Rows[j]["CCID"].ToString() + "\" ");
                                                     StrXML.Append("NodeID=\"" + pld.SelectedValue + "\" ");
                                                     StrXML.Append("FromDate=\"" + Convert.ToDateTime(DateTime.Now.Date).ToString("dd/MMM/yyyy") + "\" ");
-                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
+                                                    StrXML.Append("Remarks=\"" + GetValidXml(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
                                                 }
@@ -425,7 +425,7 @@ namespace MelnoTor._0.Controllers
                                                     {
                                                         StrXML.Append("ToDate=\"" + Convert.ToDateTime(nds.Tables[0].Rows[j]["ToDate"].ToString()).ToString("dd/MMM/yyyy") + "\" ");
                                                     }
-                                                    StrXML.Append("Remarks=\"" + System.Security.SecurityElement.Escape(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
+                                                    StrXML.Append("Remarks=\"" + GetValidXml(nds.Tables[0].Rows[j]["Remarks"].ToString()) + "\" ");
                                                     StrXML.Append("Modified=\"1\" ");
                                                     StrXML.Append(" />");
                                                 }

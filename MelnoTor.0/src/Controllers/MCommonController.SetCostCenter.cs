@@ -16,7 +16,6 @@ using System.Net.Mail;
 using PACT.COMMON;
 using System.Net.Http.Headers;
 using System.Globalization;
-using System.Security;
 using System.IdentityModel.Tokens.Jwt;
 using PACT.VIEWMODEL.Base;
 using PACT.VIEWMODEL.Reports;
@@ -864,7 +863,7 @@ namespace MelnoTor._0.Controllers
                                                             {
                                                                 if (objContactDef.lstColumn[i].ActualValue != "")
                                                                 {
-                                                                    sContactT.Append(objContactDef.lstColumn[i].SysColumnName + "=N'" + SecurityElement.Escape(objContactDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
+                                                                    sContactT.Append(objContactDef.lstColumn[i].SysColumnName + "=N'" + GetValidXml(objContactDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
                                                                 }
                                                             }
                                                         }
@@ -1014,7 +1013,7 @@ namespace MelnoTor._0.Controllers
                                                             {
                                                                 if (objAddressDef.lstColumn[i].ActualValue != "")
                                                                 {
-                                                                    sContactT.Append(objAddressDef.lstColumn[i].SysColumnName + "=N'" + SecurityElement.Escape(objAddressDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
+                                                                    sContactT.Append(objAddressDef.lstColumn[i].SysColumnName + "=N'" + GetValidXml(objAddressDef.lstColumn[i].ActualValue.Replace("'", "''")) + "',");
                                                                 }
                                                             }
                                                         }
@@ -1054,7 +1053,7 @@ namespace MelnoTor._0.Controllers
                                                 sNoteT.Append("<Row ");
                                                 sNoteT.Append("Action=\"NEW\" ");
                                                 sNoteT.Append("NoteID=\"0\" ");
-                                                sNoteT.Append("Note=\"" + SecurityElement.Escape(nodeChild.InnerText) + "\" ");
+                                                sNoteT.Append("Note=\"" + GetValidXml(nodeChild.InnerText) + "\" ");
                                                 sNoteT.Append(" />");
                                             }
                                             sNoteT.Append("</NotesXML>");

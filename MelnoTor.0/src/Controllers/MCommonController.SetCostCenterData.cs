@@ -910,7 +910,7 @@ namespace MelnoTor._0.Controllers
                                                 sbNotes.Append("<Row ");
                                                 sbNotes.Append("Action=\"NEW\" ");
                                                 sbNotes.Append("NoteID=\"0\" ");
-                                                sbNotes.Append("Note=\"" + System.Security.SecurityElement.Escape(xnNote.InnerText) + "\" ");
+                                                sbNotes.Append("Note=\"" + GetValidXml(xnNote.InnerText) + "\" ");
                                                 sbNotes.Append(" />");
                                             }
                                             sbNotes.Append("</NotesXML>");
