@@ -305,8 +305,7 @@ namespace MelnoTor._0.Controllers
                 dynamicDict = new Dictionary<string, string>();
                 for (int col = 0; col < objRptVM.ReportColumns.Count; col++)
                 {
-                    string colKey = objRptVM.ReportColumns[col].HeaderText.Trim();
-                    dynamicDict.Add(dynamicDict.ContainsKey(colKey) ? colKey + "1" : colKey, objRptVM.Data[row].Cells[col].Text);
+                    dynamicDict.Add(NextFreeKey(dynamicDict, objRptVM.ReportColumns[col].HeaderText.Trim()), objRptVM.Data[row].Cells[col].Text);
                 }
                 dynamicDataLst.Add(dynamicDict);
             }
