@@ -217,8 +217,6 @@ namespace MelnoTor._0.Controllers
                         if (ds.Tables.Count == 6)
                         {
                             PACT.COMMON.SessionManager.Locations = ds.Tables[5];
-                            if (ds.Tables.Count > 6)
-                                PACT.COMMON.SessionManager.Divisions = ds.Tables[6];
                             if (ds.Tables[3].Rows.Count == 1)
                             {
                                 PACT.COMMON.SessionManager.LocationID = Convert.ToInt64(ds.Tables[3].Rows[0]["NodeID"].ToString());
