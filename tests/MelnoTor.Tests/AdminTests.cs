@@ -57,10 +57,11 @@ namespace MelnoTor.Tests
 
             string stored = PACT.COMMON.Util.EncryptString("old", "ann");
             Proc("spADM_GetClientUserDetails", 0,
-                "OPEN rs1 FOR SELECT uname AS \"UserName\", '" + stored + "' AS \"Password\"; \"RETURN_VALUE\" := 1;", ins: UserParams);
+                "OPEN rs1 FOR SELECT uname AS \"UserName\", '" + stored + "' AS \"Password\" WHERE uname <> 'nobody'; \"RETURN_VALUE\" := 1;", ins: UserParams);
             var body = new { CompanyIndex = 1, UserName = "ann", LangID = 1, al = "[\"v9\",\"old\"]" };
             Assert.Equal("#1", Answer(Stack.Post("api/Admin/CheckOldPassword", body)));
             Assert.Equal("Invalid Password#0", Answer(Stack.Post("api/Admin/CheckOldPassword", new { CompanyIndex = 1, UserName = "ann", LangID = 1, al = "[\"v9\",\"bad\"]" })));
+            Assert.Equal("Invalid Password#0", Answer(Stack.Post("api/Admin/CheckOldPassword", new { CompanyIndex = 1, UserName = "nobody", LangID = 1, al = "[\"v9\",\"old\"]" })));
 
             Echo("spADM_ResetPassword", 3);
             string args = Answer(Stack.Post("api/Admin/ResetPassword", new { CompanyIndex = 1, al = "[5,\"ann\",\"new1\"]" }));

@@ -504,11 +504,12 @@ select @AllowSession AllowSession
                             {
                                 return GetResponse("Invalid Password", 0);
                             }
+                            return GetResponse("", 1);
                         }
 
                     }
                 }
-                return GetResponse("", 1);
+                return GetResponse("Invalid Password", 0);
             }
             catch (Exception e)
             {

@@ -120,7 +120,7 @@ namespace MelnoTor._0.Controllers
                     }
                     dsUser = dbHandler.GetUserDetails(CompanyIndex, objArrayList, ref lngRes);
                 }
-                if (CompanyIndex > 0)
+                if (CompanyIndex > 0 && dsUser.Tables.Count > 0 && dsUser.Tables[0].Rows.Count > 0 && !dsUser.Tables[0].Columns.Contains("ErrorMessage"))
                 {
                     var val = UserName + "," + CompanyIndex + "," + RoleID;
                     string jwtexpiration = ConfigurationManager.AppSettings["TokenExpiration"].ToString();
