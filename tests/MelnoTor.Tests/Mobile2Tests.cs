@@ -228,7 +228,7 @@ namespace MelnoTor.Tests
             Assert.Equal("ErrorMessage:Layout Not Found", (string)Json("DownloadFile" + q + "404"));
             foreach (string action in new[] { "DownloadFile", "DownloadPDFFile" })
             {
-                // the PDF's path from the web root, served there, which DeletePrintedFile removes (a path out of the web root stays)
+                // the PDF's path from the web root, served there, which DeletePrintedFile removes (a path out of the Attachments folder stays)
                 string file = (string)Json(action + q + "5");
                 Assert.StartsWith("Attachments/", file);
                 Assert.Contains("(Voucher No : JV-89)", Stack.Get(file, null).Content.ReadAsStringAsync().Result);
@@ -236,10 +236,13 @@ namespace MelnoTor.Tests
                 Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, file)));
             }
             Assert.Equal("Attachments/", (string)Json("DownloadFile" + q.Replace("DOCID=89", "DOCID=404") + "5"));   // no such voucher: no file, no error
-            System.IO.File.WriteAllText(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"), "x");
-            Json("DeletePrintedFile?filename=" + Escaped("../m2keep.txt"));
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt")));
-            System.IO.File.Delete(System.IO.Path.Combine(Stack.Web, "..", "m2keep.txt"));
+            foreach (string keep in new[] { "../m2keep.txt", "m2keep.txt" })
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Stack.Web, keep), "x");
+                Assert.Equal("0", (string)Json("DeletePrintedFile?filename=" + Escaped(keep)));
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Stack.Web, keep)));
+                System.IO.File.Delete(System.IO.Path.Combine(Stack.Web, keep));
+            }
             // the app's print settings: PDF printing on (PDFPrintPath), no dot-matrix document types here
             Assert.Equal("1", (string)Json("PDFPrintPath?CompanyIndex=1&CostCenterID=40978")["PDFPrintPath"]);
             Assert.Equal("No Record Found", (string)Json("DotMatrixPrint?CompanyIndex=1&CostCenterID=40978"));

@@ -234,11 +234,11 @@ namespace MelnoTor._0.Controllers
             filename = filename.Replace("\\\"", "\"");
             filename = filename.Trim('"');
             string fullPath = ResolveWebRootPath(filename);
-            if (fullPath != null && System.IO.File.Exists(fullPath))
+            if (fullPath != null && fullPath.StartsWith(ResolveWebRootPath("Attachments/"), StringComparison.OrdinalIgnoreCase) && System.IO.File.Exists(fullPath))
             {
                 System.IO.File.Delete(fullPath);
+                result = "1";
             }
-            result = "1";
             return Request.CreateResponse(HttpStatusCode.OK, result);
         }
 
