@@ -150,6 +150,7 @@ namespace MelnoTor.Tests
             Table(new[] {
                 new object[] { "Admin/GetAssign?param=" + EscapedList("2", "r", 5, true, true, 9, "b", "c", 3, 50002), "spADM_GetAssign", 11, "1|3|50002||||c|9|r|2|5" },
                 new object[] { "Admin/GetAssign?param=" + EscapedList("1", "r", 5, true, true, 9, "b", "c", 3, 50002), "spADM_GetAssign", 11, "1|3|50002||||-|-|r|1|5" },
+                new object[] { "Admin/GetAssign?param=" + EscapedList(), "spADM_GetAssign", 11, "1|0|0||||-|-||0|0" },
                 new object[] { "Admin/SetAssign?param=" + EscapedList("2", "r", 5, 3, 50002, "u", "b", "c"), "spADM_SetAssign", 11, "2|3|50002|u|b|c|-|-|r|2|5#7" },
                 new object[] { "Admin/GetCCCCMap?RoleID=3&LanguageID=1&param=" + EscapedList(50002, 50001), "spADM_GetCCCCMap", 4, "50002|50001|3|1" },
             });

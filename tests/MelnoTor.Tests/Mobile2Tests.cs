@@ -332,14 +332,14 @@ namespace MelnoTor.Tests
                 DELETE FROM adm_costcenterdef WHERE costcenterid = 40089; INSERT INTO adm_costcenterdef(costcenterid, costcentercolid, iscolumninuse, syscolumnname, sectionid) VALUES (40089, 9725, 1, 'dcccnid2', 3);
                 INSERT INTO com_doctextdata(invdocdetailsid, dcalpha1, dcalpha2, dcalpha9, dcalpha12) VALUES (9721, '13/Mar/2026', '09:00', 'dev-in', 'Pune');
                 CREATE TABLE IF NOT EXISTS m2_fs(id serial, args text); DELETE FROM m2_fs;");
-            Echo("spDOC_SetTempInvDoc", 25, body: "INSERT INTO m2_fs(args) VALUES (concat_ws('|', p1, p2, p3, p4, p5, p8, p12)); OPEN rs1 FOR SELECT 'Saved ' || p3 || p4 AS \"ErrorMessage\"; \"RETURN_VALUE\" := 9721;");
+            Echo("spDOC_SetTempInvDoc", 25, body: "INSERT INTO m2_fs(args) VALUES (concat_ws('|', p1, p2, p3, p4, p5, p8, p12)); OPEN rs1 FOR SELECT 'Saved ' || p3 || p4 AS \"ErrorMessage\"; \"RETURN_VALUE\" := CASE WHEN p8 LIKE '%Nowhere%' THEN 0 ELSE 9721 END;");
             var line = Enumerable.Range(16, 10).Concat(new[] { 30, 31, 34 }).ToDictionary(k => "dcAlpha" + k, k => "");
             line["ProductID_Key"] = "9730"; line["DebitAccount_Key"] = "3"; line["LineNarration"] = "Visit"; line["dcAlpha3"] = "13/Mar/2026"; line["dcAlpha4"] = "17:30"; line["dcAlpha22"] = "Mumbai";
             var user = new { CompanyID = "1", UserID = "3", UserName = "m2", RoleID = "2", LocatiomID = "0", DivisionID = "0", LangID = "1", Password = "x", AccountingDate = "2026-03-01",
                 AccountingFromMonth = "4", AccountingToMonth = "3", CompanyName = "M2", CompanyGUID = "g", CCID = "40089", DeviceUnID = "dev-out" };
-            Func<string, JToken> save = chk => Post("SaveFieldService", new { Userarray = JsonConvert.SerializeObject(user), StaticfieldsJson = "{\"DocDate\":\"13/Mar/2026\"}", HeaderfieldsJson = "{}",
-                lineitems = JsonConvert.SerializeObject(new[] { line }), Footeritems = "NoData", DDocID = 0, DVoucherNo = "-1", ccguid = "", guid = "", ChkType = chk, EmpCode = 9751, dtCheckInDate = "2026-03-13" });
-            Assert.Equal("Saved FS-5|1", Vals(save("Out")[0][0]));
+            Func<string, int, int, JToken> save = (chk, emp, docId) => Post("SaveFieldService", new { Userarray = JsonConvert.SerializeObject(user), StaticfieldsJson = "{\"DocDate\":\"13/Mar/2026\"}", HeaderfieldsJson = "{}",
+                lineitems = JsonConvert.SerializeObject(new[] { line }), Footeritems = "NoData", DDocID = docId, DVoucherNo = "-1", ccguid = "", guid = "", ChkType = chk, EmpCode = emp, dtCheckInDate = "2026-03-13" });
+            Assert.Equal("Saved FS-5|1", Vals(save("Out", 9751, 0)[0][0]));
             string args = (string)Stack.Query("SELECT args FROM m2_fs").Rows[0][0];
             Assert.StartsWith("40089|9721|FS-|5|13/Mar/2026|\u0011<Row><AccountsXML></AccountsXML><Transactions DocSeqNo=\"1\" DocDetailsID=\"9721\"", args);
             Assert.Contains("ProductID=\"9730\"", args);
@@ -352,12 +352,17 @@ namespace MelnoTor.Tests
             // a check-in adds a line of its own, with the dimension the app gives it
             foreach (int k in new[] { 1, 2, 6, 7, 8, 10, 11, 12, 13, 14, 15, 28, 29, 33 }) line["dcAlpha" + k] = "";
             line["dcAlpha2"] = "18:00"; line["dcccnid2_Key"] = "41";
-            save("In");
+            save("In", 9751, 0);
             args = (string)Stack.Query("SELECT args FROM m2_fs ORDER BY id DESC LIMIT 1").Rows[0][0];
             Assert.Contains("<Transactions DocSeqNo=\"2\" DocDetailsID=\"0\"", args);
             Assert.Contains("dcAlpha2='18:00', ", args);
             Assert.Contains("dcAlpha9='dev-out', ", args);
             Assert.Contains("<CostCenters Query=\"dcccnid2=41, \" >", args);
+            // an edit of a day with no open line, or one the procedure refuses, saves nothing and answers no success
+            Assert.Equal("|-1", Vals(save("Out", 9752, 9721)[0][0]));
+            Assert.Equal(2L, Stack.Query("SELECT count(*) FROM m2_fs").Rows[0][0]);
+            line["dcAlpha22"] = "Nowhere";
+            Assert.Equal("Error on Save|-1", Vals(save("Out", 9751, 0)[0][0]));
         }
     }
 }

@@ -1005,7 +1005,7 @@ select @AllowSession AllowSession
         [System.Web.Http.HttpGet]
         public HttpResponseMessage GetAssign(string param)
         {
-            string MapGUID = "";
+            string MapGUID = "0";
             string Remarks = "";
             int LocationID = 0;
             bool IsAddMaster = false;

@@ -798,7 +798,7 @@ namespace MelnoTor._0.Controllers
             else if (DDocID > 0)
             {
                 _retDict.Add("msg", retmsg);
-                _retDict.Add("type", "1");
+                _retDict.Add("type", _msgtype == -1 && retmsg != "Error on Save" ? "1" : "-1");
             }
             Logger.DebugLog("SaveAttendanceDocument", "End", "");
 
